@@ -9,9 +9,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using framework_library;
 using framework_business;
-using EBConventions;
 using System.Reflection;
-using framework_library.EBPermission;
 
 /// <summary>
 /// Shows either a list of active articles or a single article, choosing which from the route data.

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 
 using framework_business;
 using framework_library;
-using pal;
 
 public partial class controls_module_featuredProducts : UserControl {
     #region Private Helpers

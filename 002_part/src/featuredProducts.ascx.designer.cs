@@ -1,0 +1,3 @@
+public partial class controls_module_featuredProducts {
+    protected global::System.Web.UI.WebControls.Repeater rptFeaturedProducts;
+}

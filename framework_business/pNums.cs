@@ -1,0 +1,171 @@
+namespace framework_business.pNums
+{
+    // The program's enumerations. Members spelt differently in different screens are aliases of one value.
+
+    /// <summary>Surface field types: the recIds of pal_SurfaceFieldType.</summary>
+    public enum FieldType
+    {
+        Tab = 1,
+        Group = 2,
+        Text = 3,
+        TEXT = Text,
+        Integer = 4,
+        Number = Integer,
+        WebIntegerNumber = Integer,
+        Decimal = 5,
+        WebDecimal = Decimal,
+        ComboBox = 6,
+        Lookup = ComboBox,
+        Date = 7,
+        Time = 8,
+        RadioButton = 9,
+        Calendar = 10,
+        Computed = 11,
+        Image = 12,
+        Money = 13,
+        WebCurrency = Money,
+        MoneyNoDecimal = 14,
+        Password = 15,
+        MultiSelect = 16,
+        LookupCSV = MultiSelect,
+        CheckboxList = 17,
+        LookupMultiCSV = CheckboxList,
+        Content = 18,
+        AutoCompleteBox = 19,
+        Picture = 20,
+        Sketch = 21,
+        Diagram = 22,
+        EmailAddress = 23,
+        Composite = 24,
+        Surface = 25,
+        ImageMap = 26,
+        ControlLinker = 27,
+        Grid = 28,
+        LabelSource = 29,
+        Label = LabelSource,
+        Checkbox = 30,
+        Hyperlink = 31,
+        Char = 32
+    }
+
+    /// <summary>Modules: the recIds of pal_Module.</summary>
+    public enum Module
+    {
+        SURFACES = 1,
+        surface = SURFACES,
+        SurfaceApp = 2,
+        ImageMap = 3,
+        ConfidentialImageNotes = 4,
+        Surface_Items = 5,
+        DEBTORS = 6,
+        Account = DEBTORS,
+        MEDIROLLS = 7,
+        Patient = 8,
+        patient = Patient,
+        contact = 9,
+        Properties = 10,
+        Sales = 11,
+        surfaceNote = 12
+    }
+
+    /// <summary>Surface action types: the recIds of pal_SurfaceActionType.</summary>
+    public enum ActionType
+    {
+        Text = 1,
+        Static_Label = 2,
+        Value = 3,
+        Calc_Aggregation = 4,
+        Aggregate = Calc_Aggregation,
+        Calc_FieldAggregation = 5,
+        Styling_Textcolour = 6,
+        Summary_Field = 7
+    }
+
+    public enum AttachmentType
+    {
+        Image = 1,
+        image = Image,
+        IMAGE = Image,
+        File = 2,
+        file = File,
+        FILE = File
+    }
+
+    /// <summary>User types, ordered by rights.</summary>
+    public enum UserType
+    {
+        Client = 1,
+        CLIENT = Client,
+        SystemUser = 2,
+        DataCaptureStaff = 3,
+        Administrator = 4,
+        ADMINISTRATOR = Administrator,
+        SUPERADMINISTRATOR = 5
+    }
+
+    public enum SurfaceGridEditType
+    {
+        Modal = 1,
+        form = Modal,
+        Inline = 2,
+        row = Inline,
+        Grid = 3,
+        grid = Grid
+    }
+
+    public enum NoteType
+    {
+        note = 1,
+        Billing = 2,
+        AccountTransaction = 3,
+        ClaimNote = 4
+    }
+
+    public enum CodeType
+    {
+        Procedure = 0,
+        Macro = 3
+    }
+
+    public enum DocumentType
+    {
+        Invoice = 1,
+        Receipt = 2,
+        Quote = 3,
+        Letter = 4,
+        CreditNote = 5,
+        StatementSales = 6
+    }
+
+    public enum SalesSatus
+    {
+        Accepted = 1,
+        Declined = 2
+    }
+
+    public enum PatientType
+    {
+        Adult = 1,
+        Child = 2,
+        YP = 3
+    }
+
+    public enum ConditionType
+    {
+        SpecifiedConditions = 1,
+        PastCurrentConditions = 2,
+        SocialHistory = 3
+    }
+
+    public enum AggregateType
+    {
+        Sum = 1,
+        Count = 2,
+        Average = 3
+    }
+
+    public enum ReportFieldType
+    {
+        SurfaceField = 1
+    }
+}

@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Installs what the site needs and is missing: Debian packages, and the client libraries from npm into web/lib.
+set -euo pipefail
+ROOT=$(cd "$(dirname "$0")/.." && pwd)
+PKGS="mono-complete mono-fastcgi-server4 nginx-light mariadb-server wkhtmltopdf libgdiplus"
+missing=""
+for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
+if [ -n "$missing" ]; then
+    export DEBIAN_FRONTEND=noninteractive
+    apt-get update -q
+    apt-get install -y -q $missing
+fi
+if [ ! -f "$ROOT/web/lib/jquery/jquery.min.js" ] || [ ! -f "$ROOT/web/lib/bootstrap/js/bootstrap.min.js" ] || [ ! -f "$ROOT/web/lib/font-awesome/css/font-awesome.min.css" ]; then
+    tmp=$(mktemp -d)
+    (cd "$tmp" && npm init -y >/dev/null && npm install --no-audit --no-fund jquery@3 bootstrap@3 font-awesome@4 >/dev/null)
+    mkdir -p "$ROOT/web/lib/jquery" "$ROOT/web/lib/bootstrap" "$ROOT/web/lib/font-awesome"
+    cp "$tmp/node_modules/jquery/dist/jquery.min.js" "$ROOT/web/lib/jquery/"
+    cp -r "$tmp/node_modules/bootstrap/dist/." "$ROOT/web/lib/bootstrap/"
+    cp -r "$tmp/node_modules/font-awesome/css" "$tmp/node_modules/font-awesome/fonts" "$ROOT/web/lib/font-awesome/"
+    rm -rf "$tmp"
+fi
