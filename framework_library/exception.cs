@@ -11,7 +11,13 @@ namespace framework_library
     {
         private static readonly object logLock = new object();
 
-        public static void HandleException(string area, string method, Exception ex, object context, bool notify = false)
+        /// <summary>The job-card screen's form: its further flags and source are taken as it passes them; the error is logged the same way.</summary>
+        public static void HandleException(string area, string method, Exception ex, object context, bool notify, bool log, bool escalate, object source)
+        {
+            HandleException(area, method, ex, context, notify);
+        }
+
+        public static void HandleException(string area, string method, Exception ex, object context = null, bool notify = false)
         {
             try
             {
