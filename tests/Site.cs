@@ -19,6 +19,7 @@ public class Site
     public const string Root = "http://127.0.0.1:8080";
     private readonly HttpClient client;
     private readonly Dictionary<string, string[]> values = new Dictionary<string, string[]>();
+    private readonly List<Tuple<string, string, byte[], string>> files = new List<Tuple<string, string, byte[], string>>();
     public string Html { get; private set; } = "";
     public string Url { get; private set; } = "";
     public HtmlDocument Doc { get; private set; } = new HtmlDocument();
@@ -48,6 +49,7 @@ public class Site
         Doc = new HtmlDocument();
         Doc.LoadHtml(Html);
         values.Clear();
+        files.Clear();
         return this;
     }
 
@@ -70,6 +72,13 @@ public class Site
     public Site Check(string suffix, bool on = true)
     {
         values[Name(suffix)] = on ? new[] { "on" } : new string[0];
+        return this;
+    }
+
+    /// <summary>Attaches a file to the upload field whose name ends with the suffix; the next post sends it.</summary>
+    public Site Attach(string suffix, string fileName, byte[] content, string contentType = "application/octet-stream")
+    {
+        files.Add(Tuple.Create(Name(suffix), fileName, content, contentType));
         return this;
     }
 
@@ -105,7 +114,16 @@ public class Site
     {
         string action = WebUtility.HtmlDecode(Doc.DocumentNode.SelectSingleNode("//form")?.GetAttributeValue("action", "") ?? "");
         Uri target = new Uri(new Uri(Root + Url), action == "" ? Url : action);
-        return Load(client.PostAsync(target, new FormUrlEncodedContent(form)).Result);
+        if (files.Count == 0) return Load(client.PostAsync(target, new FormUrlEncodedContent(form)).Result);
+        MultipartFormDataContent multipart = new MultipartFormDataContent();
+        foreach (KeyValuePair<string, string> p in form) multipart.Add(new StringContent(p.Value ?? ""), p.Key);
+        foreach (Tuple<string, string, byte[], string> f in files)
+        {
+            ByteArrayContent file = new ByteArrayContent(f.Item3);
+            file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(f.Item4);
+            multipart.Add(file, f.Item1, f.Item2);
+        }
+        return Load(client.PostAsync(target, multipart).Result);
     }
 
     /// <summary>Posts the form with the button whose name ends with the suffix.</summary>
