@@ -6,7 +6,15 @@ CREATE TABLE `pal_Setup` (
   `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `code` longtext NOT NULL DEFAULT '',
   `securePath` longtext NOT NULL DEFAULT '',
-  `isActive` tinyint(1) NOT NULL DEFAULT 0
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `vatRegistered` tinyint(1) NOT NULL DEFAULT 0,
+  `vatRate` decimal(18,4) NOT NULL DEFAULT 0,
+  `communicationEmail` longtext NOT NULL DEFAULT '',
+  `sendingEmailName` longtext NOT NULL DEFAULT '',
+  `saleQTENextNum` int NOT NULL DEFAULT 0,
+  `saleINVNextNum` int NOT NULL DEFAULT 0,
+  `saleRCTNextNum` int NOT NULL DEFAULT 0,
+  `saleCRNNextNum` int NOT NULL DEFAULT 0
 );
 
 CREATE TABLE `pal_User` (
@@ -17,7 +25,21 @@ CREATE TABLE `pal_User` (
   `tel` longtext NOT NULL DEFAULT '',
   `userType` int NOT NULL DEFAULT 0,
   `customerCode` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `isSetup` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_UserType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `userType` longtext NOT NULL DEFAULT '',
+  `sequence` int NOT NULL DEFAULT 0,
   `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_UserAccess` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `userId` int NOT NULL DEFAULT 0,
+  `allowCredit` tinyint(1) NOT NULL DEFAULT 0
 );
 
 CREATE TABLE `pal_Module` (
@@ -25,6 +47,11 @@ CREATE TABLE `pal_Module` (
   `module` longtext NOT NULL DEFAULT '',
   `control` longtext NOT NULL DEFAULT '',
   `objectName` longtext NOT NULL DEFAULT '',
+  `valueField` longtext NOT NULL DEFAULT '',
+  `displayField` longtext NOT NULL DEFAULT '',
+  `isSurfaceField` tinyint(1) NOT NULL DEFAULT 0,
+  `isPicklist` tinyint(1) NOT NULL DEFAULT 0,
+  `isCalendar` tinyint(1) NOT NULL DEFAULT 0,
   `isActive` tinyint(1) NOT NULL DEFAULT 0
 );
 
@@ -43,6 +70,73 @@ CREATE TABLE `pal_CanvasMetaData` (
   `entityId` int NOT NULL DEFAULT 0,
   `sequence` int NOT NULL DEFAULT 0,
   `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_Customer` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `customer` longtext NOT NULL DEFAULT '',
+  `code` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_Template` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `templateTypeId` int NOT NULL DEFAULT 0,
+  `templateName` longtext NOT NULL DEFAULT '',
+  `templateContent` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_Note` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `moduleId` int NOT NULL DEFAULT 0,
+  `entityId` int NOT NULL DEFAULT 0,
+  `typeId` int NOT NULL DEFAULT 0,
+  `fieldName` longtext NOT NULL DEFAULT '',
+  `title` longtext NOT NULL DEFAULT '',
+  `caption` longtext NOT NULL DEFAULT '',
+  `customValue` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `userIdSaved` int NOT NULL DEFAULT 0,
+  `dateSaved` datetime NOT NULL DEFAULT '1900-01-01',
+  `userIdUpdated` int NOT NULL DEFAULT 0,
+  `dateUpdated` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_NoteType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `noteType` longtext NOT NULL DEFAULT '',
+  `customItem` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_Attachment` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `moduleId` int NOT NULL DEFAULT 0,
+  `entityId` int NOT NULL DEFAULT 0,
+  `folderName` longtext NOT NULL DEFAULT '',
+  `fieldName` longtext NOT NULL DEFAULT '',
+  `display` longtext NOT NULL DEFAULT '',
+  `fileName` longtext NOT NULL DEFAULT '',
+  `sourcePath` longtext NOT NULL DEFAULT '',
+  `typeId` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `userIdSaved` int NOT NULL DEFAULT 0,
+  `dateSaved` datetime NOT NULL DEFAULT '1900-01-01',
+  `userIdUpdated` int NOT NULL DEFAULT 0,
+  `dateUpdated` datetime NOT NULL DEFAULT '1900-01-01',
+  `isPrimary` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_Content` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `title` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_Composite` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `composite` longtext NOT NULL DEFAULT '',
+  `canvasId` int NOT NULL DEFAULT 0
 );
 
 CREATE TABLE `pal_MediaType` (
@@ -92,19 +186,759 @@ CREATE TABLE `pal_SubscriberSMS` (
   `isActive` tinyint(1) NOT NULL DEFAULT 0
 );
 
+-- The users' shared columns.
+CREATE VIEW `pal_vUserShared` AS
+  SELECT `recId`, `name`, `surname`, `email`, TRIM(CONCAT(`name`, ' ', `surname`)) AS `userDisplay`, `customerCode`, `isActive`
+  FROM `pal_User`;
+
 -- == surface engine ==
+
+CREATE TABLE `pal_Surface` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surface` longtext NOT NULL DEFAULT '',
+  `name` longtext NOT NULL DEFAULT '',
+  `columnCount` int NOT NULL DEFAULT 0,
+  `surfaceActionId` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `isModal` tinyint(1) NOT NULL DEFAULT 0,
+  `isPublished` tinyint(1) NOT NULL DEFAULT 0,
+  `isDefaultToForm` tinyint(1) NOT NULL DEFAULT 0,
+  `isWizzard` tinyint(1) NOT NULL DEFAULT 0,
+  `isComparable` tinyint(1) NOT NULL DEFAULT 0,
+  `isLinkedSurface` tinyint(1) NOT NULL DEFAULT 0,
+  `isDisableRequired` tinyint(1) NOT NULL DEFAULT 0,
+  `linkUser` tinyint(1) NOT NULL DEFAULT 0,
+  `isCapitalizeInput` tinyint(1) NOT NULL DEFAULT 0,
+  `dateCreated` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_SurfaceField` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceId` int NOT NULL DEFAULT 0,
+  `surfaceFieldTypeId` int NOT NULL DEFAULT 0,
+  `parentId` int NOT NULL DEFAULT 0,
+  `surfaceFieldName` longtext NOT NULL DEFAULT '',
+  `surfaceFieldDisplay` longtext NOT NULL DEFAULT '',
+  `sequence` int NOT NULL DEFAULT 0,
+  `gridSequence` int NOT NULL DEFAULT 0,
+  `accessLevel` int NOT NULL DEFAULT 0,
+  `lookupCategory` int NOT NULL DEFAULT 0,
+  `length` int NOT NULL DEFAULT 0,
+  `surfaceFieldSize` int NOT NULL DEFAULT 0,
+  `labelSize` int NOT NULL DEFAULT 0,
+  `contentId` int NOT NULL DEFAULT 0,
+  `actionType` int NOT NULL DEFAULT 0,
+  `action` int NOT NULL DEFAULT 0,
+  `actionSource` int NOT NULL DEFAULT 0,
+  `actionValue` longtext NOT NULL DEFAULT '',
+  `surfaceDateTypeId` int NOT NULL DEFAULT 0,
+  `validationType` int NOT NULL DEFAULT 0,
+  `defaultValue` longtext NOT NULL DEFAULT '',
+  `placeholder` longtext NOT NULL DEFAULT '',
+  `relationalValues` longtext NOT NULL DEFAULT '',
+  `relationalObject` longtext NOT NULL DEFAULT '',
+  `relationalSurface` longtext NOT NULL DEFAULT '',
+  `relationalFields` longtext NOT NULL DEFAULT '',
+  `controlledValue` longtext NOT NULL DEFAULT '',
+  `controlText` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `isGrid` tinyint(1) NOT NULL DEFAULT 0,
+  `isGrouped` tinyint(1) NOT NULL DEFAULT 0,
+  `isFilter` tinyint(1) NOT NULL DEFAULT 0,
+  `required` tinyint(1) NOT NULL DEFAULT 0,
+  `isAutoPostback` tinyint(1) NOT NULL DEFAULT 0,
+  `defaultToCurrent` tinyint(1) NOT NULL DEFAULT 0,
+  `isHidden` tinyint(1) NOT NULL DEFAULT 0,
+  `isHiddenFromWizzard` tinyint(1) NOT NULL DEFAULT 0,
+  `isHiddenFromView` tinyint(1) NOT NULL DEFAULT 0,
+  `isHiddenFromForm` tinyint(1) NOT NULL DEFAULT 0,
+  `isReadOnly` tinyint(1) NOT NULL DEFAULT 0,
+  `isUnique` tinyint(1) NOT NULL DEFAULT 0,
+  `isComparable` tinyint(1) NOT NULL DEFAULT 0,
+  `alternateView` tinyint(1) NOT NULL DEFAULT 0,
+  `isLabelHidden` tinyint(1) NOT NULL DEFAULT 0,
+  `isControlled` tinyint(1) NOT NULL DEFAULT 0,
+  `isOnNewLine` tinyint(1) NOT NULL DEFAULT 0,
+  `hasBottomBorder` tinyint(1) NOT NULL DEFAULT 0,
+  `hasFullBorder` tinyint(1) NOT NULL DEFAULT 0,
+  `enableBulkUpdate` tinyint(1) NOT NULL DEFAULT 0,
+  `isCurrency` tinyint(1) NOT NULL DEFAULT 0,
+  `isVerticalHeader` tinyint(1) NOT NULL DEFAULT 0,
+  `isCloneable` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SurfaceFieldType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceFieldType` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SurfaceDateType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceDateType` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SurfaceFieldValidationType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `validationType` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
 
 CREATE TABLE `pal_SurfaceFieldData` (
   `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `surfaceId` int NOT NULL DEFAULT 0,
   `surfaceItemId` int NOT NULL DEFAULT 0,
   `surfaceFieldID` int NOT NULL DEFAULT 0,
+  `surfaceFieldName` longtext NOT NULL DEFAULT '',
   `surfaceFieldValueChar` longtext NOT NULL DEFAULT '',
   `surfaceFieldValueNum` int NOT NULL DEFAULT 0,
   `surfaceFieldValueDecimal` decimal(18,4) NOT NULL DEFAULT 0,
   `surfaceFieldValueDate` datetime NOT NULL DEFAULT '1900-01-01',
   `surfaceFieldValueTime` datetime NOT NULL DEFAULT '1900-01-01',
   `surfaceFieldValueBool` tinyint(1) NOT NULL DEFAULT 0,
-  `surfaceFieldLookupID` int NOT NULL DEFAULT 0
+  `surfaceFieldLookupID` int NOT NULL DEFAULT 0,
+  `surfaceFieldLookupTypeId` int NOT NULL DEFAULT 0,
+  `surfaceLookupParentRecId` int NOT NULL DEFAULT 0
 );
 
+CREATE TABLE `pal_SurfaceItem` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceId` int NOT NULL DEFAULT 0,
+  `userLink` int NOT NULL DEFAULT 0,
+  `createdBy` int NOT NULL DEFAULT 0,
+  `updatedBy` int NOT NULL DEFAULT 0,
+  `dateCreated` datetime NOT NULL DEFAULT '1900-01-01',
+  `dateUpdated` datetime NOT NULL DEFAULT '1900-01-01',
+  `isWizardCompleted` tinyint(1) NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `isDeleted` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SurfaceLink` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceId` int NOT NULL DEFAULT 0,
+  `linkedSurfaceId` int NOT NULL DEFAULT 0,
+  `filterField` int NOT NULL DEFAULT 0,
+  `filterValue` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_SurfaceLookupCategory` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `lookupCategory` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SurfaceLookup` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `categoryId` int NOT NULL DEFAULT 0,
+  `display` longtext NOT NULL DEFAULT '',
+  `sequence` int NOT NULL DEFAULT 0,
+  `wantsReason` tinyint(1) NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SurfaceGridOptions` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceId` int NOT NULL DEFAULT 0,
+  `surfaceGridEditTypeId` int NOT NULL DEFAULT 0,
+  `allowEdit` tinyint(1) NOT NULL DEFAULT 0,
+  `allowView` tinyint(1) NOT NULL DEFAULT 0,
+  `allowRemove` tinyint(1) NOT NULL DEFAULT 0,
+  `allowClone` tinyint(1) NOT NULL DEFAULT 0,
+  `allowFilter` tinyint(1) NOT NULL DEFAULT 0,
+  `showWizardStatus` tinyint(1) NOT NULL DEFAULT 0,
+  `editAccessType` int NOT NULL DEFAULT 0,
+  `viewAccessType` int NOT NULL DEFAULT 0,
+  `removeAccessType` int NOT NULL DEFAULT 0,
+  `cloneAccessType` int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SurfaceActionType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `actionType` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SurfaceAction` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `action` longtext NOT NULL DEFAULT '',
+  `actionType` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+-- == calendar ==
+
+CREATE TABLE `pal_Calendar` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `name` longtext NOT NULL DEFAULT '',
+  `description` longtext NOT NULL DEFAULT '',
+  `interval` int NOT NULL DEFAULT 0,
+  `firstDayOfWeek` longtext NOT NULL DEFAULT '',
+  `defaultView` longtext NOT NULL DEFAULT '',
+  `isDoubleBook` tinyint(1) NOT NULL DEFAULT 0,
+  `isAccessRestricted` tinyint(1) NOT NULL DEFAULT 0,
+  `billingModule` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `userIdSaved` int NOT NULL DEFAULT 0,
+  `dateSaved` datetime NOT NULL DEFAULT '1900-01-01',
+  `userIdUpdated` int NOT NULL DEFAULT 0,
+  `dateUpdated` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_CalendarEvent` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `calendarId` int NOT NULL DEFAULT 0,
+  `calendarEventTypeId` int NOT NULL DEFAULT 0,
+  `calendarRoomId` int NOT NULL DEFAULT 0,
+  `calendarRoomOther` longtext NOT NULL DEFAULT '',
+  `customerId` int NOT NULL DEFAULT 0,
+  `start` datetime NOT NULL DEFAULT '1900-01-01',
+  `end` datetime NOT NULL DEFAULT '1900-01-01',
+  `subject` longtext NOT NULL DEFAULT '',
+  `recurrenceRule` longtext NOT NULL DEFAULT '',
+  `recurrenceParentId` int NOT NULL DEFAULT 0,
+  `users` longtext NOT NULL DEFAULT '',
+  `statusId` int NOT NULL DEFAULT 0,
+  `isBilled` tinyint(1) NOT NULL DEFAULT 0,
+  `isEmailReminder` tinyint(1) NOT NULL DEFAULT 0,
+  `emailReminderMin` int NOT NULL DEFAULT 0,
+  `isNewContact` tinyint(1) NOT NULL DEFAULT 0,
+  `newContactName` longtext NOT NULL DEFAULT '',
+  `newContactSurname` longtext NOT NULL DEFAULT '',
+  `newContactTel` longtext NOT NULL DEFAULT '',
+  `newContactEmail` longtext NOT NULL DEFAULT '',
+  `userIdSaved` int NOT NULL DEFAULT 0,
+  `dateSaved` datetime NOT NULL DEFAULT '1900-01-01',
+  `userIdUpdated` int NOT NULL DEFAULT 0,
+  `dateUpdated` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_CalendarEventType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `calendarId` int NOT NULL DEFAULT 0,
+  `name` longtext NOT NULL DEFAULT '',
+  `colour` longtext NOT NULL DEFAULT '',
+  `interval` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_CalendarStatus` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `calendarId` int NOT NULL DEFAULT 0,
+  `status` longtext NOT NULL DEFAULT '',
+  `icon` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_CalendarRoom` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `calendarId` int NOT NULL DEFAULT 0,
+  `name` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_CalendarUser` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `calendarId` int NOT NULL DEFAULT 0,
+  `userId` int NOT NULL DEFAULT 0,
+  `isViewOnly` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_CalendarEventModule` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `calendarId` int NOT NULL DEFAULT 0,
+  `moduleId` int NOT NULL DEFAULT 0,
+  `entityId` int NOT NULL DEFAULT 0,
+  `entityNameField` int NOT NULL DEFAULT 0,
+  `entitySurnameField` int NOT NULL DEFAULT 0,
+  `entityEmailField` int NOT NULL DEFAULT 0,
+  `entityMobileField` int NOT NULL DEFAULT 0
+);
+
+-- == tasks ==
+
+CREATE TABLE `pal_Task` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskNumber` longtext NOT NULL DEFAULT '',
+  `name` longtext NOT NULL DEFAULT '',
+  `description` longtext NOT NULL DEFAULT '',
+  `customerCode` longtext NOT NULL DEFAULT '',
+  `projectCode` longtext NOT NULL DEFAULT '',
+  `taskCategoryId` int NOT NULL DEFAULT 0,
+  `taskTypeId` int NOT NULL DEFAULT 0,
+  `taskStatusId` int NOT NULL DEFAULT 0,
+  `taskPriorityId` int NOT NULL DEFAULT 0,
+  `assigneeUserId` int NOT NULL DEFAULT 0,
+  `initiatorUserId` int NOT NULL DEFAULT 0,
+  `canvasId` int NOT NULL DEFAULT 0,
+  `taskSnapshotId` int NOT NULL DEFAULT 0,
+  `taskSnapshotPosX` int NOT NULL DEFAULT 0,
+  `taskSnapshotPosY` int NOT NULL DEFAULT 0,
+  `createdDate` datetime NOT NULL DEFAULT '1900-01-01',
+  `dueDate` datetime NOT NULL DEFAULT '1900-01-01',
+  `updatedDate` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_TaskHistory` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskId` int NOT NULL DEFAULT 0,
+  `userId` int NOT NULL DEFAULT 0,
+  `changeDate` datetime NOT NULL DEFAULT '1900-01-01',
+  `changeNum` int NOT NULL DEFAULT 0,
+  `changeType` longtext NOT NULL DEFAULT '',
+  `taskNumber` longtext NOT NULL DEFAULT '',
+  `name` longtext NOT NULL DEFAULT '',
+  `description` longtext NOT NULL DEFAULT '',
+  `customerCode` longtext NOT NULL DEFAULT '',
+  `projectCode` longtext NOT NULL DEFAULT '',
+  `taskCategoryId` int NOT NULL DEFAULT 0,
+  `taskTypeId` int NOT NULL DEFAULT 0,
+  `taskStatusId` int NOT NULL DEFAULT 0,
+  `taskPriorityId` int NOT NULL DEFAULT 0,
+  `assigneeUserId` int NOT NULL DEFAULT 0,
+  `initiatorUserId` int NOT NULL DEFAULT 0,
+  `canvasId` int NOT NULL DEFAULT 0,
+  `taskSnapshotId` int NOT NULL DEFAULT 0,
+  `taskSnapshotPosX` int NOT NULL DEFAULT 0,
+  `taskSnapshotPosY` int NOT NULL DEFAULT 0,
+  `createdDate` datetime NOT NULL DEFAULT '1900-01-01',
+  `dueDate` datetime NOT NULL DEFAULT '1900-01-01',
+  `updatedDate` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_TaskSnapshot` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `canvasId` int NOT NULL DEFAULT 0,
+  `customerCode` longtext NOT NULL DEFAULT '',
+  `sourcePath` longtext NOT NULL DEFAULT '',
+  `fileName` longtext NOT NULL DEFAULT '',
+  `version` int NOT NULL DEFAULT 0,
+  `createdByUserId` int NOT NULL DEFAULT 0,
+  `dateCreated` datetime NOT NULL DEFAULT '1900-01-01',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_TaskCategory` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskCategory` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_TaskType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskType` longtext NOT NULL DEFAULT '',
+  `taskCategoryId` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_TaskStatus` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskStatus` longtext NOT NULL DEFAULT '',
+  `sequence` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_TaskPriority` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskPriority` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_TaskNumber` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `prefix` longtext NOT NULL DEFAULT '',
+  `custCode` longtext NOT NULL DEFAULT '',
+  `projCode` longtext NOT NULL DEFAULT '',
+  `lastNumberUsed` int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_Project` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `name` longtext NOT NULL DEFAULT '',
+  `projectCode` longtext NOT NULL DEFAULT '',
+  `customerCode` longtext NOT NULL DEFAULT '',
+  `categoryId` int NOT NULL DEFAULT 0,
+  `dateCreated` datetime NOT NULL DEFAULT '1900-01-01',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_ProjectNumber` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `prefix` longtext NOT NULL DEFAULT '',
+  `custCode` longtext NOT NULL DEFAULT '',
+  `lastNumberUsed` int NOT NULL DEFAULT 0
+);
+
+-- == medical ==
+
+CREATE TABLE `pal_MedicalProcedure` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `code` longtext NOT NULL DEFAULT '',
+  `description` longtext NOT NULL DEFAULT '',
+  `procedureAbbreviation` longtext NOT NULL DEFAULT '',
+  `codeType` int NOT NULL DEFAULT 0,
+  `nonSurgical` tinyint(1) NOT NULL DEFAULT 0,
+  `modifier` decimal(18,4) NOT NULL DEFAULT 0,
+  `additionalDescription` tinyint(1) NOT NULL DEFAULT 0,
+  `additionalDescriptionOptions` longtext NOT NULL DEFAULT '',
+  `consumableCode` longtext NOT NULL DEFAULT '',
+  `nappi` longtext NOT NULL DEFAULT '',
+  `nappiSuffix` longtext NOT NULL DEFAULT '',
+  `icd1` longtext NOT NULL DEFAULT '',
+  `macroProcedures` longtext NOT NULL DEFAULT '',
+  `useMacroRate` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_TariffPlan` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `code` longtext NOT NULL DEFAULT '',
+  `liableIndicator` int NOT NULL DEFAULT 0,
+  `claimActivated` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_TariffRate` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `planCode` longtext NOT NULL DEFAULT '',
+  `procedureCode` longtext NOT NULL DEFAULT '',
+  `rate` decimal(18,4) NOT NULL DEFAULT 0,
+  `iHRate` decimal(18,4) NOT NULL DEFAULT 0,
+  `oHRate` decimal(18,4) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_PlaceOfService` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `indicator` longtext NOT NULL DEFAULT '',
+  `rateType` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_MedicalPractice` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `isAstPaymentExVat` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalDoctor` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `title` longtext NOT NULL DEFAULT '',
+  `initials` longtext NOT NULL DEFAULT '',
+  `surname` longtext NOT NULL DEFAULT '',
+  `practiceId` int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalScheme` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `code` longtext NOT NULL DEFAULT '',
+  `name` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_MedicalICD10` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `icdCode` longtext NOT NULL DEFAULT '',
+  `icdDescription` longtext NOT NULL DEFAULT '',
+  `isExternal` tinyint(1) NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalDiagnosisCategory` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `category` longtext NOT NULL DEFAULT '',
+  `sequence` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalDiagnosis` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `diagnosis` longtext NOT NULL DEFAULT '',
+  `categoryId` int NOT NULL DEFAULT 0,
+  `primaryICD10Id` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalPatientDiagnosis` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `diagnosisId` int NOT NULL DEFAULT 0,
+  `primaryIcd` longtext NOT NULL DEFAULT '',
+  `secondaryIcd` longtext NOT NULL DEFAULT '',
+  `userIdSaved` int NOT NULL DEFAULT 0,
+  `dateSaved` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_MedicalCondition` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `condition` longtext NOT NULL DEFAULT '',
+  `conditionType` int NOT NULL DEFAULT 0,
+  `patientType` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalPatientHistory` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `specifiedConditions` longtext NOT NULL DEFAULT '',
+  `seriousConditions` longtext NOT NULL DEFAULT '',
+  `familyConditions` longtext NOT NULL DEFAULT '',
+  `familyTreated` longtext NOT NULL DEFAULT '',
+  `hereditaryConditions` longtext NOT NULL DEFAULT '',
+  `pastCurrentConditions` longtext NOT NULL DEFAULT '',
+  `socialConditions` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_MedicalSymptom` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `symptom` longtext NOT NULL DEFAULT '',
+  `patientType` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalTraumaticEvent` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `traumaticEvent` longtext NOT NULL DEFAULT '',
+  `patientType` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalPatientSymptom` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `symptoms` longtext NOT NULL DEFAULT '',
+  `drugsTaken` longtext NOT NULL DEFAULT '',
+  `traumaticEvents` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_MedicalPracticeExtra` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `practiceExtra` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_MedicalPatientPracticeExtra` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `practiceExtraId` int NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_MedicalPatientProcedureBooking` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `macroProcedureId` int NOT NULL DEFAULT 0,
+  `procedureId` int NOT NULL DEFAULT 0,
+  `procedureQty` int NOT NULL DEFAULT 0,
+  `userIdSaved` int NOT NULL DEFAULT 0,
+  `dateSaved` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_MedicalPatientVisitLog` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `signInDate` datetime NOT NULL DEFAULT '1900-01-01',
+  `signOutDate` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+-- == accounts ==
+
+CREATE TABLE `pal_Account` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `invoiceNo` int NOT NULL DEFAULT 0,
+  `receiptNo` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0,
+  `procedureType` longtext NOT NULL DEFAULT '',
+  `procedureCode` longtext NOT NULL DEFAULT '',
+  `procedureDescription` longtext NOT NULL DEFAULT '',
+  `procedureNAPPI` longtext NOT NULL DEFAULT '',
+  `consumableCode` longtext NOT NULL DEFAULT '',
+  `modifier1` longtext NOT NULL DEFAULT '',
+  `modifier2` longtext NOT NULL DEFAULT '',
+  `modifier3` longtext NOT NULL DEFAULT '',
+  `modifier4` longtext NOT NULL DEFAULT '',
+  `qty` decimal(18,4) NOT NULL DEFAULT 0,
+  `unitFee` decimal(18,4) NOT NULL DEFAULT 0,
+  `amount` decimal(18,4) NOT NULL DEFAULT 0,
+  `vatRate` decimal(18,4) NOT NULL DEFAULT 0,
+  `liableMed` decimal(18,4) NOT NULL DEFAULT 0,
+  `liablePat` decimal(18,4) NOT NULL DEFAULT 0,
+  `allocated` decimal(18,4) NOT NULL DEFAULT 0,
+  `allocatedReference` longtext NOT NULL DEFAULT '',
+  `allocatedAssist` decimal(18,4) NOT NULL DEFAULT 0,
+  `allocatedAssistReference` longtext NOT NULL DEFAULT '',
+  `runningBal` decimal(18,4) NOT NULL DEFAULT 0,
+  `planCode` longtext NOT NULL DEFAULT '',
+  `icd1` longtext NOT NULL DEFAULT '',
+  `icd2` longtext NOT NULL DEFAULT '',
+  `externalCause` longtext NOT NULL DEFAULT '',
+  `placeOfService` int NOT NULL DEFAULT 0,
+  `practiceNo` int NOT NULL DEFAULT 0,
+  `doctorNo` int NOT NULL DEFAULT 0,
+  `doctor` longtext NOT NULL DEFAULT '',
+  `authorisationNo` longtext NOT NULL DEFAULT '',
+  `referringDoctor` longtext NOT NULL DEFAULT '',
+  `referringDocNo` longtext NOT NULL DEFAULT '',
+  `serviceType` longtext NOT NULL DEFAULT '',
+  `category` int NOT NULL DEFAULT 0,
+  `inHospital` tinyint(1) NOT NULL DEFAULT 0,
+  `isVisible` tinyint(1) NOT NULL DEFAULT 0,
+  `claimSend` tinyint(1) NOT NULL DEFAULT 0,
+  `claimSent` tinyint(1) NOT NULL DEFAULT 0,
+  `dateOfService` datetime NOT NULL DEFAULT '1900-01-01',
+  `dateOfCapture` datetime NOT NULL DEFAULT '1900-01-01',
+  `dateOfTransaction` datetime NOT NULL DEFAULT '1900-01-01',
+  `userId` int NOT NULL DEFAULT 0,
+  `title` longtext NOT NULL DEFAULT '',
+  `initials` longtext NOT NULL DEFAULT '',
+  `name` longtext NOT NULL DEFAULT '',
+  `surname` longtext NOT NULL DEFAULT '',
+  `idNumber` longtext NOT NULL DEFAULT '',
+  `gender` longtext NOT NULL DEFAULT '',
+  `birthDate` datetime NOT NULL DEFAULT '1900-01-01',
+  `postalAddress` longtext NOT NULL DEFAULT '',
+  `email` longtext NOT NULL DEFAULT '',
+  `patientNumber` longtext NOT NULL DEFAULT '',
+  `patientCode` longtext NOT NULL DEFAULT '',
+  `patientTitle` longtext NOT NULL DEFAULT '',
+  `patientInitials` longtext NOT NULL DEFAULT '',
+  `patientName` longtext NOT NULL DEFAULT '',
+  `patientSurname` longtext NOT NULL DEFAULT '',
+  `medAidNumber` longtext NOT NULL DEFAULT '',
+  `medCode` longtext NOT NULL DEFAULT '',
+  `medAidName` longtext NOT NULL DEFAULT '',
+  `isIOD` tinyint(1) NOT NULL DEFAULT 0,
+  `iodEmployerName` longtext NOT NULL DEFAULT '',
+  `iodEmployerRegNo` longtext NOT NULL DEFAULT '',
+  `iodEmployeeNo` longtext NOT NULL DEFAULT '',
+  `iodRefNo` longtext NOT NULL DEFAULT '',
+  `iodDate` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_MSClaimResponse` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `claimRefNo` longtext NOT NULL DEFAULT '',
+  `respondingParty` longtext NOT NULL DEFAULT '',
+  `msDeliveryTypeInd` longtext NOT NULL DEFAULT ''
+);
+
+-- == sales ==
+
+CREATE TABLE `pal_Sales` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `itemType` longtext NOT NULL DEFAULT '',
+  `invoiceNo` int NOT NULL DEFAULT 0,
+  `receiptNo` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0,
+  `itemCode` longtext NOT NULL DEFAULT '',
+  `itemDescription` longtext NOT NULL DEFAULT '',
+  `reference` longtext NOT NULL DEFAULT '',
+  `qty` decimal(18,4) NOT NULL DEFAULT 0,
+  `unitFee` decimal(18,4) NOT NULL DEFAULT 0,
+  `amount` decimal(18,4) NOT NULL DEFAULT 0,
+  `vatRate` decimal(18,4) NOT NULL DEFAULT 0,
+  `allocated` decimal(18,4) NOT NULL DEFAULT 0,
+  `allocatedReference` longtext NOT NULL DEFAULT '',
+  `runningBal` decimal(18,4) NOT NULL DEFAULT 0,
+  `dateOfService` datetime NOT NULL DEFAULT '1900-01-01',
+  `dateOfCapture` datetime NOT NULL DEFAULT '1900-01-01',
+  `isVisible` tinyint(1) NOT NULL DEFAULT 0,
+  `isDraft` tinyint(1) NOT NULL DEFAULT 0,
+  `statusId` int NOT NULL DEFAULT 0,
+  `email` longtext NOT NULL DEFAULT '',
+  `emailCC` longtext NOT NULL DEFAULT '',
+  `emailSent` tinyint(1) NOT NULL DEFAULT 0,
+  `updateUserId` int NOT NULL DEFAULT 0,
+  `updateDate` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_SalesItem` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `code` longtext NOT NULL DEFAULT '',
+  `description` longtext NOT NULL DEFAULT '',
+  `comments` longtext NOT NULL DEFAULT '',
+  `isDeleted` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SalesExtraNote` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `type` int NOT NULL DEFAULT 0,
+  `number` int NOT NULL DEFAULT 0,
+  `note` longtext NOT NULL DEFAULT '',
+  `dateSaved` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+-- == campaigns ==
+
+CREATE TABLE `pal_Campaign` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `campaignTitle` longtext NOT NULL DEFAULT '',
+  `campaignType` int NOT NULL DEFAULT 0,
+  `messageType` int NOT NULL DEFAULT 0,
+  `campaignBody` longtext NOT NULL DEFAULT '',
+  `interval` int NOT NULL DEFAULT 0,
+  `nextSend` datetime NOT NULL DEFAULT '1900-01-01',
+  `lastSent` datetime NOT NULL DEFAULT '1900-01-01',
+  `isRecurring` tinyint(1) NOT NULL DEFAULT 0,
+  `isActive` tinyint(1) NOT NULL DEFAULT 0,
+  `isDraft` tinyint(1) NOT NULL DEFAULT 0,
+  `contactSourceSurface` int NOT NULL DEFAULT 0,
+  `contactNumberField` longtext NOT NULL DEFAULT '',
+  `contactNameField` longtext NOT NULL DEFAULT '',
+  `filterField` longtext NOT NULL DEFAULT '',
+  `filterValue` longtext NOT NULL DEFAULT '',
+  `createdBy` int NOT NULL DEFAULT 0,
+  `dateSaved` datetime NOT NULL DEFAULT '1900-01-01',
+  `dateUpdated` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_CampaignType` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `campaignType` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_CampaignInterval` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `interval` longtext NOT NULL DEFAULT '',
+  `isActive` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_CampaignRecipient` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `campaignId` int NOT NULL DEFAULT 0,
+  `recipientName` longtext NOT NULL DEFAULT '',
+  `recipientNumber` longtext NOT NULL DEFAULT '',
+  `isIncluded` tinyint(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_SMSCredit` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `customerCode` longtext NOT NULL DEFAULT '',
+  `currentBalance` int NOT NULL DEFAULT 0,
+  `allocatedBalance` int NOT NULL DEFAULT 0,
+  `availableBalance` int NOT NULL DEFAULT 0
+);
+
+-- == reports ==
+
+CREATE TABLE `pal_Report` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `name` longtext NOT NULL DEFAULT '',
+  `enableAggregation` tinyint(1) NOT NULL DEFAULT 0,
+  `createdBy` int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE `pal_ReportField` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `reportId` int NOT NULL DEFAULT 0,
+  `reportFieldName` longtext NOT NULL DEFAULT '',
+  `reportFieldTypeId` int NOT NULL DEFAULT 0,
+  `surfaceId` int NOT NULL DEFAULT 0,
+  `parentSurfaceId` int NOT NULL DEFAULT 0,
+  `surfaceFieldId` int NOT NULL DEFAULT 0,
+  `isGrouped` tinyint(1) NOT NULL DEFAULT 0,
+  `aggregationType` int NOT NULL DEFAULT 0,
+  `sequence` int NOT NULL DEFAULT 0
+);

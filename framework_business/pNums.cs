@@ -1,3 +1,6 @@
+// The screens name the enums as pNums.X.Y with only "using framework_business;", so the alias is global.
+global using pNums = framework_business.pNums;
+
 namespace framework_business.pNums
 {
     // The program's enumerations. Members spelt differently in different screens are aliases of one value.
@@ -167,5 +170,37 @@ namespace framework_business.pNums
     public enum ReportFieldType
     {
         SurfaceField = 1
+    }
+
+    /// <summary>Task categories: the recIds of pal_TaskCategory (a task type's category prefixes its name).</summary>
+    public enum TaskCategory
+    {
+        JOBCARDS = 4,
+        SERVICEDESK = 5
+    }
+
+    /// <summary>Task statuses, matched by name against the upper-cased status text without spaces.</summary>
+    public enum TaskStatus
+    {
+        NEW = 1,
+        PENDING = 2,
+        WORKINPROGRESS = 3,
+        ONHOLD = 4,
+        COMPLETE = 5,
+        CANCELLED = 6,
+        ESCALATE = 7
+    }
+
+    /// <summary>Template types: the templateTypeId of pal_Template (3 holds the campaign e-mail templates).</summary>
+    public enum TemplateType
+    {
+        NOTIFICATION = 1
+    }
+
+    /// <summary>Module ids the job cards file attachments and notes under (see Module for 1-12).</summary>
+    public enum Final
+    {
+        REF_TASK_LOGS = 13,
+        REF_NOTE = 17
     }
 }

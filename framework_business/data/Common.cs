@@ -34,6 +34,14 @@ public class oSetup : oBase
     public string code { get; set; }
     public string securePath { get; set; }
     public bool isActive { get; set; }
+    public bool vatRegistered { get; set; }
+    public decimal vatRate { get; set; }
+    public string communicationEmail { get; set; }
+    public string sendingEmailName { get; set; }
+    public int saleQTENextNum { get; set; }
+    public int saleINVNextNum { get; set; }
+    public int saleRCTNextNum { get; set; }
+    public int saleCRNNextNum { get; set; }
 }
 
 [Serializable]
@@ -47,6 +55,37 @@ public class oUser : oBase
     public int userType { get; set; }
     public string customerCode { get; set; }
     public bool isActive { get; set; }
+    public bool isSetup { get; set; }
+}
+
+/// <summary>The users' shared columns (view pal_vUserShared over pal_User).</summary>
+[Serializable]
+public class ovUserShared : oBase
+{
+    public int recId { get; set; }
+    public string name { get; set; }
+    public string surname { get; set; }
+    public string email { get; set; }
+    public string userDisplay { get; set; }
+    public string customerCode { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oUserType : oBase
+{
+    public int recId { get; set; }
+    public string userType { get; set; }
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oUserAccess : oBase
+{
+    public int recId { get; set; }
+    public int userId { get; set; }
+    public bool allowCredit { get; set; }
 }
 
 [Serializable]
@@ -56,6 +95,11 @@ public class oModule : oBase
     public string module { get; set; }
     public string control { get; set; }
     public string objectName { get; set; }
+    public string valueField { get; set; }
+    public string displayField { get; set; }
+    public bool isSurfaceField { get; set; }
+    public bool isPicklist { get; set; }
+    public bool isCalendar { get; set; }
     public bool isActive { get; set; }
 }
 
@@ -78,4 +122,103 @@ public class oCanvasMetaData : oBase
     public int entityId { get; set; }
     public int sequence { get; set; }
     public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oCustomer : oBase
+{
+    public int recId { get; set; }
+    public string customer { get; set; }
+    public string code { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTemplate : oBase
+{
+    public int recId { get; set; }
+    public int templateTypeId { get; set; }
+    public string templateName { get; set; }
+    public string templateContent { get; set; }
+}
+
+[Serializable]
+public class oNote : oBase
+{
+    public int recId { get; set; }
+    public int moduleId { get; set; }
+    public int entityId { get; set; }
+    public int typeId { get; set; }
+    public string fieldName { get; set; }
+    public string title { get; set; }
+    public string caption { get; set; }
+    public string customValue { get; set; }
+    public bool isActive { get; set; }
+    public int userIdSaved { get; set; }
+    public DateTime dateSaved { get; set; }
+    public int userIdUpdated { get; set; }
+    public DateTime dateUpdated { get; set; }
+}
+
+[Serializable]
+public class oNoteType : oBase
+{
+    public int recId { get; set; }
+    public string noteType { get; set; }
+    public string customItem { get; set; }
+}
+
+/// <summary>A note with its editor's name (view pal_vNoteDetail).</summary>
+[Serializable]
+public class ovNoteDetail : oBase
+{
+    public int recId { get; set; }
+    public int moduleId { get; set; }
+    public int entityId { get; set; }
+    public int typeId { get; set; }
+    public string fieldName { get; set; }
+    public string title { get; set; }
+    public string caption { get; set; }
+    public bool isActive { get; set; }
+    public int userIdSaved { get; set; }
+    public DateTime dateSaved { get; set; }
+    public string userDisplay { get; set; }
+}
+
+/// <summary>A file or image of an entity. The gallery reads its rows by position, so the column order is fixed.</summary>
+[Serializable]
+public class oAttachment : oBase
+{
+    public int recId { get; set; }
+    public int moduleId { get; set; }
+    public int entityId { get; set; }
+    public string folderName { get; set; }
+    public string fieldName { get; set; }
+    public string display { get; set; }
+    public string fileName { get; set; }
+    public string sourcePath { get; set; }
+    public int typeId { get; set; }
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+    public int userIdSaved { get; set; }
+    public DateTime dateSaved { get; set; }
+    public int userIdUpdated { get; set; }
+    public DateTime dateUpdated { get; set; }
+    public int isPrimary { get; set; }
+}
+
+[Serializable]
+public class oContent : oBase
+{
+    public int recId { get; set; }
+    public string title { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oComposite : oBase
+{
+    public int recId { get; set; }
+    public string composite { get; set; }
+    public int canvasId { get; set; }
 }
