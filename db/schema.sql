@@ -611,7 +611,8 @@ CREATE TABLE `pal_TariffRate` (
 CREATE TABLE `pal_PlaceOfService` (
   `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `indicator` longtext NOT NULL DEFAULT '',
-  `rateType` longtext NOT NULL DEFAULT ''
+  `rateType` longtext NOT NULL DEFAULT '',
+  `description` longtext NOT NULL DEFAULT ''
 );
 
 CREATE TABLE `pal_MedicalPractice` (
@@ -624,13 +625,16 @@ CREATE TABLE `pal_MedicalDoctor` (
   `title` longtext NOT NULL DEFAULT '',
   `initials` longtext NOT NULL DEFAULT '',
   `surname` longtext NOT NULL DEFAULT '',
-  `practiceId` int NOT NULL DEFAULT 0
+  `practiceId` int NOT NULL DEFAULT 0,
+  `registrationNo` longtext NOT NULL DEFAULT '',
+  `assistantType` int NOT NULL DEFAULT 0
 );
 
 CREATE TABLE `pal_MedicalScheme` (
   `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `code` longtext NOT NULL DEFAULT '',
-  `name` longtext NOT NULL DEFAULT ''
+  `name` longtext NOT NULL DEFAULT '',
+  `email` longtext NOT NULL DEFAULT ''
 );
 
 CREATE TABLE `pal_MedicalICD10` (
@@ -819,8 +823,83 @@ CREATE TABLE `pal_MSClaimResponse` (
   `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `claimRefNo` longtext NOT NULL DEFAULT '',
   `respondingParty` longtext NOT NULL DEFAULT '',
-  `msDeliveryTypeInd` longtext NOT NULL DEFAULT ''
+  `msDeliveryTypeInd` longtext NOT NULL DEFAULT '',
+  `claimLogId` int NOT NULL DEFAULT 0,
+  `resultCode` longtext NOT NULL DEFAULT '',
+  `resultDescription` longtext NOT NULL DEFAULT '',
+  `reversalAllowed` tinyint(1) NOT NULL DEFAULT 0,
+  `dateReceived` datetime NOT NULL DEFAULT '1900-01-01'
 );
+
+CREATE TABLE `pal_MSClaimLog` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `invoiceNo` int NOT NULL DEFAULT 0,
+  `claimType` longtext NOT NULL DEFAULT '',
+  `request` longtext NOT NULL DEFAULT '',
+  `dateSent` datetime NOT NULL DEFAULT '1900-01-01'
+);
+
+CREATE TABLE `pal_MSClaimResponseDetail` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `responseId` int NOT NULL DEFAULT 0,
+  `accountId` int NOT NULL DEFAULT 0,
+  `procedureCode` longtext NOT NULL DEFAULT '',
+  `treatmentClaimedAmount` decimal(18,4) NOT NULL DEFAULT 0,
+  `authAmountToProvider` decimal(18,4) NOT NULL DEFAULT 0,
+  `patientLiableAmount` decimal(18,4) NOT NULL DEFAULT 0,
+  `message` longtext NOT NULL DEFAULT ''
+);
+
+CREATE TABLE `pal_MSClaimResponseError` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `responseId` int NOT NULL DEFAULT 0,
+  `errorCode` longtext NOT NULL DEFAULT '',
+  `errorDescription` longtext NOT NULL DEFAULT ''
+);
+
+-- The claimable invoices of a patient: visible billings of a claim-activated plan not yet sent, one row per invoice.
+CREATE VIEW `pal_vAccountsClaimable` AS
+SELECT MIN(a.`recId`) AS `recId`, a.`surfaceItemId`, a.`invoiceNo`, MIN(a.`dateOfService`) AS `dateOfService`, '' AS `procedureCode`, SUM(a.`amount`) AS `amount`, '' AS `claimResponse`
+FROM `pal_Account` a WHERE a.`procedureType` = 'TI' AND a.`isVisible` = 1 AND a.`claimSend` = 1 AND a.`claimSent` = 0 AND a.`invoiceNo` > 0
+GROUP BY a.`surfaceItemId`, a.`invoiceNo`;
+
+-- Patients whose membership a medical aid has confirmed by answering one of their claims.
+CREATE VIEW `pal_vAccountsVerifiedMSV` AS
+SELECT DISTINCT l.`surfaceItemId` FROM `pal_MSClaimLog` l JOIN `pal_MSClaimResponse` r ON r.`claimLogId` = l.`recId` WHERE r.`respondingParty` = '02';
+
+-- Each claim or reversal of a patient with its latest answer ("Queued" until there is one).
+CREATE VIEW `pal_vAccountClaimHistory` AS
+SELECT l.`surfaceItemId`, l.`recId` AS `claimLogId`, l.`invoiceNo`, l.`claimType`, l.`dateSent`,
+  IFNULL((SELECT MIN(a.`dateOfService`) FROM `pal_Account` a WHERE a.`invoiceNo` = l.`invoiceNo` AND a.`procedureType` = 'TI'), '1900-01-01') AS `dateOfService`,
+  IFNULL((SELECT MIN(a.`icd1`) FROM `pal_Account` a WHERE a.`invoiceNo` = l.`invoiceNo` AND a.`procedureType` = 'TI'), '') AS `icd1`,
+  IFNULL(r.`resultDescription`, 'Queued') AS `claimResponse`, IFNULL(r.`resultCode`, '') AS `claimResultCode`,
+  IFNULL(r.`respondingParty`, '') AS `claimResponseParty`, IFNULL(r.`reversalAllowed`, 0) AS `reversalAllowed`
+FROM `pal_MSClaimLog` l LEFT JOIN `pal_MSClaimResponse` r ON r.`recId` = (SELECT MAX(x.`recId`) FROM `pal_MSClaimResponse` x WHERE x.`claimLogId` = l.`recId`);
+
+CREATE VIEW `pal_vAccountClaimHistoryLog` AS
+SELECT l.`recId` AS `claimLogId`, l.`invoiceNo`, l.`surfaceItemId`, l.`claimType`, l.`dateSent` FROM `pal_MSClaimLog` l;
+
+CREATE VIEW `pal_vAccountClaimResponseHeader` AS
+SELECT r.`recId`, r.`claimLogId`, r.`recId` AS `responseId`, r.`respondingParty`, r.`resultCode`, r.`resultDescription`, r.`dateReceived` FROM `pal_MSClaimResponse` r;
+
+CREATE VIEW `pal_vAccountClaimResponseDetail` AS
+SELECT d.`recId`, d.`responseId`, d.`procedureCode`, d.`treatmentClaimedAmount`, d.`authAmountToProvider`, d.`patientLiableAmount`, d.`message` FROM `pal_MSClaimResponseDetail` d;
+
+-- The errors of a response, keyed (recId) by the response.
+CREATE VIEW `pal_vAccountClaimResponseErrors` AS
+SELECT e.`responseId` AS `recId`, e.`errorCode`, e.`errorDescription` FROM `pal_MSClaimResponseError` e;
+
+-- The lines of an invoice with the latest answer to each.
+DELIMITER //
+CREATE PROCEDURE `sp_GetClaimResultDetails`(IN invoiceNo int)
+BEGIN
+  SELECT a.`recId`, a.`surfaceItemId`, a.`invoiceNo`, a.`dateOfService`, a.`procedureCode`, a.`amount`,
+    IFNULL((SELECT d.`message` FROM `pal_MSClaimResponseDetail` d WHERE d.`accountId` = a.`recId` ORDER BY d.`recId` DESC LIMIT 1), '') AS `claimResponse`
+  FROM `pal_Account` a WHERE a.`invoiceNo` = invoiceNo AND a.`procedureType` = 'TI' AND a.`isVisible` = 1 ORDER BY a.`sequence`;
+END //
+DELIMITER ;
+
 
 -- == sales ==
 

@@ -41,3 +41,53 @@ INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`
   (5, 33, 0, 1, 1);
 
 INSERT INTO `pal_MediaType` (`recId`, `mediaType`) VALUES (1, 'blog');
+
+-- == accounts ==
+
+-- The debtors' account enquiry is module 6 (pNums.Module.DEBTORS), on the canvas the calendar sends a patient's billing to.
+UPDATE `pal_Module` SET `control` = 'module/enquiry.ascx' WHERE `recId` = 6;
+INSERT INTO `pal_Canvas` (`name`, `display`, `sequence`, `isActive`) VALUES ('debtors', 'Debtors', 6, 1);
+INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`) VALUES
+  ((SELECT recId FROM pal_Canvas WHERE name='debtors'), 6, 0, 1, 1);
+
+-- The admin user may pass credit journals.
+INSERT INTO `pal_UserAccess` (`userId`, `allowCredit`) VALUES (1, 1);
+
+-- Medical billing: plans (0 = the scheme is liable), rates, places of service, procedures, modifiers (codeType 1)
+-- and a macro (codeType 3, "recId|qty|rate" entries), the practice, its doctors and assistants, schemes and diagnoses.
+INSERT INTO `pal_TariffPlan` (`code`, `liableIndicator`, `claimActivated`) VALUES ('DISC', 0, 1), ('PRIV', 1, 0);
+
+INSERT INTO `pal_PlaceOfService` (`indicator`, `rateType`, `description`) VALUES
+  ('11', 'OH', 'Consulting rooms'), ('21', 'IH', 'Inpatient hospital'), ('22', 'OH', 'Outpatient hospital');
+
+INSERT INTO `pal_MedicalProcedure` (`recId`, `code`, `description`, `codeType`, `nonSurgical`, `modifier`, `additionalDescription`, `additionalDescriptionOptions`, `icd1`, `macroProcedures`, `useMacroRate`) VALUES
+  (1, '0190', 'Consultation', 0, 1, 0, 0, '', 'Z00.0', '', 0),
+  (2, '0191', 'Follow-up consultation', 0, 1, 0, 0, '', 'Z00.0', '', 0),
+  (3, '1200', 'Excision of skin lesion', 0, 0, 0, 1, 'Face~Trunk~Limb', 'L98.9', '', 0),
+  (4, '1205', 'Repair of laceration', 0, 0, 0, 0, '', 'S01.8', '', 0),
+  (5, '1210', 'Drainage of abscess', 0, 0, 0, 0, '', 'L02.4', '', 0),
+  (6, '3602', 'Injection', 0, 1, 0, 0, '', '', '', 0),
+  (7, 'C2', 'Consumables', 0, 1, 0, 0, '', '', '', 0),
+  (8, '0005', 'Multiple procedures', 1, 0, 0, 0, '', '', '', 0),
+  (9, '0008', 'Specialist surgeon assistant', 1, 0, 33, 0, '', '', '', 0),
+  (10, '0009', 'Assistant', 1, 0, 20, 0, '', '', '', 0),
+  (11, '0011', 'Emergency time', 1, 0, 0, 0, '', '', '', 0),
+  (12, '0018', 'Body mass index over 35', 1, 0, 150, 0, '', '', '', 0),
+  (13, 'M01', 'Laceration pack', 3, 0, 0, 0, '', '', '4|1|650,7|2|45', 1);
+
+INSERT INTO `pal_TariffRate` (`planCode`, `procedureCode`, `rate`, `iHRate`, `oHRate`) VALUES
+  ('DISC', '0190', 400, 480, 400), ('DISC', '0191', 250, 300, 250), ('DISC', '1200', 900, 1100, 900), ('DISC', '1205', 700, 800, 700),
+  ('DISC', '1210', 600, 720, 600), ('DISC', '3602', 120, 150, 140), ('DISC', 'C2', 50, 60, 55),
+  ('PRIV', '0190', 450, 520, 450), ('PRIV', '0191', 300, 350, 300), ('PRIV', '1200', 950, 1150, 950), ('PRIV', '1205', 750, 850, 750),
+  ('PRIV', '1210', 650, 760, 650), ('PRIV', '3602', 130, 160, 150), ('PRIV', 'C2', 55, 65, 60);
+
+INSERT INTO `pal_MedicalPractice` (`recId`, `isAstPaymentExVat`) VALUES (1, 0);
+
+INSERT INTO `pal_MedicalDoctor` (`title`, `initials`, `surname`, `practiceId`, `registrationNo`, `assistantType`) VALUES
+  ('Dr', 'A', 'Naidoo', 1, 'MP0101', 0), ('Dr', 'B', 'Smith', 1, 'MP0202', 1), ('Dr', 'C', 'Botha', 1, 'MP0303', 2);
+
+INSERT INTO `pal_MedicalScheme` (`code`, `name`, `email`) VALUES ('DISC', 'Discovery Health', 'claims@scheme.example.com'), ('PRIV', 'Private', '');
+
+INSERT INTO `pal_MedicalICD10` (`icdCode`, `icdDescription`, `isExternal`, `isActive`) VALUES
+  ('Z00.0', 'General medical examination', 0, 1), ('J06.9', 'Acute upper respiratory infection', 0, 1),
+  ('L02.4', 'Abscess of limb', 0, 1), ('L98.9', 'Disorder of skin', 0, 1), ('S01.8', 'Open wound of head', 1, 1);

@@ -127,6 +127,7 @@ namespace framework_business.pNums
     public enum CodeType
     {
         Procedure = 0,
+        Modifier = 1,
         Macro = 3
     }
 

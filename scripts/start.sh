@@ -22,6 +22,10 @@ mysql --socket="$RUN/mysql/mysqld.sock" -uroot -e "CREATE DATABASE dbo; CREATE U
 mysql --socket="$RUN/mysql/mysqld.sock" -uroot dbo < "$ROOT/db/schema.sql"
 mysql --socket="$RUN/mysql/mysqld.sock" -uroot dbo < "$ROOT/db/seed.sql"
 
+# The claims switch stand-in (Web.config mediswitchUrl).
+setsid python3 "$ROOT/stubs/MediSwitch/switch.py" 127.0.0.1 9100 > "$LOG/mediswitch.log" 2>&1 < /dev/null &
+echo $! > "$RUN/mediswitch.pid"
+
 # The site: fastcgi-mono-server4 behind nginx.
 rm -rf "$ROOT/web/controls/surface/"*.ascx.cs
 find "$ROOT/web/controls/surface" -name '*.ascx' ! -name 'surface*.ascx' -delete 2>/dev/null || true

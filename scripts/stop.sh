@@ -7,6 +7,10 @@ if [ -f "$RUN/fastcgi.pid" ]; then
     kill -- -"$(cat "$RUN/fastcgi.pid")" >/dev/null 2>&1 || kill "$(cat "$RUN/fastcgi.pid")" >/dev/null 2>&1
     rm -f "$RUN/fastcgi.pid"
 fi
+if [ -f "$RUN/mediswitch.pid" ]; then
+    kill "$(cat "$RUN/mediswitch.pid")" >/dev/null 2>&1
+    rm -f "$RUN/mediswitch.pid"
+fi
 [ -S "$RUN/mysql/mysqld.sock" ] && mysqladmin --socket="$RUN/mysql/mysqld.sock" -uroot shutdown >/dev/null 2>&1
 for i in $(seq 30); do
     ss -ltn 2>/dev/null | grep -q '127.0.0.1:9000\|127.0.0.1:8080\|127.0.0.1:3306' || break

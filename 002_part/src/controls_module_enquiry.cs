@@ -432,8 +432,8 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
         }
 
         /// <summary>
-        /// When the surface links users, every item with the same userLink is listed, deleted ones
-        /// included. Otherwise only the current patient is listed.
+        /// When the surface links users and the patient is linked to one, every item with the same
+        /// userLink is listed, deleted ones included. Otherwise only the current patient is listed.
         /// </summary>
         private void SetMultiplePatientStatement(oAccount acc)
         {
@@ -444,7 +444,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                 {
                     foreach (oSurface objSurface in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", objAccount.surfaceId.ToString()))
                     {
-                        if (objSurface.linkUser)
+                        if (objSurface.linkUser && objAccount.userLink > 0)
                         {
                             foreach (oSurfaceItem objAccountMultiple in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "userLink", objAccount.userLink.ToString()))
                             {

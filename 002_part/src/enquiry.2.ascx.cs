@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using framework_business;
 using framework_library;
 
-public partial class controls_module_enquiry : System.Web.UI.UserControl, ICanvasBase, IControlBase
+public partial class controls_module_enquiry : ICanvasBase, IControlBase
 {
     /// <summary>
     /// Loads every line of the clicked invoice into the session as a fresh, unsaved billing draft

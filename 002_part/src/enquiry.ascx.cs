@@ -13,8 +13,6 @@ using System.Reflection;
 
 using Telerik.Web.UI;
 
-using AESCrypt;
-
 using System.Net.Mail;
 
 ///
@@ -274,9 +272,8 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                             copyAcc3.recId = 0;
                             copyAcc3.allocatedAssistReference = "";
                             copyAcc3.amount = allocAmt * (-1);
-                            // The sequence is bumped on copyAcc after its update has already been
-                            // saved, so copyAcc3 keeps the original sequence value from the clone.
-                            copyAcc.sequence = copyAcc.sequence + 1;
+                            // The leftover line sorts after the allocated one.
+                            copyAcc3.sequence = copyAcc3.sequence + 1;
                             copyAcc3.recId = xData.SaveTyped("recId", typeof(oAccount), copyAcc3);
                         }
                     }

@@ -85,6 +85,47 @@ public class oMSClaimResponse : oBase
     public string claimRefNo { get; set; }
     public string respondingParty { get; set; }
     public string msDeliveryTypeInd { get; set; }
+    public int claimLogId { get; set; }
+    public string resultCode { get; set; }
+    public string resultDescription { get; set; }
+    public bool reversalAllowed { get; set; }
+    public DateTime dateReceived { get; set; }
+}
+
+/// <summary>A claim or reversal of an invoice sent to the claims switch, with the request as sent.</summary>
+[Serializable]
+public class oMSClaimLog : oBase
+{
+    public int recId { get; set; }
+    public int surfaceItemId { get; set; }
+    public int invoiceNo { get; set; }
+    public string claimType { get; set; }
+    public string request { get; set; }
+    public DateTime dateSent { get; set; }
+}
+
+/// <summary>The answer to one line of a claim.</summary>
+[Serializable]
+public class oMSClaimResponseDetail : oBase
+{
+    public int recId { get; set; }
+    public int responseId { get; set; }
+    public int accountId { get; set; }
+    public string procedureCode { get; set; }
+    public decimal treatmentClaimedAmount { get; set; }
+    public decimal authAmountToProvider { get; set; }
+    public decimal patientLiableAmount { get; set; }
+    public string message { get; set; }
+}
+
+/// <summary>An error the switch found in a claim.</summary>
+[Serializable]
+public class oMSClaimResponseError : oBase
+{
+    public int recId { get; set; }
+    public int responseId { get; set; }
+    public string errorCode { get; set; }
+    public string errorDescription { get; set; }
 }
 
 /// <summary>A claimable billing line (view pal_vAccountsClaimable; also the rows of sp_GetClaimResultDetails).</summary>
@@ -95,6 +136,9 @@ public class ovAccountsClaimable : oBase
     public int surfaceItemId { get; set; }
     public int invoiceNo { get; set; }
     public DateTime dateOfService { get; set; }
+    public string procedureCode { get; set; }
+    public decimal amount { get; set; }
+    public string claimResponse { get; set; }
 }
 
 /// <summary>An account whose medical aid membership the switch verified (view pal_vAccountsVerifiedMSV).</summary>
@@ -111,6 +155,14 @@ public class ovAccountClaimHistory : oBase
     public int surfaceItemId { get; set; }
     public int claimLogId { get; set; }
     public int invoiceNo { get; set; }
+    public string claimType { get; set; }
+    public DateTime dateSent { get; set; }
+    public DateTime dateOfService { get; set; }
+    public string icd1 { get; set; }
+    public string claimResponse { get; set; }
+    public string claimResultCode { get; set; }
+    public string claimResponseParty { get; set; }
+    public bool reversalAllowed { get; set; }
 }
 
 /// <summary>The claim log rows of an invoice (view pal_vAccountClaimHistoryLog).</summary>
@@ -119,6 +171,8 @@ public class ovAccountClaimHistoryLog : oBase
 {
     public int claimLogId { get; set; }
     public int invoiceNo { get; set; }
+    public string claimType { get; set; }
+    public DateTime dateSent { get; set; }
 }
 
 /// <summary>A response header of a claim log (view pal_vAccountClaimResponseHeader).</summary>
@@ -128,6 +182,10 @@ public class ovAccountClaimResponseHeader : oBase
     public int recId { get; set; }
     public int claimLogId { get; set; }
     public int responseId { get; set; }
+    public string respondingParty { get; set; }
+    public string resultCode { get; set; }
+    public string resultDescription { get; set; }
+    public DateTime dateReceived { get; set; }
 }
 
 /// <summary>A response line (view pal_vAccountClaimResponseDetail).</summary>
@@ -136,6 +194,11 @@ public class ovAccountClaimResponseDetail : oBase
 {
     public int recId { get; set; }
     public int responseId { get; set; }
+    public string procedureCode { get; set; }
+    public decimal treatmentClaimedAmount { get; set; }
+    public decimal authAmountToProvider { get; set; }
+    public decimal patientLiableAmount { get; set; }
+    public string message { get; set; }
 }
 
 /// <summary>A response error (view pal_vAccountClaimResponseErrors).</summary>
@@ -143,4 +206,6 @@ public class ovAccountClaimResponseDetail : oBase
 public class ovAccountClaimResponseErrors : oBase
 {
     public int recId { get; set; }
+    public string errorCode { get; set; }
+    public string errorDescription { get; set; }
 }

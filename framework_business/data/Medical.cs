@@ -48,6 +48,7 @@ public class oPlaceOfService : oBase
     public int recId { get; set; }
     public string indicator { get; set; }
     public string rateType { get; set; }
+    public string description { get; set; }
 }
 
 [Serializable]
@@ -65,6 +66,8 @@ public class oMedicalDoctor : oBase
     public string initials { get; set; }
     public string surname { get; set; }
     public int practiceId { get; set; }
+    public string registrationNo { get; set; }
+    public int assistantType { get; set; }
 }
 
 [Serializable]
@@ -73,6 +76,7 @@ public class oMedicalScheme : oBase
     public int recId { get; set; }
     public string code { get; set; }
     public string name { get; set; }
+    public string email { get; set; }
 }
 
 [Serializable]
