@@ -72,9 +72,15 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
         return xData.GetTypedByCriteriaSpecific("recId", typeof(T), fields, values, orderBy, "pal_", false).Cast<T>();
     }
 
+    private static ArrayList AccountLines(oAccount acc)
+    {
+        return xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId,isVisible", acc.surfaceItemId + ",1", "dateOfService,sequence", "pal_", false);
+    }
+
+    /// <summary>The account's visible lines in date order.</summary>
     private void BindAccountData(oAccount acc)
     {
-        rptAccounts.DataSource = xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId,isVisible", acc.surfaceItemId + ",1", "dateOfService,sequence", "pal_", false);
+        rptAccounts.DataSource = AccountLines(acc);
         rptAccounts.DataBind();
         upAccounts.Update();
     }
@@ -83,7 +89,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
     protected void rptAccounts_DataBinding(object sender, EventArgs e)
     {
         if (rptAccounts.DataSource == null && Account != null)
-            rptAccounts.DataSource = xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId,isVisible", Account.surfaceItemId + ",1", "dateOfService,sequence", "pal_", false);
+            rptAccounts.DataSource = AccountLines(Account);
     }
 
     /// <summary>The draft lines of the new billing (Session["billingLines"]).</summary>
