@@ -141,10 +141,9 @@ public class Site
     {
         if (!target.Contains("$"))
         {
-            Match m = Regex.Matches(Html, @"__doPostBack\(&#39;([^&]*?)&#39;|__doPostBack\('([^']*?)'").Cast<Match>()
-                .FirstOrDefault(x => (x.Groups[1].Value + x.Groups[2].Value).EndsWith("$" + target));
-            Assert.True(m != null, "no postback " + target + " on " + Url);
-            target = m.Groups[1].Value + m.Groups[2].Value;
+            string found = Targets(target).FirstOrDefault();
+            Assert.True(found != null, "no postback " + target + " on " + Url);
+            target = found;
         }
         List<KeyValuePair<string, string>> form = Form().Where(p => p.Key != "__EVENTTARGET" && p.Key != "__EVENTARGUMENT").ToList();
         form.Add(Pair("__EVENTTARGET", target));
@@ -155,8 +154,9 @@ public class Site
     /// <summary>The __doPostBack targets on the page whose id ends with the suffix, in page order.</summary>
     public List<string> Targets(string suffix)
     {
-        return Regex.Matches(Html, @"__doPostBack\(&#39;([^&]*?)&#39;|__doPostBack\('([^']*?)'").Cast<Match>()
-            .Select(x => x.Groups[1].Value + x.Groups[2].Value).Where(t => t.EndsWith("$" + suffix)).Distinct().ToList();
+        // Links write __doPostBack('..'), AutoPostBack fields setTimeout('__doPostBack(\'..\')'), attributes encode the quote.
+        return Regex.Matches(Html, @"__doPostBack\((?:&#39;|\\?')([^'&\\]+)").Cast<Match>()
+            .Select(x => x.Groups[1].Value).Where(t => t.EndsWith("$" + suffix)).Distinct().ToList();
     }
 
     /// <summary>The text of the element whose id ends with the suffix, or null.</summary>
