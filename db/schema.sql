@@ -858,6 +858,7 @@ CREATE TABLE `pal_SalesItem` (
   `code` longtext NOT NULL DEFAULT '',
   `description` longtext NOT NULL DEFAULT '',
   `comments` longtext NOT NULL DEFAULT '',
+  `price` decimal(18,4) NOT NULL DEFAULT 0,
   `isDeleted` tinyint(1) NOT NULL DEFAULT 0
 );
 

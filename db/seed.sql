@@ -41,3 +41,19 @@ INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`
   (5, 33, 0, 1, 1);
 
 INSERT INTO `pal_MediaType` (`recId`, `mediaType`) VALUES (1, 'blog');
+
+-- == sales ==
+
+-- The sender of the sales documents and where their number series start.
+UPDATE `pal_Setup` SET `communicationEmail`='accounts@localhost', `sendingEmailName`='Accounts', `saleQTENextNum`=1, `saleINVNextNum`=1, `saleRCTNextNum`=1, `saleCRNNextNum`=1 WHERE `recId`=1;
+
+-- The sales screen is the Sales module; its objectName names the surface whose items are the sales contacts.
+UPDATE `pal_Module` SET `control`='module/sales.ascx', `objectName`='contacts' WHERE `recId`=11;
+
+INSERT INTO `pal_Canvas` (`name`, `display`, `sequence`, `isActive`) VALUES ('sales', 'Sales', 20, 1);
+
+INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`) VALUES
+  ((SELECT `recId` FROM `pal_Canvas` WHERE `name`='sales'), 11, 0, 1, 1);
+
+INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
+  (1, 'Sales Statement E-mail Template', '<p>Dear {name},</p><p>Please find your statement attached. The balance of your account is R {balance}.</p><p>Kind regards,<br/>{sendingEmailName}</p>');

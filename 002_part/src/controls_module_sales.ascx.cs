@@ -7,13 +7,11 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Configuration;
 using System.Reflection;
-using EBConventions;
 
 using framework_library;
 using framework_business;
 
 using Telerik.Web.UI;
-using Telerik.Web.UI.Widgets;
 
 public partial class controls_module_sales : ICanvasBase, IControlBase
 {

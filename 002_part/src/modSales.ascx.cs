@@ -9,7 +9,6 @@ using Telerik.Web.UI;
 
 using framework_business;
 using framework_library;
-using MiriTix.TemplateSales.libSales;
 
 public partial class controls_module_sales : ICanvasBase, IControlBase
 {
@@ -577,11 +576,11 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                                 else
                                     newAccCopy.invoiceNo = xData.GetInvoiceNoSales("CN");
 
-                                // This change to newAcc comes after newAcc was already updated
-                                // above, so it is not saved here.
-                                newAcc.sequence += 1;
+                                // The new row follows the original line: the next sequence, and not yet
+                                // e-mailed.
+                                newAccCopy.sequence += 1;
 
-                                newAcc.emailSent = false;
+                                newAccCopy.emailSent = false;
                                 newAccCopy.recId = xData.SaveTyped("recId", typeof(oSales), newAccCopy, "pal_");
 
                                 //new row here
@@ -590,10 +589,9 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                                 n.typeId = (int)pNums.NoteType.AccountTransaction;
                                 n.entityId = acc.surfaceItemId;
                                 n.title = newAcc.itemDescription;
-                                // This caption is built from the reduced amount on the original
-                                // line, not from the split remainder. It uses the receipt wording
-                                // even for a credit note.
-                                n.caption = "A payment was receipted to the value of R " + utils.returnFormattedDecimal((newAcc.amount * -1).ToString());
+                                // The caption names the split remainder held by the new row, in the
+                                // wording of its document type.
+                                n.caption = (newAccCopy.itemType == "CN" ? "A credit note was passed to the value of R " : "A payment was receipted to the value of R ") + utils.returnFormattedDecimal((newAccCopy.amount * -1).ToString());
 
                                 n.dateSaved = DateTime.Now;
                                 n.userIdSaved = ((oUser)Session["user"]).recId;

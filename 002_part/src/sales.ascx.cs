@@ -161,8 +161,8 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                     {
                         string tbId = tb.ID;
                         // The edit-form branch runs only when the sender's ID is
-                        // "txtEditLineUnitPrice".
-                        if (tbId == "txtEditLineUnitPrice")
+                        // "txtEditLineCode".
+                        if (tbId == "txtEditLineCode")
                         {
                             BindItemsEdit(tb.Text, "");
                             CalculateAmountEditLine(true);
@@ -736,9 +736,11 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
     }
     protected void lnkMoveUp_Click(object sender, EventArgs e)
     {
+        MoveTransactionLine(sender, -1);
     }
     protected void lnkMoveDown_Click(object sender, EventArgs e)
     {
+        MoveTransactionLine(sender, 1);
     }
 
     protected void ddStatementContacts_SelectedIndexChanged(object sender, EventArgs e)

@@ -33,6 +33,7 @@ public class oSales : oBase
     public DateTime updateDate { get; set; }
 }
 
+/// <summary>A stock item the sales lines are made of; price is its unit price excluding VAT.</summary>
 [Serializable]
 public class oSalesItem : oBase
 {
@@ -40,6 +41,7 @@ public class oSalesItem : oBase
     public string code { get; set; }
     public string description { get; set; }
     public string comments { get; set; }
+    public decimal price { get; set; }
     public bool isDeleted { get; set; }
 }
 
