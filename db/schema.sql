@@ -942,3 +942,37 @@ CREATE TABLE `pal_ReportField` (
   `aggregationType` int NOT NULL DEFAULT 0,
   `sequence` int NOT NULL DEFAULT 0
 );
+
+-- == job cards ==
+
+-- The job cards of a customer (and project, when one is given) with the names the grid shows and filters on.
+DELIMITER //
+CREATE PROCEDURE `sp_Tasks`(IN `CustomerCode` VARCHAR(100), IN `ProjectCode` VARCHAR(100))
+BEGIN
+    SELECT t.`recId`, t.`taskNumber`, t.`name`, t.`createdDate`, t.`dueDate`,
+        IFNULL(p.`name`, '') AS `Project`, IFNULL(ty.`taskType`, '') AS `Type`, IFNULL(s.`taskStatus`, '') AS `Status`,
+        IFNULL(pr.`taskPriority`, '') AS `Priority`, IFNULL(a.`name`, '') AS `Assignee`, IFNULL(i.`name`, '') AS `Initiator`
+    FROM `pal_Task` t
+    LEFT JOIN `pal_Project` p ON p.`projectCode` = t.`projectCode` AND p.`customerCode` = t.`customerCode`
+    LEFT JOIN `pal_TaskType` ty ON ty.`recId` = t.`taskTypeId`
+    LEFT JOIN `pal_TaskStatus` s ON s.`recId` = t.`taskStatusId`
+    LEFT JOIN `pal_TaskPriority` pr ON pr.`recId` = t.`taskPriorityId`
+    LEFT JOIN `pal_User` a ON a.`recId` = t.`assigneeUserId`
+    LEFT JOIN `pal_User` i ON i.`recId` = t.`initiatorUserId`
+    WHERE t.`customerCode` = `CustomerCode` AND (IFNULL(`ProjectCode`, '') IN ('', '0') OR t.`projectCode` = `ProjectCode`)
+    ORDER BY t.`recId` DESC;
+END //
+
+-- A job card's history, newest change first, with the names of who changed it and of its status and assignee then.
+CREATE PROCEDURE `sp_TaskActivityLog`(IN `taskId` INT)
+BEGIN
+    SELECT h.`recId`, h.`changeNum`, h.`changeType`, h.`changeDate`, h.`name`, h.`dueDate`,
+        IFNULL(u.`name`, '') AS `User`, IFNULL(s.`taskStatus`, '') AS `Status`, IFNULL(a.`name`, '') AS `Assignee`
+    FROM `pal_TaskHistory` h
+    LEFT JOIN `pal_User` u ON u.`recId` = h.`userId`
+    LEFT JOIN `pal_TaskStatus` s ON s.`recId` = h.`taskStatusId`
+    LEFT JOIN `pal_User` a ON a.`recId` = h.`assigneeUserId`
+    WHERE h.`taskId` = `taskId`
+    ORDER BY h.`changeNum` DESC, h.`recId` DESC;
+END //
+DELIMITER ;

@@ -103,7 +103,8 @@ namespace framework_business.pNums
         DataCaptureStaff = 3,
         Administrator = 4,
         ADMINISTRATOR = Administrator,
-        SUPERADMINISTRATOR = 5
+        // The job cards list a customer's users "above SUPERADMINISTRATOR", meaning all of them.
+        SUPERADMINISTRATOR = 0
     }
 
     public enum SurfaceGridEditType
@@ -188,7 +189,8 @@ namespace framework_business.pNums
         ONHOLD = 4,
         COMPLETE = 5,
         CANCELLED = 6,
-        ESCALATE = 7
+        // The service desk's status (8, as the job cards set it).
+        ESCALATE = 8
     }
 
     /// <summary>Template types: the templateTypeId of pal_Template (3 holds the campaign e-mail templates).</summary>

@@ -17,7 +17,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using static framework_business.handler;
-using static framework_business.pNums;
+using framework_business.pNums;
 using static framework_library.communication;
 using static framework_library.exception;
 using static framework_library.utils;
@@ -261,7 +261,6 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 if (item.taskCategoryId == 4)
                 {
                     ddFilterType.Items.Add(new ListItem(item.taskType, item.recId.ToString()));
-                    break;
                 }
             }
             ddFilterType.Items.Insert(0, new ListItem("All", "0"));
@@ -289,7 +288,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Users:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["profileId"], true, true, false, null);
+            HandleException("Users:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -422,8 +421,9 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         try
         {
             var iconPath = string.Empty;
+            // A URL has no associated icon (.NET returns none; Mono throws), so it keeps the default.
             if (fileLocation.Contains("http"))
-                iconPath = fileLocation;
+                return fileImage;
             else
                 iconPath = Server.MapPath("~" + fileLocation);
             var icon = System.Drawing.Icon.ExtractAssociatedIcon(iconPath);
@@ -725,6 +725,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             divfTaskNotes.InnerHtml = "";
             divfFiles.Visible = true;
             divfNotes.Visible = true;
+            lblvTaskCategory.Text = lblvTaskType.Text = lblvTaskProject.Text = lblvTaskUpdatedDate.Text = lblvTaskInitiator.Text = lblvTaskAssignee.Text = lblvTaskStatus.Text = lblvTaskPriority.Text = "";
             if (ddTaskCategory.Items.FindByValue(task.taskCategoryId.ToString()) != null)
                 lblvTaskCategory.Text = ddTaskCategory.Items.FindByValue(task.taskCategoryId.ToString()).Text;
             if (ddTaskType.Items.FindByValue(task.taskTypeId.ToString()) != null)
@@ -901,7 +902,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             switch (currPanel)
             {
                 case "Form":
-                    PopulateTaskForm(Task);
+                    PopulateTaskForm(Task ?? new oTask());
                     break;
                 case "View":
                     PopulateTaskView(Task);
@@ -1197,6 +1198,8 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             oTask task = null;
             oTaskHistory history = null;
             SaveFormValues(out task, out history, usr);
+            if (Response.IsRequestBeingRedirected)
+                return;
             if (Task == null || Task.recId <= 0)
             {
                 task.recId = xData.SaveTyped("recId", typeof(oTask), task, "pal_", true);
@@ -1458,7 +1461,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["attachment"], true);
+            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
     }
@@ -1528,12 +1531,12 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 note.isActive = true;
                 note.moduleId = (int)Final.REF_TASK_LOGS;
                 note.title = usr.name + " (" + fixDate(DateTime.Now) + ")";
-                if (lblvTaskCategory.Text == "Ideas")
+                if ((pnlTaskForm.Visible ? ddTaskCategory.SelectedItem.Text : lblvTaskCategory.Text) == "Ideas")
                     note.typeId = 9;
                 else
                     note.typeId = 3;
                 note.userIdSaved = usr.recId;
-                if (ddNoteCustom.SelectedItem != null)
+                if (divNoteCustom.Visible && ddNoteCustom.SelectedItem != null)
                     note.customValue = ddNoteCustom.SelectedItem.Text;
                 note.recId = xData.SaveTyped("recId", typeof(oNote), note, "pal_", true);
                 ViewState["newNote"] = note;
@@ -1586,7 +1589,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["attachment"], true);
+            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
     }
@@ -1620,12 +1623,12 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 note.isActive = true;
                 note.moduleId = (int)Final.REF_TASK_LOGS;
                 note.title = usr.name + " (" + fixDate(DateTime.Now) + ")";
-                if (lblvTaskCategory.Text == "Ideas")
+                if ((pnlTaskForm.Visible ? ddTaskCategory.SelectedItem.Text : lblvTaskCategory.Text) == "Ideas")
                     note.typeId = 9;
                 else
                     note.typeId = 3;
                 note.userIdSaved = usr.recId;
-                if (ddNoteCustom.SelectedItem != null)
+                if (divNoteCustom.Visible && ddNoteCustom.SelectedItem != null)
                     note.customValue = ddNoteCustom.SelectedItem.Text;
                 note.recId = xData.SaveTyped("recId", typeof(oNote), note, "pal_", true);
             }
@@ -1645,7 +1648,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["attachment"], true);
+            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
     }
