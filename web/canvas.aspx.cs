@@ -2,6 +2,7 @@ using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using framework_business;
+using framework_library;
 
 /// <summary>
 /// A canvas: the page for the route's canvas-title (or the canvas a route names) holding the module
@@ -29,6 +30,7 @@ public class canvas_page : Page
             return;
         }
         Title = canvas.display;
+        if (canvas.name != "overlay") Session["overlayCanvasId"] = canvas.recId;
         foreach (oCanvasMetaData md in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvasMetaData), "canvasId,isActive", canvas.recId + ",1", "sequence", "pal_", false))
         {
             foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", md.moduleId.ToString(), "", "pal_", false))
@@ -36,7 +38,22 @@ public class canvas_page : Page
                 Control control = LoadControl("~/controls/" + module.control);
                 control.ID = "module" + md.recId;
                 plcCanvas.Controls.Add(control);
+                if (control is controls_module_taskOverlay) HostOverlay((controls_module_taskOverlay)control);
             }
         }
+    }
+
+    /// <summary>
+    /// The task overlay pins tasks on a screenshot of the canvas shown last (or the one the job cards return to):
+    /// it gets that canvas and its screenshot "canvas{id}.png", taken afresh when the overlay opens.
+    /// </summary>
+    private void HostOverlay(controls_module_taskOverlay overlay)
+    {
+        if (!(Session["overlayCanvasId"] is int)) return;
+        overlay.CanvasId = (int)Session["overlayCanvasId"];
+        overlay.SnapshotName = "canvas" + overlay.CanvasId;
+        if (IsPostBack) return;
+        foreach (oCanvas c in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "recId", overlay.CanvasId.ToString(), "", "pal_", false))
+            utils.ConvertURLToImageFile(handler.ReturnConfigAppSetting("WebAddy") + "/pages/" + c.name, Server.MapPath("~/upload/tasks/" + overlay.SnapshotName + ".png"));
     }
 }
