@@ -136,6 +136,16 @@ public class Site
         return Post(form);
     }
 
+    /// <summary>Posts the form as a click on the image button whose name ends with the suffix, at (x, y) in the image.</summary>
+    public Site ClickAt(string suffix, int x, int y)
+    {
+        string name = Name(suffix);
+        List<KeyValuePair<string, string>> form = Form();
+        form.Add(Pair(name + ".x", x.ToString()));
+        form.Add(Pair(name + ".y", y.ToString()));
+        return Post(form);
+    }
+
     /// <summary>Posts back as __doPostBack(target, argument) does; target is the full id or its $suffix.</summary>
     public Site PostBack(string target, string argument = "")
     {
