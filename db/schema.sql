@@ -458,6 +458,17 @@ CREATE TABLE `pal_CalendarEventModule` (
   `entityMobileField` int NOT NULL DEFAULT 0
 );
 
+-- The calendars a user may see: those not restricted, and the restricted ones listing the user in pal_CalendarUser.
+DELIMITER //
+CREATE PROCEDURE `sp_CalendarAccess`(IN `userId` int)
+BEGIN
+  SELECT c.* FROM `pal_Calendar` c
+  WHERE c.`isAccessRestricted` = 0
+     OR EXISTS (SELECT 1 FROM `pal_CalendarUser` u WHERE u.`calendarId` = c.`recId` AND u.`userId` = `userId`)
+  ORDER BY c.`sequence`, c.`name`;
+END //
+DELIMITER ;
+
 -- == tasks ==
 
 CREATE TABLE `pal_Task` (

@@ -41,3 +41,17 @@ INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`
   (5, 33, 0, 1, 1);
 
 INSERT INTO `pal_MediaType` (`recId`, `mediaType`) VALUES (1, 'blog');
+
+-- == calendar ==
+
+-- 17 and 22 are the module ids the calendar files notes and events' attachments and notes under; the linked-module
+-- list of a calendar offers the modules marked isCalendar.
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `objectName`, `isSurfaceField`, `isActive`) VALUES
+  (17, 'Note', '', '', 0, 1),
+  (22, 'Calendar Event', '', '', 0, 1),
+  (40, 'Calendar', 'module/calendar.ascx', '', 1, 1);
+UPDATE `pal_Module` SET `isCalendar` = 1 WHERE `recId` IN (1, 8, 9);
+
+INSERT INTO `pal_Canvas` (`name`, `display`, `sequence`, `isActive`) VALUES ('calendar', 'Calendar', 10, 1);
+INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`) VALUES
+  ((SELECT `recId` FROM `pal_Canvas` WHERE `name` = 'calendar'), 40, 0, 1, 1);
