@@ -220,15 +220,16 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 // The range is widened by a day on each side and both bounds are strict, so an
                 // event starting exactly at a widened bound is left out. For example, a visible
                 // week of 3 to 9 March asks for events after 2 March 00:00 and ending before 10
-                // March 00:00.
-                query.Append($"AND ([start] > '{utils.fixDate(visibleCalendarStart.AddDays(-1).Date)}' ANd[end] < '{utils.fixDate(visibleCalendarEnd.AddDays(1).Date)}')  ");
+                // March 00:00. A recurring series that started before the range is loaded too, as
+                // its later occurrences may fall in the range.
+                query.Append($"AND (([start] > '{utils.fixDate(visibleCalendarStart.AddDays(-1).Date)}' ANd[end] < '{utils.fixDate(visibleCalendarEnd.AddDays(1).Date)}') OR ([recurrenceRule] <> '' AND [start] < '{utils.fixDate(visibleCalendarEnd.AddDays(1).Date)}'))  ");
             }
             if (eventStatuses != string.Empty) { query.Append("ANd statusID IN(" + eventStatuses + ") "); }
             if (locations != string.Empty) { query.Append("AND calendarRoomId IN(" + locations + ") "); }
             // User holds the filter text from the autocomplete field; single quotes are doubled so
-            // it stays a string literal, and the match is a substring test, so "12" also matches a
-            // list holding "112".
-            if (User != string.Empty) { query.Append("AND (Users LIKE '%" + User.Replace("'", "''") + "%') "); }
+            // it stays a string literal, and the match is on a whole id of the comma list, so "12"
+            // does not match a list holding "112".
+            if (User != string.Empty) { query.Append("AND (CONCAT(',', Users, ',') LIKE '%," + User.Replace("'", "''") + ",%') "); }
 
             DataTable calendarEvents = xData.GetCustomTypedTable(query.ToString(), false);
             // Zero parent IDs become null so the scheduler treats those rows as masters rather
@@ -238,7 +239,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             //Bind rooms to calendar resources
             if (locations != string.Empty)
             {
-                DataTable items = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oCalendarRoom), "recId", locations, "", "pal_", false);
+                DataTable items = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oCalendarRoom), "recId", "~()" + locations.Replace(",", "|"), "", "pal_", false);
                 radCalendar.ResourceTypes[0].DataSource = items;
                 radCalendar.GroupBy = "Date,Location";
             }
@@ -409,7 +410,8 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
     {
         try
         {
-            // Offers sequence values 0 to 19.
+            // Offers sequence values 0 to 19, replacing any earlier ones.
+            ddSequence.Items.Clear();
             for (int i = 0; i < 20; i++)
             { ddSequence.Items.Add(new ListItem(i.ToString(), i.ToString())); }
         }
@@ -664,7 +666,8 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
         catch (Exception ex)
         {
             exception.HandleException("Calendar:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
-            Response.Redirect("/error", false);
+            // Rethrown so the caller does not save a calendar the form could not fill.
+            throw;
         }
     }
 
@@ -806,6 +809,22 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             Response.Redirect("/error", false);
         }
         return success;
+    }
+
+    /// <summary>
+    /// Saves the access list kept in session as the calendar's pal_CalendarUser rows, replacing its earlier ones.
+    /// </summary>
+    /// <param name="_calendar">The calendar the list belongs to</param>
+    private void SaveCalendarUsers(oCalendar _calendar)
+    {
+        xData.DeleteTyped("calendarId", _calendar.recId.ToString(), typeof(oCalendarUser), "pal_", false);
+        if (!utils.verifySession("tempRestrictedAccessUsers")) { return; }
+        foreach (oCalendarUser calendarUser in (ArrayList)Session["tempRestrictedAccessUsers"])
+        {
+            calendarUser.recId = 0;
+            calendarUser.calendarId = _calendar.recId;
+            calendarUser.recId = xData.SaveTyped("recId", typeof(oCalendarUser), (object)calendarUser, "pal_", false);
+        }
     }
 
     /// <summary>
@@ -1088,6 +1107,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 {
                     Session["calendar"] = calendar;
                     SaveCalenderConfig(calendar);
+                    SaveCalendarUsers(calendar);
 
                     /*
                      * Re-load calendar list and bind first one to scheduler
@@ -1095,9 +1115,8 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                     BindCalendarList();
 
                     // The list is rebound before this, so the first calendar, not the edited one,
-                    // is shown.
-                    if (Request.Form[hfcalauto.UniqueID] != null) { User = Request.Form[hfcalauto.UniqueID]; }
-                    BindCalendar(int.Parse(ddCalendar.SelectedItem.Value), schedulerViewType: SchedulerViewType.MonthView);
+                    // is shown, with its own rooms, statuses and settings.
+                    ddCalendar_SelectedIndexChanged(sender, e);
 
                     lblCalendarResult.Visible = true;
                     lblCalendarResult.Text = "your changes were updated successfully.";
@@ -1107,7 +1126,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             {
                 // Names must be unique across all calendars, so creation stops when the name is
                 // already taken.
-                if (!xData.VerifyExists("recId", typeof(oCalendar), "name", txtCalendarName.Text, "", "pal_", false))
+                if (!xData.VerifyExists("recId", typeof(oCalendar), "name", txtCalendarName.Text.Trim(), "", "pal_", false))
                 {
                     SaveCalendarFormValues(ref calendar);
                     calendar.recId = xData.SaveTyped("recId", typeof(oCalendar), (object)calendar, "pal_", false);
@@ -1115,14 +1134,14 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                     {
                         Session["calendar"] = calendar;
                         SaveCalenderConfig(calendar);
+                        SaveCalendarUsers(calendar);
 
                         /*
                          * Re-load calendar list and bind first one to scheduler
                          */
                         BindCalendarList();
 
-                        if (Request.Form[hfcalauto.UniqueID] != null) { User = Request.Form[hfcalauto.UniqueID]; }
-                        BindCalendar(int.Parse(ddCalendar.SelectedItem.Value), schedulerViewType: SchedulerViewType.MonthView);
+                        ddCalendar_SelectedIndexChanged(sender, e);
 
                         lblCalendarResult.Visible = true;
                         lblCalendarResult.Text = "your calendar was created successfully.";
@@ -1390,8 +1409,8 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                     radCalendar.ReadOnly = true;
                 }
 
-                if (Request.Form[hfcalauto.UniqueID] != null) { User = Request.Form[hfcalauto.UniqueID]; }
-                BindCalendar(int.Parse(ddCalendar.SelectedItem.Value), schedulerViewType: SchedulerViewType.MonthView);
+                // The first calendar left is shown with its own rooms, statuses and settings.
+                ddCalendar_SelectedIndexChanged(sender, e);
             }
         }
         catch (Exception ex)
@@ -1703,6 +1722,13 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                     oCalEvent.userIdSaved = oMasterCalEvent.userIdSaved;
                     oCalEvent.userIdUpdated = oMasterCalEvent.userIdUpdated;
                     oCalEvent.users = oMasterCalEvent.users;
+                    oCalEvent.statusId = oMasterCalEvent.statusId;
+                    oCalEvent.isBilled = oMasterCalEvent.isBilled;
+                    oCalEvent.isNewContact = oMasterCalEvent.isNewContact;
+                    oCalEvent.newContactName = oMasterCalEvent.newContactName;
+                    oCalEvent.newContactSurname = oMasterCalEvent.newContactSurname;
+                    oCalEvent.newContactTel = oMasterCalEvent.newContactTel;
+                    oCalEvent.newContactEmail = oMasterCalEvent.newContactEmail;
                 }
                 else
                 {
@@ -1751,9 +1777,10 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
     {
         if (e.Mode == SchedulerFormMode.AdvancedInsert)
         {
-            // Users picked for a previous insert are dropped so a new form starts with an empty
-            // list.
-            utils.disposeSession("tempInsertUsers");
+            // Users and values picked for a previous insert are dropped so a new form starts with
+            // an empty list.
+            utils.disposeSession("tempUsers");
+            utils.disposeSession("eventPersist");
         }
     }
 
@@ -1772,7 +1799,9 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             BindCalendar(calendarId, schedulerViewType: SchedulerViewType.MonthView);
 
             // Saving is done by the insert form itself; the scheduler's own insert is cancelled
-            // and the view is rebound from the database.
+            // and the view is rebound from the database. The form's save flag is meant for the
+            // update only, so it is cleared here for the next drag or resize.
+            utils.disposeSession("eventUpdated");
             e.Cancel = true;
             pnlFilters.Visible = true; upFilters.Update();
             radCalendar.Rebind();
@@ -1844,6 +1873,8 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             int eventId = int.Parse(((object)e.Appointment.ID).ToString());
 
             xData.DeleteTyped("recId", eventId.ToString(), typeof(oCalendarEvent), "pal_", false);
+            // The series' edited occurrences (its exception rows) are deleted with it.
+            xData.DeleteTyped("recurrenceParentId", eventId.ToString(), typeof(oCalendarEvent), "pal_", false);
 
             if (Request.Form[hfcalauto.UniqueID] != null) { User = Request.Form[hfcalauto.UniqueID]; }
             BindCalendar(calendarId, schedulerViewType: SchedulerViewType.MonthView);
@@ -2050,8 +2081,9 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
     /// <param name="e">The event loggin parameters</param>
     protected void radCalendar_TimeSlotContextMenuItemClicking(object sender, TimeSlotContextMenuItemClickingEventArgs e)
     {
+        // Appointments are grouped by their room, the scheduler's one resource type.
         if (e.MenuItem.Value == "EnableGrouping")
-            radCalendar.GroupBy = "Calendar";
+            radCalendar.GroupBy = "Location";
         else if (e.MenuItem.Value == "DisableGrouping")
             radCalendar.GroupBy = "";
     }

@@ -443,8 +443,9 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
 
                 if (this.eventRecurrence == null || this.eventRecurrence.RecurrenceRule == null)
                 {
-                    //JUST DELETE ALL CHILD REOCCURANCE EVENTS
+                    //JUST DELETE ALL CHILD REOCCURANCE EVENTS, AND THE RULE
                     DeleteRecurrenceExceptions(_event);
+                    _event.recurrenceRule = "";
                 }
                 else
                 {
@@ -506,11 +507,12 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             exception.HandleException("CalendarEvent:",
                 System.Reflection.MethodBase.GetCurrentMethod().Name, ex,
                 Session["user"], true);
-            Response.Redirect("/error", false);
+            // Rethrown so the caller does not save an event the form could not fill.
+            throw;
         }
     }
 
-    private void SaveRecurrenceException(oCalendarEvent _event)
+    private void SaveRecurrenceException(oCalendarEvent _event, DateTime occurrenceStart)
     {
         try
         {
@@ -528,7 +530,8 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                 existingRecurrence.Range.EventDuration = (_parent.end - _parent.start);
 
 
-                var instance = DateTime.SpecifyKind(_event.start.Date + _parent.start.TimeOfDay, DateTimeKind.Utc);
+                // The occurrence left out is the one edited, on its own date, wherever the edit moved it.
+                var instance = DateTime.SpecifyKind(occurrenceStart.Date + _parent.start.TimeOfDay, DateTimeKind.Utc);
 
                 existingRecurrence.Exceptions.Add(instance);
                 _parent.recurrenceRule = existingRecurrence.ToString();
@@ -672,6 +675,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             else
             {
                 _calendarEvent = this.Event;
+                DateTime occurrenceStart = _calendarEvent.start;
                 SaveFormValues(ref _calendarEvent);
                 if (_calendarEvent.end < _calendarEvent.start)
                 {
@@ -694,7 +698,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
 
                 if (_calendarEvent.recurrenceParentId > 0)
                 {
-                    this.SaveRecurrenceException(_calendarEvent);
+                    this.SaveRecurrenceException(_calendarEvent, occurrenceStart);
                 }
 
             }
@@ -1282,7 +1286,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
         {
             exception.HandleException("Attachments:",
                System.Reflection.MethodBase.GetCurrentMethod().Name, ex,
-               Session["attachment"], true);
+               Session["user"], true);
 
             Response.Redirect("/error", false);
         }
@@ -1400,7 +1404,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
         {
             exception.HandleException("Attachments:",
                System.Reflection.MethodBase.GetCurrentMethod().Name, ex,
-               Session["attachment"], true);
+               Session["user"], true);
 
             Response.Redirect("/error", false);
         }
@@ -1446,11 +1450,8 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                 if (this.chkBillingNote.Checked)
                 {//BILLING NOTE ENTRY
                     _anote.moduleId = 22;
-                    if (bUsers.Length > 0)
-                    {
-                        if (bUsers[0] != "")
-                            _anote.entityId = int.Parse(bUsers[0]);
-                    }
+                    if (bUsers.Length > 0 && bUsers[0] != "")
+                        _anote.entityId = int.Parse(bUsers[0]);
                     else
                         _anote.entityId = EntityId;
                     _anote.typeId = 10;
@@ -1479,7 +1480,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
         {
             exception.HandleException("Attachments:",
                System.Reflection.MethodBase.GetCurrentMethod().Name, ex,
-               Session["attachment"], true);
+               Session["user"], true);
 
             Response.Redirect("/error", false);
         }

@@ -50,7 +50,7 @@ public partial class controls_module_calendarEventToolTip : UserControl {
                 calStatus = HttpUtility.HtmlEncode(cs.status);
                 // The status icon is markup built here; the icon class is attribute-encoded
                 // because it lands inside the class attribute.
-                calStatusIcon = "<i id=\"tipIcon\"  class=\"fa "+HttpUtility.HtmlAttributeEncode(cs.icon)+" big - icon\"></i>";
+                calStatusIcon = "<i id=\"tipIcon\"  class=\"fa "+HttpUtility.HtmlAttributeEncode(cs.icon)+" big-icon\"></i>";
                 break;
             }
 
