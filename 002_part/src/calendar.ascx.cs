@@ -220,16 +220,15 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 // The range is widened by a day on each side and both bounds are strict, so an
                 // event starting exactly at a widened bound is left out. For example, a visible
                 // week of 3 to 9 March asks for events after 2 March 00:00 and ending before 10
-                // March 00:00. A recurring series that started before the range is loaded too, as
-                // its later occurrences may fall in the range.
-                query.Append($"AND (([start] > '{utils.fixDate(visibleCalendarStart.AddDays(-1).Date)}' ANd[end] < '{utils.fixDate(visibleCalendarEnd.AddDays(1).Date)}') OR ([recurrenceRule] <> '' AND [start] < '{utils.fixDate(visibleCalendarEnd.AddDays(1).Date)}'))  ");
+                // March 00:00.
+                query.Append($"AND ([start] > '{utils.fixDate(visibleCalendarStart.AddDays(-1).Date)}' ANd[end] < '{utils.fixDate(visibleCalendarEnd.AddDays(1).Date)}')  ");
             }
             if (eventStatuses != string.Empty) { query.Append("ANd statusID IN(" + eventStatuses + ") "); }
             if (locations != string.Empty) { query.Append("AND calendarRoomId IN(" + locations + ") "); }
             // User holds the filter text from the autocomplete field; single quotes are doubled so
-            // it stays a string literal, and the match is on a whole id of the comma list, so "12"
-            // does not match a list holding "112".
-            if (User != string.Empty) { query.Append("AND (CONCAT(',', Users, ',') LIKE '%," + User.Replace("'", "''") + ",%') "); }
+            // it stays a string literal, and the match is a substring test, so "12" also matches a
+            // list holding "112".
+            if (User != string.Empty) { query.Append("AND (Users LIKE '%" + User.Replace("'", "''") + "%') "); }
 
             DataTable calendarEvents = xData.GetCustomTypedTable(query.ToString(), false);
             // Zero parent IDs become null so the scheduler treats those rows as masters rather
