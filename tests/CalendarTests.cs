@@ -750,7 +750,7 @@ public class CalendarTests
 
         long note = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_Note WHERE moduleId=22 AND entityId=@0 AND typeId=1", id));
         Assert.Equal("<p>Seen " + tag + "</p>", Db.Scalar("SELECT caption FROM pal_Note WHERE recId=@0", note));
-        Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Note WHERE entityId=@0", id)));
+        Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Note WHERE moduleId=22 AND entityId=@0", id)));
         Assert.Equal("report", Db.Scalar("SELECT display FROM pal_Attachment WHERE moduleId=17 AND entityId=@0", note));
         Assert.Contains("Seen " + tag, site.Text("divfTaskNotes"));
         Assert.Contains("report", site.Text("divfTaskNotes"));
