@@ -367,6 +367,72 @@ CREATE TABLE `pal_SurfaceAction` (
   `isActive` tinyint(1) NOT NULL DEFAULT 0
 );
 
+-- The rows of a surface's query table (qt_<surface name>, kept by the site) matching a condition; none while it has no table.
+DELIMITER //
+CREATE PROCEDURE `sp_SurfaceQueryRows`(IN queryTable varchar(200), IN condition_ text, IN orderBy varchar(100), IN rowLimit int)
+BEGIN
+  IF EXISTS (SELECT 1 FROM information_schema.tables WHERE table_schema = DATABASE() AND table_name = queryTable) THEN
+    SET @surfaceSql = CONCAT('SELECT * FROM `', REPLACE(queryTable, '`', ''), '` WHERE isActive = 1 AND ', condition_, ' ORDER BY ', orderBy,
+      IF(IFNULL(rowLimit, 0) > 0, CONCAT(' LIMIT ', rowLimit), ''));
+    PREPARE surfaceStatement FROM @surfaceSql;
+    EXECUTE surfaceStatement;
+    DEALLOCATE PREPARE surfaceStatement;
+  ELSE
+    SELECT 0 AS itemId FROM DUAL WHERE 1 = 0;
+  END IF;
+END //
+
+-- A parent item's child rows in a child surface, at most RowLimit (0 or none: all).
+CREATE PROCEDURE `sp_GetChildSurfaceData`(IN SurfaceID int, IN ParentSurfaceItemId int, IN RowLimit int)
+BEGIN
+  CALL sp_SurfaceQueryRows((SELECT CONCAT('qt_', `name`) FROM `pal_Surface` WHERE `recId` = SurfaceID), CONCAT('ParentSurfaceItemId = ', IFNULL(ParentSurfaceItemId, 0)), 'itemId', RowLimit);
+END //
+
+-- A summary grid: the latest child rows first.
+CREATE PROCEDURE `sp_GetChildSurfaceDataSummarized`(IN SurfaceID int, IN ParentSurfaceItemId int, IN RowLimit int)
+BEGIN
+  CALL sp_SurfaceQueryRows((SELECT CONCAT('qt_', `name`) FROM `pal_Surface` WHERE `recId` = SurfaceID), CONCAT('ParentSurfaceItemId = ', IFNULL(ParentSurfaceItemId, 0)), 'itemId DESC', RowLimit);
+END //
+
+-- A user's next item code: the user's initials and the number of items they created plus one ('-1' for no user).
+CREATE PROCEDURE `sp_GetNextSurfaceItemCodeByUserId`(IN userId int)
+BEGIN
+  SELECT IFNULL((SELECT CONCAT(UPPER(LEFT(u.`name`, 1)), UPPER(LEFT(u.`surname`, 1)), LPAD((SELECT COUNT(*) FROM `pal_SurfaceItem` i WHERE i.`createdBy` = u.`recId`) + 1, 4, '0'))
+    FROM `pal_User` u WHERE u.`recId` = userId), '-1') AS `code`;
+END //
+
+-- PROP-1: the properties and the tenants a picklist offers (the rows of the named surface).
+CREATE PROCEDURE `sproc_PROP1_GetProperties`(IN surfaceName varchar(200))
+BEGIN
+  CALL sp_SurfaceQueryRows(CONCAT('qt_', surfaceName), '1 = 1', 'itemId', 0);
+END //
+
+CREATE PROCEDURE `sproc_PROP1_GetTenants`(IN surfaceName varchar(200))
+BEGIN
+  CALL sp_SurfaceQueryRows(CONCAT('qt_', surfaceName), '1 = 1', 'itemId', 0);
+END //
+
+-- STUD-1: a profile's devices and mentorships (the rows of those surfaces under the profile; option 1 mentor, 2 mentee, both kept there).
+CREATE PROCEDURE `sp_STUD1_GetDeviceManagerChildData`(IN itemId int)
+BEGIN
+  CALL sp_SurfaceQueryRows((SELECT CONCAT('qt_', `name`) FROM `pal_Surface` WHERE `name` LIKE '%DeviceManagement' ORDER BY `recId` LIMIT 1), CONCAT('ParentSurfaceItemId = ', IFNULL(itemId, 0)), 'itemId', 0);
+END //
+
+CREATE PROCEDURE `sp_STUD1_GetMentorshipChildSurfaceData`(IN ProfilesItemId int, IN `option` varchar(10))
+BEGIN
+  CALL sp_SurfaceQueryRows((SELECT CONCAT('qt_', `name`) FROM `pal_Surface` WHERE `name` LIKE 'Mentorship%' ORDER BY `recId` LIMIT 1), CONCAT('ParentSurfaceItemId = ', IFNULL(ProfilesItemId, 0)), 'itemId', 0);
+END //
+
+-- STUD-1: an item's share (per cent) of the monthly income over the live items of its surface.
+CREATE PROCEDURE `sp_STUD1_CalculatePortionOfTotalMonthlyIncome`(IN surfaceId int, IN surfaceItemId int)
+BEGIN
+  SELECT IFNULL(100 * SUM(CASE WHEN d.`surfaceItemId` = surfaceItemId THEN d.`surfaceFieldValueDecimal` ELSE 0 END) / NULLIF(SUM(d.`surfaceFieldValueDecimal`), 0), 0) AS `portion`
+  FROM `pal_SurfaceFieldData` d JOIN `pal_SurfaceItem` i ON i.`recId` = d.`surfaceItemId` AND i.`isDeleted` = 0
+  JOIN `pal_SurfaceField` f ON f.`recId` = d.`surfaceFieldID` AND f.`surfaceFieldDisplay` LIKE 'Monthly Income%'
+  WHERE d.`surfaceId` = surfaceId;
+END //
+DELIMITER ;
+
 -- == calendar ==
 
 CREATE TABLE `pal_Calendar` (

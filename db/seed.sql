@@ -41,3 +41,26 @@ INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`
   (5, 33, 0, 1, 1);
 
 INSERT INTO `pal_MediaType` (`recId`, `mediaType`) VALUES (1, 'blog');
+
+-- == surface engine ==
+
+UPDATE `pal_Module` SET `control` = 'surface/surface.ascx' WHERE `recId` = 1;
+UPDATE `pal_Module` SET `control` = 'surface/surface_template.txt' WHERE `recId` = 2;
+
+INSERT INTO `pal_SurfaceFieldType` (`recId`, `surfaceFieldType`, `isActive`) VALUES
+  (1, 'Tab', 1), (2, 'Group', 1), (3, 'Text', 1), (4, 'Integer', 1), (5, 'Decimal', 1), (6, 'Picklist', 1), (7, 'Date', 1), (8, 'Time', 1),
+  (9, 'Radio Button', 1), (10, 'Calendar', 1), (11, 'Computed', 1), (12, 'Image', 1), (13, 'Money', 1), (14, 'Money No Decimal', 1),
+  (15, 'Password', 1), (16, 'Multi Select', 1), (17, 'Checkbox List', 1), (18, 'Content', 1), (19, 'Auto Complete', 1), (20, 'Picture', 1),
+  (21, 'Sketch', 1), (22, 'Diagram', 1), (23, 'Email Address', 1), (24, 'Composite', 1), (25, 'Surface', 1), (26, 'Image Map', 1),
+  (27, 'Control Linker', 1), (28, 'Grid', 1), (29, 'Label', 1), (30, 'Checkbox', 1), (31, 'Hyperlink', 1), (32, 'Limited Text', 1), (33, 'Address', 1);
+
+INSERT INTO `pal_SurfaceDateType` (`recId`, `surfaceDateType`, `isActive`) VALUES (1, 'Date', 1), (2, 'Month Year', 1), (3, 'Year', 1);
+
+INSERT INTO `pal_SurfaceFieldValidationType` (`recId`, `validationType`, `isActive`) VALUES (1, 'Mobile Number', 1);
+
+INSERT INTO `pal_SurfaceActionType` (`recId`, `actionType`, `isActive`) VALUES
+  (1, 'Text', 1), (2, 'Static Label', 1), (3, 'Value', 1), (4, 'Calc Aggregation', 1), (5, 'Calc Field Aggregation', 1), (6, 'Styling Text Colour', 1), (7, 'Summary Field', 1);
+
+INSERT INTO `pal_SurfaceAction` (`action`, `actionType`, `isActive`) VALUES
+  ('Copy', 1, 1), ('Visible', 1, 1), ('Divide', 1, 1), ('Lookup', 1, 1), ('VAT', 1, 1), ('Age', 1, 1), ('Gender', 1, 1), ('Ranking', 1, 1),
+  ('Surface Save', 3, 1), ('Sum', 4, 1), ('Average', 5, 1), ('Distinction Count', 5, 1), ('Text Colour', 6, 1);

@@ -290,9 +290,14 @@ namespace framework_business
             using (MySqlCommand cmd = new MySqlCommand(procName, connection))
             {
                 cmd.CommandType = CommandType.StoredProcedure;
+                // T-SQL parameters may have defaults, MariaDB's have none: a parameter the caller leaves out goes in as NULL.
+                MySqlCommandBuilder.DeriveParameters(cmd);
+                foreach (MySqlParameter p in cmd.Parameters)
+                    p.Value = DBNull.Value;
                 if (parameters != null)
                     foreach (oDynamicParam p in parameters)
-                        cmd.Parameters.AddWithValue("@" + p.paramDisplayName, ToDbValue(p.paramObject));
+                        if (cmd.Parameters.Contains("@" + p.paramDisplayName)) cmd.Parameters["@" + p.paramDisplayName].Value = ToDbValue(p.paramObject);
+                        else cmd.Parameters.AddWithValue("@" + p.paramDisplayName, ToDbValue(p.paramObject));
                 return Fill(cmd);
             }
         }

@@ -34,6 +34,9 @@ public class canvas_page : Page
             foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", md.moduleId.ToString(), "", "pal_", false))
             {
                 Control control = LoadControl("~/controls/" + module.control);
+                // A surface app on the canvas: the metadata row's entityId names the surface the engine shows.
+                if (control is ISurfaceBase && md.moduleId == (int)pNums.Module.SURFACES)
+                    foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", md.entityId.ToString(), "", "pal_", false)) ((ISurfaceBase)control).SurfaceApp = surface;
                 control.ID = "module" + md.recId;
                 plcCanvas.Controls.Add(control);
             }

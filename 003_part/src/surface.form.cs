@@ -374,7 +374,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                             if ( int.TryParse( eActionValue, out actionSource ) )
                             {
                                 var aggVal = xData.GetSurfaceAggregationSum( actionSource, eActionSource, _surfaceItem.recId );
-                                ctrl.Text = Math.Floor( aggVal ).ToString();
+                                ctrl.Text = Math.Truncate( aggVal ).ToString();
                             }
                         }
                         else

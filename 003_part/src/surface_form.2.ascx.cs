@@ -436,7 +436,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                 parcel.ChildParentSurfaceItemId = base.ParentSurfaceItemId;
                                 parcel.IsChildSurface = true;
                                 parcel.IsSubChildSurface = true;
-                                parcel.IsClone = false;
+                                parcel.IsClone = isClone;
                             }
                             else
                             {
@@ -446,7 +446,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                 parcel.ChildParentSurfaceItemId = 0;
                                 parcel.IsChildSurface = true;
                                 parcel.IsSubChildSurface = false;
-                                parcel.IsClone = false;
+                                parcel.IsClone = isClone;
                             }
 
                             // set the parcel and appname into session

@@ -11,7 +11,6 @@ using System.Reflection;
 using System.Dynamic;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp;
-using braralia.businessObjects;
 using framework_business;
 using framework_library;
 using System.Net.Mail;

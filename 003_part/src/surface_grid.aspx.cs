@@ -34,11 +34,9 @@ public partial class controls_surface_surface_grid : framework_business.ISurface
             {
                 case "ApplicantInformation_ApplicantInformation_SBFCandidateReport":
                     string sbfProfileHtml = xSurfaceCustomMethod.GenerateSBFProfileReport(this.SurfaceApp.recId, Convert.ToInt32(btnArgs));
-                    // The hh format is a 12-hour clock with no AM/PM, and there are no seconds. A
-                    // report made at 09:05 and one made at 21:05 on the same day for argument 42
-                    // both get the name SBF_42_yyyy-MM-dd-09-05.pdf, and the second overwrites the
-                    // first in the upload folder.
-                    string sbfProfileName = "SBF_" + btnArgs + "_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".pdf";
+                    // A 24-hour clock with seconds, so reports made at 09:05 and 21:05 (or twice in one
+                    // minute) get names of their own and none overwrites another.
+                    string sbfProfileName = "SBF_" + btnArgs + "_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".pdf";
                     string sbfProfilePath = HttpContext.Current.Server.MapPath("~/upload/documents/");
                     // Makes sure the target folder is there before the converter writes into it.
                     utils.validateFolder(sbfProfilePath);

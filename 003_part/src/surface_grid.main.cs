@@ -1,0 +1,59 @@
+using System;
+using System.Reflection;
+using System.Web.UI.WebControls;
+using framework_business;
+using framework_library;
+
+/// <summary>The surface grid: binds its first page on load, pages and page sizes.</summary>
+public partial class controls_surface_surface_grid
+{
+    protected override void OnLoad(EventArgs e)
+    {
+        base.OnLoad(e);
+        try
+        {
+            if (!IsPostBack && SurfaceApp != null)
+                BindSurfaceGrid(0, 0);
+        }
+        catch (Exception ex)
+        {
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+
+    public override void ReloadControl(oSurfaceItem surfaceItem, bool isNew, bool isClone, bool readOnly)
+    {
+        int page;
+        int.TryParse(txbPageNumber.Value, out page);
+        BindSurfaceGrid(page, 0);
+    }
+
+    protected void lnkSurfacePage_Click(object sender, EventArgs e)
+    {
+        try
+        {
+            int page;
+            int.TryParse(txbPageNumber.Value, out page);
+            BindSurfaceGrid(page + int.Parse(((LinkButton)sender).CommandArgument), 0);
+        }
+        catch (Exception ex)
+        {
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+
+    protected void ddSurfaceEntries_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        try
+        {
+            BindSurfaceGrid(0, 0);
+        }
+        catch (Exception ex)
+        {
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+}
