@@ -36,6 +36,7 @@ namespace framework_business
         private DataTable mainFieldTable;
         private oSurfaceGridOptions mainGridOptions;
         private DataTable suburbTable;
+        private bool findingInLoaded;
 
         /// <summary>The controls the canvas host loaded for its surface.</summary>
         protected ISurfaceBase formControl, gridControl, viewControl;
@@ -102,6 +103,26 @@ namespace framework_business
         public HttpApplication ApplicationInstance
         {
             get { return Context.ApplicationInstance; }
+        }
+
+        /// <summary>The canvas host finds the controls of the form and the view it loaded as its own (its panels hold them).</summary>
+        protected override Control FindControl(string id, int pathOffset)
+        {
+            Control control = base.FindControl(id, pathOffset);
+            if (control != null || findingInLoaded)
+                return control;
+            // Mono's search of a loaded control comes back up to its naming container, the host: searched once.
+            findingInLoaded = true;
+            try
+            {
+                if (formControl != null) control = formControl.FindControl(id);
+                if (control == null && viewControl != null) control = viewControl.FindControl(id);
+            }
+            finally
+            {
+                findingInLoaded = false;
+            }
+            return control;
         }
 
         /// <summary>The nearest surface control holding this one.</summary>
@@ -833,6 +854,7 @@ namespace framework_business
         protected void SetTabsVisibleNoWizard(ArrayList tabs, bool view)
         {
             SetTabsVisible(tabs, view);
+            MaintainActiveTab(tabs, view);
         }
 
         /// <summary>Marks the active tab (ActiveTabPanel, by name or client id; else the first).</summary>

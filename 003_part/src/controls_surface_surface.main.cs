@@ -98,8 +98,12 @@ public partial class controls_surface_surface
             }
             else if (gridControl == null)
             {
-                formControl.ReloadControl(parcel.SurfaceAppItem, parcel.SurfaceAppItem.recId == 0, parcel.IsClone, false);
+                // Back from a child's form, the parent's form opens on the tab holding that child's grid.
                 TogglePanels("pnlSurfaceForm");
+                foreach (oSurface child in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", Convert.ToString(Session["childAppName"]), "", "pal_", false))
+                    SetActiveTabForChild(child.recId);
+                formControl.ActiveTabPanel = ActiveTabPanel;
+                formControl.ReloadControl(parcel.SurfaceAppItem, parcel.SurfaceAppItem.recId == 0, parcel.IsClone, false);
             }
             else
             {

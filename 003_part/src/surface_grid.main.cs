@@ -4,7 +4,7 @@ using System.Web.UI.WebControls;
 using framework_business;
 using framework_library;
 
-/// <summary>The surface grid: binds its first page on load, pages and page sizes.</summary>
+/// <summary>The surface grid (&lt;name&gt;.ascx): binds its first page on load, pages and page sizes.</summary>
 public partial class controls_surface_surface_grid
 {
     protected override void OnLoad(EventArgs e)
@@ -12,7 +12,8 @@ public partial class controls_surface_surface_grid
         base.OnLoad(e);
         try
         {
-            if (!IsPostBack && SurfaceApp != null)
+            // On the canvas the grid binds once; standing alone (the designer's preview) on every load.
+            if (SurfaceApp != null && (!IsPostBack || Host == null))
                 BindSurfaceGrid(0, 0);
         }
         catch (Exception ex)
