@@ -111,7 +111,7 @@ namespace framework_business
             Control control = base.FindControl(id, pathOffset);
             if (control != null || findingInLoaded)
                 return control;
-            // Mono's search of a loaded control comes back up to its naming container, the host: searched once.
+            // Under Mono a loaded control's own search can come back up to the host, so the host looks into them once.
             findingInLoaded = true;
             try
             {
@@ -329,7 +329,7 @@ namespace framework_business
             {
                 if (!field.isActive || !xData.IsSurfaceValueField(field.surfaceFieldTypeId))
                     continue;
-                oSurfaceFieldData d = DataRow(stored, field, item);
+                oSurfaceFieldData d = ValueRow(stored, field, item);
                 if (field.surfaceFieldName == "ParentSurfaceItemId")
                 {
                     if (IsChildSurface && ParentSurfaceItemId > 0) d.surfaceFieldValueNum = ParentSurfaceItemId;
@@ -376,7 +376,7 @@ namespace framework_business
         }
 
         /// <summary>The item's stored value row of a field, or a new one.</summary>
-        private static oSurfaceFieldData DataRow(List<oSurfaceFieldData> stored, oSurfaceField field, oSurfaceItem item)
+        private static oSurfaceFieldData ValueRow(List<oSurfaceFieldData> stored, oSurfaceField field, oSurfaceItem item)
         {
             oSurfaceFieldData d = stored.LastOrDefault(x => x.surfaceFieldID == field.recId) ?? new oSurfaceFieldData();
             d.surfaceId = item.surfaceId;
@@ -529,7 +529,7 @@ namespace framework_business
                 if (editor == null) continue;
                 editor.Visible = edit;
                 if (value != null) value.Visible = !edit;
-                if (edit) SetFieldValue(editor, field, DataRow(stored, field, surfaceItem));
+                if (edit) SetFieldValue(editor, field, ValueRow(stored, field, surfaceItem));
             }
             foreach (string link in new[] { "lnkSaveRowChild", "lnkCancelChild" })
                 if (rptItem.FindControl(link) != null) rptItem.FindControl(link).Visible = edit;
@@ -557,7 +557,7 @@ namespace framework_business
             foreach (oSurfaceField field in GridFields(surfaceItem.surfaceId))
             {
                 Control editor = rptItem.FindControl("ed" + field.surfaceFieldName);
-                oSurfaceFieldData d = DataRow(stored, field, surfaceItem);
+                oSurfaceFieldData d = ValueRow(stored, field, surfaceItem);
                 if (editor != null && editor.Visible && ReadFieldValue(editor, field, d, surfaceItem.recId, false))
                     surfaceData.Add(d);
             }
@@ -592,7 +592,7 @@ namespace framework_business
             ArrayList rows = new ArrayList();
             foreach (oSurfaceField field in fields)
             {
-                oSurfaceFieldData d = DataRow(stored, field, surfaceItem);
+                oSurfaceFieldData d = ValueRow(stored, field, surfaceItem);
                 if (ReadFieldValue(panel, field, d, surfaceItem.recId, true)) rows.Add(d);
             }
             surfaceItem.updatedBy = User.recId;

@@ -172,7 +172,7 @@ public class SurfaceTests
         Assert.Equal("|1|1 Main Rd~|~|2|~|~|3|Cape Town~|~|4|~|~|5|", app.Value(item, "Address"));
         Assert.Equal("AB12", app.Value(item, "Code"));
         Assert.Equal(item + "_me.png", app.Value(item, "Photo"));
-        Assert.Equal("Large, Small", Db.Scalar("SELECT CONCAT(T_G_Size, ', ', T_G_Sizes) FROM qt_" + app.Name + " WHERE itemId=@0", item).ToString().Replace("Small, Large", "Small"));
+        Assert.Equal("Large|Small, Large|Blue (navy)|1985/03/14|Yes|1 Main Rd, Cape Town", Db.Scalar("SELECT CONCAT_WS('|', T_G_Size, T_G_Sizes, T_G_Colours, T_G_Born, T_G_Member, T_G_Address) FROM qt_" + app.Name + " WHERE itemId=@0", item));
     }
 
     [Fact]
@@ -511,6 +511,10 @@ public class SurfaceTests
         Assert.Equal(1, app.Count("isWizardCompleted=1"));
         Assert.Equal("two", app.Value(app.LastItem(), "U_H_Second"));
         Assert.Equal(new[] { "one" }, Rows(site, "2"));
+
+        site.PostBack(site.Targets("lnkEdit")[0]);
+        Assert.NotNull(site.Text("li_fU"));
+        Assert.NotNull(site.Text("btnSave"));
     }
 
     [Fact]
@@ -526,5 +530,19 @@ public class SurfaceTests
         site.Set("T_G_Kind", App.Lookup("Company").ToString()).PostBack(site.Name("T_G_Kind"));
 
         Assert.NotNull(site.Text("fldT_G_Company"));
+    }
+
+    [Fact]
+    public void BodyMapFieldSetsUpItsPartsFromTheStoredValue()
+    {
+        App app = new App();
+        app.Field(3, "Name", "isGrid=1");
+        app.Field(27, "Map", "controlledValue='33'");
+        app.Item(("Name", "surfaceFieldValueChar", "Ann"), ("Map", "surfaceFieldValueChar", "head"));
+        Site site = Site.SignedIn().Get(app.Page);
+
+        site.PostBack(site.Targets("lnkEdit")[0]);
+
+        Assert.Contains("SetupBodyParts('head','1');", site.Html);
     }
 }
