@@ -721,7 +721,8 @@ namespace framework_business
             Literal show = FindControl(list.ID.Replace("ddlCompare", "litCompare")) as Literal;
             if (show == null || list.SelectedItem == null)
                 return;
-            DataTable dt = xData.GetSurfaceItemData(int.Parse(list.SelectedValue), User.recId);
+            oSurfaceItem item = (oSurfaceItem)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", list.SelectedValue, "", "pal_", false)[0];
+            DataTable dt = xData.GetSurfaceItemData(item.surfaceId, item.recId);
             show.Text = dt.Rows.Count == 0 ? "" : "<dl>" + string.Concat(dt.Columns.Cast<DataColumn>().Where(c => c.ColumnName != "itemId" && c.ColumnName != "surfaceId" && c.ColumnName != "isActive" && c.ColumnName != "ParentSurfaceItemId")
                 .Select(c => "<dt>" + HttpUtility.HtmlEncode(c.ColumnName.Substring(c.ColumnName.LastIndexOf('_') + 1)) + "</dt><dd>" + HttpUtility.HtmlEncode(dt.Rows[0][c].ToString()) + "</dd>")) + "</dl>";
         }
@@ -941,7 +942,7 @@ namespace framework_business
         /// <summary>Shows an item's values (its query-table row) in the view's labels v{field} and images v{field}Div.</summary>
         protected void PopulateSurfaceView(oSurfaceItem surfaceItem, bool isChild)
         {
-            DataTable dt = xData.GetSurfaceItemData(surfaceItem.recId, User.recId);
+            DataTable dt = xData.GetSurfaceItemData(surfaceItem.surfaceId, surfaceItem.recId);
             if (dt.Rows.Count == 0)
                 return;
             foreach (DataColumn column in dt.Columns)

@@ -196,12 +196,10 @@ namespace framework_business
             return QuerySurface(surfaceId, false, 0, int.MaxValue, "", "", 0, "", activeOnly, central);
         }
 
-        /// <summary>The query-table row of one item.</summary>
-        public static DataTable GetSurfaceItemData(int itemId, int userId, bool central = false)
+        /// <summary>The query-table row of one item of a surface.</summary>
+        public static DataTable GetSurfaceItemData(int surfaceId, int surfaceItemId, bool central = false)
         {
-            foreach (oSurfaceItem item in GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", itemId.ToString(), "", "pal_", central))
-                return QuerySurface(item.surfaceId, false, 0, 1, "", "", 0, "`itemId` = " + item.recId, false, central);
-            return new DataTable();
+            return QuerySurface(surfaceId, false, 0, 1, "", "", 0, "`itemId` = " + surfaceItemId, false, central);
         }
 
         private static DataTable QuerySurface(int surfaceId, bool count, int start, int length, string sort, string search, int ownerUserId, string where, bool activeOnly, bool central)

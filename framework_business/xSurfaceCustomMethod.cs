@@ -14,7 +14,7 @@ namespace framework_business
         /// </summary>
         public static string GenerateSBFProfileReport(int surfaceId, int itemId)
         {
-            DataTable item = xData.GetSurfaceItemData(itemId, 0);
+            DataTable item = xData.GetSurfaceItemData(surfaceId, itemId);
             oSurface surface = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false).Cast<oSurface>().FirstOrDefault() ?? new oSurface();
             StringBuilder html = new StringBuilder("<html><head><meta charset=\"utf-8\"/><style>body{font-family:sans-serif;font-size:12px} h2{border-bottom:1px solid #999} td{padding:2px 8px;vertical-align:top} td.c{font-weight:bold;width:35%}</style></head><body>");
             html.Append("<h1>SBF Candidate Report</h1><h3>" + HttpUtility.HtmlEncode(surface.surface) + "</h3>");

@@ -564,10 +564,10 @@ public class CalendarTests
         long aid = Db.Exec("INSERT INTO pal_SurfaceField (surfaceId, surfaceFieldTypeId, surfaceFieldName, isActive) VALUES (@0, 3, 'PatientInformation_MedicalAidifapplicable_MedicalAidName', 1)", surface);
         Db.Exec("INSERT INTO pal_SurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldValueChar) VALUES (@0, @1, @2, @3)", surface, item, aid, "MS" + tag);
         Db.Exec("INSERT INTO pal_MedicalScheme (code, name) VALUES (@0, @1)", "MS" + tag, "Scheme " + tag);
-        // The item's row in its surface's query table too, for a reader of item data from there.
-        Db.Exec("CREATE TABLE qt_People" + tag + " (itemId int, surfaceId int, isActive tinyint(1), ParentSurfaceItemId int, name text, surname text, email text, mobile text, PatientInformation_PatientDetails_PatientNumber text,"
-            + " PatientInformation_PatientDetails_DateofBirth datetime, PatientInformation_PatientDetails_MobileNumber text, PatientInformation_MedicalAidifapplicable_MedicalAidName text)");
-        Db.Exec("INSERT INTO qt_People" + tag + " VALUES (@0, @1, 1, 0, 'Anna', @2, '', '0831112222', @3, '1980-01-02', '0845556666', @4)", item, surface, "Surname" + tag, "P-" + tag, "MS" + tag);
+        // The item's row in its surface's query table, as the surface engine keeps it when an item is saved.
+        Db.Exec("CREATE TABLE qt_People" + tag + " (itemId int PRIMARY KEY, surfaceId int, isActive tinyint(1), ParentSurfaceItemId int, name longtext, surname longtext, email longtext, mobile longtext, PatientInformation_PatientDetails_PatientNumber longtext,"
+            + " PatientInformation_PatientDetails_DateofBirth longtext, PatientInformation_PatientDetails_MobileNumber longtext, PatientInformation_MedicalAidifapplicable_MedicalAidName longtext)");
+        Db.Exec("INSERT INTO qt_People" + tag + " VALUES (@0, @1, 1, 0, 'Anna', @2, '', '0831112222', @3, '1980/01/02', '0845556666', @4)", item, surface, "Surname" + tag, "P-" + tag, "MS" + tag);
         long type, status;
         long calendar = Setup("Tooltip " + tag, out type, out status);
         Db.Exec("UPDATE pal_CalendarStatus SET icon='fa-star' WHERE recId=@0", status);
