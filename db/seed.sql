@@ -172,3 +172,19 @@ INSERT INTO `pal_SurfaceActionType` (`recId`, `actionType`, `isActive`) VALUES
 INSERT INTO `pal_SurfaceAction` (`action`, `actionType`, `isActive`) VALUES
   ('Copy', 1, 1), ('Visible', 1, 1), ('Divide', 1, 1), ('Lookup', 1, 1), ('VAT', 1, 1), ('Age', 1, 1), ('Gender', 1, 1), ('Ranking', 1, 1),
   ('Surface Save', 3, 1), ('Sum', 4, 1), ('Average', 5, 1), ('Distinction Count', 5, 1), ('Text Colour', 6, 1);
+
+-- == campaigns ==
+
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `objectName`, `isActive`) VALUES (100, 'Campaigns', 'admin/campaigns.ascx', '', 1);
+INSERT INTO `pal_Canvas` (`name`, `display`, `sequence`, `isActive`) VALUES ('campaigns', 'Campaigns', 100, 1);
+INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`) VALUES
+  ((SELECT `recId` FROM `pal_Canvas` WHERE `name` = 'campaigns'), 100, 0, 1, 1);
+
+-- Type 1 prefills the reminder SMS text; interval 1 sends once (any other interval makes a campaign recurring).
+INSERT INTO `pal_CampaignType` (`recId`, `campaignType`, `isActive`) VALUES (1, 'Appointment reminder', 1), (2, 'General', 1);
+INSERT INTO `pal_CampaignInterval` (`recId`, `interval`, `isActive`) VALUES (1, 'Once', 1), (2, 'Daily', 1), (3, 'Weekly', 1), (4, 'Monthly', 1);
+-- Templates of type 3 are the campaign e-mails.
+INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
+  (3, 'Campaign newsletter', '<p><img src="/images/logo.png" alt="" /></p><p>Dear client,</p><p>Our news of the month is on <a href="{WebAddress}/home">our site</a>.</p>');
+-- The SMS credits of the setup's customer (pal_Setup code).
+INSERT INTO `pal_SMSCredit` (`customerCode`, `currentBalance`, `allocatedBalance`, `availableBalance`) VALUES ('GLOB-1', 500, 0, 500);

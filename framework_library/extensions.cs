@@ -34,6 +34,16 @@ namespace framework_library
             return items.Cast<ListItem>().Where(i => i.Selected);
         }
 
+        /// <summary>
+        /// A view of the rows a LINQ query over a table picked (copied into a table of the same columns): Mono's own
+        /// AsDataView of such a query throws PlatformNotSupportedException, and for DataRow queries this one is chosen over it.
+        /// </summary>
+        public static DataView AsDataView(this EnumerableRowCollection<DataRow> source)
+        {
+            DataRow[] rows = source.ToArray();
+            return (rows.Length > 0 ? rows.CopyToDataTable() : new DataTable()).DefaultView;
+        }
+
         /// <summary>One stored procedure parameter per property: its name and its value on source.</summary>
         public static List<oDynamicParam> ToDynamicParamList(this List<PropertyInfo> properties, object source)
         {

@@ -26,6 +26,11 @@ mysql --socket="$RUN/mysql/mysqld.sock" -uroot dbo < "$ROOT/db/seed.sql"
 setsid python3 "$ROOT/stubs/MediSwitch/switch.py" 127.0.0.1 9100 > "$LOG/mediswitch.log" 2>&1 < /dev/null &
 echo $! > "$RUN/mediswitch.pid"
 
+# The SMS gateway stand-in (Web.config smsGateway), taking the account of the settings smsU and smsP.
+setting() { sed -n "s/.*key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" "$ROOT/web/Web.config"; }
+setsid python3 "$ROOT/stubs/SMSGateway/gateway.py" 127.0.0.1 9200 "$(setting smsU)" "$(setting smsP)" > "$LOG/sms.log" 2>&1 < /dev/null &
+echo $! > "$RUN/sms.pid"
+
 # The site: fastcgi-mono-server4 behind nginx.
 rm -rf "$ROOT/web/controls/surface/"*.ascx.cs
 find "$ROOT/web/controls/surface" -name '*.ascx' ! -name 'surface*.ascx' -delete 2>/dev/null || true

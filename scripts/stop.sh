@@ -11,6 +11,10 @@ if [ -f "$RUN/mediswitch.pid" ]; then
     kill "$(cat "$RUN/mediswitch.pid")" >/dev/null 2>&1
     rm -f "$RUN/mediswitch.pid"
 fi
+if [ -f "$RUN/sms.pid" ]; then
+    kill "$(cat "$RUN/sms.pid")" >/dev/null 2>&1
+    rm -f "$RUN/sms.pid"
+fi
 [ -S "$RUN/mysql/mysqld.sock" ] && mysqladmin --socket="$RUN/mysql/mysqld.sock" -uroot shutdown >/dev/null 2>&1
 for i in $(seq 30); do
     ss -ltn 2>/dev/null | grep -q '127.0.0.1:9000\|127.0.0.1:8080\|127.0.0.1:3306' || break

@@ -388,7 +388,8 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
                 _newRow["recipientName"] = row[ddRecipientName.SelectedValue.ToString()].ToString();
                 _newRow["recipientNumber"] = row[ddRecipientNumber.SelectedValue.ToString()].ToString();
                 _newRow["isIncluded"] = false;
-                _newRow["recId"] = 0;
+                //a key of its own (negative, never a saved recId), so ticking a new row flips that row and not the first new one
+                _newRow["recId"] = -(dt.Rows.Count + 1);
 
                 var count = dt.AsEnumerable().Where(r => r.Field<string>("recipientName") == _newRow["recipientName"].ToString() &&
                     r.Field<string>("recipientNumber") == _newRow["recipientNumber"].ToString()).AsDataView().Count;
@@ -1190,6 +1191,11 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
                         Session["Campaign"] = campaign;
                         break;
                     }
+
+                    //load this campaign's saved recipients, so a save without Generate keeps them (not another campaign's list)
+                    BindRecipients(campaignId);
+                    grdRecipients.DataSource = Session["dtRecipient"];
+                    grdRecipients.DataBind();
 
                     BindSurfaces();
                     upRecipient.Update();
