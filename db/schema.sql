@@ -1100,6 +1100,31 @@ CREATE TABLE `pal_ReportField` (
   `sequence` int NOT NULL DEFAULT 0
 );
 
+-- STUD-1: the document checklist, a row per live item of the newest active surface named '...DocumentChecklist' (from
+-- its query table): Status (the report works it out), the fields whose display ends in Name and Surname, then a column
+-- per other field, named by its display, holding the value as shown ("Yes", "N/A", "No" or a flag).
+DELIMITER //
+CREATE PROCEDURE `sp_STUD1_GetReportDataDocumentChecklist`()
+BEGIN
+  DECLARE checklistId int;
+  DECLARE checklistTable varchar(200);
+  SELECT `recId`, CONCAT('qt_', REPLACE(`name`, '`', '')) INTO checklistId, checklistTable FROM `pal_Surface`
+    WHERE `name` LIKE '%DocumentChecklist' AND `isActive` = 1 ORDER BY `recId` DESC LIMIT 1;
+  SET @checklistColumns = (SELECT GROUP_CONCAT(CONCAT('`', c.`COLUMN_NAME`, '` AS `', REPLACE(f.`surfaceFieldDisplay`, '`', ''), '`')
+      ORDER BY CASE WHEN f.`surfaceFieldDisplay` LIKE '%Surname' THEN 1 WHEN f.`surfaceFieldDisplay` LIKE '%Name' THEN 0 ELSE 2 END, f.`sequence` SEPARATOR ', ')
+    FROM `pal_SurfaceField` f JOIN information_schema.COLUMNS c ON c.`TABLE_SCHEMA` = DATABASE() AND c.`TABLE_NAME` = checklistTable AND c.`COLUMN_NAME` = f.`surfaceFieldName`
+    WHERE f.`surfaceId` = checklistId AND f.`isActive` = 1 AND f.`surfaceFieldName` <> 'ParentSurfaceItemId');
+  IF @checklistColumns IS NULL THEN
+    SELECT '' AS `Status` FROM DUAL WHERE 1 = 0;
+  ELSE
+    SET @checklistSql = CONCAT('SELECT '''' AS `Status`, ', @checklistColumns, ' FROM `', checklistTable, '` WHERE `isActive` = 1 ORDER BY `itemId`');
+    PREPARE checklistStatement FROM @checklistSql;
+    EXECUTE checklistStatement;
+    DEALLOCATE PREPARE checklistStatement;
+  END IF;
+END //
+DELIMITER ;
+
 -- == job cards ==
 
 -- The job cards of a customer (and project, when one is given) with the names the grid shows and filters on.

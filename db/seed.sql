@@ -172,3 +172,11 @@ INSERT INTO `pal_SurfaceActionType` (`recId`, `actionType`, `isActive`) VALUES
 INSERT INTO `pal_SurfaceAction` (`action`, `actionType`, `isActive`) VALUES
   ('Copy', 1, 1), ('Visible', 1, 1), ('Divide', 1, 1), ('Lookup', 1, 1), ('VAT', 1, 1), ('Age', 1, 1), ('Gender', 1, 1), ('Ranking', 1, 1),
   ('Surface Save', 3, 1), ('Sum', 4, 1), ('Average', 5, 1), ('Distinction Count', 5, 1), ('Text Colour', 6, 1);
+
+-- == reports ==
+
+-- The report module shows the report its canvas row names by entityId (none here: the canvas says it could not be loaded).
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `objectName`, `isActive`) VALUES (110, 'Report', 'module/report.ascx', '', 1);
+INSERT INTO `pal_Canvas` (`name`, `display`, `sequence`, `isActive`) VALUES ('reports', 'Reports', 110, 1);
+INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`) VALUES
+  ((SELECT `recId` FROM `pal_Canvas` WHERE `name` = 'reports'), 110, 0, 1, 1);

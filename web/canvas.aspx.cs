@@ -39,6 +39,13 @@ public class canvas_page : Page
                 // A surface app on the canvas: the metadata row's entityId names the surface the engine shows.
                 if (control is ISurfaceBase && md.moduleId == (int)pNums.Module.SURFACES)
                     foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", md.entityId.ToString(), "", "pal_", false)) ((ISurfaceBase)control).SurfaceApp = surface;
+                // A report on the canvas: the metadata row's entityId names the report; each postback reloads it (after
+                // the other screens' events) so that it shows what they changed.
+                if (control is controls_module_report)
+                {
+                    foreach (oReport report in xData.GetTypedByCriteriaSpecific("recId", typeof(oReport), "recId", md.entityId.ToString(), "", "pal_", false)) ((controls_module_report)control).Report = report;
+                    if (IsPostBack) control.PreRender += (s, ev) => ((IControlBase)s).ReloadControl();
+                }
                 control.ID = "module" + md.recId;
                 plcCanvas.Controls.Add(control);
                 if (control is controls_module_taskOverlay) HostOverlay((controls_module_taskOverlay)control);

@@ -314,7 +314,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                                             }
                                         }
                                     }
-                                    else if (sourceField.actionType == 6 && sourceField.action == aggrSumAction.recId)
+                                    else if (sourceField.actionType == (int)pNums.ActionType.Calc_Aggregation && sourceField.action == aggrSumAction.recId)
                                     {
                                         int sumSurfaceId = 0;
                                         if (int.TryParse(sourceField.actionValue, out sumSurfaceId))
@@ -448,7 +448,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                                         }
                                     }
                                 }
-                                else if (field.actionType == 6 && field.action == aggrSumAction.recId)
+                                else if (field.actionType == (int)pNums.ActionType.Calc_Aggregation && field.action == aggrSumAction.recId)
                                 {
                                     int sumSurfaceId = 0;
                                     if (int.TryParse(field.actionValue, out sumSurfaceId))
@@ -575,6 +575,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
             oSetup setup = handler.ReturnSetup(false);
             DataTable dt = new DataTable();
             DataTable dtFooter = new DataTable();
+            // Totals of an earlier bind must not show under this one.
+            ViewState.Remove("FooterData");
 
             ArrayList rptFields = null;
 
@@ -806,7 +808,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                 }
             }
             //bind the grid
-            if (dt.Rows.Count > 0 && report.enableAggregation)
+            // Document checklists have no report fields, so no footer columns and no totals.
+            if (dt.Rows.Count > 0 && report.enableAggregation && dtFooter.Columns.Count > 0)
             {
                 DataRow drFooter = dtFooter.NewRow();
 
@@ -899,6 +902,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
             oSetup setup = handler.ReturnSetup(false);
             DataTable dt = new DataTable();
             DataTable dtFooter = new DataTable();
+            // Totals of an earlier bind must not show under this one.
+            ViewState.Remove("FooterData");
 
             ArrayList rptFields = null;
 
@@ -959,7 +964,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                     oSurfaceAction actionDivide = new oSurfaceAction();
                     oSurfaceAction actionAggr_Sum = new oSurfaceAction();
 
-                    // This picks the action records by name: Divide, Lookup and Sum. Any that are
+                    // This picks the action records by name: Divide, Lookup and Sum (the Sum under the
+                    // aggregation action type, as the designer and the surface form keep it). Any that are
                     // missing stay as empty objects with a default recId.
                     foreach (object objAction in xData.GetTypedCollection("recId", typeof(oSurfaceAction), "", "pal_", false))
                     {
@@ -970,7 +976,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                             if (tempAction.action == "Divide") { actionDivide = tempAction; }
                             else if (tempAction.action == "Lookup") { actionLookUp = tempAction; }
                         }
-                        else if (tempAction.actionType == 6 && tempAction.action == "Sum")
+                        else if (tempAction.actionType == (int)pNums.ActionType.Calc_Aggregation && tempAction.action == "Sum")
                         {
                             actionAggr_Sum = tempAction;
                         }
@@ -1036,8 +1042,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
             }
                 
 
-            //calculate and insert aggregation data if a report has it
-            if (report.enableAggregation)
+            //calculate and insert aggregation data if a report has it (and has rows and report fields)
+            if (dt.Rows.Count > 0 && report.enableAggregation && dtFooter.Columns.Count > 0)
             {
                 DataRow drFooter = dtFooter.NewRow();
 
@@ -1051,6 +1057,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                             drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName), out convertedDec) ? convertedDec : 0).Average().ToString("0.##");
                         else if (rptField.aggregationType == (int)pNums.AggregateType.Sum)
                             drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName), out convertedDec) ? convertedDec : 0).Sum().ToString("0.##");
+                        else if (rptField.aggregationType == (int)pNums.AggregateType.Count)
+                            drFooter[i] = dt.Rows.Count.ToString();
                     }
                 }
 
@@ -1087,8 +1095,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
     #endregion
     #region METHODS IMPLEMENTED
     /// <summary>
-    /// Rebinds through BindReportGrid only, whatever the value of createdBy, and rebuilds the
-    /// legend.
+    /// Rebinds with the builder the first load uses (by createdBy), and rebuilds the legend.
     /// </summary>
     public void ReloadControl()
     {
@@ -1101,7 +1108,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                 return;
             }
             lblReportHeading.Text = Report.name;
-            BindReportGrid(Report);
+            if (Report.createdBy > 0) { BindReportGrid(Report); }
+            else { BindReportGridOld(Report); }
             divLegend.InnerHtml = BuildReportLegend(Report);
         }
         catch (Exception ex)
