@@ -188,3 +188,11 @@ INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`)
   (3, 'Campaign newsletter', '<p><img src="/images/logo.png" alt="" /></p><p>Dear client,</p><p>Our news of the month is on <a href="{WebAddress}/home">our site</a>.</p>');
 -- The SMS credits of the setup's customer (pal_Setup code).
 INSERT INTO `pal_SMSCredit` (`customerCode`, `currentBalance`, `allocatedBalance`, `availableBalance`) VALUES ('GLOB-1', 500, 0, 500);
+
+-- == reports ==
+
+-- The report module shows the report its canvas row names by entityId (none here: the canvas says it could not be loaded).
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `objectName`, `isActive`) VALUES (110, 'Report', 'module/report.ascx', '', 1);
+INSERT INTO `pal_Canvas` (`name`, `display`, `sequence`, `isActive`) VALUES ('reports', 'Reports', 110, 1);
+INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`) VALUES
+  ((SELECT `recId` FROM `pal_Canvas` WHERE `name` = 'reports'), 110, 0, 1, 1);
