@@ -149,6 +149,8 @@ namespace framework_business
                 tokens["[fields]"] = Layout(0, false);
                 tokens["[view]"] = Layout(0, true);
                 tokens["[userlink]"] = surface.linkUser ? "<div class=\"form-group\"><label>Linked user</label><asp:DropDownList ID=\"ddUserLink\" runat=\"server\" CssClass=\"form-control\" /></div>" : "";
+                // A surface that links its items to users holds patients: its grid embeds the patient account enquiry, which a row's view loads.
+                tokens["[enquiry]"] = surface.linkUser ? "<%@ Register TagPrefix=\"uc\" TagName=\"enquiry\" Src=\"~/controls/module/enquiry.ascx\" %><uc:enquiry ID=\"enquiryUC\" runat=\"server\" />" : "";
                 tokens["[selfcompare]"] = surface.isComparable ? "<div class=\"form-inline\"><asp:DropDownList ID=\"ddlCompareSelf\" runat=\"server\" CssClass=\"form-control\" /> "
                     + Link("lnkEditSelf", "lnkEditCompare_Click", "edit", null, "") + Link("lnkCloneSelf", "lnkCloneCompare_Click", "clone", null, "") + "</div>" : "";
             }
