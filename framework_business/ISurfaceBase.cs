@@ -362,6 +362,9 @@ namespace framework_business
             IsClone = false;
             OnSurfaceItemSaved(item);
             xData.SaveSurfaceItemToQueryTable(item.surfaceId, item.recId, false);
+            // A form standing in another screen (sales' new contact) tells that screen its contacts changed.
+            if (Host == null)
+                RaiseBubbleEvent(this, new CommandEventArgs("ReloadContacts", item.recId.ToString()));
             if (andNew)
                 ReloadControl(new oSurfaceItem { surfaceId = SurfaceApp.recId }, true, false, false);
             if (!quiet) ShowResult("your item was saved successfully.");

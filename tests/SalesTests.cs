@@ -139,6 +139,22 @@ public class SalesTests
     }
 
     [Fact]
+    public void ANewContactIsSavedByTheContactSurfacesFormAndTheContactListsReload()
+    {
+        Contact();
+        string name = "Newco " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Site site = Site.SignedIn().Get("/pages/sales").PostBack("btnAddContact");
+        Assert.Contains("$('#modAddNewContact').modal();", site.Html);
+
+        site.Set("name", name).Set("email", "newco@example.com").Click("btnSave");
+
+        Assert.Equal("your item was saved successfully.", site.Text("lblResult"));
+        Assert.Equal("newco@example.com", Db.Scalar("SELECT e.surfaceFieldValueChar FROM pal_SurfaceFieldData n JOIN pal_SurfaceFieldData e ON e.surfaceItemId=n.surfaceItemId AND e.surfaceFieldName='email' "
+            + "WHERE n.surfaceFieldName='name' AND n.surfaceFieldValueChar=@0", name));
+        Assert.NotNull(site.Doc.DocumentNode.SelectSingleNode("//select[contains(@name,'rcbSalesContacts')]/option[text()='" + name + "']"));
+    }
+
+    [Fact]
     public void AnItemPickedByCodeOrFromTheListFillsAndPricesItsForm()
     {
         string small = Item(10m, "small"), large = Item(25m);

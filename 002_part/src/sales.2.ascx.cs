@@ -39,7 +39,7 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
             if (utils.verifySession("AddItemLoaded"))
                 LoadAddNewItemControl();
             if (utils.verifySession("AddContactLoaded"))
-                LoadAddNewContactControl();
+                NewContactForm();
         }
         catch (Exception ex)
         {
@@ -626,18 +626,32 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
     }
 
     /// <summary>
-    /// The new-contact form is the surface engine's form of the contact surface: its generated control
-    /// ~/controls/surface/{surface name}.ascx (an ISurfaceBase), given the surface as its SurfaceApp.
+    /// The new-contact form: the surface engine's form of the contact surface, its generated control
+    /// ~/controls/surface/{surface name}_form.ascx (written from the SurfaceApp module's template when missing), given the
+    /// surface as its SurfaceApp. A save in it bubbles "ReloadContacts" up to this screen (OnBubbleEvent).
     /// </summary>
-    private void LoadAddNewContactControl()
+    private ISurfaceBase NewContactForm()
     {
+        if (plcAddNewContact.Controls.Count > 0)
+            return (ISurfaceBase)plcAddNewContact.Controls[0];
         oSurface surface = xSales.ContactSurface();
-        if (surface == null || plcAddNewContact.Controls.Count > 0)
-            return;
-        Control form = LoadControl("~/controls/surface/" + surface.name + ".ascx");
-        ((dynamic)form).SurfaceApp = surface;
+        if (surface == null)
+            return null;
+        foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)pNums.Module.SurfaceApp).ToString(), "", "pal_", false))
+            surfaceHandler.BuildSurfaceAppTemplate(surface, "~/controls/" + module.control, ISurfaceBase.surfacePath, false);
+        ISurfaceBase form = (ISurfaceBase)LoadControl(ISurfaceBase.surfacePath + surface.name + "_form.ascx");
+        form.SurfaceApp = surface;
         form.ID = "ucAddNewContact";
         plcAddNewContact.Controls.Add(form);
+        return form;
+    }
+
+    /// <summary>Opens the new-contact form on a new contact.</summary>
+    private void LoadAddNewContactControl()
+    {
+        ISurfaceBase form = NewContactForm();
+        if (form != null)
+            form.ReloadControl(new oSurfaceItem { surfaceId = form.SurfaceApp.recId }, true, false, false);
     }
     #endregion
 }
