@@ -172,3 +172,18 @@ INSERT INTO `pal_SurfaceActionType` (`recId`, `actionType`, `isActive`) VALUES
 INSERT INTO `pal_SurfaceAction` (`action`, `actionType`, `isActive`) VALUES
   ('Copy', 1, 1), ('Visible', 1, 1), ('Divide', 1, 1), ('Lookup', 1, 1), ('VAT', 1, 1), ('Age', 1, 1), ('Gender', 1, 1), ('Ranking', 1, 1),
   ('Surface Save', 3, 1), ('Sum', 4, 1), ('Average', 5, 1), ('Distinction Count', 5, 1), ('Text Colour', 6, 1);
+
+-- == surface designer ==
+
+-- The user types (pNums.UserType) are the access levels of a field and of the grid actions.
+INSERT INTO `pal_UserType` (`recId`, `userType`, `sequence`, `isActive`) VALUES
+  (1, 'Client', 1, 1), (2, 'System User', 2, 1), (3, 'Data Capture Staff', 3, 1), (4, 'Administrator', 4, 1);
+
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `objectName`, `isActive`) VALUES
+  (80, 'Surface Designer', 'admin/surface.ascx', '', 1);
+INSERT INTO `pal_Canvas` (`name`, `display`, `sequence`, `isActive`) VALUES ('designer', 'Surface Designer', 80, 1);
+INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`) VALUES
+  ((SELECT recId FROM pal_Canvas WHERE name='designer'), 80, 0, 1, 1);
+
+-- The image map and confidential notes are controls a ControlLinker field places in a form.
+UPDATE `pal_Module` SET `isSurfaceField` = 1 WHERE `recId` IN (3, 4);

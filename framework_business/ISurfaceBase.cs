@@ -362,6 +362,14 @@ namespace framework_business
             IsClone = false;
             OnSurfaceItemSaved(item);
             xData.SaveSurfaceItemToQueryTable(item.surfaceId, item.recId, false);
+            // A surface whose save action is "Surface Save" hands the saved item to the job cards, which start a card from it
+            // (not on a wizard's intermediate steps).
+            if ((!quiet || andBack) && SurfaceApp.surfaceActionId > 0 && xData.VerifyExists("recId", typeof(oSurfaceAction), "recId,action", SurfaceApp.surfaceActionId + ",Surface Save", "", "pal_", false))
+            {
+                Session["SaveSurfaceActionItemId"] = item.recId;
+                Response.Redirect("/pages/jobcards", false);
+                return true;
+            }
             if (andNew)
                 ReloadControl(new oSurfaceItem { surfaceId = SurfaceApp.recId }, true, false, false);
             if (!quiet) ShowResult("your item was saved successfully.");

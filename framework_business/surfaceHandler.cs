@@ -80,7 +80,7 @@ namespace framework_business
     /// &lt;name&gt;_form.ascx and &lt;name&gt;_view.ascx, with one server control per field by field type,
     /// and rebuilds the surface's query table.
     /// </summary>
-    public static class surfaceHandler
+    public static partial class surfaceHandler
     {
         /// <summary>
         /// The template holds three sections ("&lt;%-- grid --%&gt;", "form", "view"); their tokens [display], [headers], [cells],

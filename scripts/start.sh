@@ -7,7 +7,7 @@ LOG="$ROOT/log"
 bash "$ROOT/scripts/install.sh"
 bash "$ROOT/scripts/stop.sh"
 dotnet build "$ROOT/App.csproj" -nologo -v q
-mkdir -p "$RUN" "$LOG" "$ROOT/web/upload" "$ROOT/web/App_Data"
+mkdir -p "$RUN" "$LOG" "$ROOT/web/upload/temp" "$ROOT/web/App_Data"
 
 # MariaDB: a private data folder, bound to 127.0.0.1, with a fresh database dbo.
 if ss -ltn 2>/dev/null | grep -q '127.0.0.1:3306\|\*:3306\|0.0.0.0:3306'; then service mariadb stop >/dev/null 2>&1 || true; fi

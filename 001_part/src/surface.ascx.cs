@@ -49,6 +49,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             chkDefaultToForm.Checked = _Surface.isDefaultToForm;
             chkIsWizzard.Checked = _Surface.isWizzard;
             chkIsComparable.Checked = _Surface.isComparable;
+            // The column count shows for comparable surfaces only, so another surface does not keep the last one's box.
+            divColumnCount.Visible = chkIsComparable.Checked;
             if (chkIsComparable.Checked)
             {
                 txtColumnCount.Text = _Surface.columnCount.ToString();
@@ -94,7 +96,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             _Surface.isWizzard = chkIsWizzard.Checked;
             _Surface.isComparable = chkIsComparable.Checked;
             // The column count is saved only while its input is shown. Otherwise the earlier value
-            // is kept. Non-numeric text throws and goes to the error page.
+            // is kept. Non-numeric text throws and goes to the error page, and the save stops.
             if (divColumnCount.Visible)
                 _Surface.columnCount = Convert.ToInt32(txtColumnCount.Text);
             _Surface.isLinkedSurface = chkIsLinkedSurface.Checked;
@@ -647,13 +649,12 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             if (ddParentFields.Items.FindByValue(_SurfaceField.parentId.ToString()) != null)
                 (ddParentFields.Items.FindByValue(_SurfaceField.parentId.ToString())).Selected = true;
 
-            // This overwrites the text of the currently selected item rather than selecting a
-            // matching one, and the save step reads the number back from the item text.
-            if (_SurfaceField.sequence > 0)
-                ddSequence.SelectedItem.Text = _SurfaceField.sequence.ToString();
+            // The field's sequences are selected (0 for a new field); the save step reads the number back from the item text.
+            if (ddSequence.Items.FindByValue(_SurfaceField.sequence.ToString()) != null)
+                ddSequence.SelectedValue = _SurfaceField.sequence.ToString();
 
-            if (_SurfaceField.gridSequence > 0)
-                ddGridSequence.SelectedItem.Text = _SurfaceField.gridSequence.ToString();
+            if (ddGridSequence.Items.FindByValue(_SurfaceField.gridSequence.ToString()) != null)
+                ddGridSequence.SelectedValue = _SurfaceField.gridSequence.ToString();
 
             if (_SurfaceField.accessLevel > 0)
                 if (ddAccessLevel.Items.FindByValue(_SurfaceField.accessLevel.ToString()) != null)
@@ -825,6 +826,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             }
 
             //Text field type
+            ddlValidationType.SelectedValue = "0";
             if (_SurfaceField.surfaceFieldTypeId == 3)
                 if (ddlValidationType.Items.FindByValue(_SurfaceField.validationType.ToString()) != null)
                     ddlValidationType.SelectedValue = _SurfaceField.validationType.ToString();
@@ -857,7 +859,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         {
             ddActionTypes.SelectedValue = (_SurfaceField.actionType).ToString();
             BindActions((_SurfaceField.actionType).ToString());
-            if (_SurfaceField.actionType == ((int)pNums.ActionType.Text))
+            if (_SurfaceField.actionType == ((int)pNums.ActionType.Text) || _SurfaceField.actionType == ((int)pNums.ActionType.Static_Label))
                 actionValueGroup.Visible = true;
             else
                 actionValueGroup.Visible = false;
@@ -1058,6 +1060,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         if (utils.verifySession("surface"))
         {
             oSurface parentSurface = (oSurface)Session["surface"];
+            // A grid of the form itself is refused on save, so it gets no link field.
+            if (parentSurface.recId == gridSurface.recId)
+                return;
             // The link field is placed under the first active group of the child form, ordered by
             // sequence. A child form with no group cannot take the link, so this throws.
             ArrayList groups = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId", gridSurface.recId + ",1," + (int)pNums.FieldType.Group, "sequence", "pal_", false);
@@ -1241,7 +1246,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 {
                     // The grid link field is created while values are still being collected,
                     // before the grid field itself is saved. A missing child form or group
-                    // therefore throws out of this method.
+                    // therefore throws out of this method, and the save stops.
                     SaveGridFieldSurfaceLink(relationalSurface);
 
                     _SurfaceField.defaultToCurrent = chkDefaultCurrent.Checked;
@@ -1288,7 +1293,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
             // isControlled and controlledValue are reset first and then reused with a different
             // meaning per type: the controlled flag on integers, default-collapsed on groups,
-            // summary grid on grids, and always true on summary fields.
+            // summary grid on grids, and always true on summary fields (by the action type chosen).
             _SurfaceField.isControlled = false;
             _SurfaceField.controlledValue = "";
             if (_SurfaceField.surfaceFieldTypeId == ((int)pNums.FieldType.Integer))
@@ -1306,7 +1311,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 if (divSummaryGrid.Visible)
                     _SurfaceField.isControlled = chkSummaryGrid.Checked;
             }
-            else if (_SurfaceField.actionType == ((int)pNums.ActionType.Summary_Field))
+            else if (actionTypeGroup.Visible && ddActionTypes.SelectedValue == ((int)pNums.ActionType.Summary_Field).ToString())
             {
                 //Summary field
                 _SurfaceField.isControlled = true;
@@ -1403,10 +1408,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 _SurfaceField.actionValue = "";
             }
             
-            // A validation type of "none" leaves the stored value as it was rather than clearing
-            // it.
-            if (ddlValidationType.SelectedValue != "0")
-                _SurfaceField.validationType = Convert.ToInt32(ddlValidationType.SelectedValue);
+            // The validation type is kept for the types that show it ("none" clears it); the others have none.
+            _SurfaceField.validationType = validationTypeGroup.Visible ? Convert.ToInt32(ddlValidationType.SelectedValue) : 0;
 
             // Options whose checkbox row is hidden for the current type are saved as false
             // whatever the checkbox shows.
@@ -1447,6 +1450,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             content.Visible = false;
             //data field fields
             defaultDataCurrent.Visible = false;
+            dtDefaultDate.Visible = true;
             isControlled.Visible = false;
             divConfidentialNotes.Visible = false;
             controlledValue.Visible = false;
@@ -2099,6 +2103,10 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             {
                 _surface = (oSurface)Session["surface"];
                 SavePageFormValues(ref _surface);
+                // A form value that fails to read has sent the user to the error page: nothing is saved (Mono clears
+                // IsRequestBeingRedirected once Redirect returns, so the redirect is seen by its location).
+                if (Response.RedirectLocation != null)
+                    return;
                 // An existing form is updated in place. The preview control is rebuilt after links
                 // are saved, so the generated code reflects the new settings.
                 if (xData.UpdateTyped("recId", _surface.recId.ToString(), typeof(oSurface), (object)_surface, "pal_", false))
@@ -2118,6 +2126,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 _surface.isActive = true;
                 _surface.dateCreated = DateTime.Now;
                 SavePageFormValues(ref _surface);
+                if (Response.RedirectLocation != null)
+                    return;
                 _surface.recId = xData.SaveTyped("recId", typeof(oSurface), (object)_surface, "pal_", false);
 
                 if (_surface.recId > 0)
@@ -2537,6 +2547,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 _surface.isActive = true;
                 _surface.dateCreated = DateTime.Now;
                 SavePageFormValues(ref _surface);
+                if (Response.RedirectLocation != null)
+                    return;
                 _surface.recId = xData.SaveTyped("recId", typeof(oSurface), (object)_surface, "pal_", false);
 
                 if (_surface.recId > 0)
@@ -2580,6 +2592,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 {
                     _SurfaceField = (oSurfaceField)Session["surfaceField"];
                     SaveFieldFormValues(ref _SurfaceField);
+                    if (Response.RedirectLocation != null)
+                        return;
 
                     // A grid may not embed the form it belongs to. The comparison is by form name,
                     // the same way grids store their child form.
@@ -2614,6 +2628,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 else
                 {
                     SaveFieldFormValues(ref _SurfaceField);
+                    if (Response.RedirectLocation != null)
+                        return;
                     // The 128-character limit applies to the generated name, including the parent
                     // and grandparent prefixes, not just the display text.
                     if (_SurfaceField.surfaceFieldName.Length > 128)
@@ -2829,7 +2845,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
         // Changing the type clears the free-text value and hides the rows tied to a specific type
         // before the action list is rebound.
-        actionValueGroup.Visible = (actionTypeId == ((int)pNums.ActionType.Text).GetHashCode().ToString()) ? true : false;
+        actionValueGroup.Visible = (actionTypeId == ((int)pNums.ActionType.Text).GetHashCode().ToString() || actionTypeId == ((int)pNums.ActionType.Static_Label).GetHashCode().ToString()) ? true : false;
         aggregationSurfaceGroup.Visible = (actionTypeId == ((int)pNums.ActionType.Calc_Aggregation).GetHashCode().ToString()) ? true : false;
         if (actionTypeId == ((int)pNums.ActionType.Calc_FieldAggregation).GetHashCode().ToString())
         {
@@ -3025,9 +3041,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
     }
     protected void chkIsLinkedSurface_CheckedChanged(object sender, EventArgs e)
     {
-        // The list is rebound with id 0, which excludes no form and preselects nothing. Earlier
-        // selections are shown as cleared until the form is loaded again.
-        BindLinkedSurfaces(0);
+        // The list is rebound for the form in session (a new form has id 0), keeping its stored links selected.
+        BindLinkedSurfaces(utils.verifySession("surface") ? ((oSurface)Session["surface"]).recId : 0);
         divLinkedSurfaces.Visible = chkIsLinkedSurface.Checked;
     }
     protected void lnkLinkFilter_Click(object sender, System.EventArgs e)

@@ -10,7 +10,6 @@ using System.Web.UI.WebControls;
 
 using framework_business;
 using framework_library;
-using pNums = framework_business.pNums;
 
 public partial class controls_admin_surfaceLookupCategories : System.Web.UI.UserControl
 {
