@@ -1198,7 +1198,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             oTask task = null;
             oTaskHistory history = null;
             SaveFormValues(out task, out history, usr);
-            if (Response.IsRequestBeingRedirected)
+            if (Response.RedirectLocation != null)
                 return;
             if (Task == null || Task.recId <= 0)
             {
