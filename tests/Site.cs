@@ -165,7 +165,7 @@ public class Site
     public List<string> Targets(string suffix)
     {
         // Links write __doPostBack('..'), AutoPostBack fields setTimeout('__doPostBack(\'..\')'), attributes encode the quote.
-        return Regex.Matches(Html, @"__doPostBack\((?:&#39;|\\?')([^'&\\]+)").Cast<Match>()
+        return Regex.Matches(Html, @"__doPostBack\(\\?(?:&#39;|')([^'&\\]+)").Cast<Match>()
             .Select(x => x.Groups[1].Value).Where(t => t.EndsWith("$" + suffix)).Distinct().ToList();
     }
 
