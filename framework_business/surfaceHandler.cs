@@ -151,6 +151,9 @@ namespace framework_business
                 tokens["[userlink]"] = surface.linkUser ? "<div class=\"form-group\"><label>Linked user</label><asp:DropDownList ID=\"ddUserLink\" runat=\"server\" CssClass=\"form-control\" /></div>" : "";
                 // A surface that links its items to users holds patients: its grid embeds the patient account enquiry, which a row's view loads.
                 tokens["[enquiry]"] = surface.linkUser ? "<%@ Register TagPrefix=\"uc\" TagName=\"enquiry\" Src=\"~/controls/module/enquiry.ascx\" %><uc:enquiry ID=\"enquiryUC\" runat=\"server\" />" : "";
+                // Its rows' user link opens the user-link control in the modal modUserLinks<name>.
+                tokens["[userlinks]"] = surface.linkUser ? "<%@ Register TagPrefix=\"uc\" TagName=\"userLink\" Src=\"~/controls/module/userLink.ascx\" %><div class=\"modal fade\" id=\"modUserLinks" + surface.name
+                    + "\"><div class=\"modal-dialog\"><div class=\"modal-content\"><div class=\"modal-body\"><uc:userLink ID=\"userLink\" runat=\"server\" /></div></div></div></div>" : "";
                 tokens["[selfcompare]"] = surface.isComparable ? "<div class=\"form-inline\"><asp:DropDownList ID=\"ddlCompareSelf\" runat=\"server\" CssClass=\"form-control\" /> "
                     + Link("lnkEditSelf", "lnkEditCompare_Click", "edit", null, "") + Link("lnkCloneSelf", "lnkCloneCompare_Click", "clone", null, "") + "</div>" : "";
             }

@@ -461,6 +461,23 @@ public class SurfaceTests
     }
 
     [Fact]
+    public void GridLinksARowToAUserInItsModal()
+    {
+        long user = Db.Exec("INSERT INTO pal_User (name, surname, email, userType, customerCode, isActive) VALUES ('Sys', 'User', @0, 2, 'GLOB-1', 1)", "sys" + Guid.NewGuid().ToString("N").Substring(0, 6) + "@x");
+        App app = new App("linkUser=1");
+        app.Field(3, "Name", "isGrid=1");
+        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"));
+        Site site = Site.SignedIn().Get(app.Page);
+
+        site.PostBack("lnkUserLink");
+        Assert.Contains("$('#modUserLinks" + app.Name + "').modal();", site.Html);
+        site.Set("ddUser", user.ToString()).Click("btnSaveUserLink");
+
+        Assert.Equal("The user link was saved.", site.Text("lblResult"));
+        Assert.Equal(user, Convert.ToInt64(Db.Scalar("SELECT userLink FROM pal_SurfaceItem WHERE recId=@0", item)));
+    }
+
+    [Fact]
     public void DictatedButtonTogglesTheHeaderFlag()
     {
         App app = new App();
