@@ -26,33 +26,15 @@ public class oTask : oBase
     public DateTime updatedDate { get; set; }
 }
 
+/// <summary>A change of a task: the task's values as they were saved, with who changed it, when and how.</summary>
 [Serializable]
-public class oTaskHistory : oBase
+public class oTaskHistory : oTask
 {
-    public int recId { get; set; }
     public int taskId { get; set; }
     public int userId { get; set; }
     public DateTime changeDate { get; set; }
     public int changeNum { get; set; }
     public string changeType { get; set; }
-    public string taskNumber { get; set; }
-    public string name { get; set; }
-    public string description { get; set; }
-    public string customerCode { get; set; }
-    public string projectCode { get; set; }
-    public int taskCategoryId { get; set; }
-    public int taskTypeId { get; set; }
-    public int taskStatusId { get; set; }
-    public int taskPriorityId { get; set; }
-    public int assigneeUserId { get; set; }
-    public int initiatorUserId { get; set; }
-    public int canvasId { get; set; }
-    public int taskSnapshotId { get; set; }
-    public int taskSnapshotPosX { get; set; }
-    public int taskSnapshotPosY { get; set; }
-    public DateTime createdDate { get; set; }
-    public DateTime dueDate { get; set; }
-    public DateTime updatedDate { get; set; }
 }
 
 [Serializable]
