@@ -1133,3 +1133,59 @@ BEGIN
     ORDER BY h.`changeNum` DESC, h.`recId` DESC;
 END //
 DELIMITER ;
+
+-- == custom field controls ==
+
+CREATE TABLE `pal_MedicalPatientSubjective` (
+  `recId` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` int NOT NULL DEFAULT 0,
+  `subjectiveDate` datetime NOT NULL DEFAULT '1900-01-01',
+  `subjective` longtext NOT NULL DEFAULT '',
+  `score` int NOT NULL DEFAULT 0,
+  `note` longtext NOT NULL DEFAULT ''
+);
+
+-- Notes with the names of who wrote and who last edited them.
+CREATE VIEW `pal_vNoteDetail` AS
+  SELECT n.`recId`, n.`moduleId`, n.`entityId`, n.`typeId`, n.`fieldName`, n.`title`, n.`caption`, n.`isActive`, n.`userIdSaved`, n.`dateSaved`,
+    TRIM(CONCAT(IFNULL(s.`name`, ''), ' ', IFNULL(s.`surname`, ''))) AS `userDisplay`, n.`userIdUpdated`, n.`dateUpdated`,
+    TRIM(CONCAT(IFNULL(u.`name`, ''), ' ', IFNULL(u.`surname`, ''))) AS `editUserDisplay`
+  FROM `pal_Note` n LEFT JOIN `pal_User` s ON s.`recId` = n.`userIdSaved` LEFT JOIN `pal_User` u ON u.`recId` = n.`userIdUpdated`;
+
+DELIMITER //
+-- Every practice extra with whether the item has it ("True" when its row for the item is active).
+CREATE PROCEDURE `sp_GetPracticeExtrasForSurfaceItemId`(IN `surfaceItemId` int)
+BEGIN
+    SELECT e.`recId`, e.`practiceExtra`, IF(MAX(p.`isActive`) = 1, 'True', 'False') AS `patientActive`
+    FROM `pal_MedicalPracticeExtra` e
+    LEFT JOIN `pal_MedicalPatientPracticeExtra` p ON p.`practiceExtraId` = e.`recId` AND p.`surfaceItemId` = `surfaceItemId`
+    GROUP BY e.`recId`, e.`practiceExtra`
+    ORDER BY e.`practiceExtra`;
+END //
+
+-- Adds a gallery image (recId 0) or rewrites it; a primary image is the only primary one of its item's field.
+CREATE PROCEDURE `sproc_PROP1_SurfaceGallery_AddNewImage`(IN `recId` int, IN `moduleId` int, IN `entityId` int, IN `folderName` longtext,
+    IN `fieldName` longtext, IN `display` longtext, IN `fileName` longtext, IN `sourcePath` longtext, IN `typeId` int, IN `sequence` int,
+    IN `isActive` tinyint(1), IN `userIdSaved` int, IN `dateSaved` datetime, IN `userIdUpdated` int, IN `dateUpdated` datetime, IN `isPrimary` int)
+BEGIN
+    DECLARE id int DEFAULT `recId`;
+    IF id = 0 THEN
+        INSERT INTO `pal_Attachment` (`moduleId`, `entityId`, `folderName`, `fieldName`, `display`, `fileName`, `sourcePath`, `typeId`, `sequence`,
+            `isActive`, `userIdSaved`, `dateSaved`, `userIdUpdated`, `dateUpdated`, `isPrimary`)
+        VALUES (`moduleId`, `entityId`, `folderName`, `fieldName`, `display`, `fileName`, `sourcePath`, `typeId`, `sequence`,
+            `isActive`, `userIdSaved`, `dateSaved`, `userIdUpdated`, `dateUpdated`, `isPrimary`);
+        SET id = LAST_INSERT_ID();
+    ELSE
+        UPDATE `pal_Attachment` a SET a.`moduleId` = `moduleId`, a.`entityId` = `entityId`, a.`folderName` = `folderName`, a.`fieldName` = `fieldName`,
+            a.`display` = `display`, a.`fileName` = `fileName`, a.`sourcePath` = `sourcePath`, a.`typeId` = `typeId`, a.`sequence` = `sequence`,
+            a.`isActive` = `isActive`, a.`userIdSaved` = `userIdSaved`, a.`dateSaved` = `dateSaved`, a.`userIdUpdated` = `userIdUpdated`,
+            a.`dateUpdated` = `dateUpdated`, a.`isPrimary` = `isPrimary`
+        WHERE a.`recId` = id;
+    END IF;
+    IF `isPrimary` = 1 THEN
+        UPDATE `pal_Attachment` a SET a.`isPrimary` = 0
+        WHERE a.`moduleId` = `moduleId` AND a.`entityId` = `entityId` AND a.`fieldName` = `fieldName` AND a.`recId` <> id;
+    END IF;
+    SELECT id AS `recId`;
+END //
+DELIMITER ;

@@ -172,3 +172,19 @@ INSERT INTO `pal_SurfaceActionType` (`recId`, `actionType`, `isActive`) VALUES
 INSERT INTO `pal_SurfaceAction` (`action`, `actionType`, `isActive`) VALUES
   ('Copy', 1, 1), ('Visible', 1, 1), ('Divide', 1, 1), ('Lookup', 1, 1), ('VAT', 1, 1), ('Age', 1, 1), ('Gender', 1, 1), ('Ranking', 1, 1),
   ('Surface Save', 3, 1), ('Sum', 4, 1), ('Average', 5, 1), ('Distinction Count', 5, 1), ('Text Colour', 6, 1);
+
+-- == custom field controls ==
+
+-- The controls a ControlLinker field places in a surface form (its controlledValue is the module's recId); the control's ID in
+-- the form is objectName + the field's name.
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `objectName`, `isSurfaceField`, `isActive`) VALUES
+  (90, 'Gallery', 'admin/surfaceGallery.ascx', 'gallery', 1, 1),
+  (91, 'Notes', 'module/surfacenotes.ascx', 'surfaceNotes', 1, 1),
+  (92, 'Diagnosis', 'module/diagnosis.ascx', 'diagnosis', 1, 1),
+  (93, 'Medical History', 'module/medicalHistory.ascx', 'medicalHistory', 1, 1),
+  (94, 'Practice Extras', 'module/medicalPracticeExtras.ascx', 'practiceExtras', 1, 1),
+  (95, 'Subjectives', 'module/medicalSubjectives.ascx', 'subjectives', 1, 1),
+  (96, 'Symptoms', 'module/medicalSymptoms.ascx', 'symptoms', 1, 1),
+  (97, 'Procedure Booking', 'module/procedureBooking.ascx', 'procedureBooking', 1, 1);
+UPDATE `pal_Module` SET `objectName` = 'bodyMap', `isSurfaceField` = 1 WHERE `recId` = 33;
+UPDATE `pal_Module` SET `objectName` = 'calendar' WHERE `recId` = 40;

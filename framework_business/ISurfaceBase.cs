@@ -29,7 +29,7 @@ namespace framework_business
     /// share (the surface, the item, the parent links, kept in view state) and the work they call on one another: the grid
     /// opens items in the host's form, the form's child grids, saves, tabs and the field actions.
     /// </summary>
-    public abstract class ISurfaceBase : UserControl
+    public abstract partial class ISurfaceBase : UserControl
     {
         public const string surfacePath = "~/controls/surface/";
 
@@ -357,6 +357,7 @@ namespace framework_business
                 rows.Add(d);
             }
             xData.UpdateTypedCollection("recId", typeof(oSurfaceFieldData), rows, "pal_", false);
+            LinkFieldRows(item.recId);
             SurfaceAppItem = item;
             SurfaceAppItemId = item.recId;
             IsClone = false;

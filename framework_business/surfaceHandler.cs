@@ -80,10 +80,10 @@ namespace framework_business
     /// &lt;name&gt;_form.ascx and &lt;name&gt;_view.ascx, with one server control per field by field type,
     /// and rebuilds the surface's query table.
     /// </summary>
-    public static class surfaceHandler
+    public static partial class surfaceHandler
     {
         /// <summary>
-        /// The template holds three sections ("&lt;%-- grid --%&gt;", "form", "view"); their tokens [display], [headers], [cells],
+        /// The template holds three sections ("&lt;%-- grid --%&gt;", "form", "view"); their tokens [display], [name], [registers], [headers], [cells],
         /// [links], [bulk], [fields], [view], [userlink] and [selfcompare] take the surface's markup. A surface whose form
         /// file exists is written again only when overwrite is set. The generated files inherit the engine classes
         /// directly (no code file): Mono's CodeFile build would declare the engine's controls again.
@@ -120,7 +120,7 @@ namespace framework_business
             return new oSurfaceGridOptions { surfaceId = surfaceId, surfaceGridEditTypeId = (int)pNums.SurfaceGridEditType.Modal, allowEdit = true, allowView = true, allowRemove = true, allowClone = true, allowFilter = true };
         }
 
-        private class Builder
+        private partial class Builder
         {
             private readonly oSurface surface;
             private readonly List<oSurfaceField> fields;
@@ -142,6 +142,8 @@ namespace framework_business
                 if (options.allowRemove) links.Append(Link("lnkRemove", "lnkRemove_Click", "remove", "itemId", " OnClientClick=\"return confirm('Remove this item?');\""));
                 if (surface.linkUser) links.Append(Link("lnkUserLink", "lnkUserLink_Click", "user", "itemId", ""));
                 tokens["[display]"] = Enc(surface.surface);
+                tokens["[name]"] = surface.name;
+                tokens["[registers]"] = Registers();
                 tokens["[headers]"] = string.Concat(grid.Select(f => "<th>" + Enc(f.surfaceFieldDisplay) + "</th>"));
                 tokens["[cells]"] = string.Concat(grid.Select(GridCell));
                 tokens["[links]"] = links.ToString();
@@ -191,6 +193,8 @@ namespace framework_business
                     else if (view)
                         sb.Append(f.surfaceFieldTypeId == (int)pFieldType.Image ? Wrap(f, "<div id=\"v" + f.surfaceFieldName + "Div\" runat=\"server\" class=\"surface-image\"></div>", "", "")
                             : Wrap(f, f.surfaceFieldTypeId == (int)pFieldType.Label && f.relationalSurface == "static" ? Enc(f.relationalValues) : "<asp:Label ID=\"v" + f.surfaceFieldName + "\" runat=\"server\" />", "", ""));
+                    else if (f.surfaceFieldTypeId == (int)pFieldType.RelationalTargetStateListControl)
+                        sb.Append(Wrap(f, LinkedControl(f), "", "fld"));
                     else if (f.surfaceFieldTypeId == (int)pFieldType.Label)
                         sb.AppendFormat("<div id=\"srt{0}\" runat=\"server\" class=\"col-md-{1}\"><asp:Label ID=\"lbl{0}Label\" runat=\"server\" CssClass=\"control-label\" /> <asp:Label ID=\"lbl{0}Value\" runat=\"server\" /></div>", f.surfaceFieldName, Size(f));
                     else
@@ -218,7 +222,7 @@ namespace framework_business
             private static string Wrap(oSurfaceField f, string control, string validator, string idPrefix)
             {
                 string id = idPrefix == "fld" ? " id=\"fld" + f.surfaceFieldName + "\" runat=\"server\"" : "";
-                return "<div" + id + " class=\"form-group col-md-" + Size(f) + "\">" + (f.isLabelHidden ? "" : "<label>" + Enc(f.surfaceFieldDisplay) + "</label> ") + control + validator + "</div>";
+                return "<div" + id + " class=\"form-group col-md-" + Size(f) + "\">" + (f.isLabelHidden ? "" : "<label>" + Enc(f.surfaceFieldDisplay) + "</label> ") + (idPrefix == "fld" ? NoteLink(f) : "") + control + validator + "</div>";
             }
 
             private static int Size(oSurfaceField f)

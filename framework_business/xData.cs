@@ -245,14 +245,17 @@ namespace framework_business
             }
         }
 
-        /// <summary>Deletes the rows whose key (a criteria pair, so it may name several columns) matches.</summary>
+        /// <summary>
+        /// Deletes the rows whose key (a criteria pair, so it may name several columns) matches; true when the delete ran, also
+        /// when no row matched (the field controls replace an item's rows by deleting them first, which finds none the first time).
+        /// </summary>
         public static bool DeleteTyped(string key, string keyValue, Type t, string prefix = "pal_", bool central = false)
         {
             using (MySqlConnection connection = OpenConnection(central))
             using (MySqlCommand cmd = connection.CreateCommand())
             {
                 cmd.CommandText = "DELETE FROM `" + TableName(t, prefix) + "`" + BuildWhere(cmd, key, keyValue);
-                return cmd.ExecuteNonQuery() > 0;
+                return cmd.ExecuteNonQuery() >= 0;
             }
         }
 

@@ -10,7 +10,7 @@ public class SurfaceTests
     /// A surface of SQL rows on a canvas /pages/{name}: a tab T holding a group G (field names T_G_{display}), its fields,
     /// lookups and items (with their query-table rows built when the engine first opens the surface).
     /// </summary>
-    private class App
+    internal class App
     {
         public readonly long Id, Group;
         public readonly string Name = "s" + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -15,7 +15,6 @@ using System.IO;
 using framework_business;
 using framework_library;
 using Telerik.Web.UI;
-using pNums = framework_business.pNums;
 
 public partial class controls_admin_surfaceGallery : System.Web.UI.UserControl, ISurfaceControlBase
 {
@@ -161,6 +160,9 @@ public partial class controls_admin_surfaceGallery : System.Web.UI.UserControl, 
         // sorted by sequence. The criteria values are joined with commas, so they must stay in the
         // same order as the column list.
         DataTable _imageGallery = xData.GetDynamicByCriteriaSpecific("recId", typeof(oAttachment), "moduleId, entityId, isActive, typeId", ((int)pNums.Module.Surface_Items) + "," + SurfaceGalleryItemId + ",1," + (int)pNums.AttachmentType.File, "sequence", "pal_", null, false);
+        // The alternate view shows only the first RecordLimit images (0 shows them all).
+        while (RecordLimit > 0 && _imageGallery.Rows.Count > RecordLimit)
+            _imageGallery.Rows.RemoveAt(RecordLimit);
         rptMyRepeater.DataSource = _imageGallery;
         rptMyRepeater.DataBind();
     }
@@ -176,6 +178,16 @@ public partial class controls_admin_surfaceGallery : System.Web.UI.UserControl, 
     /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
     protected void Page_Load(object sender, EventArgs e)
     {
+        // The thumbnails' buttons take their ids (imgBtn{id}, lnkDelete{id}) when bound, so the gallery is bound again on
+        // a postback before its events are raised; rebuilt from view state they would keep their template ids and their
+        // delete and primary commands would be lost. Under Mono an item keeps the ids its controls had when it was first
+        // searched (by the template ids, while binding), so adding a control makes it look them up again.
+        if (IsPostBack)
+        {
+            BindImageGallery();
+            foreach (RepeaterItem item in rptMyRepeater.Items)
+                item.Controls.Add(new LiteralControl());
+        }
     }
 
     /// <summary>

@@ -320,7 +320,7 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
         }
         catch (Exception ex)
         {
-            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, MedicalPatientHistory, true);
+            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, Session[sKey.User], true);
             Response.Redirect(sPath.errorPage, false);
         }
     }
@@ -361,7 +361,7 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
         }
         catch (Exception ex)
         {
-            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, MedicalPatientHistory, true);
+            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, Session[sKey.User], true);
             Response.Redirect(sPath.errorPage, false);
         }
     }
@@ -388,7 +388,7 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
         }
         catch (Exception ex)
         {
-            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, MedicalPatientHistory, true);
+            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, Session[sKey.User], true);
             Response.Redirect(sPath.errorPage, false);
         }
     }
@@ -415,7 +415,7 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
         }
         catch (Exception ex)
         {
-            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, MedicalPatientHistory, true);
+            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, Session[sKey.User], true);
             Response.Redirect(sPath.errorPage, false);
         }
     }
@@ -455,7 +455,7 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
         }
         catch (Exception ex)
         {
-            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, MedicalPatientHistory, true);
+            exception.HandleException(nms.medicalHistoryControl, System.Reflection.MethodBase.GetCurrentMethod().Name, ex, Session[sKey.User], true);
             Response.Redirect(sPath.errorPage, false);
         }
     }

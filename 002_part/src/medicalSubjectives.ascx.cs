@@ -92,8 +92,9 @@ public partial class controls_module_medicalSubjectives : System.Web.UI.UserCont
                         var item = new ScatterSeriesItem((decimal)utcTime.TotalMilliseconds, data);
                         if (data > 0) _dataSeries.SeriesItems.Add(item);
                     }
-                    // The same series object is added to the SM, MD and LG charts; the XS chart
-                    // gets no series from here.
+                    // The same series object is added to every chart, the XS one included (it is
+                    // placed and shown below like the others).
+                    ScatterChartXS.PlotArea.Series.Add(_dataSeries);
                     ScatterChartSM.PlotArea.Series.Add(_dataSeries);
                     ScatterChartMD.PlotArea.Series.Add(_dataSeries);
                     ScatterChartLG.PlotArea.Series.Add(_dataSeries);

@@ -163,7 +163,7 @@ public partial class controls_module_medicalSymptoms : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            Library.exception.HandleException("medicalSymptoms:", MethodBase.GetCurrentMethod().Name, exc, MedicalPatientSymptom);
+            Library.exception.HandleException("medicalSymptoms:", MethodBase.GetCurrentMethod().Name, exc, Session["user"]);
             Response.Redirect("/error", false);
         }
     }
@@ -207,7 +207,7 @@ public partial class controls_module_medicalSymptoms : System.Web.UI.UserControl
 
         catch (Exception exc)
         {
-            Library.exception.HandleException("medicalSymptoms:", MethodBase.GetCurrentMethod().Name, exc, MedicalPatientSymptom);
+            Library.exception.HandleException("medicalSymptoms:", MethodBase.GetCurrentMethod().Name, exc, Session["user"]);
             Response.Redirect("/error", false);
         }
 

@@ -188,7 +188,7 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
         }
         catch (Exception ex)
         {
-            exception.HandleException("diagnosis:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            exception.HandleException("booking:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }//end try-catch
     }//end method
@@ -340,9 +340,10 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
                                 if (!valid)
                                 {
                                     DataRow rowData = selectedList.NewRow();
-                                    // The id is the row count at the time of insert. The remove
-                                    // link passes it back through CommandArgument to find the row.
-                                    rowData["id"] = selectedList.Rows.Count;
+                                    // The id is one above the highest id in the list, so it stays
+                                    // unique after removals. The remove link passes it back through
+                                    // CommandArgument to find the row.
+                                    rowData["id"] = NextRowId(selectedList);
                                     // Each expanded row records which group it came from.
                                     // LoadProcedures uses this to mark that group's button as
                                     // selected.
@@ -421,7 +422,7 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
                 if (!valid)
                 {
                     DataRow rowData = selectedList.NewRow();
-                    rowData["id"] = selectedList.Rows.Count;
+                    rowData["id"] = NextRowId(selectedList);
                     rowData["procedureId"] = procedureId;
                     rowData["description"] = procedureDescription;
                     rowData["quantity"] = procedureQty;
@@ -477,6 +478,15 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
             Response.Redirect("/error", false);
         }//end try-catch
     }//end method
+    /// <summary>
+    /// The id of a new row: one above the highest id in the list (the row count could repeat the id of a
+    /// row still listed after a removal, and the remove link would then take the last row with that id).
+    /// </summary>
+    private static int NextRowId(DataTable selectedList)
+    {
+        return selectedList.Rows.Count == 0 ? 0 : selectedList.AsEnumerable().Max(r => Convert.ToInt32(r["id"])) + 1;
+    }
+
     protected void btnRemoveAll_Click(object sender, EventArgs e)
     {
         try

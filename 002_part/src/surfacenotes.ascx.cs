@@ -138,6 +138,9 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
         }
     }
 
+    /// <summary>The files uploaded with this postback.</summary>
+    readonly List<oAttachment> uploaded = new List<oAttachment>();
+
     public bool Confidential
     {
         get
@@ -253,7 +256,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
         }
         catch (Exception ex)
         {
-            exception.HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            exception.HandleException("notes:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
 
         }
@@ -266,8 +269,10 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
         {
             string strFilePath = string.Empty;
 
+            // A web address has no local file to take an icon from: .NET gives no icon for it, so the default stays (Mono
+            // throws instead, which sent the page to /error).
             if (fileLocation.Contains("http"))
-                strFilePath = fileLocation;
+                return imageString;
             else
                 strFilePath = Server.MapPath(fileLocation);
 
@@ -288,7 +293,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
         }
         catch (Exception ex)
         {
-            exception.HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            exception.HandleException("notes:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
 
         }
@@ -390,10 +395,16 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
                     xData.UpdateTyped("recId", NoteId.ToString(), typeof(oNote), tno, "pal_");
                 }
             }
-            if (Attachment != null && Attachment.entityId == 0)
+            // Every file uploaded before the note existed (entityId 0) is linked to it: all those of this postback, not only
+            // the last one kept in Attachment, so none of several files saved with a new note is left unlinked.
+            if (Attachment != null && !uploaded.Contains(Attachment))
+                uploaded.Add(Attachment);
+            foreach (oAttachment attachment in uploaded)
             {
-                Attachment.entityId = NoteId;
-                xData.UpdateTyped("recId", Attachment.recId.ToString(), typeof(oAttachment), Attachment, "pal_");
+                if (attachment.entityId != 0)
+                    continue;
+                attachment.entityId = NoteId;
+                xData.UpdateTyped("recId", attachment.recId.ToString(), typeof(oAttachment), attachment, "pal_");
             }
             BindNotes();
 
@@ -484,7 +495,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
         }
         catch (Exception ex)
         {
-            exception.HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            exception.HandleException("notes:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
 
         }
@@ -535,10 +546,11 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
             else
                 e.File.SaveAs(filePath + Attachment.fileName);
             Attachment.recId = xData.SaveTyped("recId", typeof(oAttachment), Attachment, "pal_");
+            uploaded.Add(Attachment);
         }
         catch (Exception ex)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            exception.HandleException("notes:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
     }

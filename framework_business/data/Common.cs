@@ -183,6 +183,9 @@ public class ovNoteDetail : oBase
     public int userIdSaved { get; set; }
     public DateTime dateSaved { get; set; }
     public string userDisplay { get; set; }
+    public int userIdUpdated { get; set; }
+    public DateTime dateUpdated { get; set; }
+    public string editUserDisplay { get; set; }
 }
 
 /// <summary>A file or image of an entity. The gallery reads its rows by position, so the column order is fixed.</summary>

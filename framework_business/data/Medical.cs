@@ -211,3 +211,15 @@ public class oMedicalPatientVisitLog : oBase
     public DateTime signInDate { get; set; }
     public DateTime signOutDate { get; set; }
 }
+
+/// <summary>A patient's subjective score (e.g. pain out of 10) on a day, with a note.</summary>
+[Serializable]
+public class oMedicalPatientSubjective : oBase
+{
+    public int recId { get; set; }
+    public int surfaceItemId { get; set; }
+    public DateTime subjectiveDate { get; set; }
+    public string subjective { get; set; }
+    public int score { get; set; }
+    public string note { get; set; }
+}

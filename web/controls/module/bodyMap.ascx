@@ -9,3 +9,9 @@
         <rect id="bodyRightLeg" x="82" y="172" width="26" height="140" rx="10" fill="#eee" stroke="#555" />
     </svg>
 </div>
+<script type="text/javascript">
+    // Marks the parts a body map field holds (the form passes its value: part names such as "head,leftArm").
+    function SetupBodyParts(value, mode) {
+        $.each((value || '').split(','), function (i, part) { if (part) $('#body' + part.charAt(0).toUpperCase() + part.substring(1)).attr('fill', '#d9534f'); });
+    }
+</script>
