@@ -423,12 +423,12 @@ public class FieldControlTests
         Assert.Contains("Y_" + bullying, Convert.ToString(Db.Scalar("SELECT traumaticEvents FROM pal_MedicalPatientSymptom WHERE surfaceItemId=@0", form.Item)));
     }
 
-    /// <summary>Procedures: singles 0190 (consultation) and 0005 (once only) and a group "Knee op" of two 0190 and one 0005; ids in that order.</summary>
+    /// <summary>Procedures: the seeded singles 0190 (consultation) and 0005 (once only) and a new group "Knee op" of two 0190 and one 0005; ids in that order.</summary>
     private static long[] Procedures()
     {
         string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
-        long consult = Db.Exec("INSERT INTO pal_MedicalProcedure (code, description, codeType) VALUES ('0190', @0, 0)", "Consult " + tag);
-        long once = Db.Exec("INSERT INTO pal_MedicalProcedure (code, description, codeType) VALUES ('0005', @0, 0)", "Once " + tag);
+        long consult = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_MedicalProcedure WHERE code='0190'"));
+        long once = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_MedicalProcedure WHERE code='0005'"));
         long group = Db.Exec("INSERT INTO pal_MedicalProcedure (code, description, procedureAbbreviation, codeType, macroProcedures) VALUES ('9000', 'Knee operation', @0, 3, @1)",
             "Knee " + tag, consult + "|2," + once + "|1");
         return new[] { consult, once, group };
@@ -449,7 +449,7 @@ public class FieldControlTests
         Assert.Contains(consult, site.Doc.DocumentNode.Descendants("select").First(n => n.GetAttributeValue("name", "").EndsWith("$ddMacroProcedure")).InnerText);
 
         site.Click("btnProcedure" + p[2]).Click("btnProcedure" + p[2]);
-        Assert.Equal(new[] { knee + "|" + consult + "|2", knee + "|0005 - Once " + knee.Substring(5) + "|1", knee + "|" + consult + "|2" }, Bookings(site));
+        Assert.Equal(new[] { knee + "|" + consult + "|2", knee + "|0005 - Multiple procedures|1", knee + "|" + consult + "|2" }, Bookings(site));
         Assert.Contains("selected", site.Doc.DocumentNode.Descendants("input").First(n => n.GetAttributeValue("name", "").EndsWith("$btnProcedure" + p[2])).GetAttributeValue("class", ""));
     }
 
