@@ -114,7 +114,10 @@ public class Site
     {
         string action = WebUtility.HtmlDecode(Doc.DocumentNode.SelectSingleNode("//form")?.GetAttributeValue("action", "") ?? "");
         Uri target = new Uri(new Uri(Root + Url), action == "" ? Url : action);
-        if (files.Count == 0) return Load(client.PostAsync(target, new FormUrlEncodedContent(form)).Result);
+        // Encoded here: FormUrlEncodedContent refuses values past 64K characters (a large view state).
+        if (files.Count == 0)
+            return Load(client.PostAsync(target, new StringContent(string.Join("&", form.Select(p => WebUtility.UrlEncode(p.Key) + "=" + WebUtility.UrlEncode(p.Value ?? ""))),
+                System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result);
         MultipartFormDataContent multipart = new MultipartFormDataContent();
         foreach (KeyValuePair<string, string> p in form) multipart.Add(new StringContent(p.Value ?? ""), p.Key);
         foreach (Tuple<string, string, byte[], string> f in files)
