@@ -7,6 +7,8 @@ LOG="$ROOT/log"
 bash "$ROOT/scripts/install.sh"
 bash "$ROOT/scripts/stop.sh"
 dotnet build "$ROOT/App.csproj" -nologo -v q
+# The files the site wrote (uploads, mails, documents) belong to the database that is made afresh below.
+rm -rf "$ROOT/web/upload" "$ROOT/web/App_Data"
 mkdir -p "$RUN" "$LOG" "$ROOT/web/upload/temp" "$ROOT/web/App_Data"
 
 # MariaDB: a private data folder, bound to 127.0.0.1, with a fresh database dbo.
