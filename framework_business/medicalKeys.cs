@@ -27,11 +27,3 @@ namespace framework_business
     }
 }
 
-// The namespaces the procedure booking imports; it uses nothing from them.
-namespace models
-{
-}
-
-namespace bsControls
-{
-}

@@ -75,7 +75,3 @@ namespace framework_business
     }
 }
 
-// The namespace the calendar tooltip imports; it uses nothing from it.
-namespace pal
-{
-}

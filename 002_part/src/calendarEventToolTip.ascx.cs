@@ -7,7 +7,6 @@ using System.Text;
 using Telerik.Web.UI;
 using framework_business;
 using framework_library;
-using pal;
 
 public partial class controls_module_calendarEventToolTip : UserControl {
     #region Private Members

@@ -4,8 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Web.UI.HtmlControls;
-using models;
-using bsControls;
 using Telerik.Web.UI;
 using framework_library;
 using framework_business;
