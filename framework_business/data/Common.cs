@@ -168,23 +168,11 @@ public class oNoteType : oBase
     public string customItem { get; set; }
 }
 
-/// <summary>A note with its editor's name (view pal_vNoteDetail).</summary>
+/// <summary>A note with the names of who saved it and who edited it last (view pal_vNoteDetail).</summary>
 [Serializable]
-public class ovNoteDetail : oBase
+public class ovNoteDetail : oNote
 {
-    public int recId { get; set; }
-    public int moduleId { get; set; }
-    public int entityId { get; set; }
-    public int typeId { get; set; }
-    public string fieldName { get; set; }
-    public string title { get; set; }
-    public string caption { get; set; }
-    public bool isActive { get; set; }
-    public int userIdSaved { get; set; }
-    public DateTime dateSaved { get; set; }
     public string userDisplay { get; set; }
-    public int userIdUpdated { get; set; }
-    public DateTime dateUpdated { get; set; }
     public string editUserDisplay { get; set; }
 }
 
