@@ -2,7 +2,7 @@
 # Installs what the site needs and is missing: Debian packages, and the client libraries from npm into web/lib.
 set -euo pipefail
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
-PKGS="mono-complete mono-fastcgi-server4 nginx-light mariadb-server wkhtmltopdf libgdiplus"
+PKGS="mono-complete mono-fastcgi-server4 nginx-light mariadb-server wkhtmltopdf libgdiplus curl iproute2"
 missing=""
 for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
 if [ -n "$missing" ]; then
