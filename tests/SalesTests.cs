@@ -92,11 +92,11 @@ public class SalesTests
         site.PostBack(send);
         Assert.Equal("Invoice " + no, Value(site, "txtField1"));
         Assert.Equal("buyer@example.com", Value(site, "txtField2"));
-        site.Set("txtField2", "not-an-address").Set("txtField4", "bad@").Click("btnSendDocument");
+        site.Set("txtField1", "Invoice " + tag).Set("txtField2", "not-an-address").Set("txtField4", "bad@").Click("btnSendDocument");
         Assert.Equal("Invalid email: To. Invalid email: Bcc.", site.Text("lblSendDocumentResult"));
         Assert.False(Convert.ToBoolean(Field("emailSent", invoice)));
 
-        site.PostBack(send).Set("txtField1", "Invoice " + tag).Click("btnSendDocument");
+        site.Set("txtField2", "buyer@example.com").Set("txtField4", "").Click("btnSendDocument");
         Assert.Equal("Email to Sales Holder: Successful.", site.Text("lblSendDocumentResult"));
         Assert.True(Convert.ToBoolean(Field("emailSent", invoice)));
         string mail = Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Invoice " + tag));
@@ -397,7 +397,7 @@ public class SalesTests
         site.Set("txtStatementEmailCc", "cc@example.com;bad").Click("btnEmailStatement");
         Assert.Equal("Invalid email: Cc.", site.Text("lblResultStatement"));
 
-        site = choose().Set("txtStatementEmailSubject", "Statement " + tag).Click("btnEmailStatement");
+        site.Set("txtStatementEmailCc", "cc@example.com").Set("txtStatementEmailSubject", "Statement " + tag).Click("btnEmailStatement");
         Assert.Equal("Email to Sales Holder: Successful.", site.Text("lblResultStatement"));
         string mail = Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Statement " + tag));
         Assert.Contains("buyer@example.com", mail);

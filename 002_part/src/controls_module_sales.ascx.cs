@@ -35,9 +35,6 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
             // there is nothing to send.
             if (ViewState["SendSale"] == null) { Response.Redirect("/home", false); return; }
             oSales _sale = (oSales)ViewState["SendSale"];
-            // The entry is removed before the send, so a second click on the same postback chain
-            // finds nothing and goes to the home page instead of sending again.
-            ViewState.Remove("SendSale");
 
             var _docNo = "";
             // Any item type not listed below is treated as an invoice numbered by invoiceNo.
@@ -144,6 +141,9 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                 return;
             }
 
+            // The entry is removed only once the addresses passed, so a refused send can be corrected
+            // and sent again, and a second click after the send finds nothing and goes home.
+            ViewState.Remove("SendSale");
 
 
             oSetup _setup = handler.ReturnSetup(false);

@@ -919,7 +919,6 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                 return;
             }
             oSales oAcc = (oSales)ViewState["SendStatement"];
-            ViewState.Remove("SendStatement");
 
             DateTime? startDate = DateTime.Now.Date;
             DateTime? endDate = DateTime.Now.Date;
@@ -993,6 +992,8 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                 upStatement.Update();
                 return;
             }
+            // Removed only once the addresses passed, so a refused send can be corrected and sent again.
+            ViewState.Remove("SendStatement");
 
             oSetup oSet = handler.ReturnSetup(false);
 
