@@ -106,6 +106,21 @@ public class SalesTests
     }
 
     [Fact]
+    public void ACreditNoteIsMailedAsACreditNote()
+    {
+        string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+        int contact = Contact();
+        int no = No();
+        Line(contact, "CN", no, -50m);
+        Site site = Open(contact);
+
+        site.PostBack(site.Targets("lnkSendDocument")[0]).Set("txtField1", "Credit " + tag).Click("btnSendDocument");
+
+        Assert.Equal("Email to Sales Holder: Successful.", site.Text("lblSendDocumentResult"));
+        Assert.Contains("name=CreditNote_" + no + "_", Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Credit " + tag)));
+    }
+
+    [Fact]
     public void ItemsAreAddedForAChosenContactOnly()
     {
         string code = Item(40m);

@@ -57,7 +57,7 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                     _docNo = _sale.invoiceNo.ToString();
                     break;
                 case "CN":
-                    _docType = pNums.DocumentType.Letter;
+                    _docType = pNums.DocumentType.CreditNote;
                     _docNo = _sale.invoiceNo.ToString();
                     break;
                 default:
