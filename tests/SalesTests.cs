@@ -289,7 +289,7 @@ public class SalesTests
     public void LinesAreImportedFromTheContactsQuotesAndOpenInvoices()
     {
         int contact = Contact(), other = Contact();
-        int quote = No(), paid = No(), open = No();
+        int quote = No(), paid = No(), open = No(), second = No();
         Line(contact, "QT", quote, 30m);
         Line(contact, "QT", quote, 20m);
         Site site = Post(Open(contact).Set("ddRelatedTo", quote.ToString()), "ddRelatedTo");
@@ -298,11 +298,13 @@ public class SalesTests
         Db.Exec("UPDATE pal_Sales SET allocated=amount WHERE recId=@0", Line(contact, "TI", paid, 40m));
         Line(contact, "TI", open, 70m);
         Line(other, "TI", open, 70m);
+        Line(contact, "QT", open, 30m);
+        Line(contact, "TI", second, 50m);
         site = Open(contact, "PM");
         Assert.Null(site.Doc.DocumentNode.SelectSingleNode("//option[@value='" + paid + "']"));
-        Post(site.Set("lstRelatedTo", open.ToString()), "lstRelatedTo");
+        Post(site.Set("lstRelatedTo", open.ToString(), second.ToString()), "lstRelatedTo");
 
-        Assert.Single(site.Targets("lnkRemoveBilling"));
+        Assert.Equal(new[] { "50.00", "70.00" }, site.Doc.DocumentNode.SelectNodes("//span[contains(@id,'lblAmount')]").Select(n => n.InnerText).OrderBy(a => a));
         Assert.Null(site.Doc.DocumentNode.SelectSingleNode("//input[contains(@name,'btnSaveDraft')]"));
     }
 

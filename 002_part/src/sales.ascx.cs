@@ -408,14 +408,14 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
         try
         {
             string cidToImport = string.Empty;
-            // The selected document numbers are joined with commas into one criteria value for the
-            // single "invoiceNo" field, so several numbers reach the query as one value.
+            // The selected invoice numbers are joined into one "in list" criteria value (~()a|b) for the
+            // single "invoiceNo" field, so the lines of every chosen invoice are fetched.
             foreach (ListItem item in lstRelatedTo.Items)
                 if (item.Selected && item.Value != string.Empty)
                     if (cidToImport == string.Empty)
-                        cidToImport = item.Value;
+                        cidToImport = "~()" + item.Value;
                     else
-                        cidToImport += "," + item.Value;
+                        cidToImport += "|" + item.Value;
 
             ArrayList newSales = new ArrayList();
             int cid = 0;
@@ -430,16 +430,16 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
             switch (transType)
             {
                 case "PM":
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "invoiceNo", cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + cidToImport, "sequence", "pal_", false);
                     break;
                 case "A":
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "invoiceNo", cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + cidToImport, "sequence", "pal_", false);
                     break;
                 case "AC":
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "invoiceNo", cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + cidToImport, "sequence", "pal_", false);
                     break;
                 case "CN":
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "invoiceNo", cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + cidToImport, "sequence", "pal_", false);
                     break;
             }
 
