@@ -250,8 +250,7 @@ public class SalesTests
     {
         int contact = Contact();
         int no = No();
-        Line(contact, "TI", no, 100m);
-        Line(contact, "TI", no, 50m);
+        long first = Line(contact, "TI", no, 100m), second = Line(contact, "TI", no, 50m);
         Site site = Post(Open(contact, "CN").Set("ddRelatedTo", no.ToString()), "ddRelatedTo");
         Assert.Equal(2, site.Targets("lnkRemoveBilling").Count);
 
@@ -261,6 +260,9 @@ public class SalesTests
         long note = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_Sales WHERE surfaceItemId=@0 AND itemType='CN'", contact));
         Assert.Equal(-150m, Convert.ToDecimal(Field("amount", note)));
         Assert.Equal(150m, Convert.ToDecimal(Field("allocated", note)));
+        Assert.Equal(first + "," + second, Field("allocatedReference", note));
+        Assert.Equal(100m, Convert.ToDecimal(Field("allocated", first)));
+        Assert.Equal(50m, Convert.ToDecimal(Field("allocated", second)));
         Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SalesExtraNote WHERE type=5 AND number=@0", Field("invoiceNo", note))));
     }
 

@@ -399,11 +399,14 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                                             // value. The catch below then redirects to the error
                                             // page.
                                             int cnReceiptNumber = int.Parse(cn_recId.Value.ToString());
+                                            // A line imported through "Related to" has recId 0 and names
+                                            // the invoice line it credits in its allocatedReference.
+                                            if (cnReceiptNumber == 0)
+                                                int.TryParse(((oSales)((System.Collections.IList)Session["transactionLines"])[row.ItemIndex]).allocatedReference, out cnReceiptNumber);
 
-                                            // A row with recId 0 has no stored line behind it. It
-                                            // is handled in the else branch by adding its
-                                            // VAT-inclusive outstanding amount straight onto the
-                                            // credit note.
+                                            // A row with no stored line behind it is handled in the
+                                            // else branch by adding its VAT-inclusive outstanding
+                                            // amount straight onto the credit note.
                                             if (cnReceiptNumber > 0)
                                             {
                                                 foreach (oSales RI in xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "recId", cnReceiptNumber.ToString(), "dateOfService,sequence", "pal_"))
