@@ -115,7 +115,7 @@ public class ReportTests
         Assert.Equal("Visits by team", site.Text("lblReportHeading"));
         Assert.Equal(new[] { "Team", "Amount", "Visits", "Average hours" }, grid[0]);
         Assert.Equal(new[] { "Blue|7.00|1|1", "Red|35.00|3|3" }, grid.Skip(1).Take(2).Select(r => string.Join("|", r)).OrderBy(r => r));
-        Assert.Equal(new[] { "Totals:", "42.00", "2", "2" }, grid[3]);
+        Assert.Equal(new[] { "Totals:", "42.00", "4", "2" }, grid[3]);
     }
 
     [Fact]

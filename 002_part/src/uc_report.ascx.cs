@@ -843,9 +843,9 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                         else if (rptField.aggregationType == (int)pNums.AggregateType.Count)
                         {
                             if (footerField.surfaceFieldTypeId == 4)
-                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Count().ToString();
+                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Sum().ToString();
                             else if (footerField.surfaceFieldTypeId == 5)
-                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Count().ToString().returnFormattedDecimal();
+                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Sum().ToString().returnFormattedDecimal();
                             else
                                 drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName).ToString(), out convertedDec) ? convertedDec : 0).Count().ToString().returnFormattedDecimal();
                         }
