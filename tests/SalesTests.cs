@@ -92,17 +92,32 @@ public class SalesTests
         site.PostBack(send);
         Assert.Equal("Invoice " + no, Value(site, "txtField1"));
         Assert.Equal("buyer@example.com", Value(site, "txtField2"));
-        site.Set("txtField2", "not-an-address").Set("txtField4", "bad@").Click("btnSendDocument");
+        site.Set("txtField1", "Invoice " + tag).Set("txtField2", "not-an-address").Set("txtField4", "bad@").Click("btnSendDocument");
         Assert.Equal("Invalid email: To. Invalid email: Bcc.", site.Text("lblSendDocumentResult"));
         Assert.False(Convert.ToBoolean(Field("emailSent", invoice)));
 
-        site.PostBack(send).Set("txtField1", "Invoice " + tag).Click("btnSendDocument");
+        site.Set("txtField2", "buyer@example.com").Set("txtField4", "").Click("btnSendDocument");
         Assert.Equal("Email to Sales Holder: Successful.", site.Text("lblSendDocumentResult"));
         Assert.True(Convert.ToBoolean(Field("emailSent", invoice)));
         string mail = Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Invoice " + tag));
         Assert.Contains("buyer@example.com", mail);
         Assert.Contains("cc@example.com", mail);
         Assert.Contains("application/pdf", mail);
+    }
+
+    [Fact]
+    public void ACreditNoteIsMailedAsACreditNote()
+    {
+        string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+        int contact = Contact();
+        int no = No();
+        Line(contact, "CN", no, -50m);
+        Site site = Open(contact);
+
+        site.PostBack(site.Targets("lnkSendDocument")[0]).Set("txtField1", "Credit " + tag).Click("btnSendDocument");
+
+        Assert.Equal("Email to Sales Holder: Successful.", site.Text("lblSendDocumentResult"));
+        Assert.Contains("name=CreditNote_" + no + "_", Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Credit " + tag)));
     }
 
     [Fact]
@@ -235,8 +250,7 @@ public class SalesTests
     {
         int contact = Contact();
         int no = No();
-        Line(contact, "TI", no, 100m);
-        Line(contact, "TI", no, 50m);
+        long first = Line(contact, "TI", no, 100m), second = Line(contact, "TI", no, 50m);
         Site site = Post(Open(contact, "CN").Set("ddRelatedTo", no.ToString()), "ddRelatedTo");
         Assert.Equal(2, site.Targets("lnkRemoveBilling").Count);
 
@@ -246,6 +260,9 @@ public class SalesTests
         long note = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_Sales WHERE surfaceItemId=@0 AND itemType='CN'", contact));
         Assert.Equal(-150m, Convert.ToDecimal(Field("amount", note)));
         Assert.Equal(150m, Convert.ToDecimal(Field("allocated", note)));
+        Assert.Equal(first + "," + second, Field("allocatedReference", note));
+        Assert.Equal(100m, Convert.ToDecimal(Field("allocated", first)));
+        Assert.Equal(50m, Convert.ToDecimal(Field("allocated", second)));
         Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SalesExtraNote WHERE type=5 AND number=@0", Field("invoiceNo", note))));
     }
 
@@ -274,7 +291,7 @@ public class SalesTests
     public void LinesAreImportedFromTheContactsQuotesAndOpenInvoices()
     {
         int contact = Contact(), other = Contact();
-        int quote = No(), paid = No(), open = No();
+        int quote = No(), paid = No(), open = No(), second = No();
         Line(contact, "QT", quote, 30m);
         Line(contact, "QT", quote, 20m);
         Site site = Post(Open(contact).Set("ddRelatedTo", quote.ToString()), "ddRelatedTo");
@@ -283,11 +300,13 @@ public class SalesTests
         Db.Exec("UPDATE pal_Sales SET allocated=amount WHERE recId=@0", Line(contact, "TI", paid, 40m));
         Line(contact, "TI", open, 70m);
         Line(other, "TI", open, 70m);
+        Line(contact, "QT", open, 30m);
+        Line(contact, "TI", second, 50m);
         site = Open(contact, "PM");
         Assert.Null(site.Doc.DocumentNode.SelectSingleNode("//option[@value='" + paid + "']"));
-        Post(site.Set("lstRelatedTo", open.ToString()), "lstRelatedTo");
+        Post(site.Set("lstRelatedTo", open.ToString(), second.ToString()), "lstRelatedTo");
 
-        Assert.Single(site.Targets("lnkRemoveBilling"));
+        Assert.Equal(new[] { "50.00", "70.00" }, site.Doc.DocumentNode.SelectNodes("//span[contains(@id,'lblAmount')]").Select(n => n.InnerText).OrderBy(a => a));
         Assert.Null(site.Doc.DocumentNode.SelectSingleNode("//input[contains(@name,'btnSaveDraft')]"));
     }
 
@@ -397,7 +416,7 @@ public class SalesTests
         site.Set("txtStatementEmailCc", "cc@example.com;bad").Click("btnEmailStatement");
         Assert.Equal("Invalid email: Cc.", site.Text("lblResultStatement"));
 
-        site = choose().Set("txtStatementEmailSubject", "Statement " + tag).Click("btnEmailStatement");
+        site.Set("txtStatementEmailCc", "cc@example.com").Set("txtStatementEmailSubject", "Statement " + tag).Click("btnEmailStatement");
         Assert.Equal("Email to Sales Holder: Successful.", site.Text("lblResultStatement"));
         string mail = Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Statement " + tag));
         Assert.Contains("buyer@example.com", mail);
