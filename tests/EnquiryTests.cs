@@ -229,6 +229,7 @@ public class EnquiryTests
 
         Assert.Equal("The edit has been applied successfully.", site.Text("lblResultEditLine"));
         Assert.Equal("2.00|800.00|800.00|800.00|S01.8|Fall", Db.Scalar("SELECT CONCAT_WS('|', ROUND(qty, 2), ROUND(amount, 2), ROUND(liableMed, 2), ROUND(runningBal, 2), icd1, externalCause) FROM pal_Account WHERE recId=@0", line));
+        Assert.Equal("800.00", Value(site, "txtAccBalance"));
     }
 
     [Fact]

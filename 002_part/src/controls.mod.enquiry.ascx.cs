@@ -76,6 +76,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                             // The account view is rebound only when the main update reports
                             // success. A failed update leaves the grid as it was, yet the success
                             // message below is still shown.
+                            PopulatePageFormValues(ref account);
                             BindAccountData(account);
                         }
                     }
