@@ -284,11 +284,11 @@ public class EnquiryTests
         Site site = FromCalendar(surface, item);
         site = Pick(site.PostBack(site.Targets("lnkNewPayment")[0]), "ddTransactionType", "PA");
 
-        site = site.Set("ddPaymentAssistMethod", "EFT").Set("ddPaymentAssistDoctor", "2").Set("txtPaymentAssistAmount", "100").Set("lstBillingsAssist", line.ToString()).Click("btnTakePayment");
+        site = site.Set("ddPaymentAssistMethod", "EFT").Set("ddPaymentAssistDoctor", "2").Set("txtPaymentAssistAmount", "250").Set("lstBillingsAssist", line.ToString()).Click("btnTakePayment");
 
         Assert.Equal("Assistant Payment was processed.", site.Text("lblResultPaymentAssist"));
-        Assert.Equal(100m, Column("allocatedAssist", line));
-        Assert.Equal("-100.00|" + line, Db.Scalar("SELECT CONCAT_WS('|', ROUND(amount, 2), allocatedAssistReference) FROM pal_Account WHERE surfaceItemId=@0 AND procedureType='PA'", item));
+        Assert.Equal(180m, Column("allocatedAssist", line));
+        Assert.Equal("-180.00|" + line + "|0.00,-70.00||-70.00", Db.Scalar("SELECT GROUP_CONCAT(CONCAT_WS('|', ROUND(amount, 2), allocatedAssistReference, ROUND(runningBal, 2)) ORDER BY recId) FROM pal_Account WHERE surfaceItemId=@0 AND procedureType='PA'", item));
     }
 
     [Fact]

@@ -137,6 +137,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                         copyAcc.doctor = doc.surname + ", " + doc.title + " " + doc.initials;
                         copyAcc.doctorNo = doc.recId;
                         copyAcc.practiceNo = doc.practiceId;
+                        copyAcc.runningBal = xData.GetAccountBalance(copyAcc.surfaceItemId) + copyAcc.amount;
                         // SaveTyped returns the new recId. The allocation below keys off it, and
                         // it is written into each billing's reference string.
                         copyAcc.recId = xData.SaveTyped("recId", typeof(oAccount), copyAcc);
@@ -265,6 +266,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                         // For example, payment -800 with 300 left over becomes -500 here, and the
                         // copy below is saved as -300.
                         copyAcc.amount = (Math.Abs(copyAcc.amount) - allocAmt) * (-1);
+                        copyAcc.runningBal += allocAmt;
 
                         if (xData.UpdateTyped("recId", copyAcc.recId.ToString(), typeof(oAccount), copyAcc))
                         {
@@ -272,6 +274,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                             copyAcc3.recId = 0;
                             copyAcc3.allocatedAssistReference = "";
                             copyAcc3.amount = allocAmt * (-1);
+                            copyAcc3.runningBal -= allocAmt;
                             // The leftover line sorts after the allocated one.
                             copyAcc3.sequence = copyAcc3.sequence + 1;
                             copyAcc3.recId = xData.SaveTyped("recId", typeof(oAccount), copyAcc3);
