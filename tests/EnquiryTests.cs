@@ -233,6 +233,20 @@ public class EnquiryTests
     }
 
     [Fact]
+    public void E7_AMultipleProcedureLineSavedUnchangedKeepsItsModifierAndPrice()
+    {
+        long surface = Surface(), item = Patient(surface, "Gale" + Tag());
+        int invoice = No();
+        long line = Line(item, invoice, "1205", 525, set: "unitFee=700, modifier4='0005', runningBal=525");
+        Line(item, invoice, "1200", 900, set: "sequence=2, modifier4='0005', runningBal=1425");
+        Site site = FromCalendar(surface, item);
+
+        site = site.PostBack(site.Targets("lnkEdit")[0]).Click("btnSaveEdit");
+
+        Assert.Equal("525.00|0005|525.00", Db.Scalar("SELECT CONCAT_WS('|', ROUND(amount, 2), modifier4, ROUND(runningBal, 2)) FROM pal_Account WHERE recId=@0", line));
+    }
+
+    [Fact]
     public void E8_APriceComesFromThePlansRateAtTheSiteWithTheModifierAndThePlanDecidesWhoIsLiable()
     {
         long surface = Surface(), item = Patient(surface, "Hart" + Tag(), "PRIV");

@@ -70,6 +70,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                                 ApplyModifier5toBillings(ref associated);
                                 foreach (oAccount ass in associated)
                                 {
+                                    if (ass.recId == editAccount.recId) ass.runningBal += ass.amount - editAccount.amount;
                                     xData.UpdateTyped("recId", ass.recId.ToString(), typeof(oAccount), ass, "pal_", false);
                                 }
                             }

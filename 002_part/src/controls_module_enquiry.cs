@@ -558,7 +558,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
 
                 if (_Account.placeOfService > 0) ddEditLineServiceSite.SelectedValue = _Account.placeOfService.ToString();
 
-                ddEditLineModifier.SelectedValue = _Account.modifier1;
+                ddEditLineModifier.SelectedValue = _Account.modifier1 == "" ? _Account.modifier4 : _Account.modifier1;
 
                 switch (_Account.modifier1)
                 {
