@@ -349,6 +349,23 @@ public class EnquiryTests
     }
 
     [Fact]
+    public void E14_AStatementForALinkedChildIsEmailedAndNotedForTheChild()
+    {
+        string tag = Tag();
+        long surface = Surface(), parent = Parent(), mother = Patient(surface, "Neal" + tag, userLink: parent), child = Patient(surface, "Neal" + tag, userLink: parent, email: "child@example.com");
+        Line(mother, 0, "0190", 400);
+        Line(child, 0, "0191", 250);
+        Site site = FromCalendar(surface, mother);
+
+        site = site.PostBack(site.Targets("lnkStatement")[0]).Set("ddlStatementFor", child.ToString()).Check("chkEmailPatient").Click("btnEmailStatement");
+
+        Assert.Equal("Email to Account Holder: Successful.", site.Text("lblEmailResultPatient"));
+        Assert.Single(Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText), m => m.Contains("Statement_" + child + "_") && m.Contains("child@example.com"));
+        site.Click("btnCreateStatement");
+        Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Note WHERE moduleId=6 AND title='Medical Statement' AND entityId=@0", child)));
+    }
+
+    [Fact]
     public void E15_TheClaimsDialogListsTheClaimableInvoicesWhileTheSwitchIsOnline()
     {
         long line;

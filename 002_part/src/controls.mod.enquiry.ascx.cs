@@ -229,7 +229,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                 {
                     int userId = 0;
                     if (utils.verifySession("user")) userId = ((oUser)Session["user"]).recId;
-                    xDebtors.AddCreateStatementNote(Account.surfaceItemId, "Medical Statement", "A medical statement was created.", savePath, filename, userId, NotesFieldName);
+                    xDebtors.AddCreateStatementNote(createdAccount.surfaceItemId, "Medical Statement", "A medical statement was created.", savePath, filename, userId, NotesFieldName);
                 }
             }
         }
@@ -251,6 +251,9 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                 return;
             }
             oAccount createdAccount = Account;
+            if (divStatementFor.Visible && !ddlStatementFor.SelectedValue.Equals("0"))
+                foreach (oSurfaceItem temp in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", ddlStatementFor.SelectedValue, "", "pal_", false))
+                    createdAccount = xDebtors.SetAccountItem(temp.recId, temp.surfaceId, (oUser)Session["user"]);
             int userId = ((oUser)Session["user"]).recId;
             string body = txtEmailBodyMessage.Value;
             int bbf = 0;
