@@ -229,6 +229,21 @@ public class EnquiryTests
 
         Assert.Equal("The edit has been applied successfully.", site.Text("lblResultEditLine"));
         Assert.Equal("2.00|800.00|800.00|800.00|S01.8|Fall", Db.Scalar("SELECT CONCAT_WS('|', ROUND(qty, 2), ROUND(amount, 2), ROUND(liableMed, 2), ROUND(runningBal, 2), icd1, externalCause) FROM pal_Account WHERE recId=@0", line));
+        Assert.Equal("800.00", Value(site, "txtAccBalance"));
+    }
+
+    [Fact]
+    public void E7_AMultipleProcedureLineSavedUnchangedKeepsItsModifierAndPrice()
+    {
+        long surface = Surface(), item = Patient(surface, "Gale" + Tag());
+        int invoice = No();
+        long line = Line(item, invoice, "1205", 525, set: "unitFee=700, modifier4='0005', runningBal=525");
+        Line(item, invoice, "1200", 900, set: "sequence=2, modifier4='0005', runningBal=1425");
+        Site site = FromCalendar(surface, item);
+
+        site = site.PostBack(site.Targets("lnkEdit")[0]).Click("btnSaveEdit");
+
+        Assert.Equal("525.00|0005|525.00", Db.Scalar("SELECT CONCAT_WS('|', ROUND(amount, 2), modifier4, ROUND(runningBal, 2)) FROM pal_Account WHERE recId=@0", line));
     }
 
     [Fact]
@@ -283,11 +298,11 @@ public class EnquiryTests
         Site site = FromCalendar(surface, item);
         site = Pick(site.PostBack(site.Targets("lnkNewPayment")[0]), "ddTransactionType", "PA");
 
-        site = site.Set("ddPaymentAssistMethod", "EFT").Set("ddPaymentAssistDoctor", "2").Set("txtPaymentAssistAmount", "100").Set("lstBillingsAssist", line.ToString()).Click("btnTakePayment");
+        site = site.Set("ddPaymentAssistMethod", "EFT").Set("ddPaymentAssistDoctor", "2").Set("txtPaymentAssistAmount", "250").Set("lstBillingsAssist", line.ToString()).Click("btnTakePayment");
 
         Assert.Equal("Assistant Payment was processed.", site.Text("lblResultPaymentAssist"));
-        Assert.Equal(100m, Column("allocatedAssist", line));
-        Assert.Equal("-100.00|" + line, Db.Scalar("SELECT CONCAT_WS('|', ROUND(amount, 2), allocatedAssistReference) FROM pal_Account WHERE surfaceItemId=@0 AND procedureType='PA'", item));
+        Assert.Equal(180m, Column("allocatedAssist", line));
+        Assert.Equal("-180.00|" + line + "|0.00,-70.00||-70.00", Db.Scalar("SELECT GROUP_CONCAT(CONCAT_WS('|', ROUND(amount, 2), allocatedAssistReference, ROUND(runningBal, 2)) ORDER BY recId) FROM pal_Account WHERE surfaceItemId=@0 AND procedureType='PA'", item));
     }
 
     [Fact]
@@ -331,6 +346,23 @@ public class EnquiryTests
         Assert.Equal("Email to Medical Aid: Successful.", site.Text("lblEmailResultMedical"));
         string mail = Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Statement_" + item + "_") && m.Contains("claims@scheme.example.com"));
         Assert.Contains("application/pdf", mail);
+    }
+
+    [Fact]
+    public void E14_AStatementForALinkedChildIsEmailedAndNotedForTheChild()
+    {
+        string tag = Tag();
+        long surface = Surface(), parent = Parent(), mother = Patient(surface, "Neal" + tag, userLink: parent), child = Patient(surface, "Neal" + tag, userLink: parent, email: "child@example.com");
+        Line(mother, 0, "0190", 400);
+        Line(child, 0, "0191", 250);
+        Site site = FromCalendar(surface, mother);
+
+        site = site.PostBack(site.Targets("lnkStatement")[0]).Set("ddlStatementFor", child.ToString()).Check("chkEmailPatient").Click("btnEmailStatement");
+
+        Assert.Equal("Email to Account Holder: Successful.", site.Text("lblEmailResultPatient"));
+        Assert.Single(Directory.GetFiles(Mail, "*.eml").Select(File.ReadAllText), m => m.Contains("Statement_" + child + "_") && m.Contains("child@example.com"));
+        site.Click("btnCreateStatement");
+        Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Note WHERE moduleId=6 AND title='Medical Statement' AND entityId=@0", child)));
     }
 
     [Fact]
