@@ -342,6 +342,8 @@ namespace framework_business
                         d.surfaceFieldValueNum = number + 1;
                         field.controlledValue = d.surfaceFieldValueNum.ToString();
                         xData.UpdateTyped("recId", field.recId.ToString(), typeof(oSurfaceField), field, "pal_", false);
+                        // The field is a copy of the cached table's row: the next fill (save and new) reads the stored number again.
+                        mainFieldTable = null;
                     }
                 }
                 else if (field.surfaceFieldTypeId == (int)pFieldType.RelationalTargetStateListControl)

@@ -234,6 +234,8 @@ public class SurfaceTests
         Assert.Equal("-3", Input(site, "T_G_Total"));
         site.Click("btnSave");
         Assert.Equal(-3, Convert.ToInt32(app.Value(item, "Total", "surfaceFieldValueNum")));
+        site.Click("btnSaveAndNew").Click("btnSaveAndNew");
+        Assert.Equal("44", Input(site, "T_G_Number"));
     }
 
     [Fact]
