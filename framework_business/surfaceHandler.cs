@@ -311,13 +311,18 @@ namespace framework_business
                 return "<%# Server.HtmlEncode(Convert.ToString(Eval(\"" + column + "\"))) %>";
             }
 
-            /// <summary>A grid cell: yes/no fields are toggle buttons, hyperlink fields buttons (the surface grid's field buttons).</summary>
-            private static string GridCell(oSurfaceField f)
+            /// <summary>
+            /// A grid cell: yes/no fields are toggle buttons (the Dictated and Sent buttons show the header flag their click
+            /// flips), hyperlink fields buttons (the surface grid's field buttons).
+            /// </summary>
+            private string GridCell(oSurfaceField f)
             {
-                string n = f.surfaceFieldName;
+                string n = f.surfaceFieldName, flag = "PatientProfileHeader_" + n.Substring(n.LastIndexOf('_') + 1);
+                if ((n != "PatientInformation_PatientDetails_Dictated" && n != "PatientInformation_PatientDetails_Sent") || !fields.Any(x => x.surfaceFieldName == flag))
+                    flag = n;
                 if (f.surfaceFieldTypeId == (int)pNums.FieldType.Checkbox)
                     return "<td><asp:LinkButton ID=\"" + n + "\" runat=\"server\" OnClick=\"surfaceButton_Click\" CausesValidation=\"false\" Text=\" \" CommandArgument='<%# Eval(\"itemId\") %>' "
-                        + "CssClass='<%# Convert.ToString(Eval(\"" + n + "\")) == \"Yes\" ? \"btn btn-xs btn-success\" : \"btn btn-xs btn-danger\" %>' /></td>";
+                        + "CssClass='<%# Convert.ToString(Eval(\"" + flag + "\")) == \"Yes\" ? \"btn btn-xs btn-success\" : \"btn btn-xs btn-danger\" %>' /></td>";
                 if (f.surfaceFieldTypeId == (int)pNums.FieldType.Hyperlink)
                     return "<td><asp:LinkButton ID=\"" + n + "\" runat=\"server\" CausesValidation=\"false\" CssClass=\"btn btn-xs btn-default\" CommandArgument='<%# Eval(\"itemId\") %>' Text=\"" + Enc(f.surfaceFieldDisplay) + "\" /></td>";
                 return "<td>" + Value(n) + "</td>";

@@ -493,6 +493,8 @@ public class SurfaceTests
 
         Assert.True(Convert.ToBoolean(app.Value(item, "PatientProfileHeader_Dictated", "surfaceFieldValueBool")));
         Assert.Contains("btn-success", site.Doc.DocumentNode.Descendants("a").First(n => n.Id.EndsWith("PatientInformation_PatientDetails_Dictated")).GetAttributeValue("class", ""));
+        site.Get(app.Page);
+        Assert.Contains("btn-success", site.Doc.DocumentNode.Descendants("a").First(n => n.Id.EndsWith("PatientInformation_PatientDetails_Dictated")).GetAttributeValue("class", ""));
     }
 
     [Fact]
