@@ -127,6 +127,7 @@ namespace framework_business
             private readonly Dictionary<int, List<oSurfaceLookup>> lookups = new Dictionary<int, List<oSurfaceLookup>>();
 
             private readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
+            private readonly bool rowEdit;
 
             public Builder(oSurface surface)
             {
@@ -141,6 +142,9 @@ namespace framework_business
                 if (options.allowClone) links.Append(Link("lnkClone", "lnkClone_Click", "clone", "itemId", ""));
                 if (options.allowRemove) links.Append(Link("lnkRemove", "lnkRemove_Click", "remove", "itemId", " OnClientClick=\"return confirm('Remove this item?');\""));
                 if (surface.linkUser) links.Append(Link("lnkUserLink", "lnkUserLink_Click", "user", "itemId", ""));
+                // Edit in the row or the grid: the rows carry editors, as the child grids do, with their save and cancel links.
+                rowEdit = options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.Inline || options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.Grid;
+                if (rowEdit) links.Append(Link("lnkSaveRowChild", "lnkSaveRow_Click", "save", "itemId", " Visible=\"false\"") + Link("lnkCancelChild", "lnkCancelRow_Click", "cancel", "itemId", " Visible=\"false\""));
                 tokens["[display]"] = Enc(surface.surface);
                 tokens["[name]"] = surface.name;
                 tokens["[registers]"] = Registers();
@@ -313,7 +317,7 @@ namespace framework_business
 
             /// <summary>
             /// A grid cell: yes/no fields are toggle buttons (the Dictated and Sent buttons show the header flag their click
-            /// flips), hyperlink fields buttons (the surface grid's field buttons).
+            /// flips), hyperlink fields buttons (the surface grid's field buttons); with edit in the row or grid, an editable cell.
             /// </summary>
             private string GridCell(oSurfaceField f)
             {
@@ -325,7 +329,13 @@ namespace framework_business
                         + "CssClass='<%# Convert.ToString(Eval(\"" + flag + "\")) == \"Yes\" ? \"btn btn-xs btn-success\" : \"btn btn-xs btn-danger\" %>' /></td>";
                 if (f.surfaceFieldTypeId == (int)pNums.FieldType.Hyperlink)
                     return "<td><asp:LinkButton ID=\"" + n + "\" runat=\"server\" CausesValidation=\"false\" CssClass=\"btn btn-xs btn-default\" CommandArgument='<%# Eval(\"itemId\") %>' Text=\"" + Enc(f.surfaceFieldDisplay) + "\" /></td>";
-                return "<td>" + Value(n) + "</td>";
+                return rowEdit ? EditableCell(f) : "<td>" + Value(n) + "</td>";
+            }
+
+            /// <summary>A grid cell showing the value (d{name}) and holding the field's editor (ed{name}) for edit in the row or grid.</summary>
+            private string EditableCell(oSurfaceField c)
+            {
+                return "<td><asp:Label ID=\"d" + c.surfaceFieldName + "\" runat=\"server\" Text='" + Value(c.surfaceFieldName) + "' /><asp:PlaceHolder ID=\"ed" + c.surfaceFieldName + "\" runat=\"server\" Visible=\"false\">" + Control(c) + "</asp:PlaceHolder></td>";
             }
 
             /// <summary>
@@ -357,8 +367,7 @@ namespace framework_business
                     sb.Append("<th id=\"thEdit\" runat=\"server\"></th><th id=\"thView\" runat=\"server\"></th><th id=\"thRemove\" runat=\"server\"></th><th id=\"thClone\" runat=\"server\"></th>");
                 sb.Append("</tr></HeaderTemplate><ItemTemplate><tr>");
                 foreach (oSurfaceField c in cols)
-                    sb.Append(view ? "<td>" + Value(c.surfaceFieldName) + "</td>" : "<td><asp:Label ID=\"d" + c.surfaceFieldName + "\" runat=\"server\" Text='" + Value(c.surfaceFieldName)
-                        + "' /><asp:PlaceHolder ID=\"ed" + c.surfaceFieldName + "\" runat=\"server\" Visible=\"false\">" + Control(c) + "</asp:PlaceHolder></td>");
+                    sb.Append(view ? "<td>" + Value(c.surfaceFieldName) + "</td>" : EditableCell(c));
                 if (!view)
                 {
                     sb.Append("<td><asp:PlaceHolder ID=\"plcRowEdit\" runat=\"server\">" + Link("lnkEditChild", "lnkEditChild_Click", "edit", "itemId", o.allowEdit ? "" : " Visible=\"false\"")

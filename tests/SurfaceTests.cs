@@ -421,6 +421,33 @@ public class SurfaceTests
     }
 
     [Fact]
+    public void MainGridEditsInTheRowOrTheWholeGridAsItsOptionsSay()
+    {
+        Func<int, App> withEditType = type =>
+        {
+            App a = new App();
+            a.Field(3, "Name", "isGrid=1");
+            Db.Exec("INSERT INTO pal_SurfaceGridOptions (surfaceId, surfaceGridEditTypeId, allowEdit) VALUES (@0, @1, 1)", a.Id, type);
+            return a;
+        };
+        App row = withEditType(2), grid = withEditType(3);
+        long ann = row.Item(("Name", "surfaceFieldValueChar", "Ann")), x = grid.Item(("Name", "surfaceFieldValueChar", "X")), y = grid.Item(("Name", "surfaceFieldValueChar", "Y"));
+        row.Item(("Name", "surfaceFieldValueChar", "Bea"));
+        Site site = Site.SignedIn().Get(row.Page);
+
+        site.PostBack(site.Targets("lnkEdit")[0]);
+        Assert.Equal("Ann", Input(site, "T_G_Name"));
+        site.Set("T_G_Name", "Anna").PostBack(site.Targets("lnkSaveRowChild")[0]);
+        Assert.Equal("Anna", row.Value(ann, "Name"));
+        Assert.Equal(new[] { "Anna", "Bea" }, Rows(site, "2"));
+
+        site.Get(grid.Page).PostBack(site.Targets("lnkEdit")[0]);
+        List<string> editors = site.Doc.DocumentNode.Descendants("input").Select(n => n.GetAttributeValue("name", "")).Where(n => n.EndsWith("$T_G_Name")).ToList();
+        site.Set(editors[0], "Cy").Set(editors[1], "Di").PostBack(site.Targets("lnkSaveRowChild")[1]);
+        Assert.Equal("Cy|Di", grid.Value(x, "Name") + "|" + grid.Value(y, "Name"));
+    }
+
+    [Fact]
     public void CompareViewShowsChildItemsSideBySideAndOpensThem()
     {
         App app = new App("isComparable=1");
