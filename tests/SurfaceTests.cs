@@ -450,10 +450,12 @@ public class SurfaceTests
     [Fact]
     public void CompareViewShowsChildItemsSideBySideAndOpensThem()
     {
-        App app = new App("isComparable=1");
+        long user = Db.Exec("INSERT INTO pal_User (name, surname, email, userType, customerCode, isActive) VALUES ('Sys', 'User', @0, 2, 'GLOB-1', 1)", "sys" + Guid.NewGuid().ToString("N").Substring(0, 6) + "@x");
+        App app = new App("isComparable=1, linkUser=1");
         app.Field(3, "Name", "isGrid=1");
         App child = Child(app, "Lines", "1,1,1,1,1", "isComparable=1");
         long item = app.Item(("Name", "surfaceFieldValueChar", "Ann")), other = app.Item(("Name", "surfaceFieldValueChar", "Bea"));
+        Db.Exec("UPDATE pal_SurfaceItem SET userLink=@0 WHERE recId=@1", user, item);
         child.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 4m));
         long b = child.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 6m));
         Site site = Site.SignedIn().Get(child.Page).Get(app.Page);
@@ -471,8 +473,11 @@ public class SurfaceTests
         Assert.Equal("4.00", Input(site, "T_G_Amount"));
 
         site.Get(app.Page);
-        site.PostBack(site.Targets("lnkEdit")[0]).Set("ddlCompareSelf", other.ToString()).PostBack("lnkEditSelf");
+        site.PostBack(site.Targets("lnkEdit")[0]).PostBack("lnkCloneSelf").Set("ddlCompareSelf", other.ToString()).PostBack("lnkEditSelf");
         Assert.Equal("Bea", Input(site, "T_G_Name"));
+        site.Set("T_G_Name", "Bee").Click("btnSave");
+        Assert.Equal(2, app.Count());
+        Assert.Equal("Bee|0", Db.Scalar("SELECT CONCAT_WS('|', T_G_Name, userLink) FROM qt_" + app.Name + " q JOIN pal_SurfaceItem i ON i.recId=q.itemId WHERE itemId=@0", other));
     }
 
     [Fact]

@@ -340,7 +340,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 if (pnlSurfaceForm.FindControl(ddlId) != null)
                 {
                     int itemId = System.Convert.ToInt32(((DropDownList)pnlSurfaceForm.FindControl(ddlId)).SelectedValue);
-                    EditSurface(itemId, null);
+                    // As the grid's edit: no longer a clone, and the linked user is that item's.
+                    OpenItem(itemId, null, false, false);
                 }
             }
         }
