@@ -685,9 +685,17 @@ namespace framework_business
             }
         }
 
-        /// <summary>Rebinds the form's child grids of a child surface.</summary>
+        /// <summary>
+        /// Rebinds the form's child grids of a child surface after one of its items changed (saved in its row or the grid,
+        /// removed): first the form's item takes the new sums, as after a form save.
+        /// </summary>
         protected void BindChildGrid(oSurface childSurface)
         {
+            if (SurfaceAppItem != null && SurfaceAppItemId > 0)
+            {
+                OnSurfaceItemSaved(SurfaceAppItem);
+                xData.SaveSurfaceItemToQueryTable(SurfaceApp.recId, SurfaceAppItemId, false);
+            }
             foreach (DataRow field in MainFieldTable.Rows)
             {
                 if (field.Field<int>("surfaceFieldTypeId") != (int)pFieldType.Grid || field["relationalSurface"].ToString() != childSurface.name)

@@ -352,7 +352,8 @@ public class SurfaceTests
         App child = Child(app, "Lines", "1,1,1,1,1", "parentId=" + app.Field(2, "U_H", "", tab));
         Db.Exec("UPDATE pal_SurfaceGridOptions SET removeAccessType=5 WHERE surfaceId=@0", child.Id);
         Db.Exec("UPDATE pal_SurfaceField SET isCloneable=1 WHERE recId=@0", child.Fields["Amount"]);
-        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"));
+        app.Field(5, "Total", "isGrid=1, actionType=4, action=" + Action("Sum") + ", actionValue='" + child.Id + "', actionSource=" + child.Fields["Amount"]);
+        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"), ("Total", "surfaceFieldValueDecimal", 0m));
         Site site = Site.SignedIn().Get(app.Page);
         site.PostBack(site.Targets("lnkEdit")[0]);
         Assert.NotNull(site.Text("thEdit"));
@@ -383,6 +384,7 @@ public class SurfaceTests
         site.PostBack("lnkRemoveChild", "");
         Assert.Equal("the selected item was deleted successfully.", site.Text("lblResult"));
         Assert.Single(Rows(site, "1"));
+        Assert.Equal("6.00", Db.Scalar("SELECT T_G_Total FROM qt_" + app.Name + " WHERE itemId=@0", item));
     }
 
     [Fact]
@@ -391,7 +393,8 @@ public class SurfaceTests
         App app = new App();
         app.Field(3, "Name", "isGrid=1");
         App rows = Child(app, "Lines", "2,1,1,1,1");
-        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"));
+        app.Field(5, "Total", "isGrid=1, actionType=4, action=" + Action("Sum") + ", actionValue='" + rows.Id + "', actionSource=" + rows.Fields["Amount"]);
+        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"), ("Total", "surfaceFieldValueDecimal", 4m));
         long line = rows.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 4m));
         Site site = Site.SignedIn().Get(rows.Page).Get(app.Page);
         site.PostBack(site.Targets("lnkEdit")[0]);
@@ -403,12 +406,14 @@ public class SurfaceTests
         site.PostBack(site.Targets("lnkEditChild")[0]);
         site.Set("T_G_Amount", "9").PostBack(site.Targets("lnkSaveRowChild")[0]);
         Assert.Equal(9m, Convert.ToDecimal(rows.Value(line, "Amount", "surfaceFieldValueDecimal")));
+        Assert.Equal(9m, Convert.ToDecimal(app.Value(item, "Total", "surfaceFieldValueDecimal")));
         Assert.Equal(new[] { "9.00" }, Rows(site, "1"));
 
         App grid = new App();
         grid.Field(3, "Name", "isGrid=1");
         App lines = Child(grid, "Lines", "3,1,1,1,1");
-        item = grid.Item(("Name", "surfaceFieldValueChar", "Bea"));
+        grid.Field(5, "Total", "isGrid=1, actionType=4, action=" + Action("Sum") + ", actionValue='" + lines.Id + "', actionSource=" + lines.Fields["Amount"]);
+        item = grid.Item(("Name", "surfaceFieldValueChar", "Bea"), ("Total", "surfaceFieldValueDecimal", 3m));
         long a = lines.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 1m));
         long b = lines.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 2m));
         site.Get(lines.Page).Get(grid.Page);
@@ -418,6 +423,7 @@ public class SurfaceTests
         site.Set(editors[0], "11").Set(editors[1], "12").PostBack(site.Targets("lnkSaveRowChild")[0]);
         Assert.Equal(11m, Convert.ToDecimal(lines.Value(a, "Amount", "surfaceFieldValueDecimal")));
         Assert.Equal(12m, Convert.ToDecimal(lines.Value(b, "Amount", "surfaceFieldValueDecimal")));
+        Assert.Equal(23m, Convert.ToDecimal(grid.Value(item, "Total", "surfaceFieldValueDecimal")));
     }
 
     [Fact]
