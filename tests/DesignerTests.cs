@@ -89,6 +89,12 @@ public class DesignerTests
         return id;
     }
 
+    /// <summary>The surface's generated form.</summary>
+    private static string Form(string tag)
+    {
+        return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../web/controls/surface/App" + tag + "_form.ascx"));
+    }
+
     private static object Col(string table, long id, string column)
     {
         return Db.Scalar("SELECT " + column + " FROM " + table + " WHERE recId=@0", id);
@@ -277,6 +283,7 @@ public class DesignerTests
         site.Click("btnCancelSurfaceField").PostBack(Link(site, "Floor Plan", "lnkRemoveField"));
         Assert.Equal("the selected field was deleted successfully.", site.Text("lblResultSurfaceField"));
         Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceField WHERE recId=@0", field)));
+        Assert.DoesNotContain("FloorPlan", Form(tag));
     }
 
     [Fact]

@@ -2788,6 +2788,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 // Unlike forms, fields are deleted outright.
                 if (xData.DeleteTyped("recId", recId.ToString(), typeof(oSurfaceField), "pal_", false))
                 {
+                    BuildControl((oSurface)Session["surface"]);
                     BindSurfaceFields();
                     pnlResultSurfaceField.Visible = true;
                     lblResultSurfaceField.Text = "the selected field was deleted successfully.";
