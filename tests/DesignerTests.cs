@@ -293,8 +293,9 @@ public class DesignerTests
         Field(Surface(other), 3, "Code");
         Surface(tag);
         Site site = Edit(tag).Click("btnNewField");
-        Change(site, "ddFieldTypes", "6");
+        Change(site, "ddFieldTypes", "6").Click("btnClosePicklist").Click("btnClosePicklist");
         Assert.Contains("select...", Options(site, "ddLookupCategory"));
+        Assert.Single(Options(site, "ddModuleLookup"), "select...");
         site.PostBack(site.Targets("btnManagePicklists")[0]);
         Assert.Contains("$('#modLoookups').modal();", site.Html);
         Change(site, "ddFieldTypes", "28");

@@ -320,6 +320,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             ddLookupCategory.Items.Insert(0, new ListItem("select...", "0"));
 
             DataTable surfaces = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oModule), "isActive,isPicklist", "1,1", "module", "pal_", false);
+            ddModuleLookup.Items.Clear();
             foreach (DataRow dr in surfaces.Rows)
             {
                 // Picklist modules are stored by object name, not id, so a field's
