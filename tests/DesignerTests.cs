@@ -360,13 +360,15 @@ public class DesignerTests
     public void PicklistItemsOfACategoryAreAddedEditedAndDeleted()
     {
         string tag = Tag();
-        long category = Lookups("Sizes " + tag);
-        Site site = Site.SignedIn().Get(Designer);
+        long category = Lookups("Sizes " + tag), id = Surface(tag);
+        Field(id, 6, "Main_G_Size", TabAndGroup(id), "lookupCategory=" + category);
+        Site site = Edit(tag).Click("btnSave");
         Change(site, "surfaceLookups1$ddLookupCategory", category.ToString());
         site.Set("txtLookupDisplay", "Small").Set("txtLookupSequence", "2").Check("chkLookupActive").Click("btnSaveLookup");
         Assert.Equal("Small|2|1", Db.Scalar("SELECT CONCAT_WS('|', display, sequence, isActive) FROM pal_SurfaceLookup WHERE categoryId=@0", category));
         site.PostBack(Link(site, "Small", "lnkEditLookup")).Set("txtLookupDisplay", "Tiny").Click("btnSaveLookup");
         Assert.Equal("Tiny", Db.Scalar("SELECT GROUP_CONCAT(display) FROM pal_SurfaceLookup WHERE categoryId=@0", category));
+        Assert.Contains("Text=\"Tiny\"", Form(tag));
         site.PostBack(Link(site, "Tiny", "lnkRemoveLookup"));
         Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceLookup WHERE categoryId=@0", category)));
         site.Click("btnClosePicklist");

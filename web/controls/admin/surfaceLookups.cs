@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -7,7 +8,7 @@ using framework_library;
 
 /// <summary>
 /// The picklist items (oSurfaceLookup rows) of a category, in the surface designer's picklist modal: listed, added, edited
-/// and removed. The item being edited is kept in ViewState.
+/// and removed; the surfaces using the category write their controls again. The item being edited is kept in ViewState.
 /// </summary>
 public class controls_admin_surfaceLookups : UserControl
 {
@@ -70,6 +71,7 @@ public class controls_admin_surfaceLookups : UserControl
                 xData.UpdateTyped("recId", LookupId.ToString(), typeof(oSurfaceLookup), lookup, "pal_", false);
             else
                 xData.SaveTyped("recId", typeof(oSurfaceLookup), lookup, "pal_", false);
+            RebuildSurfaces(lookup.categoryId.ToString());
             ShowLookup(new oSurfaceLookup { isActive = true });
             BindLookups();
         }
@@ -94,6 +96,16 @@ public class controls_admin_surfaceLookups : UserControl
     protected void lnkRemoveLookup_Command(object sender, CommandEventArgs e)
     {
         xData.DeleteTyped("recId", e.CommandArgument.ToString(), typeof(oSurfaceLookup), "pal_", false);
+        RebuildSurfaces(ddLookupCategory.SelectedValue);
         BindLookups();
+    }
+
+    /// <summary>The surfaces whose fields pick from the category write their controls again, so their forms offer its current active items.</summary>
+    private static void RebuildSurfaces(string categoryId)
+    {
+        foreach (int surfaceId in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "lookupCategory", categoryId, "", "pal_", false).Cast<oSurfaceField>().Select(f => f.surfaceId).Distinct())
+            foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false))
+                foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)pNums.Module.SurfaceApp).ToString(), "", "pal_", false))
+                    surfaceHandler.BuildSurfaceAppTemplate(surface, "~/controls/" + module.control, "~/controls/surface/", true);
     }
 }
