@@ -8,8 +8,8 @@ namespace framework_business
     public static class xSurfaceCustomAction
     {
         /// <summary>
-        /// A new job card for a surface item: its values are those of the item's fields whose names are the task's
-        /// property names (text, whole numbers or lookups, dates).
+        /// A new job card for a surface item: its values are those of the item's fields whose own names (the last part of
+        /// surfaceFieldName) are the task's property names (text, whole numbers or lookups, dates).
         /// </summary>
         public static oTask SetSurfaceItemJobCard(int surfaceItemId)
         {
@@ -19,7 +19,8 @@ namespace framework_business
                 Dictionary<int, PropertyInfo> fields = new Dictionary<int, PropertyInfo>();
                 foreach (oSurfaceField field in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", item.surfaceId.ToString(), "", "pal_", false))
                 {
-                    PropertyInfo p = typeof(oTask).GetProperty(field.surfaceFieldName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                    // The designer names a field Tab_Group_Field: the field's own name is the part after the last "_".
+                    PropertyInfo p = typeof(oTask).GetProperty(field.surfaceFieldName.Substring(field.surfaceFieldName.LastIndexOf('_') + 1), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                     if (p != null && p.Name != "recId") fields[field.recId] = p;
                 }
                 foreach (oSurfaceFieldData data in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceItemId", surfaceItemId.ToString(), "", "pal_", false))

@@ -452,14 +452,14 @@ public class DesignerTests
     {
         string tag = Tag();
         long id = Surface(tag);
-        Field(id, 3, "name", TabAndGroup(id));
+        Field(id, 3, "Main_G_name", TabAndGroup(id));
         Site site = Edit(tag);
         site.Check("chkActive").Check("chkCustomActionOnSave").Click("btnSave");
         Assert.Equal(Db.Scalar("SELECT recId FROM pal_SurfaceAction WHERE action='Surface Save'"), Col("pal_Surface", id, "surfaceActionId"));
 
         long canvas = Db.Exec("INSERT INTO pal_Canvas (name, display, isActive) VALUES (@0, @0, 1)", tag);
         Db.Exec("INSERT INTO pal_CanvasMetaData (canvasId, moduleId, entityId, sequence, isActive) VALUES (@0, 1, @1, 1, 1)", canvas, id);
-        site.Get("/pages/" + tag).Click("btnNewSurface").Set("name", "Fix the pump").Click("btnSave");
+        site.Get("/pages/" + tag).Click("btnNewSurface").Set("Main_G_name", "Fix the pump").Click("btnSave");
         Assert.Equal("/pages/jobcards", site.Url);
         Assert.Equal("Fix the pump", Input(site, "txtTaskName"));
     }
