@@ -342,6 +342,8 @@ namespace framework_business
                         d.surfaceFieldValueNum = number + 1;
                         field.controlledValue = d.surfaceFieldValueNum.ToString();
                         xData.UpdateTyped("recId", field.recId.ToString(), typeof(oSurfaceField), field, "pal_", false);
+                        // The field is a copy of the cached table's row: the next fill (save and new) reads the stored number again.
+                        mainFieldTable = null;
                     }
                 }
                 else if (field.surfaceFieldTypeId == (int)pFieldType.RelationalTargetStateListControl)
@@ -683,9 +685,17 @@ namespace framework_business
             }
         }
 
-        /// <summary>Rebinds the form's child grids of a child surface.</summary>
+        /// <summary>
+        /// Rebinds the form's child grids of a child surface after one of its items changed (saved in its row or the grid,
+        /// removed): first the form's item takes the new sums, as after a form save.
+        /// </summary>
         protected void BindChildGrid(oSurface childSurface)
         {
+            if (SurfaceAppItem != null && SurfaceAppItemId > 0)
+            {
+                OnSurfaceItemSaved(SurfaceAppItem);
+                xData.SaveSurfaceItemToQueryTable(SurfaceApp.recId, SurfaceAppItemId, false);
+            }
             foreach (DataRow field in MainFieldTable.Rows)
             {
                 if (field.Field<int>("surfaceFieldTypeId") != (int)pFieldType.Grid || field["relationalSurface"].ToString() != childSurface.name)

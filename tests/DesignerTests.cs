@@ -89,6 +89,12 @@ public class DesignerTests
         return id;
     }
 
+    /// <summary>The surface's generated form.</summary>
+    private static string Form(string tag)
+    {
+        return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../web/controls/surface/App" + tag + "_form.ascx"));
+    }
+
     private static object Col(string table, long id, string column)
     {
         return Db.Scalar("SELECT " + column + " FROM " + table + " WHERE recId=@0", id);
@@ -277,6 +283,7 @@ public class DesignerTests
         site.Click("btnCancelSurfaceField").PostBack(Link(site, "Floor Plan", "lnkRemoveField"));
         Assert.Equal("the selected field was deleted successfully.", site.Text("lblResultSurfaceField"));
         Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceField WHERE recId=@0", field)));
+        Assert.DoesNotContain("FloorPlan", Form(tag));
     }
 
     [Fact]
@@ -286,8 +293,9 @@ public class DesignerTests
         Field(Surface(other), 3, "Code");
         Surface(tag);
         Site site = Edit(tag).Click("btnNewField");
-        Change(site, "ddFieldTypes", "6");
+        Change(site, "ddFieldTypes", "6").Click("btnClosePicklist").Click("btnClosePicklist");
         Assert.Contains("select...", Options(site, "ddLookupCategory"));
+        Assert.Single(Options(site, "ddModuleLookup"), "select...");
         site.PostBack(site.Targets("btnManagePicklists")[0]);
         Assert.Contains("$('#modLoookups').modal();", site.Html);
         Change(site, "ddFieldTypes", "28");
@@ -352,13 +360,15 @@ public class DesignerTests
     public void PicklistItemsOfACategoryAreAddedEditedAndDeleted()
     {
         string tag = Tag();
-        long category = Lookups("Sizes " + tag);
-        Site site = Site.SignedIn().Get(Designer);
+        long category = Lookups("Sizes " + tag), id = Surface(tag);
+        Field(id, 6, "Main_G_Size", TabAndGroup(id), "lookupCategory=" + category);
+        Site site = Edit(tag).Click("btnSave");
         Change(site, "surfaceLookups1$ddLookupCategory", category.ToString());
         site.Set("txtLookupDisplay", "Small").Set("txtLookupSequence", "2").Check("chkLookupActive").Click("btnSaveLookup");
         Assert.Equal("Small|2|1", Db.Scalar("SELECT CONCAT_WS('|', display, sequence, isActive) FROM pal_SurfaceLookup WHERE categoryId=@0", category));
         site.PostBack(Link(site, "Small", "lnkEditLookup")).Set("txtLookupDisplay", "Tiny").Click("btnSaveLookup");
         Assert.Equal("Tiny", Db.Scalar("SELECT GROUP_CONCAT(display) FROM pal_SurfaceLookup WHERE categoryId=@0", category));
+        Assert.Contains("Text=\"Tiny\"", Form(tag));
         site.PostBack(Link(site, "Tiny", "lnkRemoveLookup"));
         Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceLookup WHERE categoryId=@0", category)));
         site.Click("btnClosePicklist");
@@ -442,14 +452,14 @@ public class DesignerTests
     {
         string tag = Tag();
         long id = Surface(tag);
-        Field(id, 3, "name", TabAndGroup(id));
+        Field(id, 3, "Main_G_name", TabAndGroup(id));
         Site site = Edit(tag);
         site.Check("chkActive").Check("chkCustomActionOnSave").Click("btnSave");
         Assert.Equal(Db.Scalar("SELECT recId FROM pal_SurfaceAction WHERE action='Surface Save'"), Col("pal_Surface", id, "surfaceActionId"));
 
         long canvas = Db.Exec("INSERT INTO pal_Canvas (name, display, isActive) VALUES (@0, @0, 1)", tag);
         Db.Exec("INSERT INTO pal_CanvasMetaData (canvasId, moduleId, entityId, sequence, isActive) VALUES (@0, 1, @1, 1, 1)", canvas, id);
-        site.Get("/pages/" + tag).Click("btnNewSurface").Set("name", "Fix the pump").Click("btnSave");
+        site.Get("/pages/" + tag).Click("btnNewSurface").Set("Main_G_name", "Fix the pump").Click("btnSave");
         Assert.Equal("/pages/jobcards", site.Url);
         Assert.Equal("Fix the pump", Input(site, "txtTaskName"));
     }

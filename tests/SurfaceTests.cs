@@ -234,6 +234,8 @@ public class SurfaceTests
         Assert.Equal("-3", Input(site, "T_G_Total"));
         site.Click("btnSave");
         Assert.Equal(-3, Convert.ToInt32(app.Value(item, "Total", "surfaceFieldValueNum")));
+        site.Click("btnSaveAndNew").Click("btnSaveAndNew");
+        Assert.Equal("44", Input(site, "T_G_Number"));
     }
 
     [Fact]
@@ -350,7 +352,8 @@ public class SurfaceTests
         App child = Child(app, "Lines", "1,1,1,1,1", "parentId=" + app.Field(2, "U_H", "", tab));
         Db.Exec("UPDATE pal_SurfaceGridOptions SET removeAccessType=5 WHERE surfaceId=@0", child.Id);
         Db.Exec("UPDATE pal_SurfaceField SET isCloneable=1 WHERE recId=@0", child.Fields["Amount"]);
-        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"));
+        app.Field(5, "Total", "isGrid=1, actionType=4, action=" + Action("Sum") + ", actionValue='" + child.Id + "', actionSource=" + child.Fields["Amount"]);
+        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"), ("Total", "surfaceFieldValueDecimal", 0m));
         Site site = Site.SignedIn().Get(app.Page);
         site.PostBack(site.Targets("lnkEdit")[0]);
         Assert.NotNull(site.Text("thEdit"));
@@ -381,6 +384,7 @@ public class SurfaceTests
         site.PostBack("lnkRemoveChild", "");
         Assert.Equal("the selected item was deleted successfully.", site.Text("lblResult"));
         Assert.Single(Rows(site, "1"));
+        Assert.Equal("6.00", Db.Scalar("SELECT T_G_Total FROM qt_" + app.Name + " WHERE itemId=@0", item));
     }
 
     [Fact]
@@ -389,7 +393,8 @@ public class SurfaceTests
         App app = new App();
         app.Field(3, "Name", "isGrid=1");
         App rows = Child(app, "Lines", "2,1,1,1,1");
-        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"));
+        app.Field(5, "Total", "isGrid=1, actionType=4, action=" + Action("Sum") + ", actionValue='" + rows.Id + "', actionSource=" + rows.Fields["Amount"]);
+        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"), ("Total", "surfaceFieldValueDecimal", 4m));
         long line = rows.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 4m));
         Site site = Site.SignedIn().Get(rows.Page).Get(app.Page);
         site.PostBack(site.Targets("lnkEdit")[0]);
@@ -401,12 +406,14 @@ public class SurfaceTests
         site.PostBack(site.Targets("lnkEditChild")[0]);
         site.Set("T_G_Amount", "9").PostBack(site.Targets("lnkSaveRowChild")[0]);
         Assert.Equal(9m, Convert.ToDecimal(rows.Value(line, "Amount", "surfaceFieldValueDecimal")));
+        Assert.Equal(9m, Convert.ToDecimal(app.Value(item, "Total", "surfaceFieldValueDecimal")));
         Assert.Equal(new[] { "9.00" }, Rows(site, "1"));
 
         App grid = new App();
         grid.Field(3, "Name", "isGrid=1");
         App lines = Child(grid, "Lines", "3,1,1,1,1");
-        item = grid.Item(("Name", "surfaceFieldValueChar", "Bea"));
+        grid.Field(5, "Total", "isGrid=1, actionType=4, action=" + Action("Sum") + ", actionValue='" + lines.Id + "', actionSource=" + lines.Fields["Amount"]);
+        item = grid.Item(("Name", "surfaceFieldValueChar", "Bea"), ("Total", "surfaceFieldValueDecimal", 3m));
         long a = lines.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 1m));
         long b = lines.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 2m));
         site.Get(lines.Page).Get(grid.Page);
@@ -416,15 +423,45 @@ public class SurfaceTests
         site.Set(editors[0], "11").Set(editors[1], "12").PostBack(site.Targets("lnkSaveRowChild")[0]);
         Assert.Equal(11m, Convert.ToDecimal(lines.Value(a, "Amount", "surfaceFieldValueDecimal")));
         Assert.Equal(12m, Convert.ToDecimal(lines.Value(b, "Amount", "surfaceFieldValueDecimal")));
+        Assert.Equal(23m, Convert.ToDecimal(grid.Value(item, "Total", "surfaceFieldValueDecimal")));
+    }
+
+    [Fact]
+    public void MainGridEditsInTheRowOrTheWholeGridAsItsOptionsSay()
+    {
+        Func<int, App> withEditType = type =>
+        {
+            App a = new App();
+            a.Field(3, "Name", "isGrid=1");
+            Db.Exec("INSERT INTO pal_SurfaceGridOptions (surfaceId, surfaceGridEditTypeId, allowEdit) VALUES (@0, @1, 1)", a.Id, type);
+            return a;
+        };
+        App row = withEditType(2), grid = withEditType(3);
+        long ann = row.Item(("Name", "surfaceFieldValueChar", "Ann")), x = grid.Item(("Name", "surfaceFieldValueChar", "X")), y = grid.Item(("Name", "surfaceFieldValueChar", "Y"));
+        row.Item(("Name", "surfaceFieldValueChar", "Bea"));
+        Site site = Site.SignedIn().Get(row.Page);
+
+        site.PostBack(site.Targets("lnkEdit")[0]);
+        Assert.Equal("Ann", Input(site, "T_G_Name"));
+        site.Set("T_G_Name", "Anna").PostBack(site.Targets("lnkSaveRowChild")[0]);
+        Assert.Equal("Anna", row.Value(ann, "Name"));
+        Assert.Equal(new[] { "Anna", "Bea" }, Rows(site, "2"));
+
+        site.Get(grid.Page).PostBack(site.Targets("lnkEdit")[0]);
+        List<string> editors = site.Doc.DocumentNode.Descendants("input").Select(n => n.GetAttributeValue("name", "")).Where(n => n.EndsWith("$T_G_Name")).ToList();
+        site.Set(editors[0], "Cy").Set(editors[1], "Di").PostBack(site.Targets("lnkSaveRowChild")[1]);
+        Assert.Equal("Cy|Di", grid.Value(x, "Name") + "|" + grid.Value(y, "Name"));
     }
 
     [Fact]
     public void CompareViewShowsChildItemsSideBySideAndOpensThem()
     {
-        App app = new App("isComparable=1");
+        long user = Db.Exec("INSERT INTO pal_User (name, surname, email, userType, customerCode, isActive) VALUES ('Sys', 'User', @0, 2, 'GLOB-1', 1)", "sys" + Guid.NewGuid().ToString("N").Substring(0, 6) + "@x");
+        App app = new App("isComparable=1, linkUser=1");
         app.Field(3, "Name", "isGrid=1");
         App child = Child(app, "Lines", "1,1,1,1,1", "isComparable=1");
         long item = app.Item(("Name", "surfaceFieldValueChar", "Ann")), other = app.Item(("Name", "surfaceFieldValueChar", "Bea"));
+        Db.Exec("UPDATE pal_SurfaceItem SET userLink=@0 WHERE recId=@1", user, item);
         child.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 4m));
         long b = child.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 6m));
         Site site = Site.SignedIn().Get(child.Page).Get(app.Page);
@@ -442,8 +479,11 @@ public class SurfaceTests
         Assert.Equal("4.00", Input(site, "T_G_Amount"));
 
         site.Get(app.Page);
-        site.PostBack(site.Targets("lnkEdit")[0]).Set("ddlCompareSelf", other.ToString()).PostBack("lnkEditSelf");
+        site.PostBack(site.Targets("lnkEdit")[0]).PostBack("lnkCloneSelf").Set("ddlCompareSelf", other.ToString()).PostBack("lnkEditSelf");
         Assert.Equal("Bea", Input(site, "T_G_Name"));
+        site.Set("T_G_Name", "Bee").Click("btnSave");
+        Assert.Equal(2, app.Count());
+        Assert.Equal("Bee|0", Db.Scalar("SELECT CONCAT_WS('|', T_G_Name, userLink) FROM qt_" + app.Name + " q JOIN pal_SurfaceItem i ON i.recId=q.itemId WHERE itemId=@0", other));
     }
 
     [Fact]
@@ -490,6 +530,8 @@ public class SurfaceTests
         site.PostBack(site.Targets("PatientInformation_PatientDetails_Dictated")[0]);
 
         Assert.True(Convert.ToBoolean(app.Value(item, "PatientProfileHeader_Dictated", "surfaceFieldValueBool")));
+        Assert.Contains("btn-success", site.Doc.DocumentNode.Descendants("a").First(n => n.Id.EndsWith("PatientInformation_PatientDetails_Dictated")).GetAttributeValue("class", ""));
+        site.Get(app.Page);
         Assert.Contains("btn-success", site.Doc.DocumentNode.Descendants("a").First(n => n.Id.EndsWith("PatientInformation_PatientDetails_Dictated")).GetAttributeValue("class", ""));
     }
 

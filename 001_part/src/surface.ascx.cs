@@ -320,6 +320,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             ddLookupCategory.Items.Insert(0, new ListItem("select...", "0"));
 
             DataTable surfaces = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oModule), "isActive,isPicklist", "1,1", "module", "pal_", false);
+            ddModuleLookup.Items.Clear();
             foreach (DataRow dr in surfaces.Rows)
             {
                 // Picklist modules are stored by object name, not id, so a field's
@@ -2788,6 +2789,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 // Unlike forms, fields are deleted outright.
                 if (xData.DeleteTyped("recId", recId.ToString(), typeof(oSurfaceField), "pal_", false))
                 {
+                    BuildControl((oSurface)Session["surface"]);
                     BindSurfaceFields();
                     pnlResultSurfaceField.Visible = true;
                     lblResultSurfaceField.Text = "the selected field was deleted successfully.";
