@@ -146,6 +146,15 @@ INSERT INTO `pal_Module` (`recId`, `module`, `control`, `objectName`, `isSurface
   (40, 'Calendar', 'module/calendar.ascx', '', 1, 1);
 UPDATE `pal_Module` SET `isCalendar` = 1 WHERE `recId` IN (1, 8, 9);
 
+-- The calendar a fresh site opens on, with the statuses, types and rooms its appointment form needs.
+INSERT INTO `pal_Calendar` (`recId`, `name`, `description`, `interval`, `firstDayOfWeek`, `defaultView`, `isDoubleBook`, `sequence`, `isActive`) VALUES
+  (1, 'Calendar', 'Calendar', 30, 'Sunday', 'Month', 1, 1, 1);
+INSERT INTO `pal_CalendarStatus` (`calendarId`, `status`, `icon`, `isActive`) VALUES
+  (1, 'Booked', 'fa fa-calendar-o', 1), (1, 'Confirmed', 'fa fa-check', 1), (1, 'Arrived', 'fa fa-sign-in', 1), (1, 'Cancelled', 'fa fa-times', 1);
+INSERT INTO `pal_CalendarEventType` (`calendarId`, `name`, `colour`, `interval`, `sequence`, `isActive`) VALUES
+  (1, 'Appointment', '#3a87ad', 30, 1, 1), (1, 'Consultation', '#5cb85c', 60, 2, 1), (1, 'Meeting', '#f0ad4e', 0, 3, 1);
+INSERT INTO `pal_CalendarRoom` (`calendarId`, `name`, `isActive`) VALUES (1, 'Room 1', 1), (1, 'Room 2', 1);
+
 INSERT INTO `pal_Canvas` (`name`, `display`, `sequence`, `isActive`) VALUES ('calendar', 'Calendar', 10, 1);
 INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`) VALUES
   ((SELECT `recId` FROM `pal_Canvas` WHERE `name` = 'calendar'), 40, 0, 1, 1);

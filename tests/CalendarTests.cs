@@ -142,6 +142,19 @@ public class CalendarTests
     }
 
     [Fact]
+    public void TheSeededCalendarBooksAnAppointment()
+    {
+        string subject = "Fresh install booking " + Tag();
+        long calendar = Convert.ToInt64(Db.Scalar("SELECT MIN(recId) FROM pal_Calendar WHERE name='Calendar'"));
+        Site site = Open(calendar, "2030-12-05").PostBack("radCalendar", "insert|203012160900|203012161000|");
+
+        site.Set("txtSubject", subject).Click("btnSaveInsert");
+
+        Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_CalendarEvent WHERE calendarId=@0 AND subject=@1 AND calendarEventTypeId>0 AND statusId>0", calendar, subject)));
+        Assert.Contains(subject, site.Html);
+    }
+
+    [Fact]
     public void EditsAnAppointmentThroughTheEditForm()
     {
         string tag = Tag();
