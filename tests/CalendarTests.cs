@@ -540,6 +540,7 @@ public class CalendarTests
         site.PostBack("radCalendar", "amenu|" + id + "|4");
 
         Assert.Equal("/pages/people" + tag, site.Url);
+        Assert.Equal("Surname" + tag, site.Text("view_vsurname"));
     }
 
     [Fact]

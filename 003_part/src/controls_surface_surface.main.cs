@@ -40,6 +40,16 @@ public partial class controls_surface_surface
                 SurfaceApp = parcel.SurfaceApp;
             if (SurfaceApp == null)
                 return;
+            // An item of this surface another screen refers to (the calendar's "Customer view") opens as a grid row's view opens it.
+            if (Mode == "" && Session["referItem"] != null)
+            {
+                foreach (oSurfaceItem item in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId,surfaceId", Session["referItem"] + "," + SurfaceApp.recId, "", "pal_", false))
+                {
+                    Session["SurfaceControlParcel"] = new oSurfaceControlParcel { SurfaceApp = SurfaceApp, SurfaceAppItem = item };
+                    Response.Redirect(Request.Url.AbsoluteUri.Split('?')[0] + "?mode=view", false);
+                }
+                utils.disposeSession("referItem");
+            }
             if (!File.Exists(Server.MapPath(surfacePath + SurfaceApp.name + "_form.ascx")))
                 BuildControl(SurfaceApp);
             if (Mode == "view")
