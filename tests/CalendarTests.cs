@@ -155,6 +155,20 @@ public class CalendarTests
     }
 
     [Fact]
+    public void ANoteAddedBeforeTheFirstSaveKeepsOneAppointment()
+    {
+        string tag = Tag();
+        long type, status;
+        long calendar = Setup("Early note " + tag, out type, out status);
+        Site site = Open(calendar).PostBack("radCalendar", "insert|203003051000|203003051100|");
+
+        site.Set("txtSubject", "Noted " + tag).PostBack("btnfAddNotes");
+        site.Set("radNewNote", "Early " + tag).Click("btnSaveNote").Click("btnSaveInsert");
+
+        Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_CalendarEvent WHERE subject=@0", "Noted " + tag)));
+    }
+
+    [Fact]
     public void EditsAnAppointmentThroughTheEditForm()
     {
         string tag = Tag();
@@ -187,7 +201,7 @@ public class CalendarTests
         Assert.Contains("RRULE:FREQ=WEEKLY;COUNT=6;INTERVAL=1;BYDAY=MO", (string)Field("recurrenceRule", id));
         Assert.Equal(5, Count(site, "Weekly " + tag));
 
-        site.PostBack("radCalendar", "edit|" + id + "_2");
+        site.PostBack("radCalendar", "edit|" + id + "_2").PostBack("btnfAddNotes").Set("radNewNote", "Note " + tag).Click("btnSaveNote");
         site.Set("txtSubject", "Moved " + tag).Set("txtStartDate", "20/03/2030").Set("txtEndDate", "20/03/2030").Click("btnSaveInsert");
 
         long exception = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_CalendarEvent WHERE recurrenceParentId=@0", id));

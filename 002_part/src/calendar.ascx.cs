@@ -1742,8 +1742,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 // form.
                 dynamic ucUpdateEvent = e.Container.FindControl("ucUpdateEvent");
                 ucUpdateEvent.CalendarId = int.Parse(ddCalendar.SelectedItem.Value);
-                ucUpdateEvent.Event = oCalEvent;
-                if (!ucUpdateEvent.Reloaded) { ucUpdateEvent.ReloadControl(); }
+                if (!ucUpdateEvent.Reloaded) { ucUpdateEvent.Event = oCalEvent; ucUpdateEvent.ReloadControl(); }
             }
             else if (e.Container.Mode == SchedulerFormMode.AdvancedInsert)
             {
@@ -1756,8 +1755,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 // An insert started in a grouped room column takes that room as its default.
                 if (e.Appointment.Resources.Count > 0 && e.Appointment.Resources[0].Key != null) { oCalEvent.calendarRoomId = int.Parse(((object)e.Appointment.Resources[0].Key).ToString()); }
 
-                ucInsertEvent.Event = oCalEvent;
-                if (!ucInsertEvent.Reloaded) { ucInsertEvent.ReloadControl(); }
+                if (!ucInsertEvent.Reloaded) { ucInsertEvent.Event = oCalEvent; ucInsertEvent.ReloadControl(); }
             }
         }
         catch (Exception ex)

@@ -702,14 +702,6 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                 }
 
             }
-
-            if (_result)
-            {
-                utils.disposeSession("tempUsers");
-                utils.disposeSession("eventPersist");
-
-                Session["eventUpdated"] = 1;
-            }
         }
         catch (Exception ex)
         {
@@ -916,7 +908,14 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
     {
         try
         {
-            SaveEvent();
+            // The form's lists end with its own save, not with the save a note or file makes first.
+            if (SaveEvent())
+            {
+                utils.disposeSession("tempUsers");
+                utils.disposeSession("eventPersist");
+
+                Session["eventUpdated"] = 1;
+            }
         }
         catch (Exception ex)
         {
