@@ -194,7 +194,8 @@ public class CalendarTests
         long calendar = Setup("Series " + tag, out type, out status);
         Site site = Open(calendar);
 
-        site.PostBack("radCalendar", "insert|203003040900|203003041000|");
+        long person = User(tag);
+        site.PostBack("radCalendar", "insert|203003040900|203003041000|").Set("hfcalauto", person.ToString()).PostBack("btnAddPatient");
         site.Set("txtSubject", "Weekly " + tag).Check("eventRecurrence$on").Set("eventRecurrence$freq", "Weekly").Set("eventRecurrence$day", "1")
             .Set("eventRecurrence$end", "count").Set("eventRecurrence$count", "6").Click("btnSaveInsert");
         long id = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_CalendarEvent WHERE subject=@0", "Weekly " + tag));
@@ -207,6 +208,7 @@ public class CalendarTests
         long exception = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_CalendarEvent WHERE recurrenceParentId=@0", id));
         Assert.Equal(new DateTime(2030, 3, 20, 9, 0, 0), Field("start", exception));
         Assert.Equal(status, Convert.ToInt64(Field("statusId", exception)));
+        Assert.Equal(person.ToString(), Field("users", exception));
         Assert.Contains("EXDATE:20300318T090000Z", (string)Field("recurrenceRule", id));
         Assert.Equal(4, Count(site, "Weekly " + tag));
         Assert.Equal(1, Count(site, "Moved " + tag));

@@ -156,6 +156,9 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             if (utils.verifySession("tempUsers"))
             { existingUsers = (ArrayList)Session["tempUsers"]; }
 
+            if (Event.users != string.Empty)
+            { existingUsers = xCalendar.GetUsersForCalendar(CalendarId, Event.users); }
+
             if (Event.recId <= 0)
             {
                 btnSaveInsert.Visible = true;
@@ -165,9 +168,6 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             {
                 btnSaveInsert.Visible = false;
                 btnSaveUpdate.Visible = true;
-
-                if (Event.users != string.Empty)
-                { existingUsers = xCalendar.GetUsersForCalendar(CalendarId, Event.users); }
 
                 BindAttachments(Event.recId, divfTaskAttachments);
                 BindNotes(Event.recId, divfTaskNotes, false);
