@@ -142,6 +142,33 @@ public class CalendarTests
     }
 
     [Fact]
+    public void TheSeededCalendarBooksAnAppointment()
+    {
+        string subject = "Fresh install booking " + Tag();
+        long calendar = Convert.ToInt64(Db.Scalar("SELECT MIN(recId) FROM pal_Calendar WHERE name='Calendar'"));
+        Site site = Open(calendar, "2030-12-05").PostBack("radCalendar", "insert|203012160900|203012161000|");
+
+        site.Set("txtSubject", subject).Click("btnSaveInsert");
+
+        Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_CalendarEvent WHERE calendarId=@0 AND subject=@1 AND calendarEventTypeId>0 AND statusId>0", calendar, subject)));
+        Assert.Contains(subject, site.Html);
+    }
+
+    [Fact]
+    public void ANoteAddedBeforeTheFirstSaveKeepsOneAppointment()
+    {
+        string tag = Tag();
+        long type, status;
+        long calendar = Setup("Early note " + tag, out type, out status);
+        Site site = Open(calendar).PostBack("radCalendar", "insert|203003051000|203003051100|");
+
+        site.Set("txtSubject", "Noted " + tag).PostBack("btnfAddNotes");
+        site.Set("radNewNote", "Early " + tag).Click("btnSaveNote").Click("btnSaveInsert");
+
+        Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_CalendarEvent WHERE subject=@0", "Noted " + tag)));
+    }
+
+    [Fact]
     public void EditsAnAppointmentThroughTheEditForm()
     {
         string tag = Tag();
@@ -167,19 +194,21 @@ public class CalendarTests
         long calendar = Setup("Series " + tag, out type, out status);
         Site site = Open(calendar);
 
-        site.PostBack("radCalendar", "insert|203003040900|203003041000|");
+        long person = User(tag);
+        site.PostBack("radCalendar", "insert|203003040900|203003041000|").Set("hfcalauto", person.ToString()).PostBack("btnAddPatient");
         site.Set("txtSubject", "Weekly " + tag).Check("eventRecurrence$on").Set("eventRecurrence$freq", "Weekly").Set("eventRecurrence$day", "1")
             .Set("eventRecurrence$end", "count").Set("eventRecurrence$count", "6").Click("btnSaveInsert");
         long id = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_CalendarEvent WHERE subject=@0", "Weekly " + tag));
         Assert.Contains("RRULE:FREQ=WEEKLY;COUNT=6;INTERVAL=1;BYDAY=MO", (string)Field("recurrenceRule", id));
         Assert.Equal(5, Count(site, "Weekly " + tag));
 
-        site.PostBack("radCalendar", "edit|" + id + "_2");
+        site.PostBack("radCalendar", "edit|" + id + "_2").PostBack("btnfAddNotes").Set("radNewNote", "Note " + tag).Click("btnSaveNote");
         site.Set("txtSubject", "Moved " + tag).Set("txtStartDate", "20/03/2030").Set("txtEndDate", "20/03/2030").Click("btnSaveInsert");
 
         long exception = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_CalendarEvent WHERE recurrenceParentId=@0", id));
         Assert.Equal(new DateTime(2030, 3, 20, 9, 0, 0), Field("start", exception));
         Assert.Equal(status, Convert.ToInt64(Field("statusId", exception)));
+        Assert.Equal(person.ToString(), Field("users", exception));
         Assert.Contains("EXDATE:20300318T090000Z", (string)Field("recurrenceRule", id));
         Assert.Equal(4, Count(site, "Weekly " + tag));
         Assert.Equal(1, Count(site, "Moved " + tag));
@@ -527,6 +556,7 @@ public class CalendarTests
         site.PostBack("radCalendar", "amenu|" + id + "|4");
 
         Assert.Equal("/pages/people" + tag, site.Url);
+        Assert.Equal("Surname" + tag, site.Text("view_vsurname"));
     }
 
     [Fact]

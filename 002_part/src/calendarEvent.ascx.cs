@@ -156,6 +156,9 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             if (utils.verifySession("tempUsers"))
             { existingUsers = (ArrayList)Session["tempUsers"]; }
 
+            if (Event.users != string.Empty)
+            { existingUsers = xCalendar.GetUsersForCalendar(CalendarId, Event.users); }
+
             if (Event.recId <= 0)
             {
                 btnSaveInsert.Visible = true;
@@ -165,9 +168,6 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             {
                 btnSaveInsert.Visible = false;
                 btnSaveUpdate.Visible = true;
-
-                if (Event.users != string.Empty)
-                { existingUsers = xCalendar.GetUsersForCalendar(CalendarId, Event.users); }
 
                 BindAttachments(Event.recId, divfTaskAttachments);
                 BindNotes(Event.recId, divfTaskNotes, false);
@@ -702,14 +702,6 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                 }
 
             }
-
-            if (_result)
-            {
-                utils.disposeSession("tempUsers");
-                utils.disposeSession("eventPersist");
-
-                Session["eventUpdated"] = 1;
-            }
         }
         catch (Exception ex)
         {
@@ -916,7 +908,14 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
     {
         try
         {
-            SaveEvent();
+            // The form's lists end with its own save, not with the save a note or file makes first.
+            if (SaveEvent())
+            {
+                utils.disposeSession("tempUsers");
+                utils.disposeSession("eventPersist");
+
+                Session["eventUpdated"] = 1;
+            }
         }
         catch (Exception ex)
         {
