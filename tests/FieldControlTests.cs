@@ -345,6 +345,10 @@ public class FieldControlTests
         Assert.Contains("Colic " + tag, site.Html);
         Assert.DoesNotContain("Gout " + tag, site.Html);
         Assert.Null(site.Text("divSocialHistory"));
+
+        site.PostBack("lnkBack").Click("btnNewSurface");
+        Assert.StartsWith("Have you ever been diagnosed", site.Text("lblConditions"));
+        Assert.Contains("Gout " + tag, site.Html);
     }
 
     private static string Extra(Site site, string text)
@@ -421,16 +425,21 @@ public class FieldControlTests
 
         site.Set("Trauma_" + bullying, "optYes").Click("btnSave");
         Assert.Contains("Y_" + bullying, Convert.ToString(Db.Scalar("SELECT traumaticEvents FROM pal_MedicalPatientSymptom WHERE surfaceItemId=@0", form.Item)));
+
+        site.PostBack("lnkBack").Click("btnNewSurface");
+        Assert.StartsWith("Have you ever", site.Text("lblSymptomHeading"));
+        Assert.Null(site.Text("divTrauma"));
     }
 
-    /// <summary>Procedures: the seeded singles 0190 (consultation) and 0005 (once only) and a new group "Knee op" of two 0190 and one 0005; ids in that order.</summary>
+    /// <summary>Procedures: the seeded singles 0190 (consultation) and 0005 (once only) and a new group "Knee op" of two 0190 and one 0005 (entries
+    /// "recId|qty|rate", as the enquiry reads them); ids in that order.</summary>
     private static long[] Procedures()
     {
         string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
         long consult = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_MedicalProcedure WHERE code='0190'"));
         long once = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_MedicalProcedure WHERE code='0005'"));
         long group = Db.Exec("INSERT INTO pal_MedicalProcedure (code, description, procedureAbbreviation, codeType, macroProcedures) VALUES ('9000', 'Knee operation', @0, 3, @1)",
-            "Knee " + tag, consult + "|2," + once + "|1");
+            "Knee " + tag, consult + "|2|400," + once + "|1|0");
         return new[] { consult, once, group };
     }
 

@@ -25,9 +25,9 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
     }
 
     /// <summary>
-    /// Reads the patient type from the stored "PatientType" surface field on every get, so the
-    /// value written by the setter to ViewState is never read back here. Without a session surface
-    /// item or a matching lookup, the result is Adult.
+    /// Reads the patient type from the stored "PatientType" surface field of this history's item on
+    /// every get, so the value written by the setter to ViewState is never read back here. Without a
+    /// saved item or a matching lookup, the result is Adult.
     /// </summary>
     public pNums.PatientType PatientType
     {
@@ -35,9 +35,8 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
         {
             pNums.PatientType _PatientTypeLocal = pNums.PatientType.Adult;
 
-            if (utils.verifySession(sKey.SurfaceAppItem))
+            foreach (oSurfaceItem _surfaceItem in xData.GetTypedByCriteriaSpecific(sKey.recId, typeof(oSurfaceItem), sKey.sfRecId, MedicalPatientHistory.surfaceItemId.ToString(), string.Empty, sConstant.sClientDB, false))
             {
-                oSurfaceItem _surfaceItem = (oSurfaceItem)Session["SurfaceAppItem"];
                 foreach (oSurfaceField _oSurfaceField in xData.GetTypedByCriteriaSpecific(sKey.recId,
                         typeof(oSurfaceField), sKey.sfSurfaceIdAndName, _surfaceItem.surfaceId.ToString() + ",PatientType_PatientType_PatientType", string.Empty, sConstant.sClientDB, false))
                 {

@@ -30,12 +30,11 @@ public partial class controls_module_medicalSymptoms : System.Web.UI.UserControl
         get
         {
             Types.PatientType pt = Types.PatientType.Adult;
-            if (Library.utils.verifySession("SurfaceAppItem"))
+            foreach (oSurfaceItem _surfaceItem in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", MedicalPatientSymptom.surfaceItemId.ToString(), "", "pal_"))
             {
-                oSurfaceItem _surfaceItem = (oSurfaceItem)Session["SurfaceAppItem"];
-                // The patient type is read from the stored answer to the PatientType field on
-                // every get, and defaults to Adult when there is no session item or no answer. If
-                // several lookups match, the last one parsed wins.
+                // The patient type is read from the stored answer to the PatientType field of this
+                // record's item on every get, and defaults to Adult when the item is not saved yet or
+                // has no answer. If several lookups match, the last one parsed wins.
                 foreach (oSurfaceField fld in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldName", _surfaceItem.surfaceId.ToString() + ",PatientType_PatientType_PatientType", "", "pal_"))
                 {
                     foreach (oSurfaceFieldData fld_data in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceFieldId,surfaceItemId,surfaceId", fld.recId.ToString()+ "," +_surfaceItem.recId.ToString() +","+_surfaceItem.surfaceId.ToString(), "", "pal_"))

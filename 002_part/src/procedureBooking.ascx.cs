@@ -305,9 +305,10 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
                         // recId, so the loop ends after the first record either way.
                         if (one.codeType != 3) break;
 
-                        // The macroProcedures field holds "id|qty" pairs separated by commas. For
-                        // example, "12|2,15|1" adds procedure 12 with quantity 2 and procedure 15
-                        // with quantity 1. An entry with no '|' or with '|' first is skipped.
+                        // The macroProcedures field holds "id|qty|rate" entries separated by commas, as
+                        // the enquiry reads them. For example, "12|2|400,15|1|90" adds procedure 12 with
+                        // quantity 2 and procedure 15 with quantity 1 (the rate is the enquiry's). An
+                        // entry with no '|' or with '|' first is skipped.
                         string[] macroProcedures = one.macroProcedures.Split(',');
                         foreach (string oneIds in macroProcedures)
                         {
@@ -315,7 +316,7 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
                             if (listIndex > 0)
                             {
                                 string subProcedureId = oneIds.Substring(0, listIndex);
-                                string subProcedureQty = oneIds.Substring(listIndex + 1);
+                                string subProcedureQty = oneIds.Substring(listIndex + 1).Split('|')[0];
 
                                 string subProcedureDescription = "";
                                 if (ddMacroProcedure.Items.FindByValue(subProcedureId) != null) subProcedureDescription = ddMacroProcedure.Items.FindByValue(subProcedureId).Text;
