@@ -516,6 +516,10 @@ public class FieldControlTests
         Assert.NotNull(site.Doc.GetElementbyId("bodyLeftArm"));
         int defined = site.Html.IndexOf("function SetupBodyParts("), called = site.Html.IndexOf("SetupBodyParts('head,leftArm','1');");
         Assert.True(defined > 0 && called > defined);
+
+        site.Set("hfBodyParts", "torso,rightLeg").Click("btnSave");
+        Assert.Equal("torso,rightLeg", form.App.Value(form.Item, "F"));
+        Assert.Contains("SetupBodyParts('torso,rightLeg','1');", site.PostBack("lnkBack").PostBack(site.Targets("lnkEdit")[0]).Html);
     }
 
     [Fact]
