@@ -1,6 +1,9 @@
 <%@ Control Language="C#" Inherits="controls_module_jobcards" %>
 <style>
-    .taskPoint, .taskPointGray { position: absolute; min-width: 80px; padding: 2px 6px; border-radius: 3px; font-size: 11px; cursor: pointer; }
+    /* Markers stand in a row from the screenshot's corner, each 85px on (the code shifts each later one back by 85px). */
+    .task-overlay { display: flex; align-items: flex-start; }
+    .task-overlay > div:first-child { position: absolute; }
+    .taskPoint, .taskPointGray { position: relative; flex: none; box-sizing: border-box; width: 80px; margin-right: 5px; padding: 2px 6px; border-radius: 3px; font-size: 11px; cursor: pointer; }
     .taskPoint { background: #d9534f; color: #fff; }
     .taskPointGray { background: #999; color: #fff; }
 </style>
@@ -120,7 +123,7 @@
 
         <div id="modOverlay" class="modal fade" tabindex="-1"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
             <div id="divOverlayColour" runat="server" style="background:#eee; overflow:auto;">
-                <div id="divOverlayWrapper" runat="server" style="position:relative; padding:10px;">
+                <div id="divOverlayWrapper" runat="server" class="task-overlay" style="position:relative; padding:10px;">
                     <div id="divOverlayImg" runat="server"><asp:Image ID="imgOverlay" runat="server" /></div>
                 </div>
             </div>

@@ -11,7 +11,7 @@
     <asp:LinkButton ID="btnClose" runat="server" CssClass="btn btn-default" OnClick="btnClose_Click">Close</asp:LinkButton>
 </div>
 <div id="divOverlayColour" runat="server" style="background:#eee; margin-top:10px;">
-    <div id="divOverlayWrapper1" runat="server" style="position:relative; padding:10px;">
+    <div id="divOverlayWrapper1" runat="server" class="task-overlay" style="position:relative; padding:10px;">
         <div id="divOverlayImg" runat="server"><asp:ImageButton ID="imgOverlay" runat="server" OnClick="imgOverlay_Click" /></div>
     </div>
 </div>
