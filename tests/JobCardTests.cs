@@ -316,7 +316,7 @@ public class JobCardTests
 
         Assert.Equal("8", Selected(site, "ddTaskStatus"));
         Assert.Equal("7", Selected(site, "ddTaskPriority"));
-        Func<string, bool> disabled = id => Node(site, id).Attributes.Contains("disabled") || Node(site, id).GetAttributeValue("class", "").Contains("aspNetDisabled");
+        Func<string, bool> disabled = id => Node(site, id).Attributes.Contains("disabled");
         Assert.True(disabled("ddTaskAssignee") && disabled("txtTaskDueDate") && !disabled("ddTaskStatus"));
         Assert.Equal(new[] { "Repair", "Service" }, Node(site, "ddTaskType").Descendants("option").Select(o => o.InnerText.Trim()));
     }
