@@ -322,7 +322,7 @@ public class JobCardTests
     }
 
     [Fact]
-    public void ProjectsLinkIsForSetupUsersAndOpensTheProjectsAdmin()
+    public void ProjectsLinkIsForSetupUsersAndItsPageAddsRenamesAndDeactivatesProjects()
     {
         Assert.Null(Node(Site.SignedIn().Get("/pages/jobcards"), "lnkProjects"));
         Site site = Site.SignedIn((int)User("Setup" + Tag(), true)).Get("/pages/jobcards");
@@ -330,6 +330,19 @@ public class JobCardTests
         site.PostBack("lnkProjects");
 
         Assert.Equal("/pages/Admin_Projects.aspx", site.Url);
+        Assert.Contains("JOBC-1", site.Doc.DocumentNode.SelectSingleNode("//table[contains(@class,'projects')]").InnerText);
+
+        string tag = Tag();
+        site.Set("txtProjectName", "Work " + tag).Click("btnAddProject");
+        string code = "WORK-" + Db.Scalar("SELECT lastNumberUsed FROM pal_ProjectNumber WHERE custCode='GLOB-1' AND prefix='WORK'");
+        long id = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_Project WHERE customerCode='GLOB-1' AND categoryId=4 AND isActive=1 AND name=@0 AND projectCode=@1", "Work " + tag, code));
+        Func<string, string> row = suffix => site.Doc.DocumentNode.Descendants("tr").First(r => r.InnerText.Contains(code)).Descendants("input")
+            .First(n => n.GetAttributeValue("name", "").EndsWith("$" + suffix)).GetAttributeValue("name", "");
+        site.Set(row("txtName"), "Yard " + tag).Click(row("btnRename"));
+        Assert.Equal("Yard " + tag, Db.Scalar("SELECT name FROM pal_Project WHERE recId=@0", id));
+        site.Click(row("btnDeactivate"));
+        Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT isActive FROM pal_Project WHERE recId=@0", id)));
+        Assert.DoesNotContain(code, site.Html);
     }
 
     [Fact]

@@ -13,6 +13,7 @@ namespace ASP
             routes.MapPageRoute("home", "home", "~/canvas.aspx", false, new RouteValueDictionary { { "canvas-title", "home" } });
             routes.MapPageRoute("error", "error", "~/error.aspx");
             routes.MapPageRoute("signin", "signin", "~/signin.aspx");
+            routes.MapPageRoute("projects", "pages/Admin_Projects.aspx", "~/Admin_Projects.aspx");
             routes.MapPageRoute("pages", "pages/{canvas-title}", "~/canvas.aspx");
             routes.MapPageRoute("articles", "articles/{media-category}", "~/canvas.aspx", false, null, null, new RouteValueDictionary { { "canvas", "articles" } });
             routes.MapPageRoute("article", "articles/item/{media-article}", "~/canvas.aspx", false, null, null, new RouteValueDictionary { { "canvas", "articles" } });
