@@ -1,8 +1,4 @@
 <%@ Control Language="C#" Inherits="controls_surface_surface" %>
-<script type="text/javascript">
-    function ExpandSurfaceGroupAccordian(ids) { $.each((ids || '').split(','), function (i, id) { if (id) $('#col' + id.substring(3)).collapse('show'); }); }
-    function ValidateSurfaceWizardTabs() { return typeof (Page_ClientValidate) !== 'function' || Page_ClientValidate(''); }
-</script>
 <asp:Panel ID="pnlSurfaceGrid" runat="server">
     <div class="form-inline">
         <input type="text" id="txbSearchSurface" runat="server" class="form-control" placeholder="search" />
