@@ -796,7 +796,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                 txtBillingCode.Focus();
                 upBilling.Update();
 
-                ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "HideModModal", "$('#modModifiers').modal('hide')", true);
+                ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "HideModModal", "$('#modModifiers').modal('hide');", true);
             }
         }
         catch (Exception ex)

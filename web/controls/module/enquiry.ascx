@@ -49,18 +49,6 @@
     </ContentTemplate>
 </asp:UpdatePanel>
 
-<div class="modal fade" id="modBillingNote" tabindex="-1">
-    <div class="modal-dialog"><div class="modal-content">
-        <asp:UpdatePanel ID="upBillingNote" runat="server" UpdateMode="Conditional">
-            <ContentTemplate>
-                <div class="modal-header"><h4>Billing note</h4></div>
-                <div class="modal-body"><asp:Label ID="lblBillingNote" runat="server" /></div>
-                <div class="modal-footer"><button type="button" class="btn btn-default" data-dismiss="modal">Close</button></div>
-            </ContentTemplate>
-        </asp:UpdatePanel>
-    </div></div>
-</div>
-
 <div class="modal fade" id="modBilling" tabindex="-1">
     <div class="modal-dialog modal-lg"><div class="modal-content">
         <asp:UpdatePanel ID="upBilling" runat="server" UpdateMode="Conditional">
@@ -116,6 +104,18 @@
                     <asp:Button ID="btnSaveBilling" runat="server" Text="Save invoice" CssClass="btn btn-primary" OnClick="btnSaveBilling_Click" />
                     <button type="button" class="btn btn-default" data-dismiss="modal">Close</button>
                 </div>
+            </ContentTemplate>
+        </asp:UpdatePanel>
+    </div></div>
+</div>
+
+<div class="modal fade" id="modBillingNote" tabindex="-1">
+    <div class="modal-dialog"><div class="modal-content">
+        <asp:UpdatePanel ID="upBillingNote" runat="server" UpdateMode="Conditional">
+            <ContentTemplate>
+                <div class="modal-header"><h4>Billing note</h4></div>
+                <div class="modal-body"><asp:Label ID="lblBillingNote" runat="server" /></div>
+                <div class="modal-footer"><button type="button" class="btn btn-default" data-dismiss="modal">Close</button></div>
             </ContentTemplate>
         </asp:UpdatePanel>
     </div></div>
