@@ -366,6 +366,16 @@ public class DesignerTests
     }
 
     [Fact]
+    public void ADialogIsShownAgainAfterAPostFromInsideItAndClosedByItsCloseButton()
+    {
+        Site site = Site.SignedIn().Get(Designer);
+        Change(site.Set("hfModals", "modLoookups"), "surfaceLookups1$ddLookupCategory", Lookups("Sizes " + Tag()).ToString());
+        Assert.Equal("modLoookups", site.Doc.GetElementbyId("hfModals").GetAttributeValue("value", null));
+        site.Click("btnClosePicklist");
+        Assert.Equal("", site.Doc.GetElementbyId("hfModals").GetAttributeValue("value", ""));
+    }
+
+    [Fact]
     public void GridFieldGivesItsChildSurfaceTheParentLinkOnce()
     {
         string tag = Tag(), child = Tag();

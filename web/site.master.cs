@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using framework_business;
@@ -8,6 +10,7 @@ public class site_master : MasterPage
 {
     protected Repeater rptMenu;
     protected Label lblUser;
+    protected HiddenField hfModals;
 
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -15,5 +18,25 @@ public class site_master : MasterPage
         rptMenu.DataBind();
         oUser user = Session["user"] as oUser;
         lblUser.Text = user == null ? "" : Server.HtmlEncode(user.name + " " + user.surname);
+    }
+
+    /// <summary>
+    /// The dialogs open at a post (hfModals, filled by the master's script) are shown again only after what the screens made as a
+    /// partial post: one from inside an update panel that is not one of its PostBackTriggers. Any other post reloaded the page.
+    /// </summary>
+    protected void Page_PreRender(object sender, EventArgs e)
+    {
+        // The control that posted (a __doPostBack target, else the button posted), or the nearest one still there (a removed row's).
+        string name = Request.Form["__EVENTTARGET"];
+        if (string.IsNullOrEmpty(name))
+            name = Request.Form.AllKeys.FirstOrDefault(k => k != null && Page.FindControl(k) is IButtonControl) ?? "";
+        Control source = null;
+        for (; source == null && name != ""; name = name.Substring(0, Math.Max(0, name.LastIndexOf('$'))))
+            source = Page.FindControl(name);
+        List<UpdatePanel> panels = new List<UpdatePanel>();
+        for (Control c = source; c != null; c = c.Parent)
+            if (c is UpdatePanel) panels.Add((UpdatePanel)c);
+        if (panels.Count == 0 || panels.Any(p => p.Triggers.OfType<PostBackTrigger>().Any(t => t.ControlID == source.ID)))
+            hfModals.Value = "";
     }
 }

@@ -104,7 +104,7 @@
                 </asp:Panel>
             </asp:Panel>
             <div class="modal-footer">
-                <asp:Button ID="btnCancelNote" runat="server" Text="Cancel" CssClass="btn btn-default" CausesValidation="false" OnClick="btnCancelNote_Click" />
+                <asp:Button ID="btnCancelNote" runat="server" Text="Cancel" CssClass="btn btn-default" CausesValidation="false" OnClientClick="$('#modAddNote').modal('hide');" OnClick="btnCancelNote_Click" />
                 <asp:Button ID="btnSaveNote" runat="server" Text="Save" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnSaveNote_Click" />
             </div>
         </ContentTemplate>

@@ -12,7 +12,7 @@
 </div></ItemTemplate>
 </asp:Repeater>
 <asp:Panel ID="pnlModal" runat="server">
-<div class="modal fade modSurfaceNote" tabindex="-1" role="dialog"><div class="modal-dialog"><div class="modal-content">
+<div id="modSurfaceNote" runat="server" class="modal fade modSurfaceNote" tabindex="-1" role="dialog"><div class="modal-dialog"><div class="modal-content">
     <div class="modal-header"><h4 class="modal-title">Note</h4></div>
     <div class="modal-body">
         <telerik:RadEditor ID="radSurfaceNote" runat="server" />
