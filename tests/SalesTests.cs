@@ -401,6 +401,17 @@ public class SalesTests
     }
 
     [Fact]
+    public void TheStatementDialogStaysOpenAfterAPostFromItsRadioItem()
+    {
+        Site site = Post(Site.SignedIn().Get("/pages/sales").Set("ddStatementContacts", Contact().ToString()), "ddStatementContacts");
+
+        // Mono's radio items post by their client id (with _), as the page's own script does.
+        site.Set("hfModals", "modStatement").Set("rblStatementAction", "Email").PostBack(site.Name("rblStatementAction").Replace('$', '_') + "_1");
+
+        Assert.Equal("modStatement", site.Doc.GetElementbyId("hfModals").GetAttributeValue("value", null));
+    }
+
+    [Fact]
     public void AStatementIsSetUpEmailedAndDownloaded()
     {
         string tag = Guid.NewGuid().ToString("N").Substring(0, 8);

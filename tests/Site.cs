@@ -164,12 +164,12 @@ public class Site
         return Post(form);
     }
 
-    /// <summary>The __doPostBack targets on the page whose id ends with the suffix, in page order.</summary>
+    /// <summary>The __doPostBack targets on the page whose id is the suffix or ends with $suffix, in page order.</summary>
     public List<string> Targets(string suffix)
     {
         // Links write __doPostBack('..'), AutoPostBack fields setTimeout('__doPostBack(\'..\')'), attributes encode the quote.
         return Regex.Matches(Html, @"__doPostBack\(\\?(?:&#39;|')([^'&\\]+)").Cast<Match>()
-            .Select(x => x.Groups[1].Value).Where(t => t.EndsWith("$" + suffix)).Distinct().ToList();
+            .Select(x => x.Groups[1].Value).Where(t => t == suffix || t.EndsWith("$" + suffix)).Distinct().ToList();
     }
 
     /// <summary>The text of the element whose id ends with the suffix, or null.</summary>

@@ -30,13 +30,29 @@ public class site_master : MasterPage
         string name = Request.Form["__EVENTTARGET"];
         if (string.IsNullOrEmpty(name))
             name = Request.Form.AllKeys.FirstOrDefault(k => k != null && Page.FindControl(k) is IButtonControl) ?? "";
+        // Mono posts the items of an AutoPostBack radio or check-box list by their client id (ctl00_..._rblX_1): the list is the
+        // control whose client id that is, less the item's number.
+        char separator = name.Contains("$") ? '$' : '_';
         Control source = null;
-        for (; source == null && name != ""; name = name.Substring(0, Math.Max(0, name.LastIndexOf('$'))))
-            source = Page.FindControl(name);
+        for (; source == null && name != ""; name = name.Substring(0, Math.Max(0, name.LastIndexOf(separator))))
+            source = separator == '$' ? Page.FindControl(name) : FindByClientId(Page, name);
         List<UpdatePanel> panels = new List<UpdatePanel>();
         for (Control c = source; c != null; c = c.Parent)
             if (c is UpdatePanel) panels.Add((UpdatePanel)c);
         if (panels.Count == 0 || panels.Any(p => p.Triggers.OfType<PostBackTrigger>().Any(t => t.ControlID == source.ID)))
             hfModals.Value = "";
+    }
+
+    private static Control FindByClientId(Control parent, string clientId)
+    {
+        if (parent.ID != null && clientId.EndsWith(parent.ID) && parent.ClientID == clientId)
+            return parent;
+        foreach (Control child in parent.Controls)
+        {
+            Control found = FindByClientId(child, clientId);
+            if (found != null)
+                return found;
+        }
+        return null;
     }
 }
