@@ -68,7 +68,7 @@ namespace Telerik.Web.UI
             StringBuilder sb = new StringBuilder("<script>(function(){var t;function tip(v){" + post + ";}");
             foreach (ToolTipTargetControl target in targets.Where(x => x.IsClientID))
                 sb.Append("$('#" + HttpUtility.JavaScriptStringEncode(target.TargetControlID) + "').on('mouseenter',function(){clearTimeout(t);t=setTimeout(function(){tip('"
-                    + HttpUtility.JavaScriptStringEncode(target.Value) + "');},700);}).on('mouseleave',function(){clearTimeout(t);});");
+                    + HttpUtility.JavaScriptStringEncode(target.Value) + "');},700);}).on('mouseleave mousedown',function(){clearTimeout(t);});");
             writer.Write(sb.Append("})();</script>").ToString());
         }
     }
