@@ -338,6 +338,9 @@ public class JobCardTests
         long id = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_Project WHERE customerCode='GLOB-1' AND categoryId=4 AND isActive=1 AND name=@0 AND projectCode=@1", "Work " + tag, code));
         Func<string, string> row = suffix => site.Doc.DocumentNode.Descendants("tr").First(r => r.InnerText.Contains(code)).Descendants("input")
             .First(n => n.GetAttributeValue("name", "").EndsWith("$" + suffix)).GetAttributeValue("name", "");
+        // The job cards number a card by the first three letters of its project's name.
+        site.Set("txtProjectName", "QZ").Click("btnAddProject").Set(row("txtName"), "QZ").Click(row("btnRename"));
+        Assert.Equal("Work " + tag + "|0", Db.Scalar("SELECT CONCAT_WS('|', name, (SELECT COUNT(*) FROM pal_Project WHERE name='QZ')) FROM pal_Project WHERE recId=@0", id));
         site.Set(row("txtName"), "Yard " + tag).Click(row("btnRename"));
         Assert.Equal("Yard " + tag, Db.Scalar("SELECT name FROM pal_Project WHERE recId=@0", id));
         site.Click(row("btnDeactivate"));

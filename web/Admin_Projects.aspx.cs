@@ -46,7 +46,7 @@ public class admin_projects_page : Page
         try
         {
             string name = txtProjectName.Text.Trim();
-            if (name == "")
+            if (name.Length < 3)
                 return;
             oProject project = new oProject { customerCode = CustomerCode, name = name, isActive = true, categoryId = (int)pNums.TaskCategory.JOBCARDS, dateCreated = DateTime.Now };
             string prefix = (name.Length > 3 ? name.Substring(0, 4) : name).ToUpper();
@@ -71,7 +71,7 @@ public class admin_projects_page : Page
         }
     }
 
-    /// <summary>A row's Rename takes the name in its box (an empty one is ignored); Deactivate takes the project off the list.</summary>
+    /// <summary>A row's Rename takes the name in its box (one shorter than the job cards' three-letter prefix is ignored, as on add); Deactivate takes the project off the list.</summary>
     protected void rptProjects_ItemCommand(object source, RepeaterCommandEventArgs e)
     {
         try
@@ -79,7 +79,7 @@ public class admin_projects_page : Page
             foreach (oProject project in xData.GetTypedByCriteriaSpecific("recId", typeof(oProject), "recId,customerCode", e.CommandArgument + "," + CustomerCode, "", "pal_", true))
             {
                 string name = ((TextBox)e.Item.FindControl("txtName")).Text.Trim();
-                if (e.CommandName == "Rename" && name != "")
+                if (e.CommandName == "Rename" && name.Length >= 3)
                     project.name = name;
                 else if (e.CommandName == "Deactivate")
                     project.isActive = false;
