@@ -746,6 +746,10 @@ public class CalendarTests
         site.Set("txtSubject", "Outside " + tag).Set("txtRoomOther", "Garden").Click("btnSaveInsert");
 
         Assert.Equal(shortType + "|0|Garden", Db.Scalar("SELECT CONCAT_WS('|', calendarEventTypeId, calendarRoomId, calendarRoomOther) FROM pal_CalendarEvent WHERE subject=@0", "Outside " + tag));
+
+        // A month day's slot ends the next day; a type of 60 minutes or less keeps the appointment on its start day.
+        site = Pick(Pick(Open(calendar).PostBack("radCalendar", "insert|203003050000|203003060000|"), "ddEventType", longType.ToString()), "ddEventType", shortType.ToString());
+        Assert.Equal("05/03/2030|00:45", Value(site, "txtEndDate") + "|" + Value(site, "txtEndTime"));
     }
 
     [Fact]

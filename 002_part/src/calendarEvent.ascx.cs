@@ -241,6 +241,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                         {
                             this.txtEndTime.Text = _time.AddMinutes((double)item.interval).ToString("HH:mm");
                         }
+                        this.txtEndDate.Value = this.txtStartDate.Value;
                     }
                 }
             }
