@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -8,8 +7,8 @@ using framework_library;
 
 /// <summary>
 /// The projects admin that the job cards' "Projects" link (shown to setup users) redirects to: the setup customer's active job-card
-/// projects, a new one numbered as the job cards number their default project (its code the first four letters of its name,
-/// upper-cased, and the customer's next number of that prefix), and a project renamed or deactivated.
+/// projects, a new one numbered as the job cards number their default project (controls_module_jobcards.SaveNewProject), and a
+/// project renamed or deactivated.
 /// </summary>
 public class admin_projects_page : Page
 {
@@ -48,19 +47,7 @@ public class admin_projects_page : Page
             string name = txtProjectName.Text.Trim();
             if (name.Length < 3)
                 return;
-            oProject project = new oProject { customerCode = CustomerCode, name = name, isActive = true, categoryId = (int)pNums.TaskCategory.JOBCARDS, dateCreated = DateTime.Now };
-            string prefix = (name.Length > 3 ? name.Substring(0, 4) : name).ToUpper();
-            oProjectNumber number = xData.GetTypedByCriteriaSpecific("recId", typeof(oProjectNumber), "custCode,prefix", project.customerCode + "," + prefix, "prefix", "pal_", true).Cast<oProjectNumber>().FirstOrDefault()
-                ?? new oProjectNumber { custCode = project.customerCode, prefix = prefix };
-            number.lastNumberUsed++;
-            project.projectCode = prefix + "-" + number.lastNumberUsed;
-            if (xData.SaveTyped("recId", typeof(oProject), project, "pal_", true) > 0)
-            {
-                if (number.recId > 0)
-                    xData.UpdateTyped("recId", number.recId.ToString(), typeof(oProjectNumber), number, "pal_", true);
-                else
-                    xData.SaveTyped("recId", typeof(oProjectNumber), number, "pal_", true);
-            }
+            controls_module_jobcards.SaveNewProject(new oProject { customerCode = CustomerCode, name = name, isActive = true, categoryId = (int)pNums.TaskCategory.JOBCARDS });
             txtProjectName.Text = "";
             BindProjects();
         }

@@ -292,6 +292,38 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             Response.Redirect("/error", false);
         }
     }
+    /// <summary>
+    /// Saves a new project (as the projects page adds them too): its code is the first four letters of its name, upper-cased,
+    /// and the customer's next number of that prefix.
+    /// </summary>
+    internal static void SaveNewProject(oProject task_proj)
+    {
+        var prefix = string.Empty;
+        if (task_proj.name.Length > 3)
+            prefix = task_proj.name.Substring(0, 4);
+        else
+            prefix = task_proj.name;
+        var projNum = new oProjectNumber();
+        foreach (oProjectNumber item in xData.GetTypedByCriteriaSpecific("recId", typeof(oProjectNumber), "custCode,prefix", task_proj.customerCode + "," + prefix, "prefix", "pal_", true))
+        {
+            projNum = item;
+            break;
+        }
+        projNum.prefix = prefix.ToUpper();
+        projNum.lastNumberUsed++;
+        projNum.custCode = task_proj.customerCode;
+        task_proj.projectCode = projNum.prefix + "-" + projNum.lastNumberUsed;
+        task_proj.dateCreated = DateTime.Now;
+        task_proj.recId = xData.SaveTyped("recId", typeof(oProject), task_proj, "pal_", true);
+        if (task_proj.recId > 0)
+        {
+            if (projNum.recId > 0)
+                xData.UpdateTyped("recId", projNum.recId.ToString(), typeof(oProjectNumber), projNum, "pal_", true);
+            else
+                projNum.recId = xData.SaveTyped("recId", typeof(oProjectNumber), projNum, "pal_", true);
+        }
+    }
+
     private void BindProject()
     {
         try
@@ -304,29 +336,9 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 task_proj.name = "JOBCARDS 1";
                 task_proj.isActive = true;
                 task_proj.categoryId = (int)TaskCategory.JOBCARDS;
-                var prefix = string.Empty;
-                if (task_proj.name.Length > 3)
-                    prefix = task_proj.name.Substring(0, 4);
-                else
-                    prefix = task_proj.name;
-                var projNum = new oProjectNumber();
-                foreach (oProjectNumber item in xData.GetTypedByCriteriaSpecific("recId", typeof(oProjectNumber), "custCode,prefix", task_proj.customerCode + "," + prefix, "prefix", "pal_", true))
-                {
-                    projNum = item;
-                    break;
-                }
-                projNum.prefix = prefix.ToUpper();
-                projNum.lastNumberUsed++;
-                projNum.custCode = task_proj.customerCode;
-                task_proj.projectCode = projNum.prefix + "-" + projNum.lastNumberUsed;
-                task_proj.dateCreated = DateTime.Now;
-                task_proj.recId = xData.SaveTyped("recId", typeof(oProject), task_proj, "pal_", true);
+                SaveNewProject(task_proj);
                 if (task_proj.recId > 0)
                 {
-                    if (projNum.recId > 0)
-                        xData.UpdateTyped("recId", projNum.recId.ToString(), typeof(oProjectNumber), projNum, "pal_", true);
-                    else
-                        projNum.recId = xData.SaveTyped("recId", typeof(oProjectNumber), projNum, "pal_", true);
                     var task_project = ds.NewRow();
                     task_project["projectCode"] = task_proj.projectCode;
                     task_project["name"] = task_proj.name;
