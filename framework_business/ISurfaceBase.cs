@@ -166,7 +166,7 @@ namespace framework_business
         public abstract void ReloadControl(oSurfaceItem surfaceItem, bool isNew, bool isClone, bool readOnly);
 
         /// <summary>(Re)writes a surface's controls from the SurfaceApp module's template.</summary>
-        protected static void BuildControl(oSurface surface)
+        public static void BuildControl(oSurface surface)
         {
             foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)pNums.Module.SurfaceApp).ToString(), "", "pal_", false))
                 surfaceHandler.BuildSurfaceAppTemplate(surface, "~/controls/" + module.control, surfacePath, true);

@@ -67,8 +67,7 @@ public class controls_admin_surfaceGrids : UserControl
             else
                 xData.SaveTyped("recId", typeof(oSurfaceGridOptions), options, "pal_", false);
             // The generated grid and form take the actions the options allow.
-            foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)pNums.Module.SurfaceApp).ToString(), "", "pal_", false))
-                surfaceHandler.BuildSurfaceAppTemplate((oSurface)Session["surface"], "~/controls/" + module.control, "~/controls/surface/", true);
+            ISurfaceBase.BuildControl((oSurface)Session["surface"]);
             pnlResult.Visible = true;
             lblResult.Text = "the grid options were saved.";
         }

@@ -105,7 +105,6 @@ public class controls_admin_surfaceLookups : UserControl
     {
         foreach (int surfaceId in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "lookupCategory", categoryId, "", "pal_", false).Cast<oSurfaceField>().Select(f => f.surfaceId).Distinct())
             foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false))
-                foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)pNums.Module.SurfaceApp).ToString(), "", "pal_", false))
-                    surfaceHandler.BuildSurfaceAppTemplate(surface, "~/controls/" + module.control, "~/controls/surface/", true);
+                ISurfaceBase.BuildControl(surface);
     }
 }
