@@ -278,13 +278,17 @@ namespace framework_business
         /// <summary>
         /// Runs SQL written in the code as it stands; its two-argument ISNULL becomes IFNULL. The results keep T-SQL's int
         /// types: SUM and AVG over CAST(.. as int) give an int (AVG truncated), COUNT and CAST(.. as int) an int, not a bigint.
+        /// Values the SQL names as @name come in as parameters.
         /// </summary>
-        public static DataTable GetCustomTypedTable(string sql, bool central = false)
+        public static DataTable GetCustomTypedTable(string sql, bool central = false, List<oDynamicParam> parameters = null)
         {
             sql = Regex.Replace(sql, @"\b(SUM|AVG)\s*\((\s*CAST\s*\((?:(?!\bas\b).)*\bas\s+int\s*\))\s*\)", "CAST(TRUNCATE($1($2), 0) AS INT)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             using (MySqlConnection connection = OpenConnection(central))
             using (MySqlCommand cmd = new MySqlCommand(Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase), connection))
             {
+                if (parameters != null)
+                    foreach (oDynamicParam p in parameters)
+                        cmd.Parameters.AddWithValue("@" + p.paramDisplayName, ToDbValue(p.paramObject));
                 DataTable table = Fill(cmd), typed = table.Clone();
                 foreach (DataColumn column in typed.Columns)
                     if (column.DataType == typeof(long)) column.DataType = typeof(int);

@@ -295,6 +295,7 @@ public class CalendarTests
         long person = User(tag);
         string soon = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd 10:00");
         Event(calendar, "Mine " + tag, soon, users: person.ToString());
+        Event(calendar, "Lookalike " + tag, soon, users: "5," + person + "1");
         Event(calendar, "Later " + tag, DateTime.Today.AddDays(40).ToString("yyyy-MM-dd 10:00"), users: person.ToString());
         Site site = Open(calendar);
 
@@ -303,6 +304,7 @@ public class CalendarTests
         site.Set("hfcalauto", person.ToString()).Click("btnPatientSearch");
 
         Assert.Contains("Mine " + tag + ": Pat Person" + tag, site.Html);
+        Assert.DoesNotContain("Lookalike " + tag, site.Html);
         Assert.DoesNotContain("Later " + tag, site.Html);
         Assert.Contains("rsAgenda", site.Html);
     }
@@ -323,6 +325,20 @@ public class CalendarTests
         Assert.Equal("", Field("recurrenceRule", series));
         Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_CalendarEvent WHERE recId=@0", edited)));
         Assert.Equal(1, Count(site, "Daily " + tag));
+    }
+
+    [Fact]
+    public void ASeriesBegunBeforeTheRangeAndALongAppointmentShowInIt()
+    {
+        string tag = Tag();
+        long calendar = NewCalendar("Earlier " + tag);
+        Event(calendar, "Weekly " + tag, "2030-01-07 09:00", rule: "DTSTART:20300107T090000Z\r\nDTEND:20300107T100000Z\r\nRRULE:FREQ=WEEKLY;INTERVAL=1;BYDAY=MO\r\n");
+        Event(calendar, "Leave " + tag, "2030-02-18 00:00", minutes: 16 * 24 * 60);
+
+        Site site = Open(calendar);
+
+        Assert.Equal(6, Count(site, "Weekly " + tag));
+        Assert.Contains("Leave " + tag, site.Html);
     }
 
     [Fact]
@@ -360,6 +376,23 @@ public class CalendarTests
         site.Click("btnCancelCalendar").PostBack("btnNew").Set("txtCalendarName", "Clinic " + tag + " ").Set("txtInterval", "30").Click("btnSaveCalendar");
         Assert.Equal("a calendar with this name already exists in the system.", site.Text("lblCalendarResult"));
         Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Calendar WHERE TRIM(name)=@0", "Clinic " + tag)));
+    }
+
+    [Fact]
+    public void FormsThatCannotBeReadSaveNothing()
+    {
+        string tag = Tag();
+        Site site = Site.SignedIn().Get("/pages/calendar").PostBack("btnNew");
+        site.Set("txtCalendarName", "Odd " + tag).Set("txtInterval", "ten").Click("btnSaveCalendar");
+        Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Calendar WHERE name=@0", "Odd " + tag)));
+
+        // A calendar without event types: the appointment form has no type to read.
+        long calendar = NewCalendar("Untyped " + tag);
+        Status(calendar, "Booked");
+        DateTime start = new DateTime(2031, 1, 1).AddMinutes(new Random().Next(0, 500000));
+        site = Open(calendar).PostBack("radCalendar", "insert|" + start.ToString("yyyyMMddHHmm") + "|" + start.AddHours(1).ToString("yyyyMMddHHmm") + "|");
+        site.Set("txtSubject", "Untyped " + tag).Click("btnSaveInsert");
+        Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_CalendarEvent WHERE start=@0 OR subject=@1", start, "Untyped " + tag)));
     }
 
     [Fact]
@@ -619,6 +652,28 @@ public class CalendarTests
     }
 
     [Fact]
+    public void TheTooltipLeavesOutAnEmptyDateOfBirth()
+    {
+        string tag = Tag();
+        long surface;
+        long[] fields;
+        long item = Person(tag, out surface, out fields);
+        Db.Exec("INSERT INTO pal_SurfaceField (surfaceId, surfaceFieldTypeId, surfaceFieldName, isActive) VALUES (@0, 7, 'PatientInformation_PatientDetails_DateofBirth', 1)", surface);
+        Db.Exec("CREATE TABLE qt_People" + tag + " (itemId int PRIMARY KEY, surfaceId int, isActive tinyint(1), ParentSurfaceItemId int, name longtext, surname longtext, email longtext, mobile longtext, PatientInformation_PatientDetails_DateofBirth longtext)");
+        Db.Exec("INSERT INTO qt_People" + tag + " VALUES (@0, @1, 1, 0, 'Anna', @2, '', '0831112222', '')", item, surface, "Surname" + tag);
+        long type, status;
+        long calendar = Setup("Undated " + tag, out type, out status);
+        LinkSurface(calendar, 8, surface, fields);
+        long id = Event(calendar, "Tip " + tag, "2030-03-12 09:00", users: item.ToString(), type: type, status: status);
+
+        Site site = Open(calendar).PostBack("toolTipManager", id.ToString());
+
+        string detail = Regex.Replace(site.Doc.DocumentNode.SelectSingleNode("//div[@class='calendar-tooltip']").InnerText, @"\s+", " ");
+        Assert.Contains("Patient: Surname" + tag + ", Anna", detail);
+        Assert.DoesNotContain("Date of Birth", detail);
+    }
+
+    [Fact]
     public void TheTimeSlotMenuGroupsByRoomAndAMoveCanChangeTheRoom()
     {
         string tag = Tag();
@@ -786,7 +841,7 @@ public class CalendarTests
         Assert.Equal("<p>Seen " + tag + "</p>", Db.Scalar("SELECT caption FROM pal_Note WHERE recId=@0", note));
         Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Note WHERE moduleId=22 AND entityId=@0", id)));
         Assert.Equal("report", Db.Scalar("SELECT display FROM pal_Attachment WHERE moduleId=17 AND entityId=@0", note));
-        Assert.Contains("Seen " + tag, site.Text("divfTaskNotes"));
+        Assert.Contains("<p>Seen " + tag + "</p>", site.Text("divfTaskNotes"));
         Assert.Contains("report", site.Text("divfTaskNotes"));
     }
 

@@ -217,20 +217,26 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             // is returned, whatever the visible range.
             if (!isPatientSearch)
             {
-                // The range is widened by a day on each side and both bounds are strict, so an
-                // event starting exactly at a widened bound is left out. For example, a visible
-                // week of 3 to 9 March asks for events after 2 March 00:00 and ending before 10
-                // March 00:00.
-                query.Append($"AND ([start] > '{utils.fixDate(visibleCalendarStart.AddDays(-1).Date)}' ANd[end] < '{utils.fixDate(visibleCalendarEnd.AddDays(1).Date)}')  ");
+                // The range is widened by a day on each side, and an event is loaded when it
+                // overlaps it, so one that began earlier or ends later still shows. For example,
+                // a visible week of 3 to 9 March asks for events starting before 11 March 00:00
+                // and ending after 2 March 00:00. A recurring series that started before the
+                // range is loaded too, as its later occurrences may fall in the range.
+                query.Append("AND (([start] < @rangeEnd ANd [end] > @rangeStart) OR ([recurrenceRule] <> '' AND [start] < @rangeEnd))  ");
             }
             if (eventStatuses != string.Empty) { query.Append("ANd statusID IN(" + eventStatuses + ") "); }
             if (locations != string.Empty) { query.Append("AND calendarRoomId IN(" + locations + ") "); }
-            // User holds the filter text from the autocomplete field; single quotes are doubled so
-            // it stays a string literal, and the match is a substring test, so "12" also matches a
-            // list holding "112".
-            if (User != string.Empty) { query.Append("AND (Users LIKE '%" + User.Replace("'", "''") + "%') "); }
+            // User holds the filter text from the autocomplete field; it must be a whole id of
+            // the comma list, so "12" does not match a list holding "112".
+            if (User != string.Empty) { query.Append("AND FIND_IN_SET(@user, Users) > 0 "); }
 
-            DataTable calendarEvents = xData.GetCustomTypedTable(query.ToString(), false);
+            List<oDynamicParam> queryParams = new List<oDynamicParam>
+            {
+                new oDynamicParam { paramDisplayName = "rangeStart", paramObject = visibleCalendarStart.AddDays(-1).Date },
+                new oDynamicParam { paramDisplayName = "rangeEnd", paramObject = visibleCalendarEnd.AddDays(1).Date },
+                new oDynamicParam { paramDisplayName = "user", paramObject = User }
+            };
+            DataTable calendarEvents = xData.GetCustomTypedTable(query.ToString(), false, queryParams);
             // Zero parent IDs become null so the scheduler treats those rows as masters rather
             // than as exceptions of a record with ID 0.
             calendarEvents = utils.ChangeDataTableColumnZerosToNull(calendarEvents, "recurrenceParentId");

@@ -960,8 +960,9 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             System.Drawing.Icon _cIcon = System.Drawing.Icon.ExtractAssociatedIcon(fileLocation);
             if (_cIcon != null)
             {
-                System.Drawing.Image _img = _cIcon.ToBitmap();
                 Byte[] imageData = new byte[0];
+                using (_cIcon)
+                using (System.Drawing.Image _img = _cIcon.ToBitmap())
                 using (MemoryStream ms = new MemoryStream())
                 {
 
@@ -1109,7 +1110,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                             sb.AppendLine("<b>" + Server.HtmlEncode(_typ.customItem) + ": ");
                         sb.AppendLine(Server.HtmlEncode(_note.customValue) + "</b></div>");
                     }
-                    sb.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + _note.caption + "</div>");
+                    sb.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + Server.HtmlEncode(_note.caption) + "</div>");
                     ArrayList attachments = xData.GetTypedByCriteriaSpecific("recId", typeof(oAttachment), "moduleId,entityId",
                     17 + "," + _note.recId.ToString(), "", "pal_", false);
                     if (attachments.Count > 0)
@@ -1247,8 +1248,11 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                 _attachment.dateSaved = System.DateTime.Now;
             }
 
-            _attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            // A name without an extension keeps all of it as its display and adds no extension.
+            int extension = e.File.FileName.LastIndexOf(".");
+            if (extension < 0) { extension = e.File.FileName.Length; }
+            _attachment.display = e.File.FileName.Substring(0, extension);
+            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(extension);
 
             String Im = Server.MapPath("~/upload/" + _attachment.folderName + "/image/");
             String Th = Server.MapPath("~/upload/" + _attachment.folderName + "/thumb/");
@@ -1365,8 +1369,11 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                 _attachment.dateSaved = System.DateTime.Now;
             }
 
-            _attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            // A name without an extension keeps all of it as its display and adds no extension.
+            int extension = e.File.FileName.LastIndexOf(".");
+            if (extension < 0) { extension = e.File.FileName.Length; }
+            _attachment.display = e.File.FileName.Substring(0, extension);
+            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(extension);
 
             String Im = Server.MapPath("~/upload/" + _attachment.folderName + "/image/");
             String Th = Server.MapPath("~/upload/" + _attachment.folderName + "/thumb/");

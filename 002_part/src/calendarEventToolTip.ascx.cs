@@ -87,10 +87,10 @@ public partial class controls_module_calendarEventToolTip : UserControl {
 
                                             sb.AppendLine("<p><strong>Patient:</strong> " + HttpUtility.HtmlEncode(user.surname) + ", " + HttpUtility.HtmlEncode(user.name) + "</p>");
 
-                                            // DateTime.Parse throws on an empty or malformed value
-                                            // when the column exists; a missing column yields
-                                            // MinValue, which the year check then hides.
-                                            DateTime dateOfBirth = dr.Table.Columns.Contains("PatientInformation_PatientDetails_DateofBirth") ? DateTime.Parse(dr["PatientInformation_PatientDetails_DateofBirth"].ToString()) : DateTime.MinValue;
+                                            // A missing column, or an empty or malformed value,
+                                            // yields MinValue, which the year check then hides.
+                                            DateTime dateOfBirth = DateTime.MinValue;
+                                            if (dr.Table.Columns.Contains("PatientInformation_PatientDetails_DateofBirth")) DateTime.TryParse(dr["PatientInformation_PatientDetails_DateofBirth"].ToString(), out dateOfBirth);
                                             // Years of 1900 or earlier are treated as unset, which
                                             // also hides MinValue.
                                             if (dateOfBirth.Year > 1900) sb.AppendLine("<p><strong>Date of Birth:</strong> " + dateOfBirth.ToString("dd/MM/yyyy") + "</p>");
