@@ -247,6 +247,20 @@ public class EnquiryTests
     }
 
     [Fact]
+    public void E7_AnEditOfALineRemovedMeanwhileIsNotReportedAsApplied()
+    {
+        long surface = Surface(), item = Patient(surface, "Gill" + Tag());
+        long line = Line(item, No(), "0190", 400);
+        Site site = FromCalendar(surface, item);
+        site = site.PostBack(site.Targets("lnkEdit")[0]);
+        Db.Exec("DELETE FROM pal_Account WHERE recId=@0", line);
+
+        site = site.Click("btnSaveEdit");
+
+        Assert.Equal("The edit could not be saved.", site.Text("lblResultEditLine"));
+    }
+
+    [Fact]
     public void E8_APriceComesFromThePlansRateAtTheSiteWithTheModifierAndThePlanDecidesWhoIsLiable()
     {
         long surface = Surface(), item = Patient(surface, "Hart" + Tag(), "PRIV");
@@ -270,6 +284,34 @@ public class EnquiryTests
         site = Pick(site, "txtBillingCode", "0190").Click("btnAddBilling").Click("btnSaveBilling");
 
         Assert.Equal("1205:525.00:0005,1200:900.00:0005,0190:400.00:", Db.Scalar("SELECT GROUP_CONCAT(procedureCode, ':', ROUND(amount, 2), ':', modifier4 ORDER BY recId) FROM pal_Account WHERE surfaceItemId=@0", item));
+    }
+
+    [Fact]
+    public void E9_AnAssistantLineOfAProcedureBilledTwiceIsSavedOnce()
+    {
+        long surface = Surface(), item = Patient(surface, "Iles" + Tag());
+        Site site = Pick(Pick(FromCalendar(surface, item).Click("btnNewBilling"), "txtBillingCode", "1200"), "ddBillingModifier", "0005").Click("btnAddBilling");
+        site = Pick(site, "txtBillingCode", "1200").Click("btnAddBilling");
+        site = Pick(Pick(site, "txtBillingCode", "1200"), "ddBillingModifier", "0009").Click("btnAddBilling").Click("btnSaveBilling");
+
+        Assert.Equal("900.00,675.00,180.00", Db.Scalar("SELECT GROUP_CONCAT(ROUND(amount, 2) ORDER BY amount DESC) FROM pal_Account WHERE surfaceItemId=@0", item));
+    }
+
+    [Fact]
+    public void E9_UnderTheMultipleProcedureModifierLinesWithoutAProcedureOrPrimaryLineAreSavedToo()
+    {
+        long surface = Surface(), item = Patient(surface, "Iver" + Tag());
+        int invoice = No();
+        Line(item, invoice, "1205", 700, set: "unitFee=700, modifier4='0005'");
+        Line(item, invoice, "1200", 180, set: "unitFee=900, modifier1='0009'");
+        Line(item, invoice, "9999", 100);
+        Site site = FromCalendar(surface, item);
+        site = site.PostBack(site.Targets("lnkCopy")[0]);
+
+        site = Pick(Pick(site, "txtBillingCode", "1210"), "ddBillingModifier", "0005").Click("btnAddBilling").Click("btnSaveBilling");
+
+        Assert.Equal("4 billing line(s) saved.", site.Text("lblResultBilling"));
+        Assert.Equal("1205,1200,9999,1210", Db.Scalar("SELECT GROUP_CONCAT(procedureCode ORDER BY recId) FROM pal_Account WHERE surfaceItemId=@0 AND invoiceNo<>@1", item, invoice));
     }
 
     [Fact]

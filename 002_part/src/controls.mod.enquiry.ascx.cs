@@ -75,10 +75,16 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                                 }
                             }
                             // The account view is rebound only when the main update reports
-                            // success. A failed update leaves the grid as it was, yet the success
-                            // message below is still shown.
+                            // success. A failed update leaves the grid as it was and reports the
+                            // failure instead of the success message below.
                             PopulatePageFormValues(ref account);
                             BindAccountData(account);
+                        }
+                        else
+                        {
+                            pnlResultEditLine.Visible = true;
+                            lblResultEditLine.Text = "The edit could not be saved.";
+                            return;
                         }
                     }
                     else

@@ -128,8 +128,8 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                         int lineCounter = 0;
 
                         // Only lines without modifier1 are treated as primary procedure lines.
-                        // Lines with modifier1 are priced below against the primary line that has
-                        // the same procedure code. They reach the result only through that path.
+                        // Lines with modifier1 are priced below against the first primary line that
+                        // has the same procedure code. Lines not reached that way are kept below.
                         foreach (oAccount line in SortedByAmountAscBillings)
                         {
                             if (line.modifier1 == string.Empty)
@@ -174,11 +174,11 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                                     mod5Billings.Add(objAccount_loop);
 
                                     // Companion lines are matched by procedure code. The inner
-                                    // loop runs again for every primary line, so each match is
-                                    // added once per primary line that shares that code.
+                                    // loop runs again for every primary line that shares that
+                                    // code, so a match already added is skipped.
                                     foreach (oAccount secondaryLines in SortedByAmountAscBillings)
                                     {
-                                        if (secondaryLines.procedureCode == line.procedureCode && secondaryLines.modifier1 != string.Empty)
+                                        if (secondaryLines.procedureCode == line.procedureCode && secondaryLines.modifier1 != string.Empty && !mod5Billings.Cast<oAccount>().Any(b => b.sequence == secondaryLines.sequence))
                                         {
                                             if (secondaryLines.modifier1 == "0011" && secondaryLines.modifier2 != string.Empty)
                                             {
@@ -219,9 +219,13 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                             }
                         }
 
-                        // Results are sorted back into the numbering given above. Lines that were
-                        // never reached, such as a companion with no matching primary, are left
-                        // out of the replacement list.
+                        // Lines that were never reached, such as a line whose code has no
+                        // procedure record or a companion with no matching primary, are kept
+                        // unchanged.
+                        foreach (oAccount line in SortedByAmountAscBillings)
+                            if (!mod5Billings.Cast<oAccount>().Any(b => b.sequence == line.sequence)) mod5Billings.Add(line);
+
+                        // Results are sorted back into the numbering given above.
                         if (mod5Billings.Count > 0)
                         {
                             DataTable dt1 = new DataTable();

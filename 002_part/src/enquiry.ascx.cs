@@ -57,7 +57,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                 {
                     copyAcc = (oAccount)Session["AllocPaymentAssist"];
 
-                    if (ddPaymentMethod.SelectedValue == "CRED")
+                    if (ddPaymentAssistMethod.SelectedValue == "CRED")
                         copyAcc.procedureDescription = copyAcc.procedureDescription.Replace("Assistant Payment - ", "Assistant Credit - ");
                 }
                 else
@@ -87,7 +87,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                     {
                         copyAcc.procedureCode = this.ddPaymentAssistMethod.SelectedValue;
 
-                        if (ddPaymentMethod.SelectedValue == "CRED")
+                        if (ddPaymentAssistMethod.SelectedValue == "CRED")
                             copyAcc.procedureDescription = "Assistant Credit - " + this.ddPaymentAssistMethod.SelectedItem.Text;
                         else
                             copyAcc.procedureDescription = "Assistant Payment - " + this.ddPaymentAssistMethod.SelectedItem.Text;
