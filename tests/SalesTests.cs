@@ -237,12 +237,18 @@ public class SalesTests
         site.Set("ddPaymentMethod", "CASH").Click("btnFinaliseBill");
 
         Assert.Equal("Receipt was successfully saved.", site.Text("lblResultBilling"));
-        long receipt = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_Sales WHERE surfaceItemId=@0 AND itemType='PM'", contact));
-        Assert.Equal(-80m, Convert.ToDecimal(Field("amount", receipt)));
+        long receipt = Convert.ToInt64(Db.Scalar("SELECT MIN(recId) FROM pal_Sales WHERE surfaceItemId=@0 AND itemType='PM'", contact));
+        Assert.Equal(-60m, Convert.ToDecimal(Field("amount", receipt)));
         Assert.Equal(60m, Convert.ToDecimal(Field("allocated", receipt)));
         Assert.Equal(invoice.ToString(), Field("allocatedReference", receipt));
         Assert.Equal(receipt + ":60", Field("allocatedReference", invoice));
-        Assert.Equal(20m, Convert.ToDecimal(Field("runningBal", receipt)));
+        Assert.Equal(40m, Convert.ToDecimal(Field("runningBal", receipt)));
+
+        // The unallocated rest is split into a receipt of its own.
+        long rest = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_Sales WHERE surfaceItemId=@0 AND itemType='PM' AND recId<>@1", contact, receipt));
+        Assert.Equal(-20m, Convert.ToDecimal(Field("amount", rest)));
+        Assert.Equal(0m, Convert.ToDecimal(Field("allocated", rest)));
+        Assert.Equal(20m, Convert.ToDecimal(Field("runningBal", rest)));
     }
 
     [Fact]
@@ -362,13 +368,16 @@ public class SalesTests
         site.Set("txbAllocateAmount", "60").Click("btnFinaliseBill");
         Assert.Equal("Receipt was successfully saved.", site.Text("lblResultBilling"));
         Assert.Equal(60m, Convert.ToDecimal(Field("allocated", receipt)));
+        Assert.Equal(-60m, Convert.ToDecimal(Field("amount", receipt)));
+        Assert.Equal(-40m, Convert.ToDecimal(Db.Scalar("SELECT amount FROM pal_Sales WHERE surfaceItemId=@0 AND itemType='PM' AND recId<>@1", contact, receipt)));
 
+        // The rest split off has the higher receipt number, so it is listed first.
         site = Open(contact);
-        site.PostBack(site.Targets("lnkEditReceipt")[0]);
+        site.PostBack(site.Targets("lnkEditReceipt")[1]);
         site.Set("txtPaymentAmount", "70").Set("txbAllocateAmount", "70").Click("btnFinaliseBill");
 
         Assert.Equal("Receipt was successfully saved.", site.Text("lblResultBilling"));
-        Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Sales WHERE surfaceItemId=@0 AND itemType='PM'", contact)));
+        Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_Sales WHERE surfaceItemId=@0 AND itemType='PM'", contact)));
         Assert.Equal(-70m, Convert.ToDecimal(Field("amount", receipt)));
         Assert.Equal(no, Convert.ToInt32(Field("receiptNo", receipt)));
         Assert.Equal(receipt + ":70", Field("allocatedReference", invoice));

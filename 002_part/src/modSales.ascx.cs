@@ -246,10 +246,10 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                         {
                             case "PM":
                                 this.SaveExtraNote((int)pNums.DocumentType.Receipt, newAcc.receiptNo);
-                                // payment starts at the total allocated and each applied amount is
-                                // taken off it. A leftover above 0 can then trigger the split
-                                // below.
-                                payment = balanceAllocatedSofar;
+                                // payment starts at what the receipt has not allocated yet and each
+                                // allocation is taken off it. A leftover above 0 can then trigger
+                                // the split below.
+                                payment = Math.Abs(newAcc.amount) - newAcc.allocated;
 
                                 foreach (RepeaterItem row in rptInvoiceLines.Items)
                                 {
@@ -274,6 +274,10 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                                             // the invoice is settled first.
                                             foreach (oSales acc2 in xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + invoiceNo.ToString(), "dateOfService,sequence", "pal_"))
                                             {
+                                                // An allocation used up leaves the later lines of the invoice as they are.
+                                                if (allocateAmount == 0)
+                                                    break;
+
                                                 //get outstanding
                                                 decimal indOutstanding = acc2.amount - acc2.allocated;
 
@@ -308,10 +312,10 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                                                             newAcc.allocated += indOutstanding;
                                                         }
 
-                                                        // Setting this to zero makes the other lines of the
-                                                        // same invoice fall through all three branches, so
-                                                        // each allocation is applied once. This happens only
-                                                        // when the update succeeds.
+                                                        // Setting this to zero stops the loop over the other
+                                                        // lines of the same invoice, so each allocation is
+                                                        // applied once. This happens only when the update
+                                                        // succeeds.
                                                         allocateAmount = 0;
                                                     }
                                                 }
@@ -371,10 +375,8 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                                         }
                                     }
 
-                                    // The loop stops early once the total entered has been used
-                                    // up. payment starts at the sum of the allocations, so it
-                                    // reaches zero only when every entered amount has been taken
-                                    // off.
+                                    // The loop stops early once the receipt has been used up by
+                                    // the allocations.
                                     if (payment == 0)
                                         break;
                                 }
