@@ -292,6 +292,20 @@ public class JobCardTests
     }
 
     [Fact]
+    public void ANoteAfterACancelledOneWithAFileKeepsItsTextAndFiles()
+    {
+        string tag = Tag();
+        long id = Card("K" + tag, "Cancel " + tag);
+        Site site = View(Site.SignedIn().Get("/pages/jobcards"), "K" + tag).Click("btnvAddNotes");
+        site.Set("radNewNote", "<p>Dropped</p>").Attach("radUploadNotes", "first.txt", new byte[] { 65 }, "text/plain").Click("btnCancelNote");
+
+        site.Click("btnvAddNotes").Set("radNewNote", "<p>Kept " + tag + "</p>").Attach("radUploadNotes", "second.txt", new byte[] { 66 }, "text/plain").Click("btnSaveNote");
+
+        long note = Convert.ToInt64(Db.Scalar("SELECT n.recId FROM pal_Note n JOIN pal_TaskHistory h ON h.recId=n.entityId WHERE n.moduleId=13 AND h.taskId=@0 AND n.caption LIKE @1", id, "%Kept " + tag + "%"));
+        Assert.Equal("second", Db.Scalar("SELECT display FROM pal_Attachment WHERE moduleId=17 AND entityId=@0", note));
+    }
+
+    [Fact]
     public void SnapshotShowsTheCardsCanvasScreenshotWithItsMarker()
     {
         string tag = Tag();

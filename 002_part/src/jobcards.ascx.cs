@@ -256,6 +256,8 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
     {
         try
         {
+            var selected = ddFilterType.SelectedValue;
+            ddFilterType.Items.Clear();
             foreach (oTaskType item in xData.GetTypedByCriteriaSpecific("recId", typeof(oTaskType), "isActive", "1", "taskCategoryId", "pal_", true))
             {
                 if (item.taskCategoryId == 4)
@@ -264,6 +266,8 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 }
             }
             ddFilterType.Items.Insert(0, new ListItem("All", "0"));
+            if (ddFilterType.Items.FindByValue(selected) != null)
+                ddFilterType.Items.FindByValue(selected).Selected = true;
         }
         catch (Exception ex)
         {
@@ -450,6 +454,8 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                     ms.Close();
                     imageBytes = ms.ToArray();
                 }
+                img.Dispose();
+                icon.Dispose();
                 var base64String = Convert.ToBase64String(imageBytes);
                 fileImage = string.Format("data:image/png;base64,{0}", base64String);
             }
@@ -1441,8 +1447,8 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 attachment.userIdSaved = userId;
                 attachment.dateSaved = DateTime.Now;
             }
-            attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            attachment.fileName = attachment.entityId + "_" + RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            attachment.display = Path.GetFileNameWithoutExtension(e.File.FileName);
+            attachment.fileName = attachment.entityId + "_" + RandomString(9, true) + Path.GetExtension(e.File.FileName);
             var targetFolder = Server.MapPath("~/upload/" + attachment.folderName + "/image/");
             var thumbFolder = Server.MapPath("~/upload/" + attachment.folderName + "/thumb/");
             var tempFolder = Server.MapPath("~/upload/" + attachment.folderName + "/temp/");
@@ -1507,6 +1513,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             divNoteCustom.Visible = false;
 
         radNewNote.Content = "";
+        ViewState["newNote"] = null;
         if (GetRoutedData("canvas-title") == "overlay")
             ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "myfNoteModal", "$('#modAddNote').modal(); ResetTaskModalScrollPosition(); ", true);
         else
@@ -1570,8 +1577,8 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 attachment.userIdSaved = userId;
                 attachment.dateSaved = DateTime.Now;
             }
-            attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            attachment.fileName = attachment.entityId + "_" + RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            attachment.display = Path.GetFileNameWithoutExtension(e.File.FileName);
+            attachment.fileName = attachment.entityId + "_" + RandomString(9, true) + Path.GetExtension(e.File.FileName);
             var targetFolder = Server.MapPath("~/upload/" + attachment.folderName + "/image/");
             var thumbFolder = Server.MapPath("~/upload/" + attachment.folderName + "/thumb/");
             var tempFolder = Server.MapPath("~/upload/" + attachment.folderName + "/temp/");

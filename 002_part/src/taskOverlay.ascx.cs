@@ -569,7 +569,8 @@ public class controls_module_taskOverlay : UserControl
             BindVersions();
 
             // Set dropdown list to new record that was created
-            ddSnapshotVersions.SelectedItem.Value = ts.recId.ToString();
+            if (ddSnapshotVersions.Items.FindByValue(ts.recId.ToString()) != null)
+                ddSnapshotVersions.Items.FindByValue(ts.recId.ToString()).Selected = true;
 
             // Store id for overlaySnapshot for recall in Page_init
             Session["overlaySnapshotId"] = ts.recId;
