@@ -193,6 +193,34 @@ public class FieldControlTests
     }
 
     [Fact]
+    public void NoteFileNamesAreShownAsTextAndANameWithoutExtensionIsKept()
+    {
+        Form form = new Form(91);
+        Site site = form.Open().PostBack("btnNew");
+        site.Set("radSurfaceNote", "<p>files</p>").Attach("radUploadSurfaceNotes", "a<b>c.txt", new byte[] { 65 }, "text/plain").Attach("radUploadSurfaceNotes", "README", new byte[] { 66 })
+            .Click("btnSaveSurfaceNote");
+
+        long note = Convert.ToInt64(Db.Scalar("SELECT recId FROM pal_Note WHERE entityId=@0", form.Item));
+        Assert.Equal("a<b>c|README", Db.Scalar("SELECT GROUP_CONCAT(display ORDER BY recId SEPARATOR '|') FROM pal_Attachment WHERE moduleId=12 AND entityId=@0", note));
+        Assert.Contains("a&lt;b&gt;c</a>", site.Html);
+        Assert.DoesNotContain("a<b>c", site.Html);
+        Assert.Contains("README</a>", site.Html);
+    }
+
+    [Fact]
+    public void NoteFileWhoseFileIsMissingIsListedWithTheDefaultIcon()
+    {
+        Form form = new Form(91);
+        long note = Note(form.Item, form.Field, "old scan", "2024-01-01");
+        Db.Exec("INSERT INTO pal_Attachment (moduleId, entityId, folderName, display, fileName, typeId, isActive) VALUES (12, @0, @1, 'lost', 'lost.txt', 2, 1)", note, "surface/" + form.Item);
+        Site site = form.Open();
+
+        Assert.NotEqual("/error", site.Url);
+        Assert.StartsWith("old scan", Notes(site));
+        Assert.Contains("src=\"/images/doc.png\" />lost</a>", site.Html);
+    }
+
+    [Fact]
     public void NoteOnANewItemSavesTheItemWhichTheFormThenKeeps()
     {
         Form form = new Form(91);

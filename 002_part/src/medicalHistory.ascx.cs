@@ -45,12 +45,11 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
                         string.Empty, sConstant.sClientDB, false))
                     {
                         // The type name is everything before the first space in the lookup display
-                        // text, so "Child 0-12" parses as Child. A display with no space makes
-                        // IndexOf return -1, and Substring then throws. If several rows match, the
-                        // last one wins.
+                        // text, so "Child 0-12" parses as Child; a display with no space is taken
+                        // whole. If several rows match, the last one wins.
                         foreach (oSurfaceLookup _oSurfaceLookup in xData.GetTypedByCriteriaSpecific(sKey.recId,
                             typeof(oSurfaceLookup), sKey.sfRecId, _surfaceFieldData.surfaceFieldLookupID.ToString(), string.Empty, sConstant.sClientDB, false))
-                            _PatientTypeLocal = (pNums.PatientType)Enum.Parse(typeof(pNums.PatientType), _oSurfaceLookup.display.Substring(0, _oSurfaceLookup.display.IndexOf(' ')));
+                            _PatientTypeLocal = (pNums.PatientType)Enum.Parse(typeof(pNums.PatientType), _oSurfaceLookup.display.Split(' ')[0]);
                     }
                 }
             }
@@ -421,8 +420,8 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
 
     /// <summary>
     /// Each row adds three parts in the form "code_id$text", and all parts are joined with '|'. For
-    /// example, row 4 gives "TA_4$12|CT_4$physio|CG_4$". Text the user types that contains '|' or
-    /// '$' will break the split in GetPCItemValue.
+    /// example, row 4 gives "TA_4$12|CT_4$physio|CG_4$". Text the user types that contains '|' is
+    /// cut there by the split in GetPCItemValue.
     /// </summary>
     private void SetHfPastCurrentData()
     {
@@ -460,16 +459,16 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
     }
 
     /// <summary>
-    /// Returns the text saved for a key such as "TA_4", or "" when the key is not found. A part
-    /// with no '$' would throw when index 1 is read.
+    /// Returns the text saved for a key such as "TA_4" (all of it after the first '$'), or "" when
+    /// the key is not found. A part without '$' (typed text cut at a '|') matches no key.
     /// </summary>
     private String GetPCItemValue(string iInputID)
     {
         string[] sLongString = hfPastCurrentData.Text.Split(Convert.ToChar("|"));
         foreach (string sItem in sLongString)
         {
-            string[] sShortString = sItem.Split('$');
-            if (iInputID == sShortString[0])
+            string[] sShortString = sItem.Split(new[] { '$' }, 2);
+            if (sShortString.Length > 1 && iInputID == sShortString[0])
                 return sShortString[1];
         }
         return "";

@@ -42,9 +42,9 @@ public partial class controls_module_medicalSymptoms : System.Web.UI.UserControl
                         foreach (oSurfaceLookup lkp in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", fld_data.surfaceFieldLookupID.ToString(), "", "pal_"))
                         {
                             // Only the text before the first space of the lookup's display value
-                            // is parsed. That word must match a PatientType member name exactly,
-                            // or Enum.Parse throws.
-                            pt = (Types.PatientType)Enum.Parse(typeof(Types.PatientType), lkp.display.Substring(0, lkp.display.IndexOf(' ')));
+                            // (the whole value when it has none) is parsed. That word must match a
+                            // PatientType member name exactly, or Enum.Parse throws.
+                            pt = (Types.PatientType)Enum.Parse(typeof(Types.PatientType), lkp.display.Split(' ')[0]);
                         }
                     }
                 }

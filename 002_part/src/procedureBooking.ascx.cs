@@ -194,7 +194,14 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
     {
         try
         {
-            bool temp = xData.DeleteTyped("surfaceItemId", surfaceItemId.ToString(), typeof(oMedicalPatientProcedureBooking), "pal_");
+            // An item not saved yet (0) shares that id with other users' and patients' unlinked bookings, so only the
+            // ones this session saved for it before are deleted.
+            bool temp = true;
+            if (surfaceItemId > 0)
+                temp = xData.DeleteTyped("surfaceItemId", surfaceItemId.ToString(), typeof(oMedicalPatientProcedureBooking), "pal_");
+            else if (Session["PatientBookingItemsNotLinked"] is ArrayList)
+                foreach (oMedicalPatientProcedureBooking notLinked in (ArrayList)Session["PatientBookingItemsNotLinked"])
+                    xData.DeleteTyped("recId", notLinked.recId.ToString(), typeof(oMedicalPatientProcedureBooking), "pal_");
             if (temp)
             {
                 // Saving deletes every booking for this note item and then writes back the whole

@@ -220,7 +220,8 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
                         uploaded = u.name;
                         break;
                     }
-                    string subText = "(" + uploaded + " - " + utils.fixDate(dr["dateSaved"].ToString()) + ")";
+                    string subText = HttpUtility.HtmlEncode("(" + uploaded + " - " + utils.fixDate(dr["dateSaved"].ToString()) + ")");
+                    string display = HttpUtility.HtmlEncode(dr["display"].ToString());
 
                     string path = "";
                     string location = "";
@@ -235,15 +236,15 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
                             path = path.Replace("/file", "");
                             location = location.Replace("/file", "");
                         }
-                        lnk = "<a class=\"list-group-item\" href=\"" + location + "\" target=\"_blank\"><img  height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(location) + "\" />" + dr["display"].ToString() + "</a>";
+                        lnk = "<a class=\"list-group-item\" href=\"" + HttpUtility.HtmlEncode(location) + "\" target=\"_blank\"><img  height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(location) + "\" />" + display + "</a>";
                     }
                     else
                     {
                         path = Server.MapPath("/upload/" + dr["folderName"].ToString() + "/image/" + dr["fileName"].ToString());
                         location = dr["sourcePath"].ToString() + "/upload/" + dr["folderName"].ToString() + "/image/" + dr["fileName"].ToString();
-                        lnk = "<a class=\"palette-preview list-group-item\" href=\"#\" data-toggle=\"modal\" data-title=\"" + dr["display"].ToString() + "\"" +
+                        lnk = "<a class=\"palette-preview list-group-item\" href=\"#\" data-toggle=\"modal\" data-title=\"" + display + "\"" +
                                     " data-caption=\"" + subText + "\" " +
-                                    "data-target=\"#image-preview\" data-image=\"" + location + "\"><img  height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(location) + "\" />" + dr["display"].ToString() + "</a>";
+                                    "data-target=\"#image-preview\" data-image=\"" + HttpUtility.HtmlEncode(location) + "\"><img  height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(location) + "\" />" + display + "</a>";
                     }
 
                     sb.AppendLine(lnk);
@@ -270,11 +271,13 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
             string strFilePath = string.Empty;
 
             // A web address has no local file to take an icon from: .NET gives no icon for it, so the default stays (Mono
-            // throws instead, which sent the page to /error).
+            // throws instead, which sent the page to /error). A missing file has no icon either and keeps the default.
             if (fileLocation.Contains("http"))
                 return imageString;
             else
                 strFilePath = Server.MapPath(fileLocation);
+            if (!File.Exists(strFilePath))
+                return imageString;
 
             Icon newimage = Icon.ExtractAssociatedIcon(strFilePath);
             if (newimage != null)
@@ -287,6 +290,8 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
                     stream.Close();
                     imageBytes = stream.ToArray();
                 }
+                image.Dispose();
+                newimage.Dispose();
                 string base64String = Convert.ToBase64String(imageBytes);
                 imageString = string.Format("data:image/png;base64,{0}", base64String);
             }
@@ -523,8 +528,10 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
             Attachment.userIdSaved = u.recId;
             Attachment.dateSaved = DateTime.Now;
 
-            Attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            Attachment.fileName = Attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            // A name without an extension is kept whole, and its stored file takes no extension.
+            int dot = e.File.FileName.LastIndexOf(".");
+            Attachment.display = dot < 0 ? e.File.FileName : e.File.FileName.Remove(dot);
+            Attachment.fileName = Attachment.entityId + "_" + utils.RandomString(9, true) + (dot < 0 ? "" : e.File.FileName.Substring(dot));
             string path = Server.MapPath("~/upload/" + Attachment.folderName + "/image/");
             string thumb = Server.MapPath("~/upload/" + Attachment.folderName + "/thumb/");
             string tempPath = Server.MapPath("~/upload/" + Attachment.folderName + "/temp/");
