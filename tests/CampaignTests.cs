@@ -219,6 +219,17 @@ public class CampaignTests
     }
 
     [Fact]
+    public void AnUnreadableTimeSavesNothing()
+    {
+        string title = "Time " + Tag8();
+        long id = Campaign(title);
+        Row(Page(), title, "lnkEdit").Set("txtTitle", "Changed " + title).Set("txbTime", "25:00").Click("btnDraft");
+        Assert.Equal(title, Col(id, "campaignTitle"));
+        Page().PostBack("btnNewCampaign").Set("txtTitle", "New " + title).Set("txbStartDate", Day().ToString("dd/MM/yyyy")).Set("txbTime", "25:00").Click("btnDraft");
+        Assert.Equal(0, Count("SELECT COUNT(*) FROM pal_Campaign WHERE campaignTitle=@0", "New " + title));
+    }
+
+    [Fact]
     public void CancelGoesBackToTheList()
     {
         string title = "Cancel " + Tag8();

@@ -119,6 +119,22 @@ public class ReportTests
     }
 
     [Fact]
+    public void AReportOfACreatorWithOnlyTotalsOverASurfaceOfNoItemsShowsItsTotals()
+    {
+        Site site = Site.SignedIn();
+        Surface notes = new Surface();
+        notes.Field(3, "Note");
+        notes.Field(4, "Score");
+        notes.Field(5, "Amount");
+        notes.Build(site);
+        string page = Report("Notes", 1, true, new long[0], (notes, null, "Note", "Note", false, 1), (notes, null, "Score", "Scores", false, 2), (notes, null, "Score", "Score", false, 1), (notes, null, "Amount", "Amount", false, 3));
+
+        List<string[]> grid = Grid(site.Get(page));
+        Assert.Equal("Notes", site.Text("lblReportHeading"));
+        Assert.Equal(new[] { "Note|Scores|Score|Amount", "|0||0.00", "Totals:  0.00|0|0|0.00" }, grid.Select(r => string.Join("|", r)));
+    }
+
+    [Fact]
     public void AReportOfNoCreatorIsBuiltRowByRowWithLabelsFromTheParentAndTotals()
     {
         Site site = Site.SignedIn();

@@ -304,7 +304,8 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
         catch (Exception ex)
         {
             exception.HandleException("Campaigns:", MethodBase.GetCurrentMethod().Name, ex, 0, true);
-            Response.Redirect("/error", false);
+            // Rethrown so the caller does not save a campaign the form could not fill.
+            throw;
         }
     }
 
@@ -450,6 +451,7 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
+            valid = false;
             exception.HandleException("Campaigns:", MethodBase.GetCurrentMethod().Name, ex, Session["campaign"], true);
             Response.Redirect("/error", false);
         }

@@ -112,7 +112,9 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                 {
                     dt.DefaultView.Sort = "Bottom"; 
                     int rowCount = 0;
-                    foreach (DataRow dtRow in dt.Rows)
+                    // Bottom is text, so the bands are taken in the numeric order of their bottoms; an
+                    // empty bottom (the first band) leads.
+                    foreach (DataRow dtRow in dt.Rows.Cast<DataRow>().OrderBy(r => { decimal b; return decimal.TryParse(r["Bottom"].ToString(), out b) ? b : decimal.MinValue; }))
                     {
                         decimal tempBottom = 0, tempTop = 0;
 
@@ -825,20 +827,20 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                         if (rptField.aggregationType == (int)pNums.AggregateType.Average)
                         {
                             if (footerField.surfaceFieldTypeId == 4)
-                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Average().ToString();
+                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int?>(rptField.reportFieldName)).Average().ToString();
                             else if (footerField.surfaceFieldTypeId == 5)
-                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<decimal>(rptField.reportFieldName)).Average().ToString().returnFormattedDecimal();
+                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<decimal?>(rptField.reportFieldName)).Average().ToString().returnFormattedDecimal();
                             else
-                                drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName).ToString(), out convertedDec) ? convertedDec : 0).Average().ToString().returnFormattedDecimal();
+                                drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName), out convertedDec) ? convertedDec : 0).Average().ToString().returnFormattedDecimal();
                         }
                         else if (rptField.aggregationType == (int)pNums.AggregateType.Sum)
                         {
                             if (footerField.surfaceFieldTypeId == 4)
-                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Sum().ToString();
+                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int?>(rptField.reportFieldName)).Sum().ToString();
                             else if (footerField.surfaceFieldTypeId == 5)
-                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<decimal>(rptField.reportFieldName)).Sum().ToString().returnFormattedDecimal();
+                                drFooter[i] = dt.AsEnumerable().Select(row => row.Field<decimal?>(rptField.reportFieldName)).Sum().ToString().returnFormattedDecimal();
                             else
-                                drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName).ToString(), out convertedDec) ? convertedDec : 0).Sum().ToString().returnFormattedDecimal();
+                                drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName), out convertedDec) ? convertedDec : 0).Sum().ToString().returnFormattedDecimal();
                         }
                         else if (rptField.aggregationType == (int)pNums.AggregateType.Count)
                         {
@@ -847,7 +849,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                             else if (footerField.surfaceFieldTypeId == 5)
                                 drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Sum().ToString().returnFormattedDecimal();
                             else
-                                drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName).ToString(), out convertedDec) ? convertedDec : 0).Count().ToString().returnFormattedDecimal();
+                                drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName), out convertedDec) ? convertedDec : 0).Count().ToString().returnFormattedDecimal();
                         }
                     }
                 }
