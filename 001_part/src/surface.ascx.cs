@@ -714,7 +714,10 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 BindSurfaceAppFields(_SurfaceField.relationalSurface);
             }
             else
+            {
                 ddSurfaceApps.SelectedValue = "0";
+                BindSurfaceAppFields("0");
+            }
             if (ddSurfaceAppFields.Items.FindByValue(_SurfaceField.relationalFields) != null)
                 ddSurfaceAppFields.SelectedValue = _SurfaceField.relationalFields;
             else
@@ -1830,6 +1833,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
     {
         try
         {
+            // The list is emptied first, so a name that matches no form (the prompt) leaves only the prompt.
+            ddSurfaceAppFields.Items.Clear();
             ArrayList surfaceIds = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", surfaceName, "", "pal_", false);
             foreach (oSurface surface in surfaceIds)
             {
