@@ -388,6 +388,30 @@ public class SurfaceTests
     }
 
     [Fact]
+    public void ChildCloneLinksOpenACloneInTheFormWhenTheGridEditsInTheRow()
+    {
+        App app = new App();
+        app.Field(3, "Name", "isGrid=1");
+        App child = Child(app, "Lines", "2,1,1,1,1", "isComparable=1");
+        Db.Exec("UPDATE pal_SurfaceField SET isCloneable=1 WHERE recId=@0", child.Fields["Amount"]);
+        long item = app.Item(("Name", "surfaceFieldValueChar", "Ann"));
+        long line = child.Item(("ParentSurfaceItemId", "surfaceFieldValueNum", item), ("Amount", "surfaceFieldValueDecimal", 4m));
+        Site site = Site.SignedIn().Get(child.Page).Get(app.Page);
+        site.PostBack(site.Targets("lnkEdit")[0]);
+        string x = app.Id + "_T_G_Lines";
+
+        site.PostBack("lnkClone1_" + x);
+        Assert.Equal("4.00", Input(site, "T_G_Amount"));
+        site.Set("T_G_Amount", "5").Click("btnSaveBack");
+        site.PostBack("btnGridViewChild_" + x).PostBack(site.Targets("lnkCloneChild")[0]);
+        Assert.Equal("4.00", Input(site, "T_G_Amount"));
+        site.Set("T_G_Amount", "6").Click("btnSaveBack");
+
+        Assert.Equal(new[] { 4m, 5m, 6m }, Db.Scalar("SELECT GROUP_CONCAT(T_G_Amount ORDER BY itemId) FROM qt_" + child.Name).ToString().Split(',').Select(decimal.Parse));
+        Assert.Equal(4m, Convert.ToDecimal(child.Value(line, "Amount", "surfaceFieldValueDecimal")));
+    }
+
+    [Fact]
     public void ChildRowsAreEditedInTheRowAndInTheWholeGrid()
     {
         App app = new App();

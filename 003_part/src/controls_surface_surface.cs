@@ -54,11 +54,11 @@ public partial class controls_surface_surface : ISurfaceBase
                             }
                             else
                             {
-                                if (pnlSurfaceForm.FindControl("divv" + surfaceField.surfaceFieldName) != null) HTMLGenericControlRelationalChild = (HtmlGenericControl)pnlSurfaceView.FindControl("divv" + surfaceField.surfaceFieldName);
+                                if (pnlSurfaceView.FindControl("divv" + surfaceField.surfaceFieldName) != null) HTMLGenericControlRelationalChild = (HtmlGenericControl)pnlSurfaceView.FindControl("divv" + surfaceField.surfaceFieldName);
                                 if (pnlSurfaceView.FindControl("pnlSurfaceGrid_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) gridContainer = (Panel)pnlSurfaceView.FindControl("pnlSurfaceGrid_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
-                                if (pnlSurfaceForm.FindControl("pnlSurfaceCompare_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) compareContainer = (Panel)pnlSurfaceForm.FindControl("pnlSurfaceCompare_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
-                                if (pnlSurfaceForm.FindControl("pnlSurfaceForm_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlChildForm = (Panel)pnlSurfaceForm.FindControl("pnlSurfaceForm_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
-                                if (pnlSurfaceForm.FindControl("upv" + pField.surfaceFieldName) != null) upRelationalChild = (UpdatePanel)pnlSurfaceForm.FindControl("upv" + pField.surfaceFieldName);
+                                if (pnlSurfaceView.FindControl("pnlSurfaceCompare_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) compareContainer = (Panel)pnlSurfaceView.FindControl("pnlSurfaceCompare_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
+                                if (pnlSurfaceView.FindControl("pnlSurfaceForm_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlChildForm = (Panel)pnlSurfaceView.FindControl("pnlSurfaceForm_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
+                                if (pnlSurfaceView.FindControl("upv" + pField.surfaceFieldName) != null) upRelationalChild = (UpdatePanel)pnlSurfaceView.FindControl("upv" + pField.surfaceFieldName);
                             }
 
                             if (HTMLGenericControlRelationalChild == null)
@@ -208,7 +208,7 @@ public partial class controls_surface_surface : ISurfaceBase
 
                                     foreach (oSurfaceField csf in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId", surface.recId.ToString() + "," + (int)oSurface.ControlType.Image, "", "pal_", false))
                                     {
-                                        if (((Panel)pnlSurfaceForm).FindControl("upv" + surfaceId.ToString() + csf.surfaceFieldName) != null) upRelationalChild = (UpdatePanel)((Panel)pnlSurfaceForm).FindControl("upv" + surfaceId.ToString() + csf.surfaceFieldName);
+                                        if (((Panel)pnlSurfaceView).FindControl("upv" + surfaceId.ToString() + csf.surfaceFieldName) != null) upRelationalChild = (UpdatePanel)((Panel)pnlSurfaceView).FindControl("upv" + surfaceId.ToString() + csf.surfaceFieldName);
                                     }
                                 }
                             }

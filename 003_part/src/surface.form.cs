@@ -915,7 +915,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                             }
 
                             // Track parents to expand on postback
-                            if ( txtCtrl.Text != "" && txtCtrl.Text != DateTime.Now.ToString( dtFormat ) && txtCtrl.Text != _surfaceItem.dateCreated.ToString( dtFormat ) && DateTime.Parse( d[ "surfaceFieldValueDate" ].ToString() ) != DateTime.Parse( "1900/01/01" ) && !expandSurfaceGroupAccordianIds.Contains( "|" + fParentId + "|" ) )
+                            if ( txtCtrl.Text != "" && txtCtrl.Text != DateTime.Now.ToString( dtFormat ) && txtCtrl.Text != _surfaceItem.dateCreated.ToString( dtFormat ) && d[ "surfaceFieldValueDate" ].ToString() != "" && DateTime.Parse( d[ "surfaceFieldValueDate" ].ToString() ) != DateTime.Parse( "1900/01/01" ) && !expandSurfaceGroupAccordianIds.Contains( "|" + fParentId + "|" ) )
                                 expandSurfaceGroupAccordianIds = expandSurfaceGroupAccordianIds + "|" + fParentId + "|";
                         }
                     }
@@ -1064,13 +1064,13 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                     Control pCtrl = pnlSurfaceForm.FindControl( "divfPatientInformation_EmployerDetailsInjuryonDuty" );
                                     if ( pCtrl != null )
                                     {
-                                        pCtrl.Visible = rdoCtrl.SelectedItem.Text == "Yes" ? true : false;
+                                        pCtrl.Visible = rdoCtrl.SelectedItem != null && rdoCtrl.SelectedItem.Text == "Yes" ? true : false;
                                     }
 
                                     pCtrl = pnlSurfaceForm.FindControl( "divfPatientInformation_MedicalAidIfapplicable" );
                                     if ( pCtrl != null )
                                     {
-                                        pCtrl.Visible = rdoCtrl.SelectedItem.Text != "Yes" ? true : false;
+                                        pCtrl.Visible = rdoCtrl.SelectedItem == null || rdoCtrl.SelectedItem.Text != "Yes" ? true : false;
                                     }
 
                                     var dCtrl = ( UpdatePanel )pnlSurfaceForm.FindControl( "upPatientInformation_EmployerDetailsInjuryonDuty" );

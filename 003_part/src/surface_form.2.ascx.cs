@@ -416,7 +416,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
         {
             foreach (oSurfaceGridOptions o in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", childsurfaceitem.surfaceId.ToString(), "", "pal_", false))
             {
-                switch ((framework_business.pNums.SurfaceGridEditType)(Enum.ToObject(typeof(framework_business.pNums.SurfaceGridEditType), o.surfaceGridEditTypeId)))
+                switch (isClone ? framework_business.pNums.SurfaceGridEditType.form : (framework_business.pNums.SurfaceGridEditType)(Enum.ToObject(typeof(framework_business.pNums.SurfaceGridEditType), o.surfaceGridEditTypeId)))
                 {
                     case framework_business.pNums.SurfaceGridEditType.form:
                         foreach (oSurface s in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", childsurfaceitem.surfaceId.ToString(), "", "pal_", false))
