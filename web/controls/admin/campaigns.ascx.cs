@@ -289,15 +289,15 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
                 _Campaign.isRecurring = true;
 
             DateTime StartDate = System.DateTime.Now;
-            DateTime Times = new System.DateTime();
+            DateTime startTime = new System.DateTime();
 
             if (txbStartDate.Text != string.Empty)
                 StartDate = utils.formatStringToDate(txbStartDate.Text);
 
             if (txbTime.Text != string.Empty)
-                Times = Convert.ToDateTime(txbTime.Text);
+                startTime = Convert.ToDateTime(txbTime.Text);
 
-            _Campaign.nextSend = StartDate.Date.Add(Times.TimeOfDay);
+            _Campaign.nextSend = StartDate.Date.Add(startTime.TimeOfDay);
             _Campaign.isActive = chkActive.Checked;
             _Campaign.dateUpdated = System.DateTime.Now;
         }
@@ -373,7 +373,7 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
             campaign.contactNameField = ddRecipientName.SelectedValue.ToString();
             campaign.filterField = filterField;
             campaign.filterValue = filterValues;
-            xData.UpdateTyped("recId", campaign.recId.ToString(), typeof(oCampaign), (object)campaign, "pal_", false);
+            xData.UpdateTyped("recId", campaign.recId.ToString(), typeof(oCampaign), campaign, "pal_", false);
 
             DataTable dt = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oCampaignRecipient),
                     "campaignId,isIncluded", campaign.recId.ToString() + ",1", "recipientName", "pal_", false);
@@ -418,15 +418,15 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
         try
         {
             DateTime StartDate = System.DateTime.Now;
-            DateTime Times = new System.DateTime();
+            DateTime startTime = new System.DateTime();
 
             if (txbStartDate.Text != string.Empty)
                 StartDate = utils.formatStringToDate(txbStartDate.Text);
 
             if (txbTime.Text != string.Empty)
-                Times = Convert.ToDateTime(txbTime.Text);
+                startTime = Convert.ToDateTime(txbTime.Text);
 
-            DateTime dtNextSend = StartDate.Date.Add(Times.TimeOfDay);
+            DateTime dtNextSend = StartDate.Date.Add(startTime.TimeOfDay);
             
             int currentid = 0;
             if (utils.verifySession("Campaign"))
@@ -514,7 +514,7 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
 
     protected void lnkEdit_Click(object sender, EventArgs e)
     {
-        oCampaign oCampaign = new oCampaign();
+        oCampaign campaign = new oCampaign();
         ArrayList arrCampaigns = new ArrayList();
 
         try
@@ -532,9 +532,9 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
 
                     foreach (object item in arrCampaigns)
                     {
-                        oCampaign = (oCampaign)item;
-                        PopulatePageFormValues(ref oCampaign);
-                        Session["Campaign"] = oCampaign;
+                        campaign = (oCampaign)item;
+                        PopulatePageFormValues(ref campaign);
+                        Session["Campaign"] = campaign;
                         break;
                     }
 
@@ -552,7 +552,7 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
 
     protected void lnkClone_Click(object sender, EventArgs e)
     {
-        oCampaign oCampaign = new oCampaign();
+        oCampaign campaign = new oCampaign();
         ArrayList arrCampaigns = new ArrayList();
 
         try
@@ -571,11 +571,11 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
 
                     foreach (object item in arrCampaigns)
                     {
-                        oCampaign = (oCampaign)item;
-                        oCampaign.recId = 0;
-                        oCampaign.campaignTitle = oCampaign.campaignTitle + " (Cloned)";
-                        PopulatePageFormValues(ref oCampaign);
-                        Session["Campaign"] = oCampaign;
+                        campaign = (oCampaign)item;
+                        campaign.recId = 0;
+                        campaign.campaignTitle = campaign.campaignTitle + " (Cloned)";
+                        PopulatePageFormValues(ref campaign);
+                        Session["Campaign"] = campaign;
                         break;
                     }
 
@@ -986,11 +986,11 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
 
         try
         {
-            string surfaceFV = ddRecipientFilter.SelectedValue;
-            if (surfaceFV != "0")
+            string filterFieldName = ddRecipientFilter.SelectedValue;
+            if (filterFieldName != "0")
             {
                 int surfaceCategory = ((oSurfaceField)(xData.GetTypedByCriteriaSpecific("recId",
-                    typeof(oSurfaceField), "surfaceFieldName", surfaceFV, "", "pal_", false)[0])).lookupCategory;
+                    typeof(oSurfaceField), "surfaceFieldName", filterFieldName, "", "pal_", false)[0])).lookupCategory;
 
                 DataTable dtList = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceLookup),
                     "categoryId,isActive", surfaceCategory.ToString() + ",1", "sequence", "pal_", false);
@@ -1154,11 +1154,11 @@ public partial class controls_admin_campaigns : System.Web.UI.UserControl
 
         int row = ((GridViewRow)chkIncluded.Parent.Parent).RowIndex;
         CheckBox isInc = (CheckBox)grdRecipients.Rows[row].FindControl("chkIncluded");
-        Label recId = (Label)grdRecipients.Rows[row].FindControl("lblId");
+        Label lblId = (Label)grdRecipients.Rows[row].FindControl("lblId");
 
         DataTable dt = (DataTable)Session["dtRecipient"];
 
-        dt.Select("recId = " + recId.Text)[0]["isIncluded"] = isInc.Checked;
+        dt.Select("recId = " + lblId.Text)[0]["isIncluded"] = isInc.Checked;
 
         Session["dtRecipient"] = dt;
         grdRecipients.DataSource = dt;

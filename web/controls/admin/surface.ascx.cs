@@ -76,7 +76,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -121,7 +121,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -146,7 +146,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
     {
         // Only the SurfaceApp module entry is used. Its control path is the template for
         // generating the form's preview control.
-        var module = xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)pNums.Module.SurfaceApp).GetHashCode().ToString(), "", "pal_", false);
+        var module = xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", ((int)pNums.Module.SurfaceApp).ToString(), "", "pal_", false);
         foreach (oModule mod in module)
         {
             surfaceHandler.BuildSurfaceAppTemplate(surface, controlPath + mod.control, surfacePath, true);
@@ -286,12 +286,12 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 _surface = (oSurface)Session["surface"];
 
                 string fieldTypes = ((int)pNums.FieldType.Group) + "|" + (int)pNums.FieldType.Sketch;
-                // Valid parents depend on the field type: groups and sketches may sit under type
-                // 1, tabs under type 2, and other fields under any group or sketch.
+                // Valid parents depend on the field type: groups and sketches may sit under a
+                // tab, tabs under a group, and other fields under any group or sketch.
                 if (int.Parse(ddFieldTypes.SelectedValue) == ((int)pNums.FieldType.Group) || int.Parse(ddFieldTypes.SelectedValue) == ((int)pNums.FieldType.Sketch))
-                    fieldTypes = "1";
+                    fieldTypes = ((int)pNums.FieldType.Tab).ToString();
                 else if (int.Parse(ddFieldTypes.SelectedValue) == ((int)pNums.FieldType.Tab))
-                    fieldTypes = "2";
+                    fieldTypes = ((int)pNums.FieldType.Group).ToString();
 
                 DataTable surfaceFields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId", _surface.recId + ",~()" + fieldTypes, "sequence", "pal_", false);
                 ddParentFields.DataSource = surfaceFields;
@@ -319,9 +319,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             ddLookupCategory.DataBind();
             ddLookupCategory.Items.Insert(0, new ListItem("select...", "0"));
 
-            DataTable surfaces = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oModule), "isActive,isPicklist", "1,1", "module", "pal_", false);
+            DataTable picklistModules = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oModule), "isActive,isPicklist", "1,1", "module", "pal_", false);
             ddModuleLookup.Items.Clear();
-            foreach (DataRow dr in surfaces.Rows)
+            foreach (DataRow dr in picklistModules.Rows)
             {
                 // Picklist modules are stored by object name, not id, so a field's
                 // relationalObject holds that name.
@@ -343,7 +343,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             if (utils.verifySession("surface"))
             {
                 oSurface _surface = (oSurface)Session["surface"];
-                ArrayList surveyFields = new ArrayList();
+                ArrayList surfaceFields = new ArrayList();
 
                 //Check if a group or sub group is select, if so filter by that
                 int parentId = 0;
@@ -355,11 +355,11 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     int.TryParse(ddTabs.SelectedValue, out parentId);
 
                 if (parentId > 0)
-                    surveyFields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId, parentId", _surface.recId + "," + parentId, "sequence,parentId", "pal_", false);
+                    surfaceFields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId, parentId", _surface.recId + "," + parentId, "sequence,parentId", "pal_", false);
                 else
-                    surveyFields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", _surface.recId.ToString(), "sequence,parentId", "pal_", false);
+                    surfaceFields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", _surface.recId.ToString(), "sequence,parentId", "pal_", false);
                 
-                rptSurfaceFields.DataSource = surveyFields;
+                rptSurfaceFields.DataSource = surfaceFields;
                 rptSurfaceFields.DataBind();
             }
             else
@@ -423,14 +423,14 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
     {
         try
         {
-            string fitlerString = ((int)pNums.FieldType.Text).GetHashCode().ToString() + "|" + ((int)pNums.FieldType.Integer).GetHashCode().ToString() + "|" +
-                                        ((int)pNums.FieldType.Decimal).GetHashCode().ToString() + "|" + ((int)pNums.FieldType.ComboBox).GetHashCode().ToString() + "|" +
-                                        ((int)pNums.FieldType.Date).GetHashCode().ToString() + "|" + ((int)pNums.FieldType.Time).GetHashCode().ToString() + "|" +
-                                        ((int)pNums.FieldType.RadioButton).GetHashCode().ToString() + "|" + ((int)pNums.FieldType.Calendar).GetHashCode().ToString() + "|" +
-                                        ((int)pNums.FieldType.Computed).GetHashCode().ToString() + "|" + ((int)pNums.FieldType.Image).GetHashCode().ToString() + "|" +
-                                        ((int)pNums.FieldType.Money).GetHashCode().ToString() + "|" + ((int)pNums.FieldType.Password).GetHashCode().ToString() + "|" +
-                                        ((int)pNums.FieldType.MultiSelect).GetHashCode().ToString() + "|" + ((int)pNums.FieldType.CheckboxList).GetHashCode().ToString() + "|" +
-                                        ((int)pNums.FieldType.AutoCompleteBox).GetHashCode().ToString();
+            string fitlerString = ((int)pNums.FieldType.Text).ToString() + "|" + ((int)pNums.FieldType.Integer).ToString() + "|" +
+                                        ((int)pNums.FieldType.Decimal).ToString() + "|" + ((int)pNums.FieldType.ComboBox).ToString() + "|" +
+                                        ((int)pNums.FieldType.Date).ToString() + "|" + ((int)pNums.FieldType.Time).ToString() + "|" +
+                                        ((int)pNums.FieldType.RadioButton).ToString() + "|" + ((int)pNums.FieldType.Calendar).ToString() + "|" +
+                                        ((int)pNums.FieldType.Computed).ToString() + "|" + ((int)pNums.FieldType.Image).ToString() + "|" +
+                                        ((int)pNums.FieldType.Money).ToString() + "|" + ((int)pNums.FieldType.Password).ToString() + "|" +
+                                        ((int)pNums.FieldType.MultiSelect).ToString() + "|" + ((int)pNums.FieldType.CheckboxList).ToString() + "|" +
+                                        ((int)pNums.FieldType.AutoCompleteBox).ToString();
 
             DataTable fields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "isActive,surfaceId,surfaceFieldTypeId", "1," + surfaceId + ",~()" + fitlerString, "recId", "pal_", false);
             // The computed column shows the display text and name together, for example "Home
@@ -570,7 +570,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("Content:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("Content:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -587,7 +587,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("Content:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("Content:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -726,9 +726,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             //Content
             if (_SurfaceField.contentId != 0)
             {
-                if (_SurfaceField.surfaceFieldTypeId == 18)
+                if (_SurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.Content)
                     ddContent.SelectedValue = _SurfaceField.contentId.ToString();
-                if (_SurfaceField.surfaceFieldTypeId == 24)
+                if (_SurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.Composite)
                     ddComposite.SelectedValue = _SurfaceField.contentId.ToString();
             }
             chkIsControlled.Checked = _SurfaceField.isControlled;
@@ -785,7 +785,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     
                     // Module ids are compared as strings because controlledValue stores the id as
                     // text.
-                    if (_SurfaceField.controlledValue == ((int)pNums.Module.ImageMap).GetHashCode().ToString())
+                    if (_SurfaceField.controlledValue == ((int)pNums.Module.ImageMap).ToString())
                     {
                         //set image map attributes
                         controlsImageMapGroup.Visible = true;
@@ -801,7 +801,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                         controlsImageMapGroup.Visible = false;
                     
                     //confidential notes
-                    if (_SurfaceField.controlledValue == ((int)pNums.Module.ConfidentialImageNotes).GetHashCode().ToString())
+                    if (_SurfaceField.controlledValue == ((int)pNums.Module.ConfidentialImageNotes).ToString())
                     {
                         divConfidentialNotes.Visible = true;
                         chkIsConfidential.Checked = _SurfaceField.isControlled;
@@ -819,7 +819,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             }
 
             //Date field type
-            if (_SurfaceField.surfaceFieldTypeId == 7)
+            if (_SurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.Date)
             {
                 dateTypeGroup.Visible = true;
 
@@ -831,7 +831,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
             //Text field type
             ddlValidationType.SelectedValue = "0";
-            if (_SurfaceField.surfaceFieldTypeId == 3)
+            if (_SurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.Text)
                 if (ddlValidationType.Items.FindByValue(_SurfaceField.validationType.ToString()) != null)
                     ddlValidationType.SelectedValue = _SurfaceField.validationType.ToString();
 
@@ -847,7 +847,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -875,34 +875,34 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 switch (ddActions.SelectedItem.Text)
                 {
                     case "Copy":
-                        string DataType = ddFieldTypes.SelectedValue;
-                        BindActionSource(DataType);
+                        string fieldTypeId = ddFieldTypes.SelectedValue;
+                        BindActionSource(fieldTypeId);
                         txtActionValue.Text = _SurfaceField.actionValue;
                         break;
                     case "Visible":
                         // "Visible" may depend only on choice-style fields or grids in the same
                         // form.
-                        string typeCopy = ((int)pNums.FieldType.CheckboxList).GetHashCode() + "|" + 
-                                                ((int)pNums.FieldType.RadioButton).GetHashCode() + "|" + 
-                                                ((int)pNums.FieldType.ComboBox).GetHashCode() + "|" + 
-                                                ((int)pNums.FieldType.Grid).GetHashCode();
-                        BindActionSource(typeCopy, _SurfaceField.surfaceId);
+                        string typeVisible = (int)pNums.FieldType.CheckboxList + "|" + 
+                                                (int)pNums.FieldType.RadioButton + "|" + 
+                                                (int)pNums.FieldType.ComboBox + "|" + 
+                                                (int)pNums.FieldType.Grid;
+                        BindActionSource(typeVisible, _SurfaceField.surfaceId);
                         txtActionValue.Text = _SurfaceField.actionValue;
                         break;
                     case "Divide":
-                        string typeDivide = ((int)pNums.FieldType.Text).GetHashCode() + "|" +
-                                                ((int)pNums.FieldType.Integer).GetHashCode() + "|" +
-                                                ((int)pNums.FieldType.Decimal).GetHashCode();
+                        string typeDivide = (int)pNums.FieldType.Text + "|" +
+                                                (int)pNums.FieldType.Integer + "|" +
+                                                (int)pNums.FieldType.Decimal;
                         BindActionSource(typeDivide, _SurfaceField.surfaceId);
                         actionSourceGroup2.Visible = true;
                         if (ddActionSource2.Items.FindByValue(_SurfaceField.actionValue) != null)
                             ddActionSource2.Items.FindByValue(_SurfaceField.actionValue).Selected = true;
                         break;
                     case "Lookup":
-                        string typeLookup = ((int)pNums.FieldType.Text).GetHashCode() + "|" +
-                                                ((int)pNums.FieldType.Integer).GetHashCode() + "|" +
-                                                ((int)pNums.FieldType.Decimal).GetHashCode() + "|" +
-                                                ((int)pNums.FieldType.Computed).GetHashCode();
+                        string typeLookup = (int)pNums.FieldType.Text + "|" +
+                                                (int)pNums.FieldType.Integer + "|" +
+                                                (int)pNums.FieldType.Decimal + "|" +
+                                                (int)pNums.FieldType.Computed;
                         BindActionSource(typeLookup, _SurfaceField.surfaceId);
                         BindLookupCalcSurface();
                         lookupCalcSurfaceGroup.Visible = true;
@@ -910,15 +910,15 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                             ddLookupCalcSurface.Items.FindByValue(_SurfaceField.actionValue).Selected = true;
                         break;
                     case "VAT":
-                        int vatType = ((int)pNums.FieldType.Decimal).GetHashCode();
+                        int vatType = (int)pNums.FieldType.Decimal;
                         BindActionSource(vatType.ToString());
                         break;
                     case "Age":
-                        string ageTypes = ((int)pNums.FieldType.Date).GetHashCode() + "|" + ((int)pNums.FieldType.Text).GetHashCode();
+                        string ageTypes = (int)pNums.FieldType.Date + "|" + (int)pNums.FieldType.Text;
                         BindActionSource(ageTypes);
                         break;
                     case "Gender":
-                        int genderType = ((int)pNums.FieldType.Text).GetHashCode();
+                        int genderType = (int)pNums.FieldType.Text;
                         BindActionSource(genderType.ToString());
                         break;
                     case "Sum":
@@ -935,7 +935,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                             {
                                 ddAggregationSurface.Items.FindByValue(_SurfaceField.actionValue).Selected = true;
 
-                                string typeAggregation = ((int)pNums.FieldType.Integer).GetHashCode() + "|" + ((int)pNums.FieldType.Decimal).GetHashCode();
+                                string typeAggregation = (int)pNums.FieldType.Integer + "|" + (int)pNums.FieldType.Decimal;
                                 BindActionSource(typeAggregation, int.Parse(_SurfaceField.actionValue));
 
                                 if (ddActionSource.Items.FindByValue(_SurfaceField.actionSource.ToString()) != null)
@@ -999,9 +999,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                         }
                         break;
                     case "Ranking":
-                        string typeRanking = ((int)pNums.FieldType.Computed).GetHashCode() + "|" +
-                                                ((int)pNums.FieldType.Integer).GetHashCode() + "|" +
-                                                ((int)pNums.FieldType.Decimal).GetHashCode();
+                        string typeRanking = (int)pNums.FieldType.Computed + "|" +
+                                                (int)pNums.FieldType.Integer + "|" +
+                                                (int)pNums.FieldType.Decimal;
                         BindActionSource(typeRanking, _SurfaceField.surfaceId);
                         // "Ranking" groups by any active field of the same form, or of all forms
                         // when the form id is 0.
@@ -1199,10 +1199,10 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
             // Field types are compared as strings because the selected value is the list's text
             // value.
-            if (ddFieldTypes.SelectedValue != ((int)pNums.FieldType.Tab).GetHashCode().ToString())
+            if (ddFieldTypes.SelectedValue != ((int)pNums.FieldType.Tab).ToString())
             {
-                if (ddFieldTypes.SelectedValue != ((int)pNums.FieldType.Group).GetHashCode().ToString() &&
-                    ddFieldTypes.SelectedValue != ((int)pNums.FieldType.Sketch).GetHashCode().ToString())
+                if (ddFieldTypes.SelectedValue != ((int)pNums.FieldType.Group).ToString() &&
+                    ddFieldTypes.SelectedValue != ((int)pNums.FieldType.Sketch).ToString())
                 {
                     int parentFieldId = 0;
                     string fieldPrefix = string.Empty;
@@ -1325,13 +1325,13 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             // notes, isControlled holds the confidential flag.
             if (_SurfaceField.surfaceFieldTypeId == ((int)pNums.FieldType.ControlLinker))
             {
-                int controlledValue = 0;
-                int.TryParse(ddControls.SelectedValue, out controlledValue);
-                _SurfaceField.controlledValue = controlledValue.ToString();
+                int moduleId = 0;
+                int.TryParse(ddControls.SelectedValue, out moduleId);
+                _SurfaceField.controlledValue = moduleId.ToString();
 
-                if (controlledValue == ((int)pNums.Module.ImageMap).GetHashCode())
+                if (moduleId == (int)pNums.Module.ImageMap)
                     UploadImageMapControlImage(ref _SurfaceField);
-                if (controlledValue == ((int)pNums.Module.ConfidentialImageNotes).GetHashCode())
+                if (moduleId == (int)pNums.Module.ConfidentialImageNotes)
                     _SurfaceField.isControlled = chkIsConfidential.Checked;
             }
             _SurfaceField.controlText = txtControlText.Value;
@@ -1432,7 +1432,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -1740,13 +1740,13 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     divIsCloneable.Visible = false;
                     controlsGroup.Visible = true;
                     if (ddControls.SelectedItem != null)
-                        if (ddControls.SelectedItem.Value == ((int)pNums.Module.ImageMap).GetHashCode().ToString())
+                        if (ddControls.SelectedItem.Value == ((int)pNums.Module.ImageMap).ToString())
                             controlsImageMapGroup.Visible = true;
                         else
                             controlsImageMapGroup.Visible = false;
 
                     if (ddControls.SelectedItem != null)
-                        if (ddControls.SelectedItem.Value == ((int)pNums.Module.ConfidentialImageNotes).GetHashCode().ToString())
+                        if (ddControls.SelectedItem.Value == ((int)pNums.Module.ConfidentialImageNotes).ToString())
                             divConfidentialNotes.Visible = true;
                         else
                             divConfidentialNotes.Visible = false;
@@ -1764,7 +1764,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -1782,11 +1782,11 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         if (ddActionTypes.SelectedIndex > 0)
         {
             //action value
-            if (ddActionTypes.SelectedValue == ((int)pNums.ActionType.Text).GetHashCode().ToString())
+            if (ddActionTypes.SelectedValue == ((int)pNums.ActionType.Text).ToString())
             {
                 actionValueGroup.Visible = true;
             }
-            else if (ddActionTypes.SelectedValue == ((int)pNums.ActionType.Static_Label).GetHashCode().ToString())
+            else if (ddActionTypes.SelectedValue == ((int)pNums.ActionType.Static_Label).ToString())
             {
                 actionValueGroup.Visible = true;
                 lblActionValue.InnerText = "Copy Button Text";
@@ -1796,8 +1796,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             if (ddActions.SelectedIndex > 0)
             {
                 // Summary and text colour actions take no source field.
-                if (ddActionTypes.SelectedValue == ((int)pNums.ActionType.Summary_Field).GetHashCode().ToString() ||
-                    ddActionTypes.SelectedValue == ((int)pNums.ActionType.Styling_Textcolour).GetHashCode().ToString())
+                if (ddActionTypes.SelectedValue == ((int)pNums.ActionType.Summary_Field).ToString() ||
+                    ddActionTypes.SelectedValue == ((int)pNums.ActionType.Styling_Textcolour).ToString())
                     actionSourceGroup.Visible = false;
                 else
                     actionSourceGroup.Visible = true;
@@ -1824,7 +1824,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -1835,8 +1835,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         {
             // The list is emptied first, so a name that matches no form (the prompt) leaves only the prompt.
             ddSurfaceAppFields.Items.Clear();
-            ArrayList surfaceIds = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", surfaceName, "", "pal_", false);
-            foreach (oSurface surface in surfaceIds)
+            ArrayList surfaces = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", surfaceName, "", "pal_", false);
+            foreach (oSurface surface in surfaces)
             {
                 // The same form name can match more than one form; in that case the last one bound
                 // wins. Each bind replaces the list, so the prompt is added again afterwards.
@@ -1868,7 +1868,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -1877,8 +1877,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
     {
         try
         {
-            ArrayList contents = xData.GetTypedByCriteriaSpecific("recId", typeof(oComposite), "", "", "composite", "pal_", false);
-            ddComposite.DataSource = contents;
+            ArrayList composites = xData.GetTypedByCriteriaSpecific("recId", typeof(oComposite), "", "", "composite", "pal_", false);
+            ddComposite.DataSource = composites;
             ddComposite.DataTextField = "composite";
             // The value stored for a composite is its canvas id, saved in contentId.
             ddComposite.DataValueField = "canvasId";
@@ -1887,7 +1887,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -1946,7 +1946,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -1974,9 +1974,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
                 //clear and load the new control
                 plcPreview.Controls.Clear();
-                ISurfaceBase CntrlSurfacePath = (ISurfaceBase)this.LoadControl(surfacePath + _surface.name + ".ascx");
-                CntrlSurfacePath.SurfaceApp = _surface;
-                plcPreview.Controls.Add((Control)CntrlSurfacePath);
+                ISurfaceBase previewControl = (ISurfaceBase)this.LoadControl(surfacePath + _surface.name + ".ascx");
+                previewControl.SurfaceApp = _surface;
+                plcPreview.Controls.Add((Control)previewControl);
                 updatePanel.Update();
                 ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "myModalPreview", "$('#modPreview').modal();", true);
             }
@@ -2033,7 +2033,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     ArrayList _surfaces = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", recId.ToString(), "", "pal_", false);
                     foreach (oSurface _Surface in _surfaces)
                     {
-                        _surface = (oSurface)_Surface;
+                        _surface = _Surface;
                         PopulatePageFormValues(ref _surface);
                         Session["surface"] = _surface;
                         break;
@@ -2070,7 +2070,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     // data remain.
                     _Surface.isActive = false;
                     //Update Record
-                    xData.UpdateTyped("recId", _Surface.recId.ToString(), typeof(oSurface), (object)_Surface, "pal_", false);
+                    xData.UpdateTyped("recId", _Surface.recId.ToString(), typeof(oSurface), _Surface, "pal_", false);
                     BindSurfaceData();
                     pnlResult.Visible = true;
                     lblResult.Text = "the selected Surface was deactivated successfully.";
@@ -2115,7 +2115,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     return;
                 // An existing form is updated in place. The preview control is rebuilt after links
                 // are saved, so the generated code reflects the new settings.
-                if (xData.UpdateTyped("recId", _surface.recId.ToString(), typeof(oSurface), (object)_surface, "pal_", false))
+                if (xData.UpdateTyped("recId", _surface.recId.ToString(), typeof(oSurface), _surface, "pal_", false))
                 {
                     //update links
                     SaveLinkedSurfaces(_surface.recId);
@@ -2134,7 +2134,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 SavePageFormValues(ref _surface);
                 if (Response.RedirectLocation != null)
                     return;
-                _surface.recId = xData.SaveTyped("recId", typeof(oSurface), (object)_surface, "pal_", false);
+                _surface.recId = xData.SaveTyped("recId", typeof(oSurface), _surface, "pal_", false);
 
                 if (_surface.recId > 0)
                 {
@@ -2391,7 +2391,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     // Excel export. An import has to reverse this mapping.
                     c.ColumnName = c.ColumnName.Replace("_", "-:-");
                 }
-                //copy to temp folder and save xslx
+                //copy to temp folder and save xlsx
                 utils.ExportDataTabletoExcel(Results, Server.MapPath(tempPath + utils.stripCharacters(_surface.surface).Replace(" ", "") + ".xlsx"));
 
                 //clear any previous output
@@ -2437,7 +2437,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 {
                     c.ColumnName = c.ColumnName.Replace("_", "-:-");
                 }
-                //copy to temp folder and save xslx
+                //copy to temp folder and save xlsx
                 utils.ExportDataTabletoExcel(Results, Server.MapPath(tempPath + utils.stripCharacters(_surface.surface).Replace(" ", "") + ".xlsx"));
 
                 //clear any previous output
@@ -2555,7 +2555,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 SavePageFormValues(ref _surface);
                 if (Response.RedirectLocation != null)
                     return;
-                _surface.recId = xData.SaveTyped("recId", typeof(oSurface), (object)_surface, "pal_", false);
+                _surface.recId = xData.SaveTyped("recId", typeof(oSurface), _surface, "pal_", false);
 
                 if (_surface.recId > 0)
                 {
@@ -2614,13 +2614,13 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                         lblResultSurfaceField.Text = "Please select a Surface Field.";
                     }
                     else if (_SurfaceField.surfaceFieldTypeId == (int)pNums.FieldType.ControlLinker &&
-                             _SurfaceField.controlledValue == ((int)pNums.Module.ImageMap).GetHashCode().ToString() && _SurfaceField.placeholder == string.Empty)
+                             _SurfaceField.controlledValue == ((int)pNums.Module.ImageMap).ToString() && _SurfaceField.placeholder == string.Empty)
                     {
                         //prompt for image if not selected
                         pnlResultSurfaceField.Visible = true;
                         lblResultSurfaceField.Text = "Please upload an image.";
                     }
-                    else if (xData.UpdateTyped("recId", _SurfaceField.recId.ToString(), typeof(oSurfaceField), (object)_SurfaceField, "pal_", false))
+                    else if (xData.UpdateTyped("recId", _SurfaceField.recId.ToString(), typeof(oSurfaceField), _SurfaceField, "pal_", false))
                     {
                         //Build Control
                         BuildControl(_surface);
@@ -2675,7 +2675,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                                     // The form id is assigned only here, for new fields. Edited
                                     // fields keep the form id they were loaded with.
                                     _SurfaceField.surfaceId = _surface.recId;
-                                    _SurfaceField.recId = xData.SaveTyped("recId", typeof(oSurfaceField), (object)_SurfaceField, "pal_", false);
+                                    _SurfaceField.recId = xData.SaveTyped("recId", typeof(oSurfaceField), _SurfaceField, "pal_", false);
 
                                     if (_SurfaceField.recId > 0)
                                     {
@@ -2701,14 +2701,14 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 // After a save, the filters are rebound and move to the saved item: a new tab
                 // becomes the selected tab, and a new group or sketch becomes the selected group.
                 BindFilterTabs();
-                if (ddFieldTypes.SelectedValue == ((int)pNums.FieldType.Tab).GetHashCode().ToString())
+                if (ddFieldTypes.SelectedValue == ((int)pNums.FieldType.Tab).ToString())
                 {
                     // After a failed save the record id is 0, which selects the "tabs.." entry.
                     ddTabs.SelectedValue = _SurfaceField.recId.ToString();
                     BindFilterGroups();
                 }
-                else if (ddFieldTypes.SelectedValue == ((int)pNums.FieldType.Group).GetHashCode().ToString() ||
-                         ddFieldTypes.SelectedValue == ((int)pNums.FieldType.Sketch).GetHashCode().ToString())
+                else if (ddFieldTypes.SelectedValue == ((int)pNums.FieldType.Group).ToString() ||
+                         ddFieldTypes.SelectedValue == ((int)pNums.FieldType.Sketch).ToString())
                 {
                     BindFilterGroups();
                     if (ddGroups.Items.FindByValue(_SurfaceField.recId.ToString()) != null)
@@ -2764,7 +2764,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                     ArrayList _fields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", recId.ToString(), "", "pal_", false);
                     foreach (oSurfaceField _Field in _fields)
                     {
-                        _field = (oSurfaceField)_Field;
+                        _field = _Field;
                         PopulateFieldFormValues(ref _field);
                         Session["surfaceField"] = _field;
                         break;
@@ -2833,8 +2833,8 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
     {
         try
         {
-            string surfaces = ((DropDownList)sender).SelectedValue.ToString();
-            BindSurfaceAppFields(surfaces);
+            string surfaceName = ((DropDownList)sender).SelectedValue.ToString();
+            BindSurfaceAppFields(surfaceName);
         }
         catch (Exception exc)
         {
@@ -2852,9 +2852,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
         // Changing the type clears the free-text value and hides the rows tied to a specific type
         // before the action list is rebound.
-        actionValueGroup.Visible = (actionTypeId == ((int)pNums.ActionType.Text).GetHashCode().ToString() || actionTypeId == ((int)pNums.ActionType.Static_Label).GetHashCode().ToString()) ? true : false;
-        aggregationSurfaceGroup.Visible = (actionTypeId == ((int)pNums.ActionType.Calc_Aggregation).GetHashCode().ToString()) ? true : false;
-        if (actionTypeId == ((int)pNums.ActionType.Calc_FieldAggregation).GetHashCode().ToString())
+        actionValueGroup.Visible = (actionTypeId == ((int)pNums.ActionType.Text).ToString() || actionTypeId == ((int)pNums.ActionType.Static_Label).ToString()) ? true : false;
+        aggregationSurfaceGroup.Visible = (actionTypeId == ((int)pNums.ActionType.Calc_Aggregation).ToString()) ? true : false;
+        if (actionTypeId == ((int)pNums.ActionType.Calc_FieldAggregation).ToString())
         {
             fieldAggregationGroup.Visible = true;
             BindFieldAggregationList();
@@ -2874,9 +2874,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 oSurface _surface = (oSurface)Session["surface"];
 
                 DataTable surfaceFields = xData.GetTypedByCriteriaSpecificTable("recId",
-                    typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId", _surface.recId + ",~()" + ((int)pNums.FieldType.Integer).GetHashCode() 
-                                                                                    + "|" + ((int)pNums.FieldType.Decimal).GetHashCode() 
-                                                                                    + "|" + ((int)pNums.FieldType.Computed).GetHashCode(), "surfaceFieldName", "pal_", false);
+                    typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId", _surface.recId + ",~()" + (int)pNums.FieldType.Integer 
+                                                                                    + "|" + (int)pNums.FieldType.Decimal 
+                                                                                    + "|" + (int)pNums.FieldType.Computed, "surfaceFieldName", "pal_", false);
 
                 lstFieldAggregation.DataSource = surfaceFields;
                 lstFieldAggregation.DataTextField = "surfaceFieldName";
@@ -2886,14 +2886,14 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
 
     protected void ddActions_SelectedIndexChanged(object sender, EventArgs e)
     {
-        string text = ddActions.SelectedItem.Text;
+        string actionName = ddActions.SelectedItem.Text;
         actionSourceGroup2.Visible = false;
         lookupCalcSurfaceGroup.Visible = false;
 
@@ -2903,47 +2903,47 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         if (utils.verifySession("surface"))
             _surface = (oSurface)Session["surface"];
 
-        switch (text)
+        switch (actionName)
         {
             case "Copy":
                 // "Copy" sources must have the same type as the field being edited.
-                string DataType = ddFieldTypes.SelectedValue;
-                BindActionSource(DataType);
+                string fieldTypeId = ddFieldTypes.SelectedValue;
+                BindActionSource(fieldTypeId);
                 break;
             case "Visible":
-                string typeCopy = ((int)pNums.FieldType.CheckboxList).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.RadioButton).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.ComboBox).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.Grid).GetHashCode();
-                BindActionSource(typeCopy, _surface.recId);
+                string typeVisible = (int)pNums.FieldType.CheckboxList + "|" +
+                                        (int)pNums.FieldType.RadioButton + "|" +
+                                        (int)pNums.FieldType.ComboBox + "|" +
+                                        (int)pNums.FieldType.Grid;
+                BindActionSource(typeVisible, _surface.recId);
                 break;
             case "Divide":
-                string typeDivide = ((int)pNums.FieldType.Text).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.Integer).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.Decimal).GetHashCode();
+                string typeDivide = (int)pNums.FieldType.Text + "|" +
+                                        (int)pNums.FieldType.Integer + "|" +
+                                        (int)pNums.FieldType.Decimal;
                 BindActionSource(typeDivide, _surface.recId);
                 actionSourceGroup2.Visible = true;
                 lblddActionSource2.Text = "Divide By";
                 break;
             case "Lookup":
-                string typeLookup = ((int)pNums.FieldType.Text).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.Integer).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.Decimal).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.Computed).GetHashCode();
+                string typeLookup = (int)pNums.FieldType.Text + "|" +
+                                        (int)pNums.FieldType.Integer + "|" +
+                                        (int)pNums.FieldType.Decimal + "|" +
+                                        (int)pNums.FieldType.Computed;
                 BindActionSource(typeLookup, _surface.recId);
                 BindLookupCalcSurface();
                 lookupCalcSurfaceGroup.Visible = true;
                 break;
             case "VAT":
-                int vatType = ((int)pNums.FieldType.Decimal).GetHashCode();
+                int vatType = (int)pNums.FieldType.Decimal;
                 BindActionSource(vatType.ToString());
                 break;
             case "Age":
-                string ageTypes = ((int)pNums.FieldType.Date).GetHashCode() + "|" + ((int)pNums.FieldType.Text).GetHashCode();
+                string ageTypes = (int)pNums.FieldType.Date + "|" + (int)pNums.FieldType.Text;
                 BindActionSource(ageTypes);
                 break;
             case "Gender":
-                int genderType = ((int)pNums.FieldType.Text).GetHashCode();
+                int genderType = (int)pNums.FieldType.Text;
                 BindActionSource(genderType.ToString());
                 break;
             case "Text Colour":
@@ -2954,9 +2954,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 ddStylingTextColourColour.ClearSelection();
                 break;
             case "Ranking":
-                string typeRanking = ((int)pNums.FieldType.Computed).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.Integer).GetHashCode() + "|" +
-                                        ((int)pNums.FieldType.Decimal).GetHashCode();
+                string typeRanking = (int)pNums.FieldType.Computed + "|" +
+                                        (int)pNums.FieldType.Integer + "|" +
+                                        (int)pNums.FieldType.Decimal;
                 BindActionSource(typeRanking, _surface.recId);
                 DataTable surfaceFields = new DataTable();
                 if (_surface.recId == 0)
@@ -2994,12 +2994,12 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
             DropDownList ddControls = (DropDownList)sender;
             if (ddControls != null && ddControls.SelectedItem != null)
             {
-                if (ddControls.SelectedItem.Value == ((int)pNums.Module.ImageMap).GetHashCode().ToString())
+                if (ddControls.SelectedItem.Value == ((int)pNums.Module.ImageMap).ToString())
                     controlsImageMapGroup.Visible = true;
                 else
                     controlsImageMapGroup.Visible = false;
 
-                if (ddControls.SelectedItem.Value == ((int)pNums.Module.ConfidentialImageNotes).GetHashCode().ToString())
+                if (ddControls.SelectedItem.Value == ((int)pNums.Module.ConfidentialImageNotes).ToString())
                     divConfidentialNotes.Visible = true;
                 else
                     divConfidentialNotes.Visible = false;
@@ -3035,7 +3035,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 DropDownList ddAggregationSurface = (DropDownList)sender;
                 if (ddAggregationSurface != null && ddAggregationSurface.SelectedItem != null)
                 {
-                    string typeAggregation = ((int)pNums.FieldType.Integer).GetHashCode() + "|" + ((int)pNums.FieldType.Decimal).GetHashCode();
+                    string typeAggregation = (int)pNums.FieldType.Integer + "|" + (int)pNums.FieldType.Decimal;
                     BindActionSource(typeAggregation, int.Parse(ddAggregationSurface.SelectedItem.Value));
                 }
             }
@@ -3062,7 +3062,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -3082,7 +3082,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -3108,9 +3108,9 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                 ListBox lstLinkedFilterValue = (ListBox)e.Row.FindControl("lstLinkedFilterValue");
 
                 //bind linked surface fields
-                DataTable dtLinkedSurfaces = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId", 
+                DataTable dtLinkedSurfaceFields = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId", 
                                                                 drv["linkedSurfaceId"].ToString() + "," + (int)pNums.FieldType.ComboBox , "", "pal_", false);
-                ddlLinkedFilterField.DataSource = dtLinkedSurfaces;
+                ddlLinkedFilterField.DataSource = dtLinkedSurfaceFields;
                 ddlLinkedFilterField.DataTextField = "surfaceFieldName";
                 ddlLinkedFilterField.DataValueField = "recId";
                 ddlLinkedFilterField.DataBind();
@@ -3135,19 +3135,19 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
 
                     // Filter values are stored as a comma list of quoted values, for example
                     // "'A','B'". The quotes are removed before matching list items.
-                    string[] filterValue = sl.filterValue.Split(',');
-                    for (int filterIndex = 0; filterIndex < filterValue.Length; filterIndex++)
+                    string[] filterValues = sl.filterValue.Split(',');
+                    for (int filterIndex = 0; filterIndex < filterValues.Length; filterIndex++)
                     {
-                        string values = filterValue[filterIndex];
-                        if (lstLinkedFilterValue.Items.FindByValue(values.Replace("'", "")) != null)
-                            lstLinkedFilterValue.Items.FindByValue(values.Replace("'", "")).Selected = true;
+                        string value = filterValues[filterIndex];
+                        if (lstLinkedFilterValue.Items.FindByValue(value.Replace("'", "")) != null)
+                            lstLinkedFilterValue.Items.FindByValue(value.Replace("'", "")).Selected = true;
                     }
                 }
             }
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -3174,7 +3174,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -3206,7 +3206,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
                             if (sl.filterValue.Length > 0)
                                 sl.filterValue = sl.filterValue.Substring(0, sl.filterValue.Length - 1);
 
-                            xData.UpdateTyped("recId", sl.recId.ToString(), typeof(oSurfaceLink), (object)sl, "pal_", false);
+                            xData.UpdateTyped("recId", sl.recId.ToString(), typeof(oSurfaceLink), sl, "pal_", false);
                         }
                     }
                 }                
@@ -3215,7 +3215,7 @@ public partial class controls_admin_surface : System.Web.UI.UserControl
         }
         catch (Exception exc)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, (int)0, true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, 0, true);
             Response.Redirect("/error", false);
         }
     }

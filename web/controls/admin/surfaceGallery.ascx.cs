@@ -319,8 +319,7 @@ public partial class controls_admin_surfaceGallery : System.Web.UI.UserControl, 
             Attachment.moduleId = (int)pNums.Module.Surface_Items;
             Attachment.isActive = true;
             Attachment.typeId = (int)pNums.AttachmentType.File;
-            var tmpFolderFolderName = "imageGallery/" + SurfaceGalleryItemId.ToString();
-            Attachment.folderName = tmpFolderFolderName;
+            Attachment.folderName = "imageGallery/" + SurfaceGalleryItemId.ToString();
             Attachment.userIdSaved = _user.recId;
             Attachment.dateSaved = DateTime.Now;
             if (txtImageDescription.Text.Length > 0)
@@ -391,17 +390,17 @@ public partial class controls_admin_surfaceGallery : System.Web.UI.UserControl, 
         // Row values are read by position, not by name: 0 is the id, 3 the folder, 5 the display
         // text, 6 the file name and 15 the primary flag. Changing the attachment column order
         // breaks this.
-        List<string> c = ((DataRowView)e.Item.DataItem).Row.ItemArray.Select(v => v.ToString()).ToList();
+        List<string> rowValues = ((DataRowView)e.Item.DataItem).Row.ItemArray.Select(v => v.ToString()).ToList();
 
-        string attachmentId = c[0];
+        string attachmentId = rowValues[0];
         int isPrimary = 0;
         // An empty primary column counts as not primary.
-        if (!string.IsNullOrEmpty(c[15].ToString())) isPrimary = Convert.ToBoolean(c[15]) ? 1 : 0;
+        if (!string.IsNullOrEmpty(rowValues[15].ToString())) isPrimary = Convert.ToBoolean(rowValues[15]) ? 1 : 0;
         // The display text is encoded because it is written into HTML attributes. The folder and
         // file names are inserted as they are.
-        string display = HttpUtility.HtmlAttributeEncode(c[5]);
-        string folderName = c[3];
-        string fileName = c[6];
+        string display = HttpUtility.HtmlAttributeEncode(rowValues[5]);
+        string folderName = rowValues[3];
+        string fileName = rowValues[6];
 
         galleryHTML.Append(string.Format("<a class=\"palette-gallery\" href=\"#\" data-image-id=\"\" data-toggle=\"modal\" data-title=\"{0}\" data-caption=\"{1}\" data-image=\"/upload/{2}/image/{3}\" data-target=\"#image-gallery\">", display, display, folderName, fileName));
         galleryHTML.Append(string.Format("<img class=\"img-responsive\" src=\"/upload/{0}/thumb/{1}\" alt=\"{2}\">", folderName, fileName, display));

@@ -234,8 +234,8 @@ public partial class controls_admin_surfaceLookupCategories : System.Web.UI.User
             {
                 // A new category is inserted only when no record already has the same
                 // lookupCategory text.
-                bool _qcheck = xData.VerifyExists("recId", typeof(oSurfaceLookupCategory), "lookupCategory", txtCategory.Value, "", "pal_", false);
-                if (!_qcheck)
+                bool categoryExists = xData.VerifyExists("recId", typeof(oSurfaceLookupCategory), "lookupCategory", txtCategory.Value, "", "pal_", false);
+                if (!categoryExists)
                 {
                     SavePageFormValues(ref _lookup);
                     _lookup.recId = xData.SaveTyped("recId", typeof(oSurfaceLookupCategory), _lookup, "pal_", false);
