@@ -118,7 +118,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             userParamId.paramDisplayName = "userId"; userParamId.paramObject = userId;
             paramList.Add(userParamId);
 
-            ArrayList calendars = (ArrayList)xData.GetTypedCollectionByProc("recId", typeof(oCalendar), "sp_CalendarAccess", paramList, "pal_", false);
+            ArrayList calendars = xData.GetTypedCollectionByProc("recId", typeof(oCalendar), "sp_CalendarAccess", paramList, "pal_", false);
 
             ddCalendar.DataSource = calendars;
             ddCalendar.DataTextField = "name";
@@ -339,25 +339,25 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 switch (oCal.firstDayOfWeek.ToLower())
                 {
                     case "sunday":
-                        radCalendar.FirstDayOfWeek = radCalendar.FirstDayOfWeek = System.DayOfWeek.Sunday;
+                        radCalendar.FirstDayOfWeek = System.DayOfWeek.Sunday;
                         break;
                     case "monday":
-                        radCalendar.FirstDayOfWeek = radCalendar.FirstDayOfWeek = System.DayOfWeek.Monday;
+                        radCalendar.FirstDayOfWeek = System.DayOfWeek.Monday;
                         break;
                     case "tuesday":
-                        radCalendar.FirstDayOfWeek = radCalendar.FirstDayOfWeek = System.DayOfWeek.Tuesday;
+                        radCalendar.FirstDayOfWeek = System.DayOfWeek.Tuesday;
                         break;
                     case "wednesday":
-                        radCalendar.FirstDayOfWeek = radCalendar.FirstDayOfWeek = System.DayOfWeek.Wednesday;
+                        radCalendar.FirstDayOfWeek = System.DayOfWeek.Wednesday;
                         break;
                     case "thursday":
-                        radCalendar.FirstDayOfWeek = radCalendar.FirstDayOfWeek = System.DayOfWeek.Thursday;
+                        radCalendar.FirstDayOfWeek = System.DayOfWeek.Thursday;
                         break;
                     case "friday":
-                        radCalendar.FirstDayOfWeek = radCalendar.FirstDayOfWeek = System.DayOfWeek.Friday;
+                        radCalendar.FirstDayOfWeek = System.DayOfWeek.Friday;
                         break;
                     case "saturday":
-                        radCalendar.FirstDayOfWeek = radCalendar.FirstDayOfWeek = System.DayOfWeek.Saturday;
+                        radCalendar.FirstDayOfWeek = System.DayOfWeek.Saturday;
                         break;
                 }
             }
@@ -450,7 +450,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             {
                 DataRow dr = ds.NewRow();
                 dr["recId"] = item.recId;
-                dr["TextField"] = item.name + " " + item.surname + " (" + item.email + ")"; ;
+                dr["TextField"] = item.name + " " + item.surname + " (" + item.email + ")";
                 ds.Rows.Add(dr);
             }
 
@@ -643,7 +643,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             // it filled in.
             calendar.interval = int.Parse(txtInterval.Text);
             calendar.firstDayOfWeek = ddfirstDayOfWeek.SelectedItem.Value.ToString();
-            calendar.defaultView = ddDefaultView.SelectedItem.Value.ToString(); ;
+            calendar.defaultView = ddDefaultView.SelectedItem.Value.ToString();
             calendar.isDoubleBook = chkIsDoubleBook.Checked;
             calendar.isAccessRestricted = chkIsAccessRestricted.Checked;
 
@@ -801,10 +801,10 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             }
 
             if (calendarEventModule.recId > 0)
-            { success = xData.UpdateTyped("recId", calendarEventModule.recId.ToString(), typeof(oCalendarEventModule), (object)calendarEventModule, "pal_", false); }
+            { success = xData.UpdateTyped("recId", calendarEventModule.recId.ToString(), typeof(oCalendarEventModule), calendarEventModule, "pal_", false); }
             else
             {
-                calendarEventModule.recId = xData.SaveTyped("recId", typeof(oCalendarEventModule), (object)calendarEventModule, "pal_", false);
+                calendarEventModule.recId = xData.SaveTyped("recId", typeof(oCalendarEventModule), calendarEventModule, "pal_", false);
                 if (calendarEventModule.recId > 0) { success = true; }
             }
         }
@@ -828,7 +828,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
         {
             calendarUser.recId = 0;
             calendarUser.calendarId = _calendar.recId;
-            calendarUser.recId = xData.SaveTyped("recId", typeof(oCalendarUser), (object)calendarUser, "pal_", false);
+            calendarUser.recId = xData.SaveTyped("recId", typeof(oCalendarUser), calendarUser, "pal_", false);
         }
     }
 
@@ -909,8 +909,8 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             // As a field on a surface, the control builds itself here instead of in Page_Load,
             // then limits events to the host record.
             SetupCalendar();
-            // The host record's ID becomes the user filter, matched as a substring of each event's
-            // users column.
+            // The host record's ID becomes the user filter, matched as a whole id of each event's
+            // comma-separated users column.
             User = controlFieldData.surfaceItemId.ToString();
             int calendarId = int.Parse(ddCalendar.SelectedItem.Value);
             // The alternate view is read-only: no header, date picker, insert, edit or delete.
@@ -1025,7 +1025,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
         {
             oCalendar calendar = new oCalendar();
             calendar.name = "Calendar";
-            calendar.description = "Calendar"; ;
+            calendar.description = "Calendar";
             calendar.interval = 30;
             calendar.firstDayOfWeek = "Sunday";
             calendar.defaultView = "Month";
@@ -1037,7 +1037,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             calendar.userIdSaved = userId;
             calendar.sequence = 1;
             calendar.isActive = true;
-            calendar.recId = xData.SaveTyped("recId", typeof(oCalendar), (object)calendar, "pal_", false);
+            calendar.recId = xData.SaveTyped("recId", typeof(oCalendar), calendar, "pal_", false);
 
             ddCalendar.Items.Insert(0, new ListItem(calendar.name, calendar.recId.ToString()));
         }
@@ -1108,7 +1108,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 calendar = (oCalendar)Session["calendar"];
                 SaveCalendarFormValues(ref calendar);
 
-                if (xData.UpdateTyped("recId", calendar.recId.ToString(), typeof(oCalendar), (object)calendar, "pal_", false))
+                if (xData.UpdateTyped("recId", calendar.recId.ToString(), typeof(oCalendar), calendar, "pal_", false))
                 {
                     Session["calendar"] = calendar;
                     SaveCalenderConfig(calendar);
@@ -1134,7 +1134,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 if (!xData.VerifyExists("recId", typeof(oCalendar), "name", txtCalendarName.Text.Trim(), "", "pal_", false))
                 {
                     SaveCalendarFormValues(ref calendar);
-                    calendar.recId = xData.SaveTyped("recId", typeof(oCalendar), (object)calendar, "pal_", false);
+                    calendar.recId = xData.SaveTyped("recId", typeof(oCalendar), calendar, "pal_", false);
                     if (calendar.recId > 0)
                     {
                         Session["calendar"] = calendar;
@@ -1703,7 +1703,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 if (e.Appointment.ID == null)
                 {
                     if (e.Appointment.RecurrenceParentID == null) { throw new Exception("Parent ID of recurring event is null."); }
-                    string parentId = ((object)e.Appointment.RecurrenceParentID).ToString();
+                    string parentId = e.Appointment.RecurrenceParentID.ToString();
 
                     // this is a master event occurrence, so create a clone
                     ArrayList alEvents = xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", parentId, "", "pal_", false);
@@ -1737,7 +1737,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 }
                 else
                 {
-                    string eventId = ((object)e.Appointment.ID).ToString();
+                    string eventId = e.Appointment.ID.ToString();
                     ArrayList alEvents = xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", eventId, "", "pal_", false);
                     if (alEvents == null || alEvents.Count <= 0) { throw new Exception("Event with ID " + eventId + " could not be found."); }
                     oCalEvent = (oCalendarEvent)alEvents[0];
@@ -1759,7 +1759,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 oCalEvent.start = e.Appointment.Start;
                 oCalEvent.end = e.Appointment.End;
                 // An insert started in a grouped room column takes that room as its default.
-                if (e.Appointment.Resources.Count > 0 && e.Appointment.Resources[0].Key != null) { oCalEvent.calendarRoomId = int.Parse(((object)e.Appointment.Resources[0].Key).ToString()); }
+                if (e.Appointment.Resources.Count > 0 && e.Appointment.Resources[0].Key != null) { oCalEvent.calendarRoomId = int.Parse(e.Appointment.Resources[0].Key.ToString()); }
 
                 if (!ucInsertEvent.Reloaded) { ucInsertEvent.Event = oCalEvent; ucInsertEvent.ReloadControl(); }
             }
@@ -1828,7 +1828,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
         try
         {
             int calendarId = int.Parse(ddCalendar.SelectedItem.Value);
-            int eventId = int.Parse(((object)e.Appointment.ID).ToString());
+            int eventId = int.Parse(e.Appointment.ID.ToString());
 
             // When the edit form has already saved the event it sets this flag, and the drag or
             // resize values must not overwrite it; the flag is cleared after one use.
@@ -1840,9 +1840,9 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                     oCalEvent.end = e.ModifiedAppointment.End;
                     // A move between rooms in a grouped view carries the new room as the first
                     // resource.
-                    if (e.ModifiedAppointment.Resources.Count > 0) { oCalEvent.calendarRoomId = int.Parse(((object)e.ModifiedAppointment.Resources[0].Key).ToString()); }
+                    if (e.ModifiedAppointment.Resources.Count > 0) { oCalEvent.calendarRoomId = int.Parse(e.ModifiedAppointment.Resources[0].Key.ToString()); }
 
-                    xData.UpdateTyped("recId", oCalEvent.recId.ToString(), typeof(oCalendarEvent), (object)oCalEvent, "pal_", false);
+                    xData.UpdateTyped("recId", oCalEvent.recId.ToString(), typeof(oCalendarEvent), oCalEvent, "pal_", false);
                     break;
                 }
             }
@@ -1873,7 +1873,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
         try
         {
             int calendarId = int.Parse(ddCalendar.SelectedItem.Value);
-            int eventId = int.Parse(((object)e.Appointment.ID).ToString());
+            int eventId = int.Parse(e.Appointment.ID.ToString());
 
             xData.DeleteTyped("recId", eventId.ToString(), typeof(oCalendarEvent), "pal_", false);
             // The series' edited occurrences (its exception rows) are deleted with it.
@@ -1903,7 +1903,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
         try
         {
             int calendarId = int.Parse(ddCalendar.SelectedItem.Value);
-            int eventId = int.Parse(((object)e.Appointment.ID).ToString());
+            int eventId = int.Parse(e.Appointment.ID.ToString());
 
             ArrayList masterEvents = xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", eventId.ToString(), "", "pal_", false);
             if (masterEvents == null || masterEvents.Count <= 0) { throw new Exception("Master event with ID " + eventId + " could not be found."); }
@@ -1926,7 +1926,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             rule.Exceptions.Add(key);
             masterEvent.recurrenceRule = rule.ToString();
 
-            xData.UpdateTyped("recId", masterEvent.recId.ToString(), typeof(oCalendarEvent), (object)masterEvent, "pal_", false);
+            xData.UpdateTyped("recId", masterEvent.recId.ToString(), typeof(oCalendarEvent), masterEvent, "pal_", false);
 
             if (Request.Form[hfcalauto.UniqueID] != null) { User = Request.Form[hfcalauto.UniqueID]; }
             BindCalendar(calendarId, schedulerViewType: SchedulerViewType.MonthView);
@@ -1953,7 +1953,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
     {
         try
         {
-            string eventId = ((object)e.Appointment.ID).ToString();
+            string eventId = e.Appointment.ID.ToString();
 
             // Occurrence IDs carry a suffix after "_", so only the part before it is the master
             // record ID.
@@ -1969,21 +1969,21 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                 }
 
                 //Get Users for the current event
-                string columnValue = "";
+                string attendeeNames = "";
                 if (oCalEvent.users != string.Empty)
                 {
                     foreach (oUser user in xCalendar.GetUsersForCalendar(oCalEvent.calendarId, oCalEvent.users))
                     {
-                        if (columnValue == "") { columnValue += user.name + ' ' + user.surname; }
-                        else { columnValue += ", " + user.name + ' ' + user.surname; }
+                        if (attendeeNames == "") { attendeeNames += user.name + ' ' + user.surname; }
+                        else { attendeeNames += ", " + user.name + ' ' + user.surname; }
                     }
                 }
-                else if (oCalEvent.isNewContact) { columnValue = oCalEvent.newContactName + ' ' + oCalEvent.newContactSurname; }
+                else if (oCalEvent.isNewContact) { attendeeNames = oCalEvent.newContactName + ' ' + oCalEvent.newContactSurname; }
 
                 // An empty subject falls back to the event type name, and the users or new contact
                 // are added after a colon, for example "Checkup: Ann Lee".
                 if (e.Appointment.Subject == "") { e.Appointment.Subject = eventType; }
-                if (columnValue != "") { e.Appointment.Subject += ": " + columnValue; }
+                if (attendeeNames != "") { e.Appointment.Subject += ": " + attendeeNames; }
             }
         }
         catch (Exception ex)
@@ -2023,10 +2023,10 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
     /// <param name="e">The event loggin parameters</param>
     protected void radCalendar_AppointmentCreated(object sender, AppointmentCreatedEventArgs e)
     {
-        HtmlGenericControl appointmentIcon11 = (HtmlGenericControl)e.Container.FindControl("apptIcon");
-        HtmlGenericControl appointmentIcon12 = (HtmlGenericControl)e.Container.FindControl("apptBilledIcon");
+        HtmlGenericControl statusIcon = (HtmlGenericControl)e.Container.FindControl("apptIcon");
+        HtmlGenericControl billedIcon = (HtmlGenericControl)e.Container.FindControl("apptBilledIcon");
 
-        if (appointmentIcon11 != null)
+        if (statusIcon != null)
         {
             // Occurrence IDs do not parse as whole numbers, so their status and billed icons are
             // left as rendered.
@@ -2039,13 +2039,13 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                     {
                         foreach (oCalendarStatus oCalEventStatus in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarStatus), "recId", oCalEvent.statusId.ToString(), "", "pal_", false))
                         {
-                            appointmentIcon11.Attributes.Remove("class");
-                            appointmentIcon11.Attributes.Add("class", oCalEventStatus.icon + " big-icon");
+                            statusIcon.Attributes.Remove("class");
+                            statusIcon.Attributes.Add("class", oCalEventStatus.icon + " big-icon");
                             break;
                         }
                     }
-                    if(oCalEvent.isBilled) { appointmentIcon12.Visible = true; }
-                    else { appointmentIcon12.Visible = false; }
+                    if(oCalEvent.isBilled) { billedIcon.Visible = true; }
+                    else { billedIcon.Visible = false; }
                 }
             }
         }
@@ -2053,7 +2053,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
         // none.
         if (e.Appointment.Visible && !IsAppointmentRegisteredForTooltip(e.Appointment) && radCalendar.SelectedView != SchedulerViewType.AgendaView)
         {
-            string appointmentID = ((object)e.Appointment.ID).ToString();
+            string appointmentID = e.Appointment.ID.ToString();
             foreach (string targetControlID in e.Appointment.DomElements)
                 toolTipManager.TargetControls.Add(targetControlID, appointmentID, true);
         }
@@ -2157,10 +2157,10 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             if (e.MenuItem.Value != null && e.MenuItem.Value.Contains("status:"))
             {
                 //Check which item was selected and perform action.
-                foreach (oCalendarEvent oCalEvent in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", ((object)e.Appointment.ID).ToString(), "", "pal_", false))
+                foreach (oCalendarEvent oCalEvent in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", e.Appointment.ID.ToString(), "", "pal_", false))
                 {
                     oCalEvent.statusId = int.Parse(e.MenuItem.Value.Replace("status:", ""));
-                    xData.UpdateTyped("recId", oCalEvent.recId.ToString(), typeof(oCalendarEvent), (object)oCalEvent, "pal_", false);
+                    xData.UpdateTyped("recId", oCalEvent.recId.ToString(), typeof(oCalendarEvent), oCalEvent, "pal_", false);
 
                     int calendarId = int.Parse(ddCalendar.SelectedItem.Value);
                     if (Request.Form[hfcalauto.UniqueID] != null) { User = Request.Form[hfcalauto.UniqueID]; }
@@ -2170,7 +2170,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             }
             else if (e.MenuItem.Value != null && e.MenuItem.Value.ToLower().Equals("contactview"))
             {
-                foreach (oCalendarEvent oCalEvent in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", ((object)e.Appointment.ID).ToString(), "", "pal_", false))
+                foreach (oCalendarEvent oCalEvent in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", e.Appointment.ID.ToString(), "", "pal_", false))
                 {
                     //Get calendarEventModules
                     foreach (oCalendarEventModule oCalEventModule in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEventModule), "calendarId", oCalEvent.calendarId.ToString(), "", "pal_", false))
@@ -2183,14 +2183,14 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
                             Session["referItem"] = oUser.recId;
                             foreach (oCanvasMetaData oNCanvasMetaDataItem in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvasMetaData), "isActive,moduleId,entityId", "1," + pNums.Module.SURFACES.GetHashCode() + "," + oCalEventModule.entityId.ToString(), "", "pal_", false))
                             {
-                                string queryString = string.Empty;
+                                string canvasName = string.Empty;
                                 //get the relevant canvas to route to
                                 foreach (oCanvas oCanvasItem in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "recId", oNCanvasMetaDataItem.canvasId.ToString(), "sequence", "pal_", false))
                                 {
-                                    queryString = oCanvasItem.name.ToLower();break;
+                                    canvasName = oCanvasItem.name.ToLower();break;
                                 }
-                                if (queryString != string.Empty)
-                                { Response.Redirect(oSetup.securePath + "/pages/" + queryString, false); }
+                                if (canvasName != string.Empty)
+                                { Response.Redirect(oSetup.securePath + "/pages/" + canvasName, false); }
                             }
                             break;
                         }
@@ -2200,7 +2200,7 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
             }
             else if (e.MenuItem.Value != null && e.MenuItem.Value.Equals("enquiryview"))
             {
-                foreach (oCalendarEvent oCalEvent in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", ((object)e.Appointment.ID).ToString(), "", "pal_", false))
+                foreach (oCalendarEvent oCalEvent in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", e.Appointment.ID.ToString(), "", "pal_", false))
                 {
                     //get calendar
                     foreach (oCalendar oCalendarItem in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendar), "recId", oCalEvent.calendarId.ToString(), "", "pal_", false))
@@ -2241,14 +2241,14 @@ public class controls_module_calendar : System.Web.UI.UserControl, framework_bus
 
                             foreach (oCanvasMetaData oNCanvasMetaDataItem in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvasMetaData), "isActive,moduleId", "1," + moduleId.ToString(), "", "pal_", false))
                             {
-                                string queryString = string.Empty;
+                                string canvasName = string.Empty;
                                 //get the relevant canvas to route to
                                 foreach (oCanvas oCanvasItem in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "recId", oNCanvasMetaDataItem.canvasId.ToString(), "sequence", "pal_", false))
                                 {
-                                    queryString = oCanvasItem.name.ToLower();break;
+                                    canvasName = oCanvasItem.name.ToLower();break;
                                 }
-                                if (queryString != string.Empty)
-                                { Response.Redirect(oSetup.securePath + "/pages/" + queryString, false); }
+                                if (canvasName != string.Empty)
+                                { Response.Redirect(oSetup.securePath + "/pages/" + canvasName, false); }
                             }
                         }
                     }

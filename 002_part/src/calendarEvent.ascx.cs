@@ -239,7 +239,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
 
                         if (DateTime.TryParseExact(this.txtStartTime.Text, "HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out _time))
                         {
-                            this.txtEndTime.Text = _time.AddMinutes((double)item.interval).ToString("HH:mm");
+                            this.txtEndTime.Text = _time.AddMinutes(item.interval).ToString("HH:mm");
                         }
                         this.txtEndDate.Value = this.txtStartDate.Value;
                     }
@@ -380,11 +380,11 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
         try
         {
 
-            oSetup _initials = new oSetup();
+            oSetup _setup = new oSetup();
             foreach (object _item in xData.GetTypedCollection("recId",
                 typeof(oSetup), "", "pal_", false))
             {
-                _initials = (oSetup)_item;
+                _setup = (oSetup)_item;
                 break;
             }
             DateTime tsEventStart = utils.formatStringToDate(this.txtStartDate.Value);
@@ -425,7 +425,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             _event.calendarRoomId = roomId;
             _event.calendarRoomOther = roomOther;
             _event.calendarId = this.CalendarId;
-            _event.customerId = _initials.recId;
+            _event.customerId = _setup.recId;
             _event.end = tsEventEnd;
             _event.statusId = int.Parse(this.ddStatuses.SelectedValue);
             _event.isNewContact = this.chkNewPatient.Checked;
@@ -1009,7 +1009,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                     string FilePath = "";
                     string attachment = "";
 
-                    if (_attachment.typeId == 2)
+                    if (_attachment.typeId == (int)pNums.AttachmentType.File)
                     {
                         FileLocation = Server.MapPath("~/upload/" + _attachment.folderName + "/file/" + _attachment.fileName);
                         FilePath = _attachment.sourcePath + "/upload/" + _attachment.folderName + "/file/" + _attachment.fileName;
@@ -1074,10 +1074,10 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             if (notes != null && notes.Count > 0)
             {
 
-                oNote[] _attachments = notes.OfType<oNote>().OrderByDescending(n => n.dateSaved).ToArray();
+                oNote[] sortedNotes = notes.OfType<oNote>().OrderByDescending(n => n.dateSaved).ToArray();
                 StringBuilder sb = new StringBuilder();
                 bool first = true;
-                foreach (oNote _note in _attachments)
+                foreach (oNote _note in sortedNotes)
                 {
                     sb.Append("<div style=\"margin-bottom:5px\" class=\"panel panel-success\" runat=\"server\" id=\"divfNote" + _note.recId + "\" > ");
                     sb.AppendLine("<div style=\"padding:0px 0px 0px 5px\" class=\"panel-heading\">");
@@ -1112,7 +1112,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                     }
                     sb.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + Server.HtmlEncode(_note.caption) + "</div>");
                     ArrayList attachments = xData.GetTypedByCriteriaSpecific("recId", typeof(oAttachment), "moduleId,entityId",
-                    17 + "," + _note.recId.ToString(), "", "pal_", false);
+                    (int)pNums.Final.REF_NOTE + "," + _note.recId.ToString(), "", "pal_", false);
                     if (attachments.Count > 0)
                     {
                         sb.AppendLine("<div class=\"list-group\">");
@@ -1129,7 +1129,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                             string FileLocation = "";
                             string FilePath = "";
                             string attachment = "";
-                            if (_attachment.typeId == 2)
+                            if (_attachment.typeId == (int)pNums.AttachmentType.File)
                             {
                                 FileLocation = Server.MapPath("~/upload/" + _attachment.folderName + "/file/" + _attachment.fileName);
                                 FilePath = _attachment.sourcePath + "/upload/" + _attachment.folderName + "/file/" + _attachment.fileName;
@@ -1229,7 +1229,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             _attachment.entityId = entityId;
             _attachment.moduleId = 22;
             _attachment.isActive = true;
-            _attachment.typeId = e.File.ContentType.StartsWith("image") ? 1 : 2;
+            _attachment.typeId = e.File.ContentType.StartsWith("image") ? (int)pNums.AttachmentType.Image : (int)pNums.AttachmentType.File;
             String saveFolder = "calendar/";
 
             saveFolder += Event.recId.ToString();
@@ -1249,10 +1249,10 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             }
 
             // A name without an extension keeps all of it as its display and adds no extension.
-            int extension = e.File.FileName.LastIndexOf(".");
-            if (extension < 0) { extension = e.File.FileName.Length; }
-            _attachment.display = e.File.FileName.Substring(0, extension);
-            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(extension);
+            int extensionStart = e.File.FileName.LastIndexOf(".");
+            if (extensionStart < 0) { extensionStart = e.File.FileName.Length; }
+            _attachment.display = e.File.FileName.Substring(0, extensionStart);
+            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(extensionStart);
 
             String Im = Server.MapPath("~/upload/" + _attachment.folderName + "/image/");
             String Th = Server.MapPath("~/upload/" + _attachment.folderName + "/thumb/");
@@ -1336,7 +1336,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                 _note.isActive = true;
                 _note.moduleId = 22;
                 _note.title = _user.name + " (" + utils.fixDate(System.DateTime.Now) + ")";
-                _note.typeId = 1;
+                _note.typeId = (int)pNums.NoteType.note;
                 _note.userIdSaved = _user.recId;
                 if (this.ddNoteCustom.SelectedItem != null)
                     _note.customValue = ddNoteCustom.SelectedItem.Text;
@@ -1347,9 +1347,9 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             else
                 _note = (oNote)this.ViewState["newNote"];
             _attachment.entityId = _note.recId;
-            _attachment.moduleId = 17;
+            _attachment.moduleId = (int)pNums.Final.REF_NOTE;
             _attachment.isActive = true;
-            _attachment.typeId = e.File.ContentType.StartsWith("image") ? 1 : 2;
+            _attachment.typeId = e.File.ContentType.StartsWith("image") ? (int)pNums.AttachmentType.Image : (int)pNums.AttachmentType.File;
 
             String saveFolder = "calendar/";
 
@@ -1370,10 +1370,10 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
             }
 
             // A name without an extension keeps all of it as its display and adds no extension.
-            int extension = e.File.FileName.LastIndexOf(".");
-            if (extension < 0) { extension = e.File.FileName.Length; }
-            _attachment.display = e.File.FileName.Substring(0, extension);
-            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(extension);
+            int extensionStart = e.File.FileName.LastIndexOf(".");
+            if (extensionStart < 0) { extensionStart = e.File.FileName.Length; }
+            _attachment.display = e.File.FileName.Substring(0, extensionStart);
+            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(extensionStart);
 
             String Im = Server.MapPath("~/upload/" + _attachment.folderName + "/image/");
             String Th = Server.MapPath("~/upload/" + _attachment.folderName + "/thumb/");
@@ -1467,7 +1467,7 @@ public class controls_module_calendarEvent : System.Web.UI.UserControl
                 {
                     _anote.moduleId = 22;
                     _anote.entityId = EntityId;
-                    _anote.typeId = 1;
+                    _anote.typeId = (int)pNums.NoteType.note;
                 }
                 _anote.recId = xData.SaveTyped("recId", typeof(oNote), _anote,
                     "pal_", false);

@@ -28,24 +28,24 @@ public partial class controls_module_calendarEventToolTip : UserControl {
         StringBuilder sb = new StringBuilder();
         // Each matching event overwrites lblEventTitle, so only the last event's header shows,
         // while the detail blocks from every event pile up in sb.
-        foreach (oCalendarEvent s in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", id.ToString())) {
+        foreach (oCalendarEvent calendarEvent in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEvent), "recId", id.ToString())) {
             string calendarEventType = string.Empty;
             // Only the first matching type, room and status is used; if none matches, the field
             // stays empty and the label shows "Type: " with no value.
-            foreach (oCalendarEventType ct in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEventType), "recId", s.calendarEventTypeId.ToString())) {
+            foreach (oCalendarEventType ct in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEventType), "recId", calendarEvent.calendarEventTypeId.ToString())) {
                 calendarEventType = HttpUtility.HtmlEncode(ct.name);
                 break;
             }
 
             string room = string.Empty;
-            foreach (oCalendarRoom cr in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarRoom), "recId", s.calendarRoomId.ToString())) {
+            foreach (oCalendarRoom cr in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarRoom), "recId", calendarEvent.calendarRoomId.ToString())) {
                 room = HttpUtility.HtmlEncode(cr.name);
                 break;
             }
 
             string calStatus = string.Empty;
             string calStatusIcon = string.Empty;
-            foreach (oCalendarStatus cs in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarStatus), "recId", s.statusId.ToString())) {
+            foreach (oCalendarStatus cs in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarStatus), "recId", calendarEvent.statusId.ToString())) {
                 calStatus = HttpUtility.HtmlEncode(cs.status);
                 // The status icon is markup built here; the icon class is attribute-encoded
                 // because it lands inside the class attribute.
@@ -63,13 +63,13 @@ public partial class controls_module_calendarEventToolTip : UserControl {
 
             // A non-empty users list takes precedence over new-contact details; the new-contact
             // block shows only when no users are linked.
-            if (s.users != string.Empty) {
-                ArrayList users = xCalendar.GetUsersForCalendar(s.calendarId, s.users);
+            if (calendarEvent.users != string.Empty) {
+                ArrayList users = xCalendar.GetUsersForCalendar(calendarEvent.calendarId, calendarEvent.users);
                 // The per-module patient or contact layout applies only under setup code "GLOB-1";
                 // every other setup lists users as plain contacts.
                 if (handler.ReturnSetup().code == "GLOB-1") {
 
-                    foreach (oCalendarEventModule cem in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEventModule), "calendarId", s.calendarId.ToString())) {
+                    foreach (oCalendarEventModule cem in xData.GetTypedByCriteriaSpecific("recId", typeof(oCalendarEventModule), "calendarId", calendarEvent.calendarId.ToString())) {
                         // Module ids that are neither patient nor contact fall through the switch
                         // and add nothing.
                         switch ((pNums.Module)Enum.ToObject(typeof(pNums.Module), cem.moduleId)) {
@@ -140,11 +140,11 @@ public partial class controls_module_calendarEventToolTip : UserControl {
                         if (u.email != string.Empty) sb.AppendLine("<p><strong>Email:</strong> <a href=\"mailto:" + HttpUtility.HtmlAttributeEncode(u.email) + "\">" + HttpUtility.HtmlEncode(u.email) + "</a></p>");
                     }
                 }
-            } else if (s.isNewContact) {
+            } else if (calendarEvent.isNewContact) {
                 sb.AppendLine("<h4><strong>New Contact</strong></h4>");
-                sb.AppendLine("<p><strong>Contact:</strong> " + HttpUtility.HtmlEncode(s.newContactSurname) + ", " + HttpUtility.HtmlEncode(s.newContactName) + "</p>");
-                if (s.newContactTel != string.Empty) sb.AppendLine("<p><strong>Mobile:</strong> " + HttpUtility.HtmlEncode(s.newContactTel) + "</p>");
-                if (s.newContactEmail != string.Empty) sb.AppendLine("<p><strong>Email:</strong> <a href=\"mailto:" + HttpUtility.HtmlAttributeEncode(s.newContactEmail) + "\">" + HttpUtility.HtmlEncode(s.newContactEmail) + "</a></p>");
+                sb.AppendLine("<p><strong>Contact:</strong> " + HttpUtility.HtmlEncode(calendarEvent.newContactSurname) + ", " + HttpUtility.HtmlEncode(calendarEvent.newContactName) + "</p>");
+                if (calendarEvent.newContactTel != string.Empty) sb.AppendLine("<p><strong>Mobile:</strong> " + HttpUtility.HtmlEncode(calendarEvent.newContactTel) + "</p>");
+                if (calendarEvent.newContactEmail != string.Empty) sb.AppendLine("<p><strong>Email:</strong> <a href=\"mailto:" + HttpUtility.HtmlAttributeEncode(calendarEvent.newContactEmail) + "\">" + HttpUtility.HtmlEncode(calendarEvent.newContactEmail) + "</a></p>");
             }
         }
 

@@ -509,8 +509,8 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
         try
         {
             if (mediswitch == null) mediswitch = new MediSwitch();
-            string invoicenoitem2 = ((LinkButton)sender).CommandArgument;
-            mediswitch.ReverseClaim(invoicenoitem2);
+            string invoiceNo = ((LinkButton)sender).CommandArgument;
+            mediswitch.ReverseClaim(invoiceNo);
             BindClaimHistory();
             BindClaimables();
         }
@@ -547,7 +547,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
             List<oDynamicParam> p = new List<oDynamicParam>();
             oDynamicParam param = new oDynamicParam();
             param.paramDisplayName = "invoiceNo";
-            param.paramObject = invoiceno as object;
+            param.paramObject = invoiceno;
             p.Add(param);
             ArrayList vis = xData.GetTypedCollectionByProc("surfaceItemId", typeof(ovAccountsClaimable), "sp_GetClaimResultDetails", p, "pal_", false);
             r.DataSource = vis;
@@ -712,11 +712,11 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                     break;
 
                 case ListItemType.Item:
-                    Label lblClaimedAmounttReversal = (Label)e.Item.FindControl("lblTreatmentClaimedAmount");
+                    Label lblClaimedAmount1 = (Label)e.Item.FindControl("lblTreatmentClaimedAmount");
                     // The amount is read back from the rendered label text using the current
                     // culture. An empty or non-numeric label throws, and the catch then redirects
                     // to the error page.
-                    if (lblClaimedAmounttReversal != null) dTotalAmount += Convert.ToDecimal(lblClaimedAmounttReversal.Text);
+                    if (lblClaimedAmount1 != null) dTotalAmount += Convert.ToDecimal(lblClaimedAmount1.Text);
                     Label lblMedicalLiable1 = (Label)e.Item.FindControl("lblAuthAmountToProvider");
                     if (lblMedicalLiable1 != null) dTotalMedicalLiable += Convert.ToDecimal(lblMedicalLiable1.Text);
                     Label lblPatientLiable1 = (Label)e.Item.FindControl("lblPatientLiableAmount");
@@ -724,8 +724,8 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                     break;
 
                 case ListItemType.AlternatingItem:
-                    Label lblClaimedAmounttReversal1 = (Label)e.Item.FindControl("lblTreatmentClaimedAmount");
-                    if (lblClaimedAmounttReversal1 != null) dTotalAmount += Convert.ToDecimal(lblClaimedAmounttReversal1.Text);
+                    Label lblClaimedAmount2 = (Label)e.Item.FindControl("lblTreatmentClaimedAmount");
+                    if (lblClaimedAmount2 != null) dTotalAmount += Convert.ToDecimal(lblClaimedAmount2.Text);
                     Label lblMedicalLiable2 = (Label)e.Item.FindControl("lblAuthAmountToProvider");
                     if (lblMedicalLiable2 != null) dTotalMedicalLiable += Convert.ToDecimal(lblMedicalLiable2.Text);
                     Label lblPatientLiable2 = (Label)e.Item.FindControl("lblPatientLiableAmount");

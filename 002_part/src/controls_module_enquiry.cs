@@ -111,10 +111,10 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                         // Numbering the lines in their current order lets the final sort by
                         // "sequence" restore the entry order after the sort by fee.
                         int intSeq = 0;
-                        foreach (oAccount lineItems in billings)
+                        foreach (oAccount billing in billings)
                         {
                             intSeq += 1;
-                            lineItems.sequence = intSeq;
+                            billing.sequence = intSeq;
                         }
 
                         DataTable dt = new DataTable();
@@ -124,13 +124,13 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                         dv.Sort = "unitFee DESC";
 
                         dt = dv.ToTable();
-                        ArrayList SortedByAmountAscBillings = framework_library.utils.ConvertDataTableToList(dt, typeof(oAccount));
+                        ArrayList billingsByFeeDesc = framework_library.utils.ConvertDataTableToList(dt, typeof(oAccount));
                         int lineCounter = 0;
 
                         // Only lines without modifier1 are treated as primary procedure lines.
                         // Lines with modifier1 are priced below against the first primary line that
                         // has the same procedure code. Lines not reached that way are kept below.
-                        foreach (oAccount line in SortedByAmountAscBillings)
+                        foreach (oAccount line in billingsByFeeDesc)
                         {
                             if (line.modifier1 == string.Empty)
                             {
@@ -142,7 +142,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                                     // The 1st gets 100%, the 2nd 75%, the 3rd 50%, and every later
                                     // one 25%. Non-surgical lines keep 100% and do not use up a
                                     // slot.
-                                    if (objProcedure.codeType == 0 && objProcedure.nonSurgical == false) //should be verified as a surgical procedure line - two surgeons can operate together ie 2 separate lines here
+                                    if (objProcedure.codeType == (int)pNums.CodeType.Procedure && objProcedure.nonSurgical == false) //should be verified as a surgical procedure line - two surgeons can operate together ie 2 separate lines here
                                     {
                                         line.modifier4 = "0005";
                                         lineCounter += 1;
@@ -176,19 +176,19 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                                     // Companion lines are matched by procedure code. The inner
                                     // loop runs again for every primary line that shares that
                                     // code, so a match already added is skipped.
-                                    foreach (oAccount secondaryLines in SortedByAmountAscBillings)
+                                    foreach (oAccount companionLine in billingsByFeeDesc)
                                     {
-                                        if (secondaryLines.procedureCode == line.procedureCode && secondaryLines.modifier1 != string.Empty && !mod5Billings.Cast<oAccount>().Any(b => b.sequence == secondaryLines.sequence))
+                                        if (companionLine.procedureCode == line.procedureCode && companionLine.modifier1 != string.Empty && !mod5Billings.Cast<oAccount>().Any(b => b.sequence == companionLine.sequence))
                                         {
-                                            if (secondaryLines.modifier1 == "0011" && secondaryLines.modifier2 != string.Empty)
+                                            if (companionLine.modifier1 == "0011" && companionLine.modifier2 != string.Empty)
                                             {
                                                 // For modifier 0011, modifier2 holds minutes. The
                                                 // amount is minutes / 30 × 12 × 16.998. For example,
                                                 // 45 minutes gives 1.5 × 203.976 = 305.964. A
                                                 // non-numeric modifier2 throws.
-                                                decimal dcModMin = (decimal)16.998;
-                                                dcModHaving = (Convert.ToDecimal(secondaryLines.modifier2) / 30) * (12 * dcModMin);
-                                                secondaryLines.amount = dcModHaving;
+                                                decimal dcModMin = 16.998m;
+                                                dcModHaving = (Convert.ToDecimal(companionLine.modifier2) / 30) * (12 * dcModMin);
+                                                companionLine.amount = dcModHaving;
                                             }
                                             else
                                             {
@@ -197,7 +197,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                                                 // primary line's already reduced amount. For
                                                 // example, a modifier of 20 on a primary amount of
                                                 // 150 gives 150 + 150 × -0.8 = 30.
-                                                foreach (oMedicalProcedure objAssistantProcedure in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "code", secondaryLines.modifier1))
+                                                foreach (oMedicalProcedure objAssistantProcedure in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "code", companionLine.modifier1))
                                                 {
                                                     // When no procedure matches, or its modifier is 0 or
                                                     // less, the companion keeps the amount it already
@@ -205,12 +205,12 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                                                     if (objAssistantProcedure.modifier > 0)
                                                     {
                                                         dcModHaving = line.amount * ((objAssistantProcedure.modifier - 100) / 100);
-                                                        secondaryLines.amount = line.amount + dcModHaving;
+                                                        companionLine.amount = line.amount + dcModHaving;
                                                     }
                                                 }
                                             }
 
-                                            oAccount objAccount_loopAssisted = (oAccount)framework_library.utils.CloneObject(secondaryLines);
+                                            oAccount objAccount_loopAssisted = (oAccount)framework_library.utils.CloneObject(companionLine);
                                             SetupModifedLine(ref objAccount_loopAssisted);
                                             mod5Billings.Add(objAccount_loopAssisted);
                                         }
@@ -222,7 +222,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                         // Lines that were never reached, such as a line whose code has no
                         // procedure record or a companion with no matching primary, are kept
                         // unchanged.
-                        foreach (oAccount line in SortedByAmountAscBillings)
+                        foreach (oAccount line in billingsByFeeDesc)
                             if (!mod5Billings.Cast<oAccount>().Any(b => b.sequence == line.sequence)) mod5Billings.Add(line);
 
                         // Results are sorted back into the numbering given above.
@@ -257,7 +257,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
             {
                 if (Account != null)
                 {
-                    oAccount dtl = (oAccount)Account;
+                    oAccount dtl = Account;
                     ArrayList objBillings = framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId,isVisible", dtl.surfaceItemId.ToString() + ",1", "dateOfService,sequence");
                     ArrayList arrNewBillingList = new ArrayList();
                     foreach (oAccount objAccount in objBillings)
@@ -294,10 +294,10 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
             {
                 if (Account != null)
                 {
-                    oAccount dtl = (oAccount)Account;
+                    oAccount dtl = Account;
 
                     ArrayList objPractice = framework_business.xData.GetTypedCollection("recId", typeof(oMedicalPractice));
-                    oSetup handler = framework_business.handler.ReturnSetup();
+                    oSetup setup = framework_business.handler.ReturnSetup();
 
                     ArrayList objBillings = framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId,isVisible", dtl.surfaceItemId.ToString() + ",1", "dateOfService,sequence");
                     ArrayList arrNewBillingList = new ArrayList();
@@ -306,14 +306,14 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                         // If no practice matches practiceNo, an empty practice object is used, so
                         // the VAT branch depends on that object's default flag.
                         oMedicalPractice billingPracice = new oMedicalPractice();
-                        foreach (oMedicalPractice objPTice in objPractice)
-                            if (objPTice.recId == objAccount.practiceNo)
-                                billingPracice = objPTice;
+                        foreach (oMedicalPractice practice in objPractice)
+                            if (practice.recId == objAccount.practiceNo)
+                                billingPracice = practice;
 
                         decimal amount = objAccount.amount;
                         decimal allocatedDec = objAccount.allocatedAssist;
 
-                        if (handler.vatRegistered && billingPracice.isAstPaymentExVat)
+                        if (setup.vatRegistered && billingPracice.isAstPaymentExVat)
                         {
                             // When the setup is VAT-registered and the practice pays assistants
                             // excluding VAT, both the amount and the allocation are compared
@@ -386,17 +386,17 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
             try
             {
                 ddlSwitch.Items.Clear();
-                foreach (oSurfaceItem objAccount in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", acc.surfaceItemId.ToString()))
-                    if (objAccount.userLink > 0)
+                foreach (oSurfaceItem surfaceItem in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", acc.surfaceItemId.ToString()))
+                    if (surfaceItem.userLink > 0)
                     {
-                        foreach (oSurfaceItem objAccountMultiple in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "userLink,isDeleted", objAccount.userLink.ToString() + ",0"))
+                        foreach (oSurfaceItem linkedItem in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "userLink,isDeleted", surfaceItem.userLink.ToString() + ",0"))
                         {
                             bool blnFound = false;
                             // Only the first account per linked item is used. The break keeps the
                             // list to one entry for each linked item.
-                            foreach (oAccount objMAccount in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId", objAccountMultiple.recId.ToString()))
+                            foreach (oAccount linkedAccount in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId", linkedItem.recId.ToString()))
                             {
-                                AddSwitchDropdownItem(objMAccount);
+                                AddSwitchDropdownItem(linkedAccount);
                                 blnFound = true;
                                 break;
                             }
@@ -404,10 +404,10 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                             // A linked item with no account gets one created, so every linked
                             // patient can be switched to.
                             if (!blnFound)
-                                if (ddlSwitch.Items.FindByValue(objAccountMultiple.recId.ToString()) == null)
+                                if (ddlSwitch.Items.FindByValue(linkedItem.recId.ToString()) == null)
                                 {
                                     //if the switch doesn't exist, create that patients Last Visit Account and show that - maintain the pathway
-                                    oAccount objAccountItem = framework_business.xDebtors.SetAccountItem(objAccountMultiple.recId, objAccountMultiple.surfaceId, new oUser());
+                                    oAccount objAccountItem = framework_business.xDebtors.SetAccountItem(linkedItem.recId, linkedItem.surfaceId, new oUser());
                                     AddSwitchDropdownItem(objAccountItem);
                                 }
                         }
@@ -424,9 +424,9 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
 
                 // The selection follows the page's Account, not the parameter, so both must refer
                 // to the same surface item for an entry to be selected.
-                foreach (ListItem sortedItems in ddlSwitch.Items)
-                    if (sortedItems.Value == Account.surfaceItemId.ToString())
-                        sortedItems.Selected = true;
+                foreach (ListItem listItem in ddlSwitch.Items)
+                    if (listItem.Value == Account.surfaceItemId.ToString())
+                        listItem.Selected = true;
             }
             catch (Exception ex)
             {
@@ -444,39 +444,39 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
             try
             {
                 ddlStatementFor.Items.Clear();
-                foreach (oSurfaceItem objAccount in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", acc.surfaceItemId.ToString()))
+                foreach (oSurfaceItem surfaceItem in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", acc.surfaceItemId.ToString()))
                 {
-                    foreach (oSurface objSurface in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", objAccount.surfaceId.ToString()))
+                    foreach (oSurface objSurface in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceItem.surfaceId.ToString()))
                     {
-                        if (objSurface.linkUser && objAccount.userLink > 0)
+                        if (objSurface.linkUser && surfaceItem.userLink > 0)
                         {
-                            foreach (oSurfaceItem objAccountMultiple in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "userLink", objAccount.userLink.ToString()))
+                            foreach (oSurfaceItem linkedItem in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "userLink", surfaceItem.userLink.ToString()))
                             {
-                                foreach (oAccount objMAccount in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId", objAccountMultiple.recId.ToString()))
+                                foreach (oAccount linkedAccount in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId", linkedItem.recId.ToString()))
                                 {
-                                    ListItem obj = new ListItem();
-                                    obj.Text = objMAccount.patientName + " " + objMAccount.patientSurname;
-                                    obj.Value = objMAccount.surfaceItemId.ToString();
-                                    ddlStatementFor.Items.Add(obj);
+                                    ListItem item = new ListItem();
+                                    item.Text = linkedAccount.patientName + " " + linkedAccount.patientSurname;
+                                    item.Value = linkedAccount.surfaceItemId.ToString();
+                                    ddlStatementFor.Items.Add(item);
                                     break;
                                 }
                             }
                         }
                         else
                         {
-                            ListItem obj = new ListItem();
-                            obj.Text = acc.patientName + " " + acc.patientSurname;
-                            obj.Value = acc.surfaceItemId.ToString();
-                            ddlStatementFor.Items.Add(obj);
+                            ListItem item = new ListItem();
+                            item.Text = acc.patientName + " " + acc.patientSurname;
+                            item.Value = acc.surfaceItemId.ToString();
+                            ddlStatementFor.Items.Add(item);
                         }
                     }
                 }
 
                 divStatementFor.Visible = ddlStatementFor.Items.Count > 1;
 
-                foreach (ListItem sortedItems in ddlStatementFor.Items)
-                    if (sortedItems.Value == Account.surfaceItemId.ToString())
-                        sortedItems.Selected = true;
+                foreach (ListItem listItem in ddlStatementFor.Items)
+                    if (listItem.Value == Account.surfaceItemId.ToString())
+                        listItem.Selected = true;
             }
             catch (Exception ex)
             {
@@ -490,10 +490,10 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
         {
             try
             {
-                ListItem obj = new ListItem();
-                obj.Text = linkedAccount.patientName + " " + linkedAccount.patientSurname;
-                obj.Value = linkedAccount.surfaceItemId.ToString();
-                ddlSwitch.Items.Add(obj);
+                ListItem item = new ListItem();
+                item.Text = linkedAccount.patientName + " " + linkedAccount.patientSurname;
+                item.Value = linkedAccount.surfaceItemId.ToString();
+                ddlSwitch.Items.Add(item);
             }
             catch (Exception ex)
             {
@@ -684,9 +684,9 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                     // A quantity that is missing, zero, negative or unparsable is saved as 1.
                     if (qty > 0) _Account.qty = qty; else _Account.qty = 1;
 
-                    decimal decDec = 0;
-                    decimal.TryParse(txtEditLineUnitPrice.Text, out decDec);
-                    _Account.unitFee = decDec;
+                    decimal unitFee = 0;
+                    decimal.TryParse(txtEditLineUnitPrice.Text, out unitFee);
+                    _Account.unitFee = unitFee;
 
                     // All four modifier fields are cleared first, so that leftover values from a
                     // previous modifier do not stay on the line.
@@ -725,20 +725,18 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                     _Account.referringDocNo = txtEditLineRefDocNo.Text;
                     _Account.referringDoctor = txtEditLineRefDocName.Text;
 
-                    decimal decEditLineTotal = 0; decimal decDblBilLine;
+                    decimal decEditLineTotal = 0;
                     decimal.TryParse(txtEditLineTotal.Value, out decEditLineTotal);
                     // The running balance moves by the change in the line total. For example,
                     // going from 100 to 130 raises it by 30, and going from 100 to 80 lowers it by
                     // 20. This must run before the amount is overwritten.
                     if (decEditLineTotal > _Account.amount)
                     {
-                        decDblBilLine = _Account.runningBal = _Account.runningBal + (decEditLineTotal - _Account.amount);
-                        _Account.runningBal = decDblBilLine;
+                        _Account.runningBal = _Account.runningBal + (decEditLineTotal - _Account.amount);
                     }
                     else if (decEditLineTotal < _Account.amount)
                     {
-                        decDblBilLine = _Account.runningBal = _Account.runningBal - (_Account.amount - decEditLineTotal);
-                        _Account.runningBal = decDblBilLine;
+                        _Account.runningBal = _Account.runningBal - (_Account.amount - decEditLineTotal);
                     }
                     _Account.amount = decEditLineTotal;
 
@@ -794,41 +792,41 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
             {
                 if (Account != null)
                 {
-                    oAccount dtl = (oAccount)Account;
+                    oAccount dtl = Account;
 
                     if (framework_library.utils.verifySession("billingLines")) billingLines = (ArrayList)Session["billingLines"];
 
                     oAccount objBill = (oAccount)framework_library.utils.CloneObject(dtl);
                     oMedicalProcedure objProcedure = new oMedicalProcedure();
 
-                    foreach (oMedicalProcedure objThisBilling in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "code", txtBillingCode.Text))
+                    foreach (oMedicalProcedure codeProcedure in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "code", txtBillingCode.Text))
                     {
                         // Macro codes of code type 3 expand into several lines. macroProcedures is
                         // a comma-separated list of "recId|qty|rate" entries, and an entry with
                         // fewer than three parts throws.
-                        if (objThisBilling.codeType == 3) //macro type
+                        if (codeProcedure.codeType == (int)pNums.CodeType.Macro) //macro type
                         {
-                            foreach (string procedure in objThisBilling.macroProcedures.Split(','))
+                            foreach (string macroEntry in codeProcedure.macroProcedures.Split(','))
                             {
-                                string _recId = procedure.Split('|')[0];
-                                string qty = procedure.Split('|')[1];
-                                string decRate = procedure.Split('|')[2];
+                                string _recId = macroEntry.Split('|')[0];
+                                string qty = macroEntry.Split('|')[1];
+                                string rate = macroEntry.Split('|')[2];
 
-                                foreach (oMedicalProcedure objMacroThisBilling in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "recId", _recId))
+                                foreach (oMedicalProcedure macroPart in framework_business.xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "recId", _recId))
                                 {
                                     // A fresh clone of the account is made for each macro line, so
                                     // one line's values are not carried into the next.
                                     objBill = (oAccount)framework_library.utils.CloneObject(dtl);
                                     objProcedure = new oMedicalProcedure();
-                                    objProcedure = objMacroThisBilling;
-                                    CreateNewBilling(ref isAmended, ref billingLines, objBill, objProcedure, true, Convert.ToDecimal(qty), objThisBilling.useMacroRate, Convert.ToDecimal(decRate));
+                                    objProcedure = macroPart;
+                                    CreateNewBilling(ref isAmended, ref billingLines, objBill, objProcedure, true, Convert.ToDecimal(qty), codeProcedure.useMacroRate, Convert.ToDecimal(rate));
                                 }
                             }
                             break;
                         }
                         else
                         {
-                            objProcedure = objThisBilling;
+                            objProcedure = codeProcedure;
                             CreateNewBilling(ref isAmended, ref billingLines, objBill, objProcedure);
                         }
 

@@ -64,16 +64,16 @@ public class controls_module_media : ICanvasBase
     {
         string _routedCategory = string.Empty;
         string _routedArticle = string.Empty;
-        string _cname = string.Empty;
+        string _canvasName = string.Empty;
         try
         {
             // Checking for a routed page or articles category
-            _cname = handler.GetRoutedData("canvas-title");
+            _canvasName = handler.GetRoutedData("canvas-title");
 
-            if (_cname != string.Empty)
+            if (_canvasName != string.Empty)
             {
                 // If several canvases share the name, the last one's display text wins.
-                foreach (oCanvas oCan in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "name", _cname, "", "pal_", false))
+                foreach (oCanvas oCan in xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvas), "name", _canvasName, "", "pal_", false))
                 {
                     lblMediaListTitle.Text = oCan.display;
                 }
@@ -156,15 +156,15 @@ public class controls_module_media : ICanvasBase
     {
         try
         {
-            ArrayList al = new ArrayList();
+            ArrayList articles = new ArrayList();
             // Filtered lists sort by sequence, then mediaDate newest first. The unfiltered list
             // sorts by sequence, then dateAdded.
             if (mediaType > 0)
-                al = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedia), "isActive,mediaType", "1," + mediaType, "sequence, mediaDate DESC", "pal_", false);
+                articles = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedia), "isActive,mediaType", "1," + mediaType, "sequence, mediaDate DESC", "pal_", false);
             else
-                al = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedia), "isActive", "1", "sequence, dateAdded DESC", "pal_", false);
+                articles = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedia), "isActive", "1", "sequence, dateAdded DESC", "pal_", false);
 
-            rptMediaList.DataSource = al;
+            rptMediaList.DataSource = articles;
             rptMediaList.DataBind();
         }
         catch (Exception ex)
@@ -214,12 +214,12 @@ public class controls_module_media : ICanvasBase
             {
                 // CommandArgument must be an integer record id. Any other text throws and leads to
                 // the error page.
-                int _read = int.Parse(((LinkButton)(sender)).CommandArgument);
-                if (_read > 0)
+                int _articleId = int.Parse(((LinkButton)(sender)).CommandArgument);
+                if (_articleId > 0)
                 {
                     // Only the article panel is switched here. The list title and list binding
                     // stay as they were.
-                    foreach (oMedia media in xData.GetTypedByCriteriaSpecific("recId", typeof(oMedia), "recId", _read.ToString(), "", "pal_", false))
+                    foreach (oMedia media in xData.GetTypedByCriteriaSpecific("recId", typeof(oMedia), "recId", _articleId.ToString(), "", "pal_", false))
                     {
                         PopulateArticle(media);
                         TogglePanels(pnlMediaItem.ID);

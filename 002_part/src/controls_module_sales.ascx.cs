@@ -68,13 +68,11 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
             
            
 
-            DateTime _d;
-            _d = DateTime.Now;
             // Only the date part is passed on as the send date, so the time of day is dropped.
-            DateTime _dt = _d.Date;
+            DateTime _dt = DateTime.Now.Date;
 
-            string _ToEmails = txtField1.Text;
-            string _frm = "";
+            string _subject = txtField1.Text;
+            string _to = "";
             string _cc = "";
             string _bcc = "";
             string _body = edEmailBody.Content;
@@ -94,8 +92,8 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                 }
                 else
                 {
-                    if (_frm == string.Empty) { _frm = email1; }
-                    else { _frm = _frm + ";" + email1; }
+                    if (_to == string.Empty) { _to = email1; }
+                    else { _to = _to + ";" + email1; }
                 }
             }
             foreach (string email2 in txtField3.Value.Split(';'))
@@ -148,9 +146,7 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
 
             oSetup _setup = handler.ReturnSetup(false);
          
-            // The To list validated above is passed in the _frm position, while the raw txtField1
-            // text goes in as _ToEmails.
-            if (xSales.EmailSalesDocument(_sale, _setup.communicationEmail, _ToEmails, _frm, _cc, _bcc, _body, ConfigurationManager.AppSettings["WebAddy"], _uid, _dt, null, null, _docType, _docNo, _setup.sendingEmailName, NotesFieldName))
+            if (xSales.EmailSalesDocument(_sale, _setup.communicationEmail, _subject, _to, _cc, _bcc, _body, ConfigurationManager.AppSettings["WebAddy"], _uid, _dt, null, null, _docType, _docNo, _setup.sendingEmailName, NotesFieldName))
             {
                 pnlSendDocumentResult.Visible = true;
                 lblSendDocumentResult.Text = "Email to Sales Holder: Successful.";
@@ -246,8 +242,8 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
     {
         try
         {
-            // This session flag is set before the control loads, which presumably lets later
-            // postbacks reload the dynamically added control.
+            // While this session flag is set, Page_Load loads the add-new controls again on every
+            // postback, so the dynamically added control keeps firing its own events.
             Session["AddItemLoaded"] = "true";
             LoadAddNewItemControl();
             upAddNewItem.Update();

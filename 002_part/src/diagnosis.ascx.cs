@@ -524,18 +524,18 @@ public class controls_module_diagnosis : System.Web.UI.UserControl, ISurfaceCont
             Button btn = (Button)sender;
             if (btn != null)
             {
-                HtmlGenericControl divCat = (HtmlGenericControl)btn.Parent.Parent.FindControl("divCatDiag" + btn.ID.Replace("btnCat", ""));
-                if (divCat != null)
+                HtmlGenericControl divCatDiag = (HtmlGenericControl)btn.Parent.Parent.FindControl("divCatDiag" + btn.ID.Replace("btnCat", ""));
+                if (divCatDiag != null)
                 {
                     if (btn.CssClass.Contains("selected"))
                     {
                         btn.RemoveCssClass("selected");
-                        divCat.Visible = false;
+                        divCatDiag.Visible = false;
                     }
                     else
                     {
                         btn.AddCssClass("selected");
-                        divCat.Visible = true;
+                        divCatDiag.Visible = true;
                     }
                 }
             }

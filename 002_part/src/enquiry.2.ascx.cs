@@ -66,7 +66,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
         }
         catch (Exception ERR)
         {
-            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ERR, (object)0);
+            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ERR, 0);
             Response.Redirect("/error", false);
         }
     }
@@ -113,7 +113,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
         catch (Exception ERR)
         {
 
-            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ERR, (object)0);
+            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ERR, 0);
             Response.Redirect("/error", false);
         }
     }

@@ -9,8 +9,8 @@ using framework_business;
 using framework_library;
 
 /// <summary>
-/// The members the other parts of the enquiry call and none defines: the account and its lists, new billings, payments
-/// and the handlers of the controls whose code was missing.
+/// The enquiry's account and notes field, IControlBase, the list bindings, new billing lines (with their code,
+/// modifier and edit handlers) and payments.
 /// </summary>
 public partial class controls_module_enquiry : ICanvasBase, IControlBase
 {

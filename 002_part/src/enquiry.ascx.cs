@@ -47,7 +47,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                 if (su.vatRegistered)
                 {
                     if (vatRate <= decimal.Zero)
-                        vatRate = (decimal)14;
+                        vatRate = 14m;
                 }
 
                 // A line staged in session under "AllocPaymentAssist" is reused as is and skips
@@ -94,7 +94,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
 
                         copyAcc.procedureType = "PA";
 
-                        copyAcc.qty = (decimal)1;
+                        copyAcc.qty = 1m;
 
                         decimal nUnitPrice = 0;
                         // Text that does not parse leaves the price at 0; the field is rewritten
@@ -183,30 +183,30 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                                         // Open balance on this billing. Reference entries are
                                         // written as "paymentRecId:amount" and separated by
                                         // commas.
-                                        decimal itemAllocatedAmt = ac.amount - ac.allocatedAssist;
+                                        decimal itemOpenAmt = ac.amount - ac.allocatedAssist;
 
                                         // Exact match: the billing is now fully covered and the
                                         // payment is used up.
-                                        if (itemAllocatedAmt == allocAmt)
+                                        if (itemOpenAmt == allocAmt)
                                         {
                                             ac.allocatedAssist = ac.amount;
 
                                             if (ac.allocatedAssistReference == string.Empty)
-                                                ac.allocatedAssistReference = copyAcc.recId.ToString() + ":" + Convert.ToString(itemAllocatedAmt);
+                                                ac.allocatedAssistReference = copyAcc.recId.ToString() + ":" + Convert.ToString(itemOpenAmt);
                                             else
-                                                ac.allocatedAssistReference += "," + copyAcc.recId.ToString() + ":" + Convert.ToString(itemAllocatedAmt);
+                                                ac.allocatedAssistReference += "," + copyAcc.recId.ToString() + ":" + Convert.ToString(itemOpenAmt);
 
                                             if (xData.UpdateTyped("recId", ac.recId.ToString(), typeof(oAccount), ac))
                                             {
                                                 if (copyAcc.allocatedAssistReference == string.Empty)
                                                     copyAcc.allocatedAssistReference = ac.recId.ToString();
                                                 else
-                                                    copyAcc.allocatedAssistReference += "," + ac.recId.ToString() + ":" + Convert.ToString(itemAllocatedAmt);
+                                                    copyAcc.allocatedAssistReference += "," + ac.recId.ToString() + ":" + Convert.ToString(itemOpenAmt);
 
                                                 allocAmt = decimal.Zero;
                                             }
                                         }
-                                        else if (itemAllocatedAmt > allocAmt)
+                                        else if (itemOpenAmt > allocAmt)
                                         {
                                             ac.allocatedAssist = ac.allocatedAssist + allocAmt;
 
@@ -225,14 +225,14 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                                                 allocAmt = decimal.Zero;
                                             }
                                         }
-                                        else if (allocAmt > itemAllocatedAmt)
+                                        else if (allocAmt > itemOpenAmt)
                                         {
                                             ac.allocatedAssist = ac.amount;
 
                                             if (ac.allocatedAssistReference == string.Empty)
-                                                ac.allocatedAssistReference = copyAcc.recId.ToString() + ":" + Convert.ToString(itemAllocatedAmt);
+                                                ac.allocatedAssistReference = copyAcc.recId.ToString() + ":" + Convert.ToString(itemOpenAmt);
                                             else
-                                                ac.allocatedAssistReference += "," + copyAcc.recId.ToString() + ":" + Convert.ToString(itemAllocatedAmt);
+                                                ac.allocatedAssistReference += "," + copyAcc.recId.ToString() + ":" + Convert.ToString(itemOpenAmt);
 
                                             if (xData.UpdateTyped("recId", ac.recId.ToString(), typeof(oAccount), ac))
                                             {
@@ -244,7 +244,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                                                 // The remaining amount only drops when the billing
                                                 // update succeeds, so a failed update leaves that
                                                 // amount free for later items.
-                                                allocAmt -= itemAllocatedAmt;
+                                                allocAmt -= itemOpenAmt;
                                             }
                                         }
                                     }
@@ -270,14 +270,14 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
 
                         if (xData.UpdateTyped("recId", copyAcc.recId.ToString(), typeof(oAccount), copyAcc))
                         {
-                            oAccount copyAcc3 = (oAccount)utils.CloneObject(copyAcc);
-                            copyAcc3.recId = 0;
-                            copyAcc3.allocatedAssistReference = "";
-                            copyAcc3.amount = allocAmt * (-1);
-                            copyAcc3.runningBal -= allocAmt;
+                            oAccount leftoverAcc = (oAccount)utils.CloneObject(copyAcc);
+                            leftoverAcc.recId = 0;
+                            leftoverAcc.allocatedAssistReference = "";
+                            leftoverAcc.amount = allocAmt * (-1);
+                            leftoverAcc.runningBal -= allocAmt;
                             // The leftover line sorts after the allocated one.
-                            copyAcc3.sequence = copyAcc3.sequence + 1;
-                            copyAcc3.recId = xData.SaveTyped("recId", typeof(oAccount), copyAcc3);
+                            leftoverAcc.sequence = leftoverAcc.sequence + 1;
+                            leftoverAcc.recId = xData.SaveTyped("recId", typeof(oAccount), leftoverAcc);
                         }
                     }
                     else
@@ -361,7 +361,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                 // 200 gives -40, so 160; 150 gives +100, so 300. A modifier of zero or less is
                 // ignored.
                 if (mod.modifier > decimal.Zero)
-                    itemModVal = (itemUnitPrice * ((mod.modifier - (decimal)100) / (decimal)100));
+                    itemModVal = (itemUnitPrice * ((mod.modifier - 100m) / 100m));
             }
 
             if (itemModVal != decimal.Zero)
@@ -451,19 +451,19 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
         {
             if (ddEditLineModifier.SelectedValue == "0011")
             {
-                decimal nChargeRate = new decimal(16998, 0, 0, false, 3);
+                decimal nChargeRate = 16.998m;
                 // The 0011 price replaces the tariff price outright. It is minutes divided by 30,
                 // times 12 times nChargeRate, where nChargeRate is 16.998 (scale 3). For example,
                 // 60 minutes gives 2 × 12 × 16.998 = 407.952. Text that is not a number throws a
                 // FormatException here, and the method has no handler of its own.
-                itemUnitPrice = (Convert.ToDecimal(txtEditLineModMinutes.Text == "" ? "0" : txtEditLineModMinutes.Text) / 30) * ((decimal)12 * nChargeRate);
+                itemUnitPrice = (Convert.ToDecimal(txtEditLineModMinutes.Text == "" ? "0" : txtEditLineModMinutes.Text) / 30) * (12m * nChargeRate);
             }
             else
             {
                 foreach (oMedicalProcedure mod in xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "code", ddEditLineModifier.SelectedValue))
                 {
                     if (mod.modifier > decimal.Zero)
-                        itemModVal = (itemUnitPrice * ((mod.modifier - (decimal)100) / (decimal)100));
+                        itemModVal = (itemUnitPrice * ((mod.modifier - 100m) / 100m));
                 }
             }
 
@@ -704,7 +704,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
             if (mlclr.Count > 0)
                 Session["modList"] = mlclr;
             else
-                Session["modList"] = (null as List<string>);
+                Session["modList"] = null;
 
             this.BindModList();
 
@@ -919,24 +919,24 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
     private void UpdateAccountDataFromProfile(oAccount acc)
     {
 
-        bool stop = false;
+        bool canUpdate = false;
         // get account based on surface item
         foreach (oAccount ac in xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId,isVisible,claimSend", acc.surfaceItemId.ToString() + ",1,1"))
         {
-            stop = true;
+            canUpdate = true;
 
             if (ac.claimSent)
             {
                 foreach (oMSClaimResponse msr in xData.GetTypedByCriteriaSpecific("recId", typeof(oMSClaimResponse), "claimRefNo", ac.invoiceNo.ToString(), "recId DESC"))
                 {
                     if (msr.respondingParty == "02" || msr.msDeliveryTypeInd == "03")
-                        stop = false;
+                        canUpdate = false;
 
                     break;
                 }
             }
 
-            if (stop)
+            if (canUpdate)
             {
                 ac.title = acc.title;
                 ac.name = acc.name;
@@ -979,7 +979,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
         {
             BindBillingLines();
             
-            ArrayList aaNotes = new ArrayList();
+            ArrayList billingNotes = new ArrayList();
 
             if (Account != null)
             {
@@ -995,10 +995,10 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
 
                 }
 
-                aaNotes = xData.GetTypedByCriteriaSpecific("recId", typeof(oNote), "moduleId,entityId,typeId", ((int)framework_business.pNums.Module.Patient).ToString() + "," + acc.surfaceItemId + "," + ((int)framework_business.pNums.NoteType.Billing).ToString(), "recId DESC");
-                foreach (oNote noten in aaNotes)
+                billingNotes = xData.GetTypedByCriteriaSpecific("recId", typeof(oNote), "moduleId,entityId,typeId", ((int)framework_business.pNums.Module.Patient).ToString() + "," + acc.surfaceItemId + "," + ((int)framework_business.pNums.NoteType.Billing).ToString(), "recId DESC");
+                foreach (oNote note in billingNotes)
                 {
-                    lblBillingNote.Text = noten.caption;
+                    lblBillingNote.Text = note.caption;
                     upBillingNote.Update();
                     break;
                 }
@@ -1015,7 +1015,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                         "$('#modBilling').modal();",
                         true);
 
-            if (aaNotes.Count > 0)
+            if (billingNotes.Count > 0)
             {
                 ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(),
                         "myBillingNoteModal",
@@ -1037,7 +1037,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
         }
         catch (Exception ex)
         {
-            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ex, (object)0, true);
+            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ex, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -1094,7 +1094,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
         }
         catch (Exception ex)
         {
-            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ex, (object)0, true);
+            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ex, 0, true);
             Response.Redirect("/error", false);
         }
     }
@@ -1131,7 +1131,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
         }
         catch (Exception ex)
         {
-            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ex, (object)0, true);
+            exception.HandleException("enquiry:", MethodBase.GetCurrentMethod().Name, ex, 0, true);
             Response.Redirect("/error", false);
         }
     }

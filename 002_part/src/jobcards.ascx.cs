@@ -72,7 +72,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -94,8 +94,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             par.paramObject = ddFilterProject.SelectedValue;
             parList.Add(par);
             var dt = xData.GetTypedTableByProc("recId", typeof(oTask), "sp_Tasks", parList, "pal_", true);
-            var dtTempTasks = new DataTable();
-            dtTempTasks = dt.Copy();
+            var dtTempTasks = dt.Copy();
             var assignee = "";
             if (ddFilterAssignee.SelectedItem != null)
                 if (ddFilterAssignee.SelectedItem.Value != "0")
@@ -171,7 +170,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -190,7 +189,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -208,7 +207,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -226,7 +225,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -248,7 +247,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -260,7 +259,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             ddFilterType.Items.Clear();
             foreach (oTaskType item in xData.GetTypedByCriteriaSpecific("recId", typeof(oTaskType), "isActive", "1", "taskCategoryId", "pal_", true))
             {
-                if (item.taskCategoryId == 4)
+                if (item.taskCategoryId == (int)TaskCategory.JOBCARDS)
                 {
                     ddFilterType.Items.Add(new ListItem(item.taskType, item.recId.ToString()));
                 }
@@ -271,7 +270,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -292,7 +291,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Users:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Users:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -360,7 +359,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -369,11 +368,11 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         try
         {
             var setup = handler.ReturnSetup(false);
-            var dsStud = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oUser), "isActive,customerCode,userType", "1,FENLENIA-1," + UserType.ADMINISTRATOR.GetHashCode(), "surname", "pal_", true);
+            var dtMainAdmins = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oUser), "isActive,customerCode,userType", "1,FENLENIA-1," + UserType.ADMINISTRATOR.GetHashCode(), "surname", "pal_", true);
             var dsClient = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oUser), "isActive,customerCode,userType", "1," + setup.code + ",~>" + UserType.CLIENT.GetHashCode(), "surname", "pal_", true);
             if (setup.code != "FENLENIA-1")
             {
-                foreach (DataRow item in dsStud.Rows)
+                foreach (DataRow item in dtMainAdmins.Rows)
                     dsClient.ImportRow(item);
             }
             if (dsClient == null || dsClient.Rows.Count <= 0)
@@ -404,7 +403,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -427,7 +426,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -474,36 +473,36 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             var userList = xData.GetTypedByCriteriaSpecific("recId", typeof(oUser), "isActive,customerCode,userType", "1," + setup.code + ",~>" + UserType.SUPERADMINISTRATOR.GetHashCode(), "surname", "pal_", true);
             if (setup.code != "FENLENIA-1")
             {
-                var aslist = xData.GetTypedByCriteriaSpecific("recId", typeof(oUser), "isActive, customerCode, userType", "1,FENLENIA-1," + UserType.ADMINISTRATOR.GetHashCode(), "surname", "pal_", true);
-                foreach (oUser item in aslist)
+                var mainAdmins = xData.GetTypedByCriteriaSpecific("recId", typeof(oUser), "isActive, customerCode, userType", "1,FENLENIA-1," + UserType.ADMINISTRATOR.GetHashCode(), "surname", "pal_", true);
+                foreach (oUser item in mainAdmins)
                     userList.Add(item);
             }
             var sb = new StringBuilder();
-            var rowNum = true;
+            var firstRow = true;
             foreach (oTaskHistory item in xData.GetTypedByCriteriaSpecific("recId", typeof(oTaskHistory), "taskId", taskId.ToString(), "recId DESC", "pal_", true))
             {
-                foreach (oAttachment item2 in xData.GetTypedByCriteriaSpecific("recId", typeof(oAttachment), "moduleId,entityId", ((int)Final.REF_TASK_LOGS) + "," + item.recId.ToString(), "dateSaved DESC", "pal_", true))
+                foreach (oAttachment attachment in xData.GetTypedByCriteriaSpecific("recId", typeof(oAttachment), "moduleId,entityId", ((int)Final.REF_TASK_LOGS) + "," + item.recId.ToString(), "dateSaved DESC", "pal_", true))
                 {
                     var fileLocation = "";
-                    if (item2.typeId == 2)
-                        fileLocation = item2.sourcePath + "/upload/" + item2.folderName + "/file/" + item2.fileName;
+                    if (attachment.typeId == (int)AttachmentType.FILE)
+                        fileLocation = attachment.sourcePath + "/upload/" + attachment.folderName + "/file/" + attachment.fileName;
                     else
-                        fileLocation = item2.sourcePath + "/upload/" + item2.folderName + "/image/" + item2.fileName;
+                        fileLocation = attachment.sourcePath + "/upload/" + attachment.folderName + "/image/" + attachment.fileName;
                     var user = "";
                     foreach (oUser usr in userList)
                     {
-                        if (usr.recId == item2.userIdSaved)
+                        if (usr.recId == attachment.userIdSaved)
                         {
                             user = usr.name;
                             break;
                         }
                     }
-                    var userDate = "&nbsp;&nbsp;(" + Server.HtmlEncode(user) + " - " + Server.HtmlEncode(fixDate(item2.dateSaved)) + ")";
-                    var row = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(fileLocation) + "\" />&nbsp;&nbsp;<a target='_blank' href='" + Server.HtmlEncode(fileLocation) + "'>" + Server.HtmlEncode(item2.display) + "</a>" + userDate + "<br/>";
-                    if (rowNum)
+                    var userDate = "&nbsp;&nbsp;(" + Server.HtmlEncode(user) + " - " + Server.HtmlEncode(fixDate(attachment.dateSaved)) + ")";
+                    var row = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(fileLocation) + "\" />&nbsp;&nbsp;<a target='_blank' href='" + Server.HtmlEncode(fileLocation) + "'>" + Server.HtmlEncode(attachment.display) + "</a>" + userDate + "<br/>";
+                    if (firstRow)
                     {
                         sb.AppendLine("<div><br/>" + row + "</div>");
-                        rowNum = false;
+                        firstRow = false;
                     }
                     else
                         sb.AppendLine("<div>" + row + "</div>");
@@ -513,7 +512,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -525,8 +524,8 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             var noteList = new ArrayList();
             foreach (oTaskHistory item in xData.GetTypedByCriteriaSpecific("recId", typeof(oTaskHistory), "taskId", taskId.ToString(), "", "pal_", true))
             {
-                foreach (oNote item2 in xData.GetTypedByCriteriaSpecific("recId", typeof(oNote), "moduleId,entityId", ((int)Final.REF_TASK_LOGS) + "," + item.recId.ToString(), "", "pal_", true))
-                    noteList.Add(item2);
+                foreach (oNote logNote in xData.GetTypedByCriteriaSpecific("recId", typeof(oNote), "moduleId,entityId", ((int)Final.REF_TASK_LOGS) + "," + item.recId.ToString(), "", "pal_", true))
+                    noteList.Add(logNote);
             }
             if (noteList == null || noteList.Count <= 0)
                 return;
@@ -572,7 +571,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                         firstNote = false;
                     }
                     var fileLocation = "";
-                    if (item.typeId == 2)
+                    if (item.typeId == (int)AttachmentType.FILE)
                         fileLocation = item.sourcePath + "/upload/" + item.folderName + "/file/" + item.fileName;
                     else
                         fileLocation = item.sourcePath + "/upload/" + item.folderName + "/image/" + item.fileName;
@@ -591,7 +590,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -619,7 +618,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
             return next;
         }
@@ -638,22 +637,22 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             ddTaskCategory.ClearSelection();
             if (task.taskCategoryId != 0 && ddTaskCategory.Items.FindByValue(task.taskCategoryId.ToString()) != null)
                 ddTaskCategory.Items.FindByValue(task.taskCategoryId.ToString()).Selected = true;
-            else if (ddTaskCategory.Items.FindByValue((1).ToString()) != null)
-                ddTaskCategory.Items.FindByValue((1).ToString()).Selected = true;
+            else if (ddTaskCategory.Items.FindByValue("1") != null)
+                ddTaskCategory.Items.FindByValue("1").Selected = true;
             BindTaskType();
             ddTaskType.ClearSelection();
             if (task.taskTypeId != 0 && ddTaskType.Items.FindByValue(task.taskTypeId.ToString()) != null)
                 ddTaskType.Items.FindByValue(task.taskTypeId.ToString()).Selected = true;
-            else if (ddTaskType.Items.FindByValue((1).ToString()) != null)
-                ddTaskType.Items.FindByValue((1).ToString()).Selected = true;
+            else if (ddTaskType.Items.FindByValue("1") != null)
+                ddTaskType.Items.FindByValue("1").Selected = true;
             txtTaskNumber.Text = task.taskNumber;
             ddTaskProject.SelectedValue = task.projectCode;
             txtTaskName.Text = task.name;
             ddTaskPriority.ClearSelection();
             if (task.taskPriorityId > 0 && ddTaskPriority.Items.FindByValue(task.taskPriorityId.ToString()) != null)
                 ddTaskPriority.Items.FindByValue(task.taskPriorityId.ToString()).Selected = true;
-            else if (ddTaskPriority.Items.FindByValue((3).ToString()) != null)
-                ddTaskPriority.Items.FindByValue((3).ToString()).Selected = true;
+            else if (ddTaskPriority.Items.FindByValue("3") != null)
+                ddTaskPriority.Items.FindByValue("3").Selected = true;
             if (task.createdDate.Year != 1900 && task.createdDate.Year != 1)
                 txtTaskCreatedDate.Text = task.createdDate.ToString("dd/MM/yyyy");
             else
@@ -675,8 +674,8 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             ddTaskStatus.ClearSelection();
             if (task.taskStatusId != 0 && ddTaskStatus.Items.FindByValue(task.taskStatusId.ToString()) != null)
                 ddTaskStatus.Items.FindByValue(task.taskStatusId.ToString()).Selected = true;
-            else if (ddTaskStatus.Items.FindByValue((1).ToString()) != null)
-                ddTaskStatus.Items.FindByValue((1).ToString()).Selected = true;
+            else if (ddTaskStatus.Items.FindByValue(((int)TaskStatus.NEW).ToString()) != null)
+                ddTaskStatus.Items.FindByValue(((int)TaskStatus.NEW).ToString()).Selected = true;
             if (task.dueDate.Year != 1900 && task.dueDate.Year != 1)
                 txtTaskDueDate.Text = task.dueDate.ToString("dd/MM/yyyy");
             else
@@ -723,7 +722,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -773,7 +772,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -878,7 +877,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -938,7 +937,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -999,23 +998,23 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
         }
     }
     private void LoadTaskOverlayPopup()
     {
         if (Task == null)
             throw new Exception("Current task could not be determined.");
-        var tList = xData.GetTypedByCriteriaSpecific("recId", typeof(oTaskSnapshot), "recId", Task.taskSnapshotId.ToString(), "", "pal_", true);
-        if (tList == null || tList.Count <= 0)
+        var snapshots = xData.GetTypedByCriteriaSpecific("recId", typeof(oTaskSnapshot), "recId", Task.taskSnapshotId.ToString(), "", "pal_", true);
+        if (snapshots == null || snapshots.Count <= 0)
             throw new Exception("Task snapshot could not be determined.");
-        var taskSnapshot = (oTaskSnapshot)tList[0];
-        MemoryStream mysrc;
+        var taskSnapshot = (oTaskSnapshot)snapshots[0];
+        MemoryStream imageStream;
         if (taskSnapshot.sourcePath != string.Empty)
         {
             imgOverlay.ImageUrl = taskSnapshot.sourcePath + "/upload/tasks/" + taskSnapshot.fileName;
-            mysrc = new MemoryStream(new WebClient().DownloadData(taskSnapshot.sourcePath + "/upload/tasks/" + taskSnapshot.fileName));
-            using (var newImage = System.Drawing.Image.FromStream(mysrc))
+            imageStream = new MemoryStream(new WebClient().DownloadData(taskSnapshot.sourcePath + "/upload/tasks/" + taskSnapshot.fileName));
+            using (var newImage = System.Drawing.Image.FromStream(imageStream))
             {
                 divOverlayColour.Style.Add("Height", (newImage.Height + 20) + "px");
                 divOverlayColour.Style.Add("Width", (newImage.Width + 20) + "px");
@@ -1026,7 +1025,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 imgOverlay.Height = newImage.Height;
                 imgOverlay.Width = newImage.Width;
             }
-            mysrc.Close();
+            imageStream.Close();
         }
         else
         {
@@ -1170,7 +1169,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1182,7 +1181,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1191,11 +1190,11 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         if (Convert.ToInt32(ddTaskCategory.SelectedValue) == ((int)TaskCategory.SERVICEDESK))
         {
             ddTaskStatus.ClearSelection();
-            if (ddTaskStatus.Items.FindByValue((8).ToString()) != null)
-                ddTaskStatus.Items.FindByValue((8).ToString()).Selected = true;
+            if (ddTaskStatus.Items.FindByValue(((int)TaskStatus.ESCALATE).ToString()) != null)
+                ddTaskStatus.Items.FindByValue(((int)TaskStatus.ESCALATE).ToString()).Selected = true;
             ddTaskPriority.ClearSelection();
-            if (ddTaskPriority.Items.FindByValue((7).ToString()) != null)
-                ddTaskPriority.Items.FindByValue((7).ToString()).Selected = true;
+            if (ddTaskPriority.Items.FindByValue("7") != null)
+                ddTaskPriority.Items.FindByValue("7").Selected = true;
             ddTaskAssignee.Enabled = false;
             txtTaskDueDate.Enabled = false;
         }
@@ -1243,7 +1242,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1275,7 +1274,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1315,7 +1314,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1333,7 +1332,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1346,7 +1345,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1359,7 +1358,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1371,7 +1370,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1434,7 +1433,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             var entityId = ((oTaskHistory)histlList[0]).recId;
             attachment.entityId = entityId;
             attachment.moduleId = (int)Final.REF_TASK_LOGS;
-            attachment.typeId = e.File.ContentType.StartsWith("image") ? 1 : 2;
+            attachment.typeId = e.File.ContentType.StartsWith("image") ? (int)AttachmentType.IMAGE : (int)AttachmentType.FILE;
             attachment.folderName = "task/" + Task.recId;
             var userId = usr.recId;
             if (attachment.recId > 0)
@@ -1452,11 +1451,11 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             var targetFolder = Server.MapPath("~/upload/" + attachment.folderName + "/image/");
             var thumbFolder = Server.MapPath("~/upload/" + attachment.folderName + "/thumb/");
             var tempFolder = Server.MapPath("~/upload/" + attachment.folderName + "/temp/");
-            var targetFile = Server.MapPath("~/upload/" + attachment.folderName + "/file/");
+            var fileFolder = Server.MapPath("~/upload/" + attachment.folderName + "/file/");
             validateFolder(targetFolder);
             validateFolder(thumbFolder);
             validateFolder(tempFolder);
-            validateFolder(targetFile);
+            validateFolder(fileFolder);
             attachment.sourcePath = ConfigurationManager.AppSettings["WebAddy"];
             if (attachment.typeId == ((int)AttachmentType.IMAGE))
             {
@@ -1465,7 +1464,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 ResizeImage(tempFolder + attachment.fileName, targetFolder, attachment.fileName, 400, true, true);
             }
             else
-                e.File.SaveAs(targetFile + attachment.fileName);
+                e.File.SaveAs(fileFolder + attachment.fileName);
             if (attachment.recId > 0)
             {
                 xData.UpdateTyped("recId", attachment.recId.ToString(), typeof(oAttachment), attachment, "pal_", true);
@@ -1479,7 +1478,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true);
+            HandleException("Attachments:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
     }
@@ -1564,7 +1563,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 note = ((oNote)ViewState["newNote"]);
             attachment.entityId = note.recId;
             attachment.moduleId = (int)Final.REF_NOTE;
-            attachment.typeId = e.File.ContentType.StartsWith("image") ? 1 : 2;
+            attachment.typeId = e.File.ContentType.StartsWith("image") ? (int)AttachmentType.IMAGE : (int)AttachmentType.FILE;
             attachment.folderName = "note/" + Task.recId;
             var userId = usr.recId;
             if (attachment.recId > 0)
@@ -1582,11 +1581,11 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
             var targetFolder = Server.MapPath("~/upload/" + attachment.folderName + "/image/");
             var thumbFolder = Server.MapPath("~/upload/" + attachment.folderName + "/thumb/");
             var tempFolder = Server.MapPath("~/upload/" + attachment.folderName + "/temp/");
-            var targetFile = Server.MapPath("~/upload/" + attachment.folderName + "/file/");
+            var fileFolder = Server.MapPath("~/upload/" + attachment.folderName + "/file/");
             validateFolder(targetFolder);
             validateFolder(thumbFolder);
             validateFolder(tempFolder);
-            validateFolder(targetFile);
+            validateFolder(fileFolder);
             attachment.sourcePath = ConfigurationManager.AppSettings["WebAddy"];
             if (attachment.typeId == ((int)AttachmentType.IMAGE))
             {
@@ -1595,7 +1594,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
                 ResizeImage(tempFolder + attachment.fileName, targetFolder, attachment.fileName, 400, true, true);
             }
             else
-                e.File.SaveAs(targetFile + attachment.fileName);
+                e.File.SaveAs(fileFolder + attachment.fileName);
             if (attachment.recId > 0)
             {
                 xData.UpdateTyped("recId", attachment.recId.ToString(), typeof(oAttachment), attachment, "pal_", true);
@@ -1608,7 +1607,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true);
+            HandleException("Attachments:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
     }
@@ -1667,7 +1666,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Attachments:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true);
+            HandleException("Attachments:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
     }
@@ -1697,7 +1696,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1710,7 +1709,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1722,7 +1721,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1734,7 +1733,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1746,7 +1745,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1758,7 +1757,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1770,7 +1769,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }
@@ -1807,7 +1806,7 @@ public partial class controls_module_jobcards : System.Web.UI.UserControl
         }
         catch (Exception ex)
         {
-            HandleException("Task:", ((System.Reflection.MemberInfo)(MethodBase.GetCurrentMethod())).Name, ex, Session["user"], true, true, false, null);
+            HandleException("Task:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true, true, false, null);
             Response.Redirect("/error", false);
         }
     }

@@ -20,7 +20,7 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
     /// </summary>
     public oMedicalPatientHistory MedicalPatientHistory
     {
-        get { return (oMedicalPatientHistory)ViewState["medicalPatientHistory"]; ; }
+        get { return (oMedicalPatientHistory)ViewState["medicalPatientHistory"]; }
         set { ViewState["medicalPatientHistory"] = value; }
     }
 
@@ -290,12 +290,12 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
                     RadioButton optNever = (RadioButton)item.FindControl("optNever");
 
                     CheckBox chkCig = (CheckBox)item.FindControl("chkCigarettes");
-                    CheckBox chkCig2 = (CheckBox)item.FindControl("chkCigars");
+                    CheckBox chkCigars = (CheckBox)item.FindControl("chkCigars");
                     CheckBox chkPipe = (CheckBox)item.FindControl("chkPipe");
 
                     string sValue = string.Empty;
                     if (chkCig.Checked) sValue += "SCT_" + lblId.Text + ";";
-                    if (chkCig2.Checked) sValue += "SCG_" + lblId.Text + ";";
+                    if (chkCigars.Checked) sValue += "SCG_" + lblId.Text + ";";
                     if (chkPipe.Checked) sValue += "SP_" + lblId.Text + ";";
 
                     // The frequency options share a group per row, so at most one of these should
@@ -581,7 +581,7 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
 
             // Check for the Smoking condition and apply the correct checklist.  If not Smoking, hide all checklists.
             CheckBox chkCig = (CheckBox)e.Row.FindControl("chkCigarettes");
-            CheckBox chkCig2 = (CheckBox)e.Row.FindControl("chkCigars");
+            CheckBox chkCigars = (CheckBox)e.Row.FindControl("chkCigars");
             CheckBox chkPipe = (CheckBox)e.Row.FindControl("chkPipe");
             // Only a condition named "smoking" (in any case) restores the cigarette, cigar and
             // pipe boxes. For every other row those boxes are hidden.
@@ -590,7 +590,7 @@ public partial class controls_module_medicalHistory : UserControl, ISurfaceContr
                 chkCig.Checked = sSocialItems.Contains(hfItemValue);
 
                 hfItemValue = String.Format("SCG_{0}", lblId.Text);
-                chkCig2.Checked = sSocialItems.Contains(hfItemValue);
+                chkCigars.Checked = sSocialItems.Contains(hfItemValue);
 
                 hfItemValue = String.Format("SP_{0}", lblId.Text);
                 chkPipe.Checked = sSocialItems.Contains(hfItemValue);

@@ -137,25 +137,25 @@ public partial class controls_module_medicalSymptoms : System.Web.UI.UserControl
                     RadioButton optCurrent = (RadioButton)row.FindControl("optCurrent");
                     RadioButton optNever = (RadioButton)row.FindControl("optNever");
 
-                    string withValue = string.Empty;
+                    string token = string.Empty;
 
                     // The checks run in order, so if more than one button were checked, the later
                     // prefix would win. Rows normally allow only one, because they share a
                     // GroupName.
                     if (optPast.Checked)
-                        withValue = string.Format("P_{0}", lblId.Text);
+                        token = string.Format("P_{0}", lblId.Text);
                     if (optCurrent.Checked)
-                        withValue = string.Format("C_{0}", lblId.Text);
+                        token = string.Format("C_{0}", lblId.Text);
                     if (optNever.Checked)
-                        withValue = string.Format("N_{0}", lblId.Text);
+                        token = string.Format("N_{0}", lblId.Text);
 
                     if (_first)
                     {
-                        hfSymptoms.Text = withValue;
+                        hfSymptoms.Text = token;
                         _first = false;
                     }
                     else
-                        hfSymptoms.Text = hfSymptoms.Text + ";" + withValue;
+                        hfSymptoms.Text = hfSymptoms.Text + ";" + token;
 
                 }
             }
@@ -185,20 +185,20 @@ public partial class controls_module_medicalSymptoms : System.Web.UI.UserControl
                     RadioButton optYes = (RadioButton)row.FindControl("optYes");
                     RadioButton optNo = (RadioButton)row.FindControl("optNo");
 
-                    string withValue = string.Empty;
+                    string token = string.Empty;
 
                     if (optYes.Checked)
-                        withValue = string.Format("Y_{0}", lblId.Text);
+                        token = string.Format("Y_{0}", lblId.Text);
                     if (optNo.Checked)
-                        withValue = string.Format("N_{0}", lblId.Text);
+                        token = string.Format("N_{0}", lblId.Text);
                     
                     if (_first)
                     {
-                        hfTrauma.Text = withValue;
+                        hfTrauma.Text = token;
                         _first = false;
                     }
                     else
-                        hfTrauma.Text = hfTrauma.Text + ";" + withValue;
+                        hfTrauma.Text = hfTrauma.Text + ";" + token;
 
                 }
             }

@@ -394,24 +394,24 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                                 {
                                     if (payment > 0)
                                     {
-                                        var cn_recId = (HiddenField)row.FindControl("hfRecId");
-                                        if (cn_recId != null)
+                                        var hfRecId = (HiddenField)row.FindControl("hfRecId");
+                                        if (hfRecId != null)
                                         {
                                             // int.Parse throws on an empty or non-numeric hidden
                                             // value. The catch below then redirects to the error
                                             // page.
-                                            int cnReceiptNumber = int.Parse(cn_recId.Value.ToString());
+                                            int creditedLineId = int.Parse(hfRecId.Value.ToString());
                                             // A line imported through "Related to" has recId 0 and names
                                             // the invoice line it credits in its allocatedReference.
-                                            if (cnReceiptNumber == 0)
-                                                int.TryParse(((oSales)((System.Collections.IList)Session["transactionLines"])[row.ItemIndex]).allocatedReference, out cnReceiptNumber);
+                                            if (creditedLineId == 0)
+                                                int.TryParse(((oSales)((System.Collections.IList)Session["transactionLines"])[row.ItemIndex]).allocatedReference, out creditedLineId);
 
                                             // A row with no stored line behind it is handled in the
                                             // else branch by adding its VAT-inclusive outstanding
                                             // amount straight onto the credit note.
-                                            if (cnReceiptNumber > 0)
+                                            if (creditedLineId > 0)
                                             {
-                                                foreach (oSales RI in xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "recId", cnReceiptNumber.ToString(), "dateOfService,sequence", "pal_"))
+                                                foreach (oSales RI in xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "recId", creditedLineId.ToString(), "dateOfService,sequence", "pal_"))
                                                 {
                                                     //get outstanding
                                                     decimal indOutstanding = RI.amount - RI.allocated;
@@ -648,21 +648,21 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
     /// This works as an upsert: it updates the first note found for this document type and number,
     /// or inserts one. It returns true only if the database call reports success.
     /// </summary>
-    private bool SaveExtraNote(int Type, int number)
+    private bool SaveExtraNote(int docType, int number)
     {
         var returnFlag = false;
 
-        var exNote = new oSalesExtraNote(); ;
+        var exNote = new oSalesExtraNote();
         try
         {
-            foreach (object o in xData.GetTypedByCriteriaSpecific("recId", typeof(oSalesExtraNote), "type,number", Type + "," + number, "", "pal_"))
+            foreach (object o in xData.GetTypedByCriteriaSpecific("recId", typeof(oSalesExtraNote), "type,number", docType + "," + number, "", "pal_"))
             {
                 exNote = (oSalesExtraNote)o;
                 break;
             }
 
             exNote.number = number;
-            exNote.type = Type;
+            exNote.type = docType;
             exNote.note = this.txtExtraNote.Text;
             exNote.dateSaved = DateTime.Now;
 

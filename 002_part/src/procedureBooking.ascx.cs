@@ -21,8 +21,8 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
             BindMacroProcedures();
             // The bookings saved for this note item are loaded into the session list, which
             // replaces any earlier selection.
-            var temp = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalPatientProcedureBooking), "surfaceItemId", controlFieldData.surfaceItemId.ToString(), "", "pal_");
-            PopulateForm(temp);
+            var bookings = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalPatientProcedureBooking), "surfaceItemId", controlFieldData.surfaceItemId.ToString(), "", "pal_");
+            PopulateForm(bookings);
             LoadProcedures();
         }
         catch (Exception ex)
@@ -54,10 +54,10 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
             ddMacroProcedure.ClearSelection();
 
             DataTable procedure = xData.GetDynamicTable("recId", typeof(oMedicalProcedure), "code", "pal_");
-            // Grouped procedures (codeType 3) are left out of the single-pick list. The loop runs
+            // Grouped (Macro) procedures are left out of the single-pick list. The loop runs
             // backwards so RemoveAt does not shift rows it has not yet checked.
             for (int i = procedure.Rows.Count - 1; i >= 0; i--)
-                if (procedure.Rows[i]["codeType"].ToString() == "3")
+                if (procedure.Rows[i]["codeType"].ToString() == ((int)pNums.CodeType.Macro).ToString())
                     procedure.Rows.RemoveAt(i);
 
             // An expression column gives each item the text "code - description". The once-only
@@ -77,12 +77,12 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
     }//end method
     private HtmlGenericControl BuildProcedure(oMedicalProcedure procedure, bool selected)
     {
-        HtmlGenericControl element = new HtmlGenericControl();
+        HtmlGenericControl divProcedure = new HtmlGenericControl();
         try
         {
             // The ids carry the procedure recId. The click handler reads the recId back by
             // stripping the "btnProcedure" prefix.
-            element.ID = "divProcedure" + procedure.recId;
+            divProcedure.ID = "divProcedure" + procedure.recId;
 
             Button btn = new Button();
             btn.ID = "btnProcedure" + procedure.recId;
@@ -94,11 +94,11 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
             btn.Click += new EventHandler(btnProcedure_Click);
             btn.CssClass = "btn btn-default col-md-3 diagnosiscatbtn " + (selected ? "selected" : "");
 
-            HtmlGenericControl element1 = new HtmlGenericControl();
-            element1.ID = "divButton" + procedure.recId;
-            element1.Attributes.Add("class", "col-md-12");
-            element1.Controls.Add(btn);
-            element.Controls.Add(element1);
+            HtmlGenericControl divButton = new HtmlGenericControl();
+            divButton.ID = "divButton" + procedure.recId;
+            divButton.Attributes.Add("class", "col-md-12");
+            divButton.Controls.Add(btn);
+            divProcedure.Controls.Add(divButton);
         }
         catch (Exception ex)
         {
@@ -106,7 +106,7 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
             Response.Redirect("/error", false);
         }//end try-catch
 
-        return element;
+        return divProcedure;
     }//end method
     private void LoadProcedures()
     {
@@ -117,8 +117,8 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
             // If there is no session list, an empty table with no columns is used. Its loop over
             // Rows then finds nothing, and no button is marked selected.
             if (utils.verifySession("BookingProcedures")) selectedList = (DataTable)Session["BookingProcedures"];
-            var temp = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "codeType", "3", "", "pal_");
-            foreach (oMedicalProcedure one in temp)
+            var groups = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "codeType", ((int)pNums.CodeType.Macro).ToString(), "", "pal_");
+            foreach (oMedicalProcedure one in groups)
                 if (!one.nonSurgical)
                 {
                     bool selected = false;
@@ -142,9 +142,9 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
     {
         try
         {
-            // Each booking's group is looked up among the codeType 3 procedures. If no group
+            // Each booking's group is looked up among the Macro procedures. If no group
             // matches, the row gets the empty recId and abbreviation of a new oMedicalProcedure.
-            ArrayList macroList = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "codeType", "3", "", "pal_");
+            ArrayList macroList = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "codeType", ((int)pNums.CodeType.Macro).ToString(), "", "pal_");
 
             DataTable selectedList = new DataTable();
             selectedList.Columns.Add("id");
@@ -196,13 +196,13 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
         {
             // An item not saved yet (0) shares that id with other users' and patients' unlinked bookings, so only the
             // ones this session saved for it before are deleted.
-            bool temp = true;
+            bool deleted = true;
             if (surfaceItemId > 0)
-                temp = xData.DeleteTyped("surfaceItemId", surfaceItemId.ToString(), typeof(oMedicalPatientProcedureBooking), "pal_");
+                deleted = xData.DeleteTyped("surfaceItemId", surfaceItemId.ToString(), typeof(oMedicalPatientProcedureBooking), "pal_");
             else if (Session["PatientBookingItemsNotLinked"] is ArrayList)
                 foreach (oMedicalPatientProcedureBooking notLinked in (ArrayList)Session["PatientBookingItemsNotLinked"])
                     xData.DeleteTyped("recId", notLinked.recId.ToString(), typeof(oMedicalPatientProcedureBooking), "pal_");
-            if (temp)
+            if (deleted)
             {
                 // Saving deletes every booking for this note item and then writes back the whole
                 // session list. Nothing is written if the delete reports failure, so the stored
@@ -305,45 +305,44 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
                         selectedList.Columns.Add("quantity");
                     }
 
-                    var temp = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "recId", procedureId.ToString(), "", "pal_");
-                    foreach (oMedicalProcedure one in temp)
+                    var matches = xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalProcedure), "recId", procedureId.ToString(), "", "pal_");
+                    foreach (oMedicalProcedure one in matches)
                     {
-                        // Only grouped procedures (codeType 3) expand. The query matches a single
+                        // Only grouped (Macro) procedures expand. The query matches a single
                         // recId, so the loop ends after the first record either way.
-                        if (one.codeType != 3) break;
+                        if (one.codeType != (int)pNums.CodeType.Macro) break;
 
                         // The macroProcedures field holds "id|qty|rate" entries separated by commas, as
                         // the enquiry reads them. For example, "12|2|400,15|1|90" adds procedure 12 with
                         // quantity 2 and procedure 15 with quantity 1 (the rate is the enquiry's). An
                         // entry with no '|' or with '|' first is skipped.
                         string[] macroProcedures = one.macroProcedures.Split(',');
-                        foreach (string oneIds in macroProcedures)
+                        foreach (string entry in macroProcedures)
                         {
-                            int listIndex = oneIds.IndexOf("|");
+                            int listIndex = entry.IndexOf("|");
                             if (listIndex > 0)
                             {
-                                string subProcedureId = oneIds.Substring(0, listIndex);
-                                string subProcedureQty = oneIds.Substring(listIndex + 1).Split('|')[0];
+                                string subProcedureId = entry.Substring(0, listIndex);
+                                string subProcedureQty = entry.Substring(listIndex + 1).Split('|')[0];
 
                                 string subProcedureDescription = "";
                                 if (ddMacroProcedure.Items.FindByValue(subProcedureId) != null) subProcedureDescription = ddMacroProcedure.Items.FindByValue(subProcedureId).Text;
 
-                                bool valid = false;
+                                bool alreadyListed = false;
                                 // Procedures whose description starts with one of these codes may
-                                // be in the list only once. Here "valid" means an entry with the
-                                // same procedureId is already there, and the sub-procedure is then
-                                // not added again.
+                                // be in the list only once. If an entry with the same procedureId
+                                // is already there, the sub-procedure is not added again.
                                 if (subProcedureDescription.StartsWith("0005 -") || subProcedureDescription.StartsWith("0018 -") || subProcedureDescription.StartsWith("0011 -") || subProcedureDescription.StartsWith("0014 -") || subProcedureDescription.StartsWith("0009 -") || subProcedureDescription.StartsWith("0008 -"))
                                 {
                                     foreach (DataRow oneSelected in selectedList.Rows)
                                         if (oneSelected["procedureId"].ToString() == subProcedureId)
                                         {
-                                            valid = true;
+                                            alreadyListed = true;
                                             break;
                                         }
                                 }
 
-                                if (!valid)
+                                if (!alreadyListed)
                                 {
                                     DataRow rowData = selectedList.NewRow();
                                     // The id is one above the highest id in the list, so it stays
@@ -406,7 +405,7 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
                 int procedureQty = 0; int.TryParse(txtMacroQty.Text, out procedureQty);
                 // A blank, non-numeric, zero or negative quantity becomes 1.
                 procedureQty = (procedureQty <= 0) ? 1 : procedureQty;
-                bool valid = false;
+                bool alreadyListed = false;
                 // Same once-only rule as when a group expands, with the description from the
                 // dropdown text ("code - description").
                 if (procedureDescription.StartsWith("0005 -") || procedureDescription.StartsWith("0018 -") || procedureDescription.StartsWith("0011 -") || procedureDescription.StartsWith("0014 -") || procedureDescription.StartsWith("0009 -") || procedureDescription.StartsWith("0008 -"))
@@ -418,14 +417,14 @@ public partial class controls_module_procedureBooking : System.Web.UI.UserContro
                     foreach (DataRow one in selectedList.Rows)
                         if (one["procedureId"].ToString() == procedureId)
                         {
-                            valid = true;
+                            alreadyListed = true;
                             break;
                         }
                 }
 
                 // A single pick has no group, so macroProcedureId and macroDescription stay empty.
                 // The save then parses macroProcedureId as 0.
-                if (!valid)
+                if (!alreadyListed)
                 {
                     DataRow rowData = selectedList.NewRow();
                     rowData["id"] = NextRowId(selectedList);

@@ -261,15 +261,15 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                 BindQuotesToImport(acc.surfaceItemId.ToString(), false);
 
                 //update next trans nos after posting of any doc type
-                oSetup x = handler.ReturnSetup(false);
-                x = (oSetup)xData.GetTypedByCriteriaSpecific("recId", typeof(oSetup), "isActive", "1", "", "pal_", false)[0];
+                oSetup setup = handler.ReturnSetup(false);
+                setup = (oSetup)xData.GetTypedByCriteriaSpecific("recId", typeof(oSetup), "isActive", "1", "", "pal_", false)[0];
                 // Next document numbers are recalculated for all four number series after any kind
                 // of save, not just the one that was posted.
-                x.saleQTENextNum = xData.GetQuoteNoSales(false);
-                x.saleINVNextNum = xData.GetInvoiceNoSales("TI", false);
-                x.saleRCTNextNum = xData.GetNextRecNoSales(false);
-                x.saleCRNNextNum = xData.GetInvoiceNoSales("CN", false);
-                xData.UpdateTyped("recId", x.recId.ToString(), typeof(oSetup), x, "pal_", false);
+                setup.saleQTENextNum = xData.GetQuoteNoSales(false);
+                setup.saleINVNextNum = xData.GetInvoiceNoSales("TI", false);
+                setup.saleRCTNextNum = xData.GetNextRecNoSales(false);
+                setup.saleCRNNextNum = xData.GetInvoiceNoSales("CN", false);
+                xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_", false);
 
                 ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "myCloseTransModal", "$('#modTransaction').modal('hide');", true);
             }
@@ -311,43 +311,43 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
     {
         // ddRelatedTo replaces the whole session line list with the imported lines. Any unsaved
         // lines already captured are dropped.
-        string cidToImport = ddRelatedTo.SelectedValue;
+        string docNoToImport = ddRelatedTo.SelectedValue;
         ArrayList newSales = new ArrayList();
 
         try
         {
-            string altCid = "";
+            string contactId = "";
             if (rcbSalesContacts.SelectedItem != null)
-                altCid = rcbSalesContacts.SelectedItem.Value;
+                contactId = rcbSalesContacts.SelectedItem.Value;
             // A contact value of "0" is sent as an empty filter value rather than as contact 0.
-            if (altCid == "0")
-                altCid = "";
+            if (contactId == "0")
+                contactId = "";
             string transType = ddTransactionType.SelectedValue;
-            string cidType = string.Empty;
+            string importType = string.Empty;
             ArrayList toImport = new ArrayList();
 
             switch (transType)
             {
                 case "TI":
-                    cidType = "QT";
+                    importType = "QT";
                     // Criteria are comma-joined field lists with matching comma-joined values, so
                     // a document number that contains a comma would shift the values against the
                     // fields.
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId,itemType,invoiceNo", altCid + "," + cidType + "," + cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId,itemType,invoiceNo", contactId + "," + importType + "," + docNoToImport, "sequence", "pal_", false);
                     break;
                 case "PM":
-                    cidType = "TI";
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId,itemType,invoiceNo", altCid + "," + cidType + "," + cidToImport, "sequence", "pal_", false);
+                    importType = "TI";
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId,itemType,invoiceNo", contactId + "," + importType + "," + docNoToImport, "sequence", "pal_", false);
                     break;
                 case "A":
-                    cidType = "TI";
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId,itemType,invoiceNo", altCid + "," + cidType + "," + cidToImport, "sequence", "pal_", false);
+                    importType = "TI";
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId,itemType,invoiceNo", contactId + "," + importType + "," + docNoToImport, "sequence", "pal_", false);
                     break;
                 case "CN":
-                    cidType = "TI";
+                    importType = "TI";
                     // Credit notes only import invoice lines whose allocated field is 0. The
                     // criteria string gets a fourth value to match the fourth field.
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId,itemType,invoiceNo,allocated", altCid + "," + cidType + "," + cidToImport + ",0", "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId,itemType,invoiceNo,allocated", contactId + "," + importType + "," + docNoToImport + ",0", "sequence", "pal_", false);
                     break;
             }
 
@@ -407,22 +407,22 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
     {
         try
         {
-            string cidToImport = string.Empty;
+            string invoiceNosToImport = string.Empty;
             // The selected invoice numbers are joined into one "in list" criteria value (~()a|b) for the
             // single "invoiceNo" field, so the lines of every chosen invoice are fetched.
             foreach (ListItem item in lstRelatedTo.Items)
                 if (item.Selected && item.Value != string.Empty)
-                    if (cidToImport == string.Empty)
-                        cidToImport = "~()" + item.Value;
+                    if (invoiceNosToImport == string.Empty)
+                        invoiceNosToImport = "~()" + item.Value;
                     else
-                        cidToImport += "|" + item.Value;
+                        invoiceNosToImport += "|" + item.Value;
 
             ArrayList newSales = new ArrayList();
             int cid = 0;
             if (rcbSalesContacts.SelectedItem != null)
                 int.TryParse(rcbSalesContacts.SelectedItem.Value, out cid);
             string transType = ddTransactionType.SelectedValue;
-            string cidType = string.Empty;
+            string importType = string.Empty;
             ArrayList toImport = new ArrayList();
 
             // Only PM, A, AC and CN import here. For any other type toImport stays empty, and the
@@ -430,16 +430,16 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
             switch (transType)
             {
                 case "PM":
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + invoiceNosToImport, "sequence", "pal_", false);
                     break;
                 case "A":
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + invoiceNosToImport, "sequence", "pal_", false);
                     break;
                 case "AC":
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + invoiceNosToImport, "sequence", "pal_", false);
                     break;
                 case "CN":
-                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + cidToImport, "sequence", "pal_", false);
+                    toImport = xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "itemType,invoiceNo", "TI," + invoiceNosToImport, "sequence", "pal_", false);
                     break;
             }
 
@@ -755,7 +755,7 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
             // sales line. That line is used as the statement account.
             foreach (oSales sal in xData.GetTypedByCriteriaSpecific("recId", typeof(oSales), "surfaceItemId", cid.ToString(), "recId DESC", "pal_", false))
             {
-                oAcc = (oSales)sal;
+                oAcc = sal;
                 break;
             }
 
@@ -768,9 +768,9 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
             pnlResultStatement.Visible = false;
             oSetup oSet = handler.ReturnSetup(false);
             edStatementEmailBody.Content = string.Empty;
-            foreach (oTemplate oTef in xData.GetTypedByCriteriaSpecific("recId", typeof(oTemplate), "templateName", "Sales Statement E-mail Template", "", "pal_", false))
+            foreach (oTemplate template in xData.GetTypedByCriteriaSpecific("recId", typeof(oTemplate), "templateName", "Sales Statement E-mail Template", "", "pal_", false))
             {
-                edStatementEmailBody.Content = xSales.BuildEmailTemplate(oTef.templateContent, oAcc, oSet, ConfigurationManager.AppSettings["WebAddy"]);
+                edStatementEmailBody.Content = xSales.BuildEmailTemplate(template.templateContent, oAcc, oSet, ConfigurationManager.AppSettings["WebAddy"]);
                 break;
             }
 
@@ -928,10 +928,10 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
             if (txtStatementDateTo.Value != "")
                 endDate = utils.formatStringToDate(txtStatementDateTo.Value);
             string emailSubject = txtStatementEmailSubject.Value;
-            string initilisationTo = "";
-            string initilisationCc = "";
-            string initilisationBcc = "";
-            string tableHtml = edStatementEmailBody.Content;
+            string toList = "";
+            string ccList = "";
+            string bccList = "";
+            string body = edStatementEmailBody.Content;
             string invalidEmail = "";
 
             // Each list stops at its first invalid address, but all three lists are checked so the
@@ -947,10 +947,10 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                         invalidEmail = "Invalid email: To. ";
                         break;
                     }
-                    if (initilisationTo == string.Empty)
-                        initilisationTo = str;
+                    if (toList == string.Empty)
+                        toList = str;
                     else
-                        initilisationTo += ";" + str;
+                        toList += ";" + str;
                 }
             }
             foreach (string str in txtStatementEmailCc.Value.Split(';'))
@@ -962,10 +962,10 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                         invalidEmail += "Invalid email: Cc. ";
                         break;
                     }
-                    if (initilisationCc == string.Empty)
-                        initilisationCc = str;
+                    if (ccList == string.Empty)
+                        ccList = str;
                     else
-                        initilisationCc += ";" + str;
+                        ccList += ";" + str;
                 }
             }
             foreach (string str in txtStatementEmailBcc.Value.Split(';'))
@@ -977,10 +977,10 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
                         invalidEmail += "Invalid email: Bcc. ";
                         break;
                     }
-                    if (initilisationBcc == string.Empty)
-                        initilisationBcc = str;
+                    if (bccList == string.Empty)
+                        bccList = str;
                     else
-                        initilisationBcc += ";" + str;
+                        bccList += ";" + str;
                 }
             }
 
@@ -997,7 +997,7 @@ public partial class controls_module_sales : ICanvasBase, IControlBase
 
             oSetup oSet = handler.ReturnSetup(false);
 
-            if (xSales.EmailSalesDocument(oAcc, oSet.communicationEmail, emailSubject, initilisationTo, initilisationCc, initilisationBcc, tableHtml,
+            if (xSales.EmailSalesDocument(oAcc, oSet.communicationEmail, emailSubject, toList, ccList, bccList, body,
                 ConfigurationManager.AppSettings["WebAddy"], userId, posDate, startDate, endDate, pNums.DocumentType.StatementSales,
                 "", oSet.sendingEmailName, NotesFieldName))
             {

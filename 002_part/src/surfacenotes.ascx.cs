@@ -214,13 +214,13 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
                 sb.AppendLine("<div class=\"list-group\">");
                 foreach (DataRow dr in dtTemp.Rows)
                 {
-                    string uploaded = "";
+                    string uploadedBy = "";
                     foreach (ovUserShared u in xData.GetTypedByCriteriaSpecific("recId", typeof(ovUserShared), "recId", dr["userIdSaved"].ToString(), ""))
                     {
-                        uploaded = u.name;
+                        uploadedBy = u.name;
                         break;
                     }
-                    string subText = HttpUtility.HtmlEncode("(" + uploaded + " - " + utils.fixDate(dr["dateSaved"].ToString()) + ")");
+                    string subText = HttpUtility.HtmlEncode("(" + uploadedBy + " - " + utils.fixDate(dr["dateSaved"].ToString()) + ")");
                     string display = HttpUtility.HtmlEncode(dr["display"].ToString());
 
                     string path = "";
@@ -279,10 +279,10 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
             if (!File.Exists(strFilePath))
                 return imageString;
 
-            Icon newimage = Icon.ExtractAssociatedIcon(strFilePath);
-            if (newimage != null)
+            Icon icon = Icon.ExtractAssociatedIcon(strFilePath);
+            if (icon != null)
             {
-                System.Drawing.Image image = newimage.ToBitmap();
+                System.Drawing.Image image = icon.ToBitmap();
                 byte[] imageBytes;
                 using (var stream = new MemoryStream())
                 {
@@ -291,7 +291,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
                     imageBytes = stream.ToArray();
                 }
                 image.Dispose();
-                newimage.Dispose();
+                icon.Dispose();
                 string base64String = Convert.ToBase64String(imageBytes);
                 imageString = string.Format("data:image/png;base64,{0}", base64String);
             }
@@ -310,7 +310,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
     {
         if (SurfaceItemId == 0 || SurfaceId == 0)
             return;
-        SurfaceNotes = xData.GetTypedByCriteriaSpecificTableTop("recId", typeof(ovNoteDetail), "typeId,isActive,entityId,fieldName", "1,1," + SurfaceItemId.ToString() + "," + SurfaceFieldId.ToString() ?? "", "dateSaved DESC", RecordLimit, "pal_");
+        SurfaceNotes = xData.GetTypedByCriteriaSpecificTableTop("recId", typeof(ovNoteDetail), "typeId,isActive,entityId,fieldName", (int)pNums.NoteType.note + ",1," + SurfaceItemId.ToString() + "," + SurfaceFieldId.ToString() ?? "", "dateSaved DESC", RecordLimit, "pal_");
         rptNotes.DataSource = SurfaceNotes;
         rptNotes.DataBind();
         upNotes.Update();
@@ -454,7 +454,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
             if (sender.GetType() == typeof(LinkButton))
             {
                 LinkButton lnk = (LinkButton)sender;
-                NoteId = int.Parse(((LinkButton)sender).CommandArgument);
+                NoteId = int.Parse(lnk.CommandArgument);
                 PopulateSurfaceNote();
                 string script = "";
                 if (!string.IsNullOrEmpty(SurfaceGroupId))

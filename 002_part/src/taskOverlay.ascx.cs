@@ -365,12 +365,12 @@ public class controls_module_taskOverlay : UserControl
                     {
                         // Find which specific snapshot version should be loaded if a new task was just created in taskImage.ashx.
                         // 0 = Load latest, numbers greater = load that specific id.
-                        int ln1 = 0;
-                        int.TryParse(Session["newTaskReload"].ToString(), out ln1);
+                        int lnSnapshotId = 0;
+                        int.TryParse(Session["newTaskReload"].ToString(), out lnSnapshotId);
                         utils.disposeSession("newTaskReload");
 
-                        if (ln1 == 0) ts = (oTaskSnapshot)alSnapshots[0]; // Latest
-                        else { foreach (oTaskSnapshot x in alSnapshots) { if (x.recId == ln1) { ts = x; break; } } } // Find specific
+                        if (lnSnapshotId == 0) ts = (oTaskSnapshot)alSnapshots[0]; // Latest
+                        else { foreach (oTaskSnapshot x in alSnapshots) { if (x.recId == lnSnapshotId) { ts = x; break; } } } // Find specific
                     }
                     else
                     {
@@ -384,11 +384,11 @@ public class controls_module_taskOverlay : UserControl
 
                         // Create snapshot
                         ts.canvasId = CanvasId;
-                        int ln2 = 0;
-                        if (utils.verifySession("User")) ln2 = ((oUser)Session["User"]).recId;
+                        int lnUser = 0;
+                        if (utils.verifySession("User")) lnUser = ((oUser)Session["User"]).recId;
                         ts.customerCode = ddCustomerCode.SelectedValue;
                         ts.sourcePath = ConfigurationManager.AppSettings["WebAddy"];
-                        ts.createdByUserId = ln2;
+                        ts.createdByUserId = lnUser;
                         ts.dateCreated = DateTime.Now;
                         ts.fileName = lcFile;
                         ts.isActive = true;

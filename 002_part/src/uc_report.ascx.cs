@@ -198,14 +198,14 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                 sourceField = (oSurfaceField)objField;
 
                 //if the field is another label
-                if (sourceField.surfaceFieldTypeId == 29)
+                if (sourceField.surfaceFieldTypeId == (int)pNums.FieldType.Label)
                 {
                     _enum = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,recId",
                         sourceField.relationalSurface.ToString() + "," + sourceField.relationalFields.ToString(), "", "pal_", false).GetEnumerator();
 
                     while (_enum.MoveNext())
                     {
-                        oSurfaceField sourceField2 =  (oSurfaceField)_enum.Current;
+                        oSurfaceField nestedSourceField =  (oSurfaceField)_enum.Current;
 
                         IEnumerator _enumParent = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldName",
                             sourceField.surfaceId.ToString() + ",ParentSurfaceItemId", "", "pal_", false).GetEnumerator();
@@ -233,7 +233,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                             oSurfaceFieldData sourcetData = (oSurfaceFieldData)objData;
 
                             //cast the values accordingly
-                            switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), (int)sourceField2.surfaceFieldTypeId))
+                            switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), nestedSourceField.surfaceFieldTypeId))
                             {
                                 //text
                                 case pNums.FieldType.Text:
@@ -274,43 +274,43 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                                 case pNums.FieldType.Label:
                                     lblVal = "";
                                     //attempt a lookup
-                                    if (sourceField2.actionType == 1 && sourceField2.action == lookupAction.recId)
+                                    if (nestedSourceField.actionType == (int)pNums.ActionType.Text && nestedSourceField.action == lookupAction.recId)
                                     {
                                         //get the value of the source field - could be number or decimal
                                         decimal sourceVal = 0;
                                         bool isNum = false;
-                                        foreach (oSurfaceField entryField in surfaceFields.Where(f => f.recId == sourceField2.actionSource).ToList())
+                                        foreach (oSurfaceField entryField in surfaceFields.Where(f => f.recId == nestedSourceField.actionSource).ToList())
                                         {
-                                            if (entryField.surfaceFieldTypeId == 4) { isNum = decimal.TryParse(rowSurface["surfaceFieldValueNum"].ToString(), out sourceVal); break; }
-                                            else if (entryField.surfaceFieldTypeId == 5) { isNum = decimal.TryParse(rowSurface["surfaceFieldValueDecimal"].ToString(), out sourceVal); break; }
+                                            if (entryField.surfaceFieldTypeId == (int)pNums.FieldType.Number) { isNum = decimal.TryParse(rowSurface["surfaceFieldValueNum"].ToString(), out sourceVal); break; }
+                                            else if (entryField.surfaceFieldTypeId == (int)pNums.FieldType.Decimal) { isNum = decimal.TryParse(rowSurface["surfaceFieldValueDecimal"].ToString(), out sourceVal); break; }
                                             else { isNum = decimal.TryParse(rowSurface["surfaceFieldValueChar"].ToString(), out sourceVal); break; }
                                         }
                                         if (isNum) { lblVal = CalculateLookup(sourceField, sourceVal); }
                                     }
-                                    else if (sourceField2.actionType == 1 && sourceField2.action != divideAction.recId)
+                                    else if (nestedSourceField.actionType == (int)pNums.ActionType.Text && nestedSourceField.action != divideAction.recId)
                                     {
                                         //handles decimal fields
                                         lblVal = sourcetData.surfaceFieldValueDecimal.ToString().returnFormattedDecimal();
                                         // "Age" actions replace the formatted decimal with whole
                                         // years, measured from the stored date to now. If no date
                                         // row exists, the formatted decimal is kept.
-                                        foreach (oSurfaceAction surfaceAction in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "recId", sourceField2.action.ToString(), "", "pal_", false))
+                                        foreach (oSurfaceAction surfaceAction in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "recId", nestedSourceField.action.ToString(), "", "pal_", false))
                                         {
                                             if (surfaceAction.action == "Age")
                                             {
                                                 DateTime? birthDay = null;
 
                                                 foreach (object objAgeData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId,surfaceFieldID",
-                                                sourceField2.surfaceId + "," + sourcetData.surfaceItemId + "," + sourceField2.actionSource, "", "pal_", false))
+                                                nestedSourceField.surfaceId + "," + sourcetData.surfaceItemId + "," + nestedSourceField.actionSource, "", "pal_", false))
                                                 {
                                                     oSurfaceFieldData tempData = (oSurfaceFieldData)objAgeData;
-                                                    birthDay = Convert.ToDateTime(tempData.surfaceFieldValueDate);
+                                                    birthDay = tempData.surfaceFieldValueDate;
                                                     break;
                                                 }
 
                                                 if (birthDay != null)
                                                 {
-                                                    lblVal = utils.FormatAge(Convert.ToDateTime(birthDay), DateTime.Now).years.ToString();
+                                                    lblVal = utils.FormatAge(birthDay.Value, DateTime.Now).years.ToString();
                                                 }
                                                 break;
                                             }
@@ -372,7 +372,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                         oSurfaceFieldData sourcetData = (oSurfaceFieldData)objData;
 
                         //cast the values accordingly
-                        switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), (int)sourceField.surfaceFieldTypeId))
+                        switch ((pNums.FieldType)Enum.ToObject(typeof(pNums.FieldType), sourceField.surfaceFieldTypeId))
                         {
                             //text
                             case pNums.FieldType.Text:
@@ -411,20 +411,20 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                             case pNums.FieldType.Label:
                                 lblVal = "";
                                 //attempt a lookup
-                                if (sourceField.actionType == 1 && sourceField.action == lookupAction.recId)
+                                if (sourceField.actionType == (int)pNums.ActionType.Text && sourceField.action == lookupAction.recId)
                                 {
                                     //get the value of the source field - could be number or decimal
                                     decimal sourceVal = 0;
                                     bool isNum = false;
                                     foreach (oSurfaceField entryField in surfaceFields.Where(f => f.recId == sourceField.actionSource).ToList())
                                     {
-                                        if (entryField.surfaceFieldTypeId == 4) { isNum = decimal.TryParse(rowSurface["surfaceFieldValueNum"].ToString(), out sourceVal); break; }
-                                        else if (entryField.surfaceFieldTypeId == 5) { isNum = decimal.TryParse(rowSurface["surfaceFieldValueDecimal"].ToString(), out sourceVal); break; }
+                                        if (entryField.surfaceFieldTypeId == (int)pNums.FieldType.Number) { isNum = decimal.TryParse(rowSurface["surfaceFieldValueNum"].ToString(), out sourceVal); break; }
+                                        else if (entryField.surfaceFieldTypeId == (int)pNums.FieldType.Decimal) { isNum = decimal.TryParse(rowSurface["surfaceFieldValueDecimal"].ToString(), out sourceVal); break; }
                                         else { isNum = decimal.TryParse(rowSurface["surfaceFieldValueChar"].ToString(), out sourceVal); break; }
                                     }
                                     if (isNum) { lblVal = CalculateLookup(field, sourceVal); }
                                 }
-                                else if (sourceField.actionType == 1 && sourceField.action != divideAction.recId)
+                                else if (sourceField.actionType == (int)pNums.ActionType.Text && sourceField.action != divideAction.recId)
                                 {
                                     //handles decimal fields
                                     lblVal = sourcetData.surfaceFieldValueDecimal.ToString().returnFormattedDecimal();
@@ -438,13 +438,13 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                                                 sourceField.surfaceId + "," + sourcetData.surfaceItemId + "," + sourceField.actionSource, "", "pal_", false))
                                             {
                                                 oSurfaceFieldData tempData = (oSurfaceFieldData)objAgeData;
-                                                birthDay = Convert.ToDateTime(tempData.surfaceFieldValueDate);
+                                                birthDay = tempData.surfaceFieldValueDate;
                                                 break;
                                             }
 
                                             if (birthDay != null)
                                             {
-                                                lblVal = utils.FormatAge(Convert.ToDateTime(birthDay), DateTime.Now).years.ToString();
+                                                lblVal = utils.FormatAge(birthDay.Value, DateTime.Now).years.ToString();
                                             }
                                             break;
                                         }
@@ -619,14 +619,14 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                     StringBuilder sbSelect = new StringBuilder();
                     StringBuilder sbBase = new StringBuilder();
                     StringBuilder sbJoin = new StringBuilder();
-                    StringBuilder sbOrder = new StringBuilder();
+                    StringBuilder sbFrom = new StringBuilder();
                     StringBuilder sbGroup = new StringBuilder();
 
                     int sourceId = 0;
                     // The alias [1] is reserved for the base table, so the first join gets [2].
                     int sourceJoinId = 1;
                     bool groupFields = false;
-                    oSurface tSurface = new oSurface();
+                    oSurface baseSurface = new oSurface();
                     List<string> groupBys = new List<string>();
                     List<KeyValuePair<int, int>> sourceJoins = new List<KeyValuePair<int, int>>();
 
@@ -634,8 +634,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                     {
                         if (sourceId == 0)
                         {
-                            if (rptField.parentSurfaceId > 0) { tSurface = GetSurface(rptField.parentSurfaceId); }
-                            else { tSurface = GetSurface(rptField.surfaceId); }
+                            if (rptField.parentSurfaceId > 0) { baseSurface = GetSurface(rptField.parentSurfaceId); }
+                            else { baseSurface = GetSurface(rptField.surfaceId); }
                         }
                         oSurface fieldSurface = GetSurface(rptField.surfaceId);
                         oSurfaceField fieldSurfcaeField = GetSurfaceField(rptField.surfaceFieldId);
@@ -652,20 +652,20 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                         if (rptField.aggregationType > 0)
                         {
                             groupFields = true;
-                            // Numeric field types (4 = int, 5 = decimal) are wrapped as
+                            // Numeric field types (Number as int, Decimal as decimal) are wrapped as
                             // AGG(CAST(ISNULL(NULLIF(col,''),0) as type)), so blank strings count
                             // as 0. Other types stay unaggregated, and they join GROUP BY only
                             // when grouping has already begun and the field is not itself grouped.
-                            switch ((pNums.AggregateType)Enum.ToObject(typeof(pNums.AggregateType), (int)rptField.aggregationType))
+                            switch ((pNums.AggregateType)Enum.ToObject(typeof(pNums.AggregateType), rptField.aggregationType))
                             {
                                 case pNums.AggregateType.Average:
 
-                                    if (fieldSurfcaeField.surfaceFieldTypeId == 4)
+                                    if (fieldSurfcaeField.surfaceFieldTypeId == (int)pNums.FieldType.Number)
                                     {
                                         fieldAggregation = "AVG(CAST(ISNULL(NULLIF(";
                                         fieldSub = ",''),0)as int)) AS " + fieldAlias;
                                     }
-                                    else if (fieldSurfcaeField.surfaceFieldTypeId == 5)
+                                    else if (fieldSurfcaeField.surfaceFieldTypeId == (int)pNums.FieldType.Decimal)
                                     {
                                         fieldAggregation = "AVG(CAST(ISNULL(NULLIF(";
                                         fieldSub = ",''),0)as decimal)) AS " + fieldAlias;
@@ -678,12 +678,12 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                                     break;
 
                                 case pNums.AggregateType.Sum:
-                                    if (fieldSurfcaeField.surfaceFieldTypeId == 4)
+                                    if (fieldSurfcaeField.surfaceFieldTypeId == (int)pNums.FieldType.Number)
                                     {
                                         fieldAggregation = "SUM(CAST(ISNULL(NULLIF(";
                                         fieldSub = ",''),0)as int)) AS " + fieldAlias;
                                     }
-                                    else if (fieldSurfcaeField.surfaceFieldTypeId == 5)
+                                    else if (fieldSurfcaeField.surfaceFieldTypeId == (int)pNums.FieldType.Decimal)
                                     {
                                         fieldAggregation = "SUM(CAST(ISNULL(NULLIF(";
                                         fieldSub = ",''),0)as decimal)) AS " + fieldAlias;
@@ -696,12 +696,12 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                                     break;
                                 case pNums.AggregateType.Count:
 
-                                    if (fieldSurfcaeField.surfaceFieldTypeId == 4)
+                                    if (fieldSurfcaeField.surfaceFieldTypeId == (int)pNums.FieldType.Number)
                                     {
                                         fieldAggregation = "Count(CAST(ISNULL(NULLIF(";
                                         fieldSub = ",''),0)as int)) AS " + fieldAlias;
                                     }
-                                    else if (fieldSurfcaeField.surfaceFieldTypeId == 5)
+                                    else if (fieldSurfcaeField.surfaceFieldTypeId == (int)pNums.FieldType.Decimal)
                                     {
                                         fieldAggregation = "Count(CAST(ISNULL(NULLIF(";
                                         fieldSub = ",''),0)as decimal)) AS " + fieldAlias;
@@ -739,9 +739,8 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                          
                             //build select string
                             sbBase.AppendLine("SELECT " + fieldAggregation + "[" + sourceJoinId + "]." + fieldColumn + fieldSub + " ");
-                            // This builder holds the FROM clause despite its name. It is emitted
-                            // straight after the SELECT list.
-                            sbOrder.AppendLine("FROM " + QuoteName("qt_" + tSurface.name) + " [1]");
+                            // The FROM clause is emitted straight after the SELECT list.
+                            sbFrom.AppendLine("FROM " + QuoteName("qt_" + baseSurface.name) + " [1]");
                         }
                         else
                         {
@@ -796,7 +795,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                     // The clause order is SELECT list, FROM, joins, the unused sbSelect, then
                     // GROUP BY. This order must be kept for the SQL to be valid.
                     sbQuery.AppendLine(sbBase.ToString());
-                    sbQuery.AppendLine(sbOrder.ToString());
+                    sbQuery.AppendLine(sbFrom.ToString());
                     sbQuery.AppendLine(sbJoin.ToString());
                     sbQuery.AppendLine(sbSelect.ToString());
                     if (groupFields) { sbQuery.AppendLine(sbGroup.ToString()); }
@@ -826,27 +825,27 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                         // are parsed as decimal, and text that cannot be parsed counts as 0.
                         if (rptField.aggregationType == (int)pNums.AggregateType.Average)
                         {
-                            if (footerField.surfaceFieldTypeId == 4)
+                            if (footerField.surfaceFieldTypeId == (int)pNums.FieldType.Number)
                                 drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int?>(rptField.reportFieldName)).Average().ToString();
-                            else if (footerField.surfaceFieldTypeId == 5)
+                            else if (footerField.surfaceFieldTypeId == (int)pNums.FieldType.Decimal)
                                 drFooter[i] = dt.AsEnumerable().Select(row => row.Field<decimal?>(rptField.reportFieldName)).Average().ToString().returnFormattedDecimal();
                             else
                                 drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName), out convertedDec) ? convertedDec : 0).Average().ToString().returnFormattedDecimal();
                         }
                         else if (rptField.aggregationType == (int)pNums.AggregateType.Sum)
                         {
-                            if (footerField.surfaceFieldTypeId == 4)
+                            if (footerField.surfaceFieldTypeId == (int)pNums.FieldType.Number)
                                 drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int?>(rptField.reportFieldName)).Sum().ToString();
-                            else if (footerField.surfaceFieldTypeId == 5)
+                            else if (footerField.surfaceFieldTypeId == (int)pNums.FieldType.Decimal)
                                 drFooter[i] = dt.AsEnumerable().Select(row => row.Field<decimal?>(rptField.reportFieldName)).Sum().ToString().returnFormattedDecimal();
                             else
                                 drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName), out convertedDec) ? convertedDec : 0).Sum().ToString().returnFormattedDecimal();
                         }
                         else if (rptField.aggregationType == (int)pNums.AggregateType.Count)
                         {
-                            if (footerField.surfaceFieldTypeId == 4)
+                            if (footerField.surfaceFieldTypeId == (int)pNums.FieldType.Number)
                                 drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Sum().ToString();
-                            else if (footerField.surfaceFieldTypeId == 5)
+                            else if (footerField.surfaceFieldTypeId == (int)pNums.FieldType.Decimal)
                                 drFooter[i] = dt.AsEnumerable().Select(row => row.Field<int>(rptField.reportFieldName)).Sum().ToString().returnFormattedDecimal();
                             else
                                 drFooter[i] = dt.AsEnumerable().Select(row => decimal.TryParse(row.Field<string>(rptField.reportFieldName), out convertedDec) ? convertedDec : 0).Count().ToString().returnFormattedDecimal();
@@ -973,7 +972,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                     {
                         oSurfaceAction tempAction = (oSurfaceAction)objAction;
 
-                        if (tempAction.actionType == 1)
+                        if (tempAction.actionType == (int)pNums.ActionType.Text)
                         {
                             if (tempAction.action == "Divide") { actionDivide = tempAction; }
                             else if (tempAction.action == "Lookup") { actionLookUp = tempAction; }
@@ -984,7 +983,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                         }
                     }
 
-                    List<oSurfaceField> surfaceFields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", surfaceId.ToString(), "", "pal_", false).Cast<oSurfaceField>().ToList<oSurfaceField>();
+                    List<oSurfaceField> surfaceFields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId", surfaceId.ToString(), "", "pal_", false).Cast<oSurfaceField>().ToList();
                     DataTable dtSurface = xData.GetSurfaceDataAll(surfaceId, true, false);
                     foreach (DataRow drSurface in dtSurface.Rows)
                     {
@@ -1010,7 +1009,7 @@ public partial class controls_module_report : System.Web.UI.UserControl, IContro
                                                 // Only an empty label cell is worked out. Labels
                                                 // related to "user" or "date" keep their stored
                                                 // text.
-                                                if (drSurface[dcSurface.ColumnName].ToString() == "" && surfaceField.surfaceFieldTypeId == 29 
+                                                if (drSurface[dcSurface.ColumnName].ToString() == "" && surfaceField.surfaceFieldTypeId == (int)pNums.FieldType.Label 
                                                     && surfaceField.relationalSurface != "user" && surfaceField.relationalSurface != "date")
                                                 {
                                                     //calculate the field value

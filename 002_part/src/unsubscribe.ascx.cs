@@ -62,7 +62,7 @@ public class controls_module_unsubscribe : System.Web.UI.UserControl
         }
         catch (Exception ERR)
         {
-            exception.HandleException("Unsubscribe:", MethodBase.GetCurrentMethod().Name, ERR, (object)0);
+            exception.HandleException("Unsubscribe:", MethodBase.GetCurrentMethod().Name, ERR, 0);
             Response.Redirect("/error", false);
         }
     }
@@ -98,7 +98,7 @@ public class controls_module_unsubscribe : System.Web.UI.UserControl
         }
         catch (Exception ERR)
         {
-            exception.HandleException("Unsubscribe:", MethodBase.GetCurrentMethod().Name, ERR, (object)0);
+            exception.HandleException("Unsubscribe:", MethodBase.GetCurrentMethod().Name, ERR, 0);
             Response.Redirect("/error", false);
         }
     }
