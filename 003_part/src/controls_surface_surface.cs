@@ -26,27 +26,27 @@ public partial class controls_surface_surface : ISurfaceBase
         try
         {
             //get Child Surface, then find container on form
-            foreach (oSurface surface in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false))
+            foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false))
             {
 
                 //foreach ff on surface where surfaceFieldTypeId = repeater and is active
-                foreach (oSurfaceField surfaceField in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId", SurfaceApp.recId + ",1," + (int)oSurface.ControlType.Child, "sequence", "pal_", false))
+                foreach (oSurfaceField surfaceField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId", SurfaceApp.recId + ",1," + (int)oSurface.ControlType.Child, "sequence", "pal_", false))
                 {
 
                     UpdatePanel upRelationalChild = null;
                     //Find Parent Field
-                    foreach (oSurfaceField pField in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", surfaceField.parentId.ToString(), "", "pal_", false))
+                    foreach (oSurfaceField pField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", surfaceField.parentId.ToString(), "", "pal_", false))
                     {
                         //find match on Relational Surface
                         if (surfaceField.relationalSurface == surface.name)
                         {
-                            HtmlGenericControl HTMLGenericControlRelationalChild = null;
+                            HtmlGenericControl childDiv = null;
                             Panel gridContainer = null;
                             Panel compareContainer = null;
                             Panel pnlChildForm = null;
                             if (pnlSurfaceForm.Visible)
                             {
-                                if (pnlSurfaceForm.FindControl("div" + surfaceField.surfaceFieldName) != null) HTMLGenericControlRelationalChild = (HtmlGenericControl)pnlSurfaceForm.FindControl("div" + surfaceField.surfaceFieldName);
+                                if (pnlSurfaceForm.FindControl("div" + surfaceField.surfaceFieldName) != null) childDiv = (HtmlGenericControl)pnlSurfaceForm.FindControl("div" + surfaceField.surfaceFieldName);
                                 if (pnlSurfaceForm.FindControl("pnlSurfaceGrid_" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) gridContainer = (Panel)pnlSurfaceForm.FindControl("pnlSurfaceGrid_" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
                                 if (pnlSurfaceForm.FindControl("pnlSurfaceCompare_" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) compareContainer = (Panel)pnlSurfaceForm.FindControl("pnlSurfaceCompare_" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
                                 if (pnlSurfaceForm.FindControl("pnlSurfaceForm_" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlChildForm = (Panel)pnlSurfaceForm.FindControl("pnlSurfaceForm_" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
@@ -54,14 +54,14 @@ public partial class controls_surface_surface : ISurfaceBase
                             }
                             else
                             {
-                                if (pnlSurfaceView.FindControl("divv" + surfaceField.surfaceFieldName) != null) HTMLGenericControlRelationalChild = (HtmlGenericControl)pnlSurfaceView.FindControl("divv" + surfaceField.surfaceFieldName);
+                                if (pnlSurfaceView.FindControl("divv" + surfaceField.surfaceFieldName) != null) childDiv = (HtmlGenericControl)pnlSurfaceView.FindControl("divv" + surfaceField.surfaceFieldName);
                                 if (pnlSurfaceView.FindControl("pnlSurfaceGrid_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) gridContainer = (Panel)pnlSurfaceView.FindControl("pnlSurfaceGrid_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
                                 if (pnlSurfaceView.FindControl("pnlSurfaceCompare_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) compareContainer = (Panel)pnlSurfaceView.FindControl("pnlSurfaceCompare_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
                                 if (pnlSurfaceView.FindControl("pnlSurfaceForm_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName) != null) pnlChildForm = (Panel)pnlSurfaceView.FindControl("pnlSurfaceForm_v" + SurfaceApp.recId + "_" + surfaceField.surfaceFieldName);
                                 if (pnlSurfaceView.FindControl("upv" + pField.surfaceFieldName) != null) upRelationalChild = (UpdatePanel)pnlSurfaceView.FindControl("upv" + pField.surfaceFieldName);
                             }
 
-                            if (HTMLGenericControlRelationalChild == null)
+                            if (childDiv == null)
                             {
                                 break;
                             }
@@ -71,7 +71,7 @@ public partial class controls_surface_surface : ISurfaceBase
                             //load surface object
                             int iFound = 0;
                             oSurface oRSurface = new oSurface();
-                            foreach (oSurface s in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", surfaceField.relationalSurface, "", "pal_", false))
+                            foreach (oSurface s in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", surfaceField.relationalSurface, "", "pal_", false))
                             {
                                 iFound = s.recId;
                                 oRSurface = s;
@@ -104,7 +104,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                 oParam.paramObject = iLimit;
                                 colParams.Add(oParam);
 
-                                dt = (DataTable)xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceDataSummarized", colParams, "pal_", false);
+                                dt = xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceDataSummarized", colParams, "pal_", false);
                             }
                             else
                             {
@@ -124,7 +124,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                 oParam.paramObject = iLimit;
                                 colParams.Add(oParam);
 
-                                dt = (DataTable)xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", colParams, "pal_", false);
+                                dt = xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", colParams, "pal_", false);
 
                                 //if no data, see if we should pull parent as default
                                 if (dt.Rows.Count == 0 && surfaceField.defaultToCurrent)
@@ -146,7 +146,7 @@ public partial class controls_surface_surface : ISurfaceBase
                                     oParam.paramObject = 0;
                                     colParams.Add(oParam);
 
-                                    dt = (DataTable)xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", colParams, "pal_", false);
+                                    dt = xData.GetTypedTableByProc("recId", typeof(oSurfaceFieldData), "sp_GetChildSurfaceData", colParams, "pal_", false);
                                 }
                             }
 
@@ -172,9 +172,9 @@ public partial class controls_surface_surface : ISurfaceBase
                                 }
                                 else if (rptItems != null && rptItems.Items.Count > 0 && dt.Rows.Count > 0 && dt.Columns["itemId"] != null && !surfaceField.isReadOnly && !surfaceField.isControlled)
                                 {
-                                    foreach (oSurfaceGridOptions sgo in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", oRSurface.recId.ToString(), "", "pal_", false))
+                                    foreach (oSurfaceGridOptions sgo in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", oRSurface.recId.ToString(), "", "pal_", false))
                                     {
-                                        if (!sgo.allowEdit || sgo.surfaceGridEditTypeId != 3)
+                                        if (!sgo.allowEdit || sgo.surfaceGridEditTypeId != (int)pNums.SurfaceGridEditType.Grid)
                                         {
                                             break;
                                         }
@@ -201,14 +201,14 @@ public partial class controls_surface_surface : ISurfaceBase
 
 
                                     oSurfaceItem oSurfaceItemChild = new oSurfaceItem();
-                                    foreach (oSurfaceItem soi in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", itemId.ToString(), "", "pal_", false))
+                                    foreach (oSurfaceItem soi in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", itemId.ToString(), "", "pal_", false))
                                         oSurfaceItemChild = soi;
 
                                     PopulateSurfaceView(oSurfaceItemChild, true);
 
-                                    foreach (oSurfaceField csf in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId", surface.recId.ToString() + "," + (int)oSurface.ControlType.Image, "", "pal_", false))
+                                    foreach (oSurfaceField csf in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId", surface.recId.ToString() + "," + (int)oSurface.ControlType.Image, "", "pal_", false))
                                     {
-                                        if (((Panel)pnlSurfaceView).FindControl("upv" + surfaceId.ToString() + csf.surfaceFieldName) != null) upRelationalChild = (UpdatePanel)((Panel)pnlSurfaceView).FindControl("upv" + surfaceId.ToString() + csf.surfaceFieldName);
+                                        if (pnlSurfaceView.FindControl("upv" + surfaceId.ToString() + csf.surfaceFieldName) != null) upRelationalChild = (UpdatePanel)pnlSurfaceView.FindControl("upv" + surfaceId.ToString() + csf.surfaceFieldName);
                                     }
                                 }
                             }
@@ -244,14 +244,14 @@ public partial class controls_surface_surface : ISurfaceBase
 
             //build toggled fields
             StringBuilder sb = new StringBuilder();
-            foreach (oSurfaceField surfaceField in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isFilter", SurfaceApp.recId + ",1", "sequence", "pal_", false))
+            foreach (oSurfaceField surfaceField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isFilter", SurfaceApp.recId + ",1", "sequence", "pal_", false))
             {
                 ListBox ctrlSurfaceField = ((ListBox)divFilterColumns.FindControl("colFilter_" + surfaceField.surfaceFieldName));
 
                 if (ctrlSurfaceField != null)
                 {
-                    bool bIsInt = false;
-                    if (surfaceField.surfaceFieldTypeId == 4 || surfaceField.surfaceFieldTypeId == 5) bIsInt = true;
+                    bool isNumeric = false;
+                    if (surfaceField.surfaceFieldTypeId == (int)pFieldType.NumericInput || surfaceField.surfaceFieldTypeId == (int)pFieldType.NumericDecimalInput) isNumeric = true;
 
                     int[] iIndexArray = ctrlSurfaceField.GetSelectedIndices();
                     string sInClause = "";
@@ -260,10 +260,10 @@ public partial class controls_surface_surface : ISurfaceBase
                     {
                         string val = ctrlSurfaceField.Items[iIndexArray[i]].Value;
                         if (val == "(blank)") val = "";
-                        if (val != "" && surfaceField.surfaceFieldTypeId == 7 && surfaceField.surfaceDateTypeId == (int)oSurface.DateType.Year) val += "/01/01";
+                        if (val != "" && surfaceField.surfaceFieldTypeId == (int)oSurface.ControlType.DateTime && surfaceField.surfaceDateTypeId == (int)oSurface.DateType.Year) val += "/01/01";
 
                         bool bQuote = true;
-                        if (bIsInt)
+                        if (isNumeric)
                         {
                             decimal dVal;
                             if (decimal.TryParse(val, NumberStyles.Number, CultureInfo.CurrentCulture, out dVal))
@@ -323,10 +323,10 @@ public partial class controls_surface_surface : ISurfaceBase
                 sSurfaceFilter = BuildSurfaceGridFilter();
 
             int iSurfaceOwner = 0;
-            oUser oUser = new oUser(); //gets used below too
+            oUser user = new oUser();
             if (utils.verifySession("user"))
-                oUser = (oUser)Session["user"];
-            if (SurfaceApp.linkUser && oUser.userType == 1) iSurfaceOwner = oUser.recId;
+                user = (oUser)Session["user"];
+            if (SurfaceApp.linkUser && user.userType == (int)pNums.UserType.Client) iSurfaceOwner = user.recId;
 
             int iSurfaceDataLength = xData.GetSurfaceDataCount(SurfaceApp.recId, iSurfaceOwner, sSurfaceFilter, false);
             string sSearch = txbSearchSurface.Value;
@@ -336,7 +336,7 @@ public partial class controls_surface_surface : ISurfaceBase
             //show/hide fields
             //go get surface actions so that we can hide/show fields
             int actionId = 0;
-            foreach (oSurfaceAction action in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "actionType,action", (int)oSurface.ActionType.Hide + ",Visible", "", "pal_", false))
+            foreach (oSurfaceAction action in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "actionType,action", (int)oSurface.ActionType.Hide + ",Visible", "", "pal_", false))
             {
                 actionId = action.recId;
             }
@@ -356,25 +356,25 @@ public partial class controls_surface_surface : ISurfaceBase
                     {
                         bShouldShow = false;
 
-                        string sAV = "";
+                        string actionValues = "";
                         //split
                         foreach (string currentActionVal in surfaceField.actionValue.Split(';'))
-                            sAV += "|" + currentActionVal + "|";
+                            actionValues += "|" + currentActionVal + "|";
 
                         //find hide source, see if value it's looking for is selected
-                        foreach (oSurfaceField sfos in AppSurfaceFields)
+                        foreach (oSurfaceField sourceField in AppSurfaceFields)
                         {
-                            if (sfos.recId == surfaceField.actionSource)
+                            if (sourceField.recId == surfaceField.actionSource)
                             {
 
-                                ListBox ctrlSFS = ((ListBox)divFilterColumns.FindControl("colFilter_" + sfos.surfaceFieldName));
-                                if (ctrlSFS != null)
+                                ListBox sourceList = ((ListBox)divFilterColumns.FindControl("colFilter_" + sourceField.surfaceFieldName));
+                                if (sourceList != null)
                                 {
-                                    foreach (ListItem li in ctrlSFS.Items)
+                                    foreach (ListItem li in sourceList.Items)
                                     {
                                         if (li.Selected)
                                         {
-                                            if (sAV.Contains("|" + li.Value + "|"))
+                                            if (actionValues.Contains("|" + li.Value + "|"))
                                             {
                                                 bShouldShow = true;
                                             }
@@ -400,29 +400,29 @@ public partial class controls_surface_surface : ISurfaceBase
                     }
 
                     int[] iIndexArray = ctrlSurfaceField.GetSelectedIndices();
-                    string[] sIndexArray = new string[iIndexArray.Count()];
+                    string[] selectedValues = new string[iIndexArray.Count()];
 
                     //save indexes so we can reapply selection (helps when changing looking against columns)
                     for (var i = 0; i < iIndexArray.Count(); i++)
-                        sIndexArray[i] = ctrlSurfaceField.Items[iIndexArray[i]].Value;
+                        selectedValues[i] = ctrlSurfaceField.Items[iIndexArray[i]].Value;
 
-                    DataTable notUsed = dt.DefaultView.ToTable(true, surfaceField.surfaceFieldName);
+                    DataTable distinctValues = dt.DefaultView.ToTable(true, surfaceField.surfaceFieldName);
 
-                    foreach (DataRow dr in notUsed.Rows)
+                    foreach (DataRow dr in distinctValues.Rows)
                     {
                         if (dr[0].ToString().Trim() == string.Empty) dr[0] = "(blank)";
                         if (surfaceField.surfaceFieldTypeId == (int)oSurface.ControlType.DateTime && surfaceField.surfaceDateTypeId == (int)oSurface.DateType.Year)
                         {
-                            DateTime tempVera;
-                            if (DateTime.TryParse(dr[0].ToString(), out tempVera))
+                            DateTime date;
+                            if (DateTime.TryParse(dr[0].ToString(), out date))
                             {
-                                dr[0] = tempVera.Year.ToString();
+                                dr[0] = date.Year.ToString();
                             }
                         }
                     }
 
                     //bind dropdown
-                    ctrlSurfaceField.DataSource = notUsed;
+                    ctrlSurfaceField.DataSource = distinctValues;
                     ctrlSurfaceField.DataTextField = surfaceField.surfaceFieldName;
                     ctrlSurfaceField.DataValueField = surfaceField.surfaceFieldName;
                     ctrlSurfaceField.DataBind();
@@ -432,11 +432,11 @@ public partial class controls_surface_surface : ISurfaceBase
                     //reselect values
                     if (retainSelections)
                     {
-                        foreach (string iURI in sIndexArray)
+                        foreach (string selectedValue in selectedValues)
                         {
                             foreach (ListItem item in ctrlSurfaceField.Items)
                             {
-                                if (item.Value == iURI)
+                                if (item.Value == selectedValue)
                                     item.Selected = true;
                             }
                         }
@@ -467,24 +467,24 @@ public partial class controls_surface_surface : ISurfaceBase
         try
         {
             //get Child Surface, then find container on form
-            foreach (oSurface surface in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false))
+            foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false))
             {
                 //foreach ff on surface where surfaceFieldTypeId = repeater
-                foreach (oSurfaceField surfaceField in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId", SurfaceApp.recId + ",1," + (int)oSurface.ControlType.Child, "sequence", "pal_", false))
+                foreach (oSurfaceField surfaceField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId", SurfaceApp.recId + ",1," + (int)oSurface.ControlType.Child, "sequence", "pal_", false))
                 {
 
                     //find match on Relational Surface
                     if (surfaceField.relationalSurface == surface.name)
                     {
                         //set parent tab panel
-                        foreach (oSurfaceField pField in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", surfaceField.parentId.ToString(), "", "pal_", false))
+                        foreach (oSurfaceField pField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", surfaceField.parentId.ToString(), "", "pal_", false))
                         {
-                            foreach (oSurfaceField pField1 in (ArrayList)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", pField.parentId.ToString(), "", "pal_", false))
+                            foreach (oSurfaceField tabField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", pField.parentId.ToString(), "", "pal_", false))
                             {
                                 //create tab
                                 HtmlGenericControl tabPanelItem = null;
-                                if (pnlSurfaceForm.Visible) tabPanelItem = (HtmlGenericControl)pnlSurfaceForm.FindControl("li_f" + pField1.surfaceFieldName);
-                                else tabPanelItem = (HtmlGenericControl)pnlSurfaceForm.FindControl("li_v" + pField1.surfaceFieldName);
+                                if (pnlSurfaceForm.Visible) tabPanelItem = (HtmlGenericControl)pnlSurfaceForm.FindControl("li_f" + tabField.surfaceFieldName);
+                                else tabPanelItem = (HtmlGenericControl)pnlSurfaceForm.FindControl("li_v" + tabField.surfaceFieldName);
 
                                 if (tabPanelItem == null)
                                 {

@@ -117,7 +117,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     }
                     else
                     {
-                        ctrl.Visible = ( ( int )user.userType >= accessLevel );
+                        ctrl.Visible = ( user.userType >= accessLevel );
                     }
                 }
             }
@@ -177,18 +177,18 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
                 if ( fRelationalSurface == "user" )
                 {
-                    foreach ( ovUserShared iUser in xData.GetTypedByCriteriaSpecific( "recId", typeof( ovUserShared ), "recId", ( _surfaceItem.updatedBy > 0 ? _surfaceItem.updatedBy : _surfaceItem.createdBy ).ToString() ) )
+                    foreach ( ovUserShared sharedUser in xData.GetTypedByCriteriaSpecific( "recId", typeof( ovUserShared ), "recId", ( _surfaceItem.updatedBy > 0 ? _surfaceItem.updatedBy : _surfaceItem.createdBy ).ToString() ) )
                     {
                         display = fDisplay;
-                        fValue = iUser.userDisplay;
+                        fValue = sharedUser.userDisplay;
                     }
                 }
                 else if ( fRelationalSurface == "date" )
                 {
-                    if ( _surfaceItem.dateCreated > ( DateTime )new DateTime( 1901, 1, 1 ) || _surfaceItem.dateUpdated > ( DateTime )new DateTime( 1901, 1, 1 ) )
+                    if ( _surfaceItem.dateCreated > new DateTime( 1901, 1, 1 ) || _surfaceItem.dateUpdated > new DateTime( 1901, 1, 1 ) )
                     {
                         display = fDisplay;
-                        fValue = string.Format( "{0:g}", ( ( _surfaceItem.dateUpdated > ( DateTime )new DateTime( 1901, 1, 1 ) ? _surfaceItem.dateUpdated : _surfaceItem.dateCreated ) ) );
+                        fValue = string.Format( "{0:g}", ( ( _surfaceItem.dateUpdated > new DateTime( 1901, 1, 1 ) ? _surfaceItem.dateUpdated : _surfaceItem.dateCreated ) ) );
                     }
                 }
                 else if ( fRelationalSurface == "static" )
@@ -227,7 +227,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 if ( ( lSetup.code == "PROP-1" ) && ( SurfaceApp.name.Equals( "Properties" ) ) && ( fName.StartsWith( "PropertyProfile_PropertyImage" ) ) )
                 {
                     var moduleId = ( int )pNums.Module.Properties;
-                    var entityId = ( int )_surfaceItem.recId;
+                    var entityId = _surfaceItem.recId;
 
                     var attachment = xData.GetDynamicByCriteriaSpecific( "recId", typeof( oAttachment ), "moduleId, entityId, isActive, typeId, isPrimary", moduleId + "," + entityId + ",1," + ( ( int )pNums.AttachmentType.Image ) + ",1", "sequence" );
                     if ( attachment.TableIsValid() )
@@ -1173,7 +1173,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
             }
 
             //limited text boxes
-            foreach ( DataRow limits in fields.Where( caps => caps.Field<int>( "surfaceFieldTypeId" ).Equals( ( int )pFieldType.LimitedTextInput ) ).ToList() )
+            foreach ( DataRow limits in fields.Where( limits => limits.Field<int>( "surfaceFieldTypeId" ).Equals( ( int )pFieldType.LimitedTextInput ) ).ToList() )
             {
                 /*
                  * Control populate
@@ -1222,21 +1222,21 @@ public partial class controls_surface_surface_form : ISurfaceBase
             }
 
             //text box short calculation
-            foreach ( DataRow caps in fields.Where( fflds => fflds.Field<int>( "surfaceFieldTypeId" ).Equals( ( int )pFieldType.CalculatedInput ) ).ToList() )
+            foreach ( DataRow calcs in fields.Where( calcs => calcs.Field<int>( "surfaceFieldTypeId" ).Equals( ( int )pFieldType.CalculatedInput ) ).ToList() )
             {
                 /*
                  * Control populate
                  */
-                TextBox lmtCtrl = null;
+                TextBox calcCtrl = null;
                 Boolean isControlled = false;
                 Boolean isReadOnly = false;
                 Boolean isRequired = false;
                 Boolean allowClone = false;
 
-                bool.TryParse( caps[ "isControlled" ].ToString(), out isControlled );
-                bool.TryParse( caps[ "isReadOnly" ].ToString(), out isReadOnly );
-                bool.TryParse( caps[ "required" ].ToString(), out isRequired );
-                bool.TryParse( caps[ "isCloneable" ].ToString(), out allowClone );
+                bool.TryParse( calcs[ "isControlled" ].ToString(), out isControlled );
+                bool.TryParse( calcs[ "isReadOnly" ].ToString(), out isReadOnly );
+                bool.TryParse( calcs[ "required" ].ToString(), out isRequired );
+                bool.TryParse( calcs[ "isCloneable" ].ToString(), out allowClone );
 
                 var isEnabled = ( ( !isReadOnly ) && ( !isControlled ) );
 
@@ -1248,37 +1248,37 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 /*
                  * Populate controls
                  */
-                var fRecId = int.Parse( caps[ "recId" ].ToString() );
-                var fParentId = int.Parse( caps[ "parentId" ].ToString() );
-                var sId = int.Parse( caps[ "surfaceId" ].ToString() );
+                var fRecId = int.Parse( calcs[ "recId" ].ToString() );
+                var fParentId = int.Parse( calcs[ "parentId" ].ToString() );
+                var sId = int.Parse( calcs[ "surfaceId" ].ToString() );
 
                 /*
                  * Populate controls
                  */
-                var fName = caps[ "surfaceFieldName" ].ToString();
-                var fValue = caps[ "controlledValue" ].ToString();
+                var fName = calcs[ "surfaceFieldName" ].ToString();
+                var fValue = calcs[ "controlledValue" ].ToString();
 
                 var eActionType = 0;
-                int.TryParse( caps[ "actionType" ].ToString(), out eActionType );
+                int.TryParse( calcs[ "actionType" ].ToString(), out eActionType );
 
                 var eAction = 0;
-                int.TryParse( caps[ "action" ].ToString(), out eAction );
+                int.TryParse( calcs[ "action" ].ToString(), out eAction );
 
                 var eActionSource = 0;
-                int.TryParse( caps[ "actionSource" ].ToString(), out eActionSource );
+                int.TryParse( calcs[ "actionSource" ].ToString(), out eActionSource );
 
-                var eActionValue = caps[ "actionValue" ].ToString();
+                var eActionValue = calcs[ "actionValue" ].ToString();
 
-                lmtCtrl = ( TextBox )pnlSurfaceForm.FindControl( fName );
+                calcCtrl = ( TextBox )pnlSurfaceForm.FindControl( fName );
 
-                if ( lmtCtrl != null )
+                if ( calcCtrl != null )
                 {
-                    lmtCtrl.Text = "";
+                    calcCtrl.Text = "";
 
                     if ( ( eActionType == ( int )pActionType.Numeric ) && ( eAction == actionLookup.recId ) )
                     {
                         var actionSuccess = false;
-                        var actionValue = ( decimal )0;
+                        var actionValue = 0m;
 
                         foreach ( var d in fields.Where( fd => fd.Field<int>( "recId" ).Equals( eActionSource ) ).ToList() )
                         {
@@ -1290,7 +1290,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                 var srcValueNum = 0;
                                 int.TryParse( f[ "surfaceFieldValueNum" ].ToString(), out srcValueNum );
 
-                                var srcValueDecimal = ( decimal )0;
+                                var srcValueDecimal = 0m;
                                 decimal.TryParse( f[ "surfaceFieldValueDecimal" ].ToString(), out srcValueDecimal );
 
                                 var srcValueChar = f[ "surfaceFieldValueChar" ].ToString();
@@ -1312,7 +1312,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         }
 
                         if ( actionSuccess )
-                            lmtCtrl.Text = CalculateLookup( caps, actionValue );
+                            calcCtrl.Text = CalculateLookup( calcs, actionValue );
                     }
                     else if ( ( eActionType == ( int )pActionType.Decimal ) && ( eAction == actionSum.recId ) )
                     {
@@ -1322,7 +1322,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         if ( int.TryParse( eActionValue, out actionSource ) )
                         {
                             decimal aggVal = xData.GetSurfaceAggregationSum( actionSource, eActionSource, _surfaceItem.recId );
-                            lmtCtrl.Text = utils.returnFormattedDecimal( aggVal.ToString() );
+                            calcCtrl.Text = utils.returnFormattedDecimal( aggVal.ToString() );
                         }
                     }
                     else if ( ( !this.IsClone ) || ( this.IsClone & allowClone ) )
@@ -1330,14 +1330,14 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         foreach ( var d in fieldData.Where( fd => fd.Field<int>( "surfaceFieldLookupTypeId" ).Equals( ( int )pFieldLookupType.Parent ) && fd.Field<string>( "surfaceFieldName" ).Equals( fName ) ).ToList() )
                         {
                             var valueChar = d[ "surfaceFieldValueChar" ].ToString();
-                            var valueDecimal = ( decimal )0;
+                            var valueDecimal = 0m;
                             decimal.TryParse( d[ "surfaceFieldValueDecimal" ].ToString(), out valueDecimal );
 
                             var itemId = int.Parse( d[ "surfaceItemId" ].ToString() );
 
                             if ( ( eActionType == ( int )pActionType.Numeric ) && ( eAction == actionDivide.recId ) )
                             {
-                                lmtCtrl.Text = valueChar;
+                                calcCtrl.Text = valueChar;
                             }
                             else if ( ( eActionType == ( int )pActionType.Numeric ) && ( eAction != actionDivide.recId ) )
                             {
@@ -1346,38 +1346,38 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                     //age calc
                                     if ( a.action == "Age" )
                                     {
-                                        DateTime? d1 = null;
+                                        DateTime? birthDate = null;
 
                                         foreach ( oSurfaceFieldData fdata in xData.GetTypedByCriteriaSpecific( "recId", typeof( oSurfaceFieldData ), "surfaceId,surfaceItemId,surfaceFieldID", sId + "," + itemId + "," + eActionSource ) )
                                         {
-                                            d1 = fdata.surfaceFieldValueDate;
+                                            birthDate = fdata.surfaceFieldValueDate;
                                             break;
                                         }
 
-                                        if ( !d1.HasValue )
+                                        if ( !birthDate.HasValue )
                                             break;
 
-                                        var age = utils.FormatAge( Convert.ToDateTime( d1 ), DateTime.Now );
+                                        var age = utils.FormatAge( Convert.ToDateTime( birthDate ), DateTime.Now );
 
-                                        lmtCtrl.Text = age.years.ToString();
-                                        lmtCtrl.Enabled = false;
+                                        calcCtrl.Text = age.years.ToString();
+                                        calcCtrl.Enabled = false;
                                     }
                                     break;
                                 }
                             }
                             else
                             {
-                                if ( valueDecimal != ( decimal )0 )
-                                    lmtCtrl.Text = utils.returnFormattedDecimal( Convert.ToString( valueDecimal ) );
+                                if ( valueDecimal != 0m )
+                                    calcCtrl.Text = utils.returnFormattedDecimal( Convert.ToString( valueDecimal ) );
 
-                                if ( valueChar != ( string )string.Empty )
-                                    lmtCtrl.Text = valueChar;
+                                if ( valueChar != string.Empty )
+                                    calcCtrl.Text = valueChar;
                             }
                         }
                     }
 
                     //uniqueNumber calc
-                    if ( eActionType == ( int )pActionType.UniqueNumber && lmtCtrl.Text == "" )
+                    if ( eActionType == ( int )pActionType.UniqueNumber && calcCtrl.Text == "" )
                     {
                         var userId = 0;
 
@@ -1395,21 +1395,21 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
                         if ( dt.Rows.Count > 0 )
                         {
-                            lmtCtrl.Text = dt.Rows[ 0 ].Field<string>( 0 );
+                            calcCtrl.Text = dt.Rows[ 0 ].Field<string>( 0 );
 
-                            if ( lmtCtrl.Text == "-1" )
-                                lmtCtrl.Text = "";
+                            if ( calcCtrl.Text == "-1" )
+                                calcCtrl.Text = "";
                         }
                         else
-                            lmtCtrl.Text = "";
+                            calcCtrl.Text = "";
                     }
 
                     if ( ( ( eActionType == ( int )pActionType.Numeric ) && ( ( eAction == actionDivide.recId ) || ( eAction == actionLookup.recId ) ) ) || ( ( eActionType == ( int )pActionType.Decimal ) && ( eAction == actionSum.recId ) ) )
-                        lmtCtrl.Enabled = false;
+                        calcCtrl.Enabled = false;
                     else
-                        lmtCtrl.Enabled = isEnabled;
+                        calcCtrl.Enabled = isEnabled;
 
-                    if ( lmtCtrl.Text != "" )
+                    if ( calcCtrl.Text != "" )
                     {
                         if ( !expandSurfaceGroupAccordianIds.Contains( "|" + fParentId + "|" ) )
                             expandSurfaceGroupAccordianIds = expandSurfaceGroupAccordianIds + "|" + fParentId + "|";
@@ -1638,7 +1638,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                             val = line;
 
                                         if ( cblCtrl.Items.FindByValue( val ) != null )
-                                            ( ( ListItem )cblCtrl.Items.FindByValue( val ) ).Selected = true;
+                                            cblCtrl.Items.FindByValue( val ).Selected = true;
                                     }
                                 }
                             }
@@ -1888,7 +1888,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 var fComparable = false;
                 bool.TryParse( grids[ "isComparable" ].ToString(), out fComparable );
 
-                var lblCtrl = ( HtmlGenericControl )pnlSurfaceForm.FindControl( "div" + fName );
+                var divCtrl = ( HtmlGenericControl )pnlSurfaceForm.FindControl( "div" + fName );
 
                 var childDataGridCtrl = ( Panel )null;
 
@@ -1900,7 +1900,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 if ( pnlSurfaceForm.FindControl( "pnlSurfaceCompare_" + sId.ToString() + "_" + fName ) != null )
                     childCompareGridCtrl = ( Panel )pnlSurfaceForm.FindControl( "pnlSurfaceCompare_" + sId.ToString() + "_" + fName );
 
-                if ( lblCtrl != null )
+                if ( divCtrl != null )
                 {
                     var dt = new DataTable();
 
@@ -1998,7 +1998,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                 //is displayed (i.e. grid editMode is not just grid view)
                                 foreach ( oSurfaceGridOptions item in xData.GetTypedByCriteriaSpecific( "recId", typeof( oSurfaceGridOptions ), "surfaceId", childSurface.recId.ToString() ) )
                                 {
-                                    if ( item.allowEdit && item.surfaceGridEditTypeId == 3 )
+                                    if ( item.allowEdit && item.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.Grid )
                                     {
                                         var childItemId = int.Parse( dt.Rows[ 0 ][ "itemId" ].ToString() );
                                         RepeaterItem dgItem = gridCtrl.Items[ 0 ];
@@ -2018,9 +2018,9 @@ public partial class controls_surface_surface_form : ISurfaceBase
             BindSurfaceNotes( _surfaceItem.recId, false );
 
             //for postback, need to pass all groups with values over to expand
-            var expandSurfaceGroupAccordianIds2 = "";
+            var expandToggleIds = "";
 
-            foreach ( DataRow groups in fields.Where( fields_where => fields_where.Field<int>( "surfaceFieldTypeId" ).Equals( ( int )pFieldType.Accordian ) ).ToList() )
+            foreach ( DataRow groups in fields.Where( groups => groups.Field<int>( "surfaceFieldTypeId" ).Equals( ( int )pFieldType.Accordian ) ).ToList() )
             {
                 var isControlled = false;
                 bool.TryParse( groups[ "isControlled" ].ToString(), out isControlled );
@@ -2030,17 +2030,17 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
                 if ( ( isControlled ) && ( expandSurfaceGroupAccordianIds.Contains( "|" + fRecId + "|" ) ) )
                 {
-                    if ( expandSurfaceGroupAccordianIds2 == string.Empty )
-                        expandSurfaceGroupAccordianIds2 = "tog" + fName;
+                    if ( expandToggleIds == string.Empty )
+                        expandToggleIds = "tog" + fName;
                     else
-                        expandSurfaceGroupAccordianIds2 = expandSurfaceGroupAccordianIds2 + ",tog" + fName;
+                        expandToggleIds = expandToggleIds + ",tog" + fName;
                 }
             }
 
-            ViewState[ "ExpandSurfaceGroupAccordianIds" ] = expandSurfaceGroupAccordianIds2;
+            ViewState[ "ExpandSurfaceGroupAccordianIds" ] = expandToggleIds;
 
             if ( this.Page.IsPostBack )
-                ScriptManager.RegisterStartupScript( this.Page, this.Page.GetType(), "expandGroupsPopulate", "ExpandSurfaceGroupAccordian('" + expandSurfaceGroupAccordianIds2 + "');", true );
+                ScriptManager.RegisterStartupScript( this.Page, this.Page.GetType(), "expandGroupsPopulate", "ExpandSurfaceGroupAccordian('" + expandToggleIds + "');", true );
 
             /*
               * wizard

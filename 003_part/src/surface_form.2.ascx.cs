@@ -37,7 +37,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     dt = (DataTable)Session["childButtons"];
                 else
                 {
-                    dt = xData.GetTypedByCriteriaSpecificTable("redId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_", false);
+                    dt = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_", false);
                     Session["childButtons"] = dt;
                 }
 
@@ -83,7 +83,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     dt = (DataTable)Session["childButtons"];
                 else
                 {
-                    dt = xData.GetTypedByCriteriaSpecificTable("redId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_", false);
+                    dt = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_", false);
                     Session["childButtons"] = dt;
                 }
 
@@ -142,10 +142,10 @@ public partial class controls_surface_surface_form : ISurfaceBase
             {
                 LinkButton btn = (LinkButton)sender;
 
-                string newId = btn.ID.Replace("btnGridViewChild_", "pnlSurfaceGrid_");
-                string oldId = btn.ID.Replace("btnGridViewChild_", "pnlSurfaceCompare_");
-                if (pnlSurfaceForm.FindControl(newId) != null) { ((Panel)pnlSurfaceForm.FindControl(newId)).Visible = true; }
-                if (pnlSurfaceForm.FindControl(oldId) != null) { ((Panel)pnlSurfaceForm.FindControl(oldId)).Visible = false; }
+                string gridPanelId = btn.ID.Replace("btnGridViewChild_", "pnlSurfaceGrid_");
+                string comparePanelId = btn.ID.Replace("btnGridViewChild_", "pnlSurfaceCompare_");
+                if (pnlSurfaceForm.FindControl(gridPanelId) != null) { ((Panel)pnlSurfaceForm.FindControl(gridPanelId)).Visible = true; }
+                if (pnlSurfaceForm.FindControl(comparePanelId) != null) { ((Panel)pnlSurfaceForm.FindControl(comparePanelId)).Visible = false; }
             }
         }
         catch (Exception Ex)
@@ -163,10 +163,10 @@ public partial class controls_surface_surface_form : ISurfaceBase
             {
                 LinkButton btn = (LinkButton)sender;
 
-                string newId = btn.ID.Replace("btnCompareViewChild_", "pnlSurfaceGrid_");
-                string oldId = btn.ID.Replace("btnCompareViewChild_", "pnlSurfaceCompare_");
-                if (pnlSurfaceForm.FindControl(newId) != null) { ((Panel)pnlSurfaceForm.FindControl(newId)).Visible = false; }
-                if (pnlSurfaceForm.FindControl(oldId) != null) { ((Panel)pnlSurfaceForm.FindControl(oldId)).Visible = true; }
+                string gridPanelId = btn.ID.Replace("btnCompareViewChild_", "pnlSurfaceGrid_");
+                string comparePanelId = btn.ID.Replace("btnCompareViewChild_", "pnlSurfaceCompare_");
+                if (pnlSurfaceForm.FindControl(gridPanelId) != null) { ((Panel)pnlSurfaceForm.FindControl(gridPanelId)).Visible = false; }
+                if (pnlSurfaceForm.FindControl(comparePanelId) != null) { ((Panel)pnlSurfaceForm.FindControl(comparePanelId)).Visible = true; }
             }
         }
         catch (Exception Ex)
@@ -268,8 +268,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 {
                     foreach (oSurfaceItem s in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", childId.ToString(), "", "pal_", false))
                     {
-                        int recId = s.surfaceId;
-                        foreach (oSurface childSurface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", recId.ToString(), "", "pal_", false))
+                        foreach (oSurface childSurface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", s.surfaceId.ToString(), "", "pal_", false))
                         {
                             // check to see if we need a control/form
                             if (!File.Exists(Server.MapPath(surfacePath + childSurface.name + "_view.ascx")))
@@ -544,14 +543,14 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 {
                     foreach (oSurfaceItem c in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", childId.ToString(), "", "pal_", false))
                     {
-                        childsurfaceitem = (oSurfaceItem)c;
+                        childsurfaceitem = c;
                         break;
                     }
 
                     foreach (oSurfaceGridOptions o in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", childsurfaceitem.surfaceId.ToString(), "", "pal_", false))
                     {
                         // grid edit type
-                        if (o.surfaceGridEditTypeId == 3)
+                        if (o.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.Grid)
                         {
                             // repeater items
                             SaveSurfaceGrid((Repeater)thisRptItem.Parent, childsurfaceitem.surfaceId, true, 0);
@@ -563,7 +562,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                             SaveSurfaceRow(ref childsurfaceitem, ref alSurfacedata, thisRptItem);
 
                             // save the item
-                            if (xData.UpdateTyped("recId", childsurfaceitem.recId.ToString(), typeof(oSurfaceItem), (object)childsurfaceitem, "pal_", false))
+                            if (xData.UpdateTyped("recId", childsurfaceitem.recId.ToString(), typeof(oSurfaceItem), childsurfaceitem, "pal_", false))
                             {
                                 xData.UpdateTypedCollection("recId", typeof(oSurfaceFieldData), alSurfacedata, "pal_", false);
 
@@ -609,7 +608,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     foreach (object o in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", childsurfaceitem.surfaceId.ToString(), "", "pal_", false))
                     {
                         // grid edit type
-                        if (((oSurfaceGridOptions)(o)).surfaceGridEditTypeId == 3)
+                        if (((oSurfaceGridOptions)(o)).surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.Grid)
                         {
                             // re-bind the grid field
                             foreach (oSurface s in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", childsurfaceitem.surfaceId.ToString(), "", "pal_", false))

@@ -31,15 +31,15 @@ public partial class controls_surface_surface_form : ISurfaceBase
             fieldRecId = relatedField.recId;
         }
 
+        string moduleName = string.Empty;
         string controlFile = string.Empty;
-        string control = string.Empty;
         string controlName = string.Empty;
-        // If several modules match, the last one wins. If none match, controlFile stays empty, so
+        // If several modules match, the last one wins. If none match, moduleName stays empty, so
         // the field is not treated as a body map, and controlName stays empty as well.
         foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", controlledValue, "", "pal_", false))
         {
-            controlFile = module.module;
-            control = module.control;
+            moduleName = module.module;
+            controlFile = module.control;
             controlName = module.objectName + fieldName;
         }
         oSurfaceFieldData fieldData = new oSurfaceFieldData();
@@ -67,7 +67,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
         #region special types
 
-        if (controlFile == "BodyMap")
+        if (moduleName == "BodyMap")
         {
             string val = fieldData.surfaceFieldValueChar;
             // The value is escaped because it is placed inside a quoted JavaScript string. ASP.NET
@@ -106,13 +106,13 @@ public partial class controls_surface_surface_form : ISurfaceBase
             fieldRecId = relatedField.recId;
         }
 
+        string moduleName = string.Empty;
         string controlFile = string.Empty;
-        string control = string.Empty;
         string controlName = string.Empty;
         foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", controlledValue, "", "pal_", false))
         {
-            controlFile = module.module;
-            control = module.control;
+            moduleName = module.module;
+            controlFile = module.control;
             controlName = module.objectName + fieldName;
         }
         oSurfaceFieldData fieldData = new oSurfaceFieldData();
@@ -147,7 +147,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
         #region special types
 
-        if (controlFile == "BodyMap")
+        if (moduleName == "BodyMap")
         {
             string val = fieldData.surfaceFieldValueChar;
             ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "SetupBodyParts", "SetupBodyParts('" + HttpUtility.JavaScriptStringEncode(val) + "','1');", true);
@@ -199,7 +199,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
         {
             // Only the first matching item is handled, because of the break at the end of the loop
             // body.
-            foreach (oSurfaceItem _surfaceAppItem in xData.GetTypedByCriteriaSpecific("rcId", typeof(oSurfaceItem), "recId", itemId.ToString(), "", "pal_", false))
+            foreach (oSurfaceItem _surfaceAppItem in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", itemId.ToString(), "", "pal_", false))
             {
                 this.SurfaceAppItem = _surfaceAppItem;
                 this.SurfaceAppItemId = _surfaceAppItem.recId;
@@ -285,7 +285,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
     {
         try
         {
-            foreach (oSurfaceItem _surfaceAppItem in xData.GetTypedByCriteriaSpecific("rcId", typeof(oSurfaceItem), "recId", itemId.ToString(), "", "pal_", false))
+            foreach (oSurfaceItem _surfaceAppItem in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", itemId.ToString(), "", "pal_", false))
             {
                 // IsClone must be set before PopulateSurfaceForm, because SetSurfaceControlState
                 // reads it to decide whether to skip stored values. The flag is not cleared here.

@@ -63,20 +63,20 @@ public partial class controls_surface_surface_grid : framework_business.ISurface
                     btn.Text = " ";
                     // Finds the yes/no field named PatientProfileHeader_Dictated on this surface.
                     // btnArgs is the row's item id and selects that item's stored value.
-                    foreach (oSurfaceField oSurfaceField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceFieldTypeId,surfaceId,surfaceFieldName", Convert.ToInt32(FieldType.boolType).ToString() + "," + this.SurfaceApp.recId.ToString() + ",PatientProfileHeader_Dictated"))
+                    foreach (oSurfaceField flagField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceFieldTypeId,surfaceId,surfaceFieldName", Convert.ToInt32(FieldType.boolType).ToString() + "," + this.SurfaceApp.recId.ToString() + ",PatientProfileHeader_Dictated"))
                     {
-                        foreach (oSurfaceFieldData oSurfaceFieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId,surfaceFieldId", this.SurfaceApp.recId.ToString() + "," + btnArgs + "," + oSurfaceField.recId))
+                        foreach (oSurfaceFieldData flagData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId,surfaceFieldId", this.SurfaceApp.recId.ToString() + "," + btnArgs + "," + flagField.recId))
                         {
                             // Flips the stored value. The button colour is then set from the new
                             // value, so the two stay in step only if exactly one data row matches.
                             // With no matching row, nothing changes and the button keeps its old
                             // class.
-                            oSurfaceFieldData.surfaceFieldValueBool = !oSurfaceFieldData.surfaceFieldValueBool;
-                            xData.UpdateTyped("recId", oSurfaceFieldData.recId.ToString(), typeof(oSurfaceFieldData), oSurfaceFieldData);
+                            flagData.surfaceFieldValueBool = !flagData.surfaceFieldValueBool;
+                            xData.UpdateTyped("recId", flagData.recId.ToString(), typeof(oSurfaceFieldData), flagData);
                             // Refreshes the item's row in the query table so that grid listings
                             // show the new value.
                             xData.SaveSurfaceItemToQueryTable(this.SurfaceApp.recId, Convert.ToInt32(btnArgs));
-                            if (oSurfaceFieldData.surfaceFieldValueBool)
+                            if (flagData.surfaceFieldValueBool)
                             {
                                 btn.RemoveCssClass("btn-danger");
                                 btn.RemoveCssClass("btn-success");
@@ -94,14 +94,14 @@ public partial class controls_surface_surface_grid : framework_business.ISurface
                 // Same toggle as the Dictated case, but for the PatientProfileHeader_Sent field.
                 case "PatientInformation_PatientDetails_Sent":
                     btn.Text = " ";
-                    foreach (oSurfaceField oSurfaceField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceFieldTypeId,surfaceId,surfaceFieldName", Convert.ToInt32(FieldType.boolType).ToString() + "," + this.SurfaceApp.recId.ToString() + ",PatientProfileHeader_Sent"))
+                    foreach (oSurfaceField flagField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceFieldTypeId,surfaceId,surfaceFieldName", Convert.ToInt32(FieldType.boolType).ToString() + "," + this.SurfaceApp.recId.ToString() + ",PatientProfileHeader_Sent"))
                     {
-                        foreach (oSurfaceFieldData oSurfaceFieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId,surfaceFieldId", this.SurfaceApp.recId.ToString() + "," + btnArgs + "," + oSurfaceField.recId))
+                        foreach (oSurfaceFieldData flagData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceItemId,surfaceFieldId", this.SurfaceApp.recId.ToString() + "," + btnArgs + "," + flagField.recId))
                         {
-                            oSurfaceFieldData.surfaceFieldValueBool = !oSurfaceFieldData.surfaceFieldValueBool;
-                            xData.UpdateTyped("recId", oSurfaceFieldData.recId.ToString(), typeof(oSurfaceFieldData), oSurfaceFieldData);
+                            flagData.surfaceFieldValueBool = !flagData.surfaceFieldValueBool;
+                            xData.UpdateTyped("recId", flagData.recId.ToString(), typeof(oSurfaceFieldData), flagData);
                             xData.SaveSurfaceItemToQueryTable(this.SurfaceApp.recId, Convert.ToInt32(btnArgs));
-                            if (oSurfaceFieldData.surfaceFieldValueBool)
+                            if (flagData.surfaceFieldValueBool)
                             {
                                 btn.RemoveCssClass("btn-danger");
                                 btn.RemoveCssClass("btn-success");
@@ -305,9 +305,7 @@ public partial class controls_surface_surface_grid : framework_business.ISurface
                 int surfaceAppItemId = int.Parse(((LinkButton)sender).CommandArgument);
                 if (surfaceAppItemId > 0)
                 {
-                    // The first argument differs from "recId" used elsewhere; the filter is still
-                    // on the recId column with the item id.
-                    ArrayList surfaceAppItems = xData.GetTypedByCriteriaSpecific("rcId", typeof(oSurfaceItem), "recId", surfaceAppItemId.ToString());
+                    ArrayList surfaceAppItems = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", surfaceAppItemId.ToString());
                     foreach (oSurfaceItem surfaceAppItem in surfaceAppItems)
                     {
                         this.SurfaceAppItem = surfaceAppItem;
@@ -349,7 +347,7 @@ public partial class controls_surface_surface_grid : framework_business.ISurface
                 int surfaceItemId = int.Parse(((LinkButton)sender).CommandArgument);
                 if (surfaceItemId > 0)
                 {
-                    ArrayList surfaceAppItems = xData.GetTypedByCriteriaSpecific("rcId", typeof(oSurfaceItem), "recId", surfaceItemId.ToString());
+                    ArrayList surfaceAppItems = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", surfaceItemId.ToString());
                     foreach (oSurfaceItem surfaceAppItem in surfaceAppItems)
                     {
                         this.SurfaceAppItem = surfaceAppItem;
@@ -374,23 +372,23 @@ public partial class controls_surface_surface_grid : framework_business.ISurface
                     }
                     // The embedded enquiry control, if it is on the page, is loaded with this
                     // item's account in the same request that sets the redirect.
-                    object loadType = this.FindControl("enquiryUC");
-                    if (loadType != null)
+                    object enquiryControl = this.FindControl("enquiryUC");
+                    if (enquiryControl != null)
                     {
                         oUser user = new oUser();
                         if (utils.verifySession("user")) user = (oUser)Session["user"];
-                        string onClickFieldUpdated = "";
+                        string noteFieldName = "";
                         // Only the first active action-note field of this surface is used. If
                         // there is none, an empty name is stored.
                         foreach (object item in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,surfaceFieldTypeId,isActive", this.SurfaceApp.recId + "," + Convert.ToInt32(FieldType.types_actionNote) + ",1"))
                         {
-                            onClickFieldUpdated = ((oSurfaceField)item).surfaceFieldName;
+                            noteFieldName = ((oSurfaceField)item).surfaceFieldName;
                             break;
                         }
-                        this.Session["noteSurfaceFieldName"] = onClickFieldUpdated;
+                        this.Session["noteSurfaceFieldName"] = noteFieldName;
                         this.Session["account"] = xDebtors.SetAccountItem(surfaceItemId, this.SurfaceApp.recId, user);
                         this.Session["loadType"] = "Embedded";
-                        ((dynamic)loadType).ReloadControl();
+                        ((dynamic)enquiryControl).ReloadControl();
                     }
                 }
             }
@@ -410,9 +408,9 @@ public partial class controls_surface_surface_grid : framework_business.ISurface
                 int recId = int.Parse(((LinkButton)sender).CommandArgument);
                 // Children are soft-deleted first. These are items whose ParentSurfaceItemId field
                 // holds this record's id as a number, across every surface that has such a field.
-                foreach (oSurfaceField oSurfaceField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceFieldName", "ParentSurfaceItemId"))
+                foreach (oSurfaceField parentLinkField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceFieldName", "ParentSurfaceItemId"))
                 {
-                    foreach (oSurfaceFieldData surfaceFieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceFieldID,surfaceFieldValueNum", oSurfaceField.recId + "," + recId.ToString()))
+                    foreach (oSurfaceFieldData surfaceFieldData in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceFieldID,surfaceFieldValueNum", parentLinkField.recId + "," + recId.ToString()))
                     {
                         foreach (oSurfaceItem surfaceItem in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", surfaceFieldData.surfaceItemId.ToString()))
                         {
