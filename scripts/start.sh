@@ -34,7 +34,6 @@ setsid python3 "$ROOT/stubs/SMSGateway/gateway.py" 127.0.0.1 9200 "$(setting sms
 echo $! > "$RUN/sms.pid"
 
 # The site: fastcgi-mono-server4 behind nginx.
-rm -rf "$ROOT/web/controls/surface/"*.ascx.cs
 find "$ROOT/web/controls/surface" -name '*.ascx' ! -name 'surface*.ascx' -delete 2>/dev/null || true
 setsid fastcgi-mono-server4 /applications=/:"$ROOT/web/" /socket=tcp:127.0.0.1:9000 /printlog=True > "$LOG/fastcgi.log" 2>&1 < /dev/null &
 echo $! > "$RUN/fastcgi.pid"
